@@ -1,0 +1,8 @@
+namespace ETModel
+{
+    public class DataPlatformComponent : SingleComponent<DataPlatformComponent>
+    {
+		public IDAConsumer DA;
+		public Scanner Scanner;
+    }
+}

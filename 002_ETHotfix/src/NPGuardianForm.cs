@@ -1,0 +1,112 @@
+using System;
+using NPBehave;
+
+namespace ETHotfix
+{
+    /// <summary>
+    /// 守卫态
+    /// </summary>
+    [Serializable]
+    [NodeMenuLabel("98_废弃/巨盾守卫")]
+    public class NPGuardianForm : NPImpactData
+    {
+        [CustomLabel("持续时间")]
+        public float time;
+
+        /// <summary>
+        /// Holds the motion overrides and forced targeting for `time` seconds, then restores them;
+        /// returns false when the skill is cancelled either before or after the wait.
+        /// </summary>
+        public override async ETModel.ETTask<bool> Execute(BaseBattleField battleField, long releaseID, SubUnit target)
+        {
+            if (battleField.UnAvailableSkill(releaseID))
+            {
+                return false;
+            }
+
+            var dData = battleField.SkillRelease.Get(releaseID);
+            SkillData skillData = dData.Query<SkillData>("SkillData");
+
+            // Forcing happens before the wait so that selected enemies lock onto this unit for the
+            // whole duration.
+            DoForce(battleField, releaseID, skillData);
+            skillData.Unit.UnitData.BattleData.SetOther("Motion_Idle", "Idle2");
+            skillData.Unit.UnitData.BattleData.SetOther("Motion_Move", "Move2");
+            // Re-entering the current state replays it so the new idle motion shows at once; a
+            // moving unit picks up the override on its next state change.
+            if (skillData.Unit.UnitState == UnitState.Idle)
+            {
+                skillData.Unit.SetUnitState(skillData.Unit.UnitState, null, true);
+            }
+            // On cancel during the wait the force and motion overrides stay set, since the second
+            // check returns before restoring them.
+            await skillData.BattleField.FrameTimer.WaitAsync(FixHelper.MicroSec((Fix64)this.time));
+
+
+            if (battleField.UnAvailableSkill(releaseID))
+            {
+                return false;
+            }
+
+            CancelForce(battleField, skillData);
+
+            skillData.Unit.UnitData.BattleData.SetOther("Motion_Idle", string.Empty);
+            skillData.Unit.UnitData.BattleData.SetOther("Motion_Move", string.Empty);
+            // Only low-numbered states are refreshed, so states above 2 keep their current
+            // animation until they change.
+            if ((int)skillData.Unit.UnitState <= 2)
+            {
+                skillData.Unit.SetUnitState(skillData.Unit.UnitState, null, true);
+            }
+            await ETModel.ETTask.CompletedTask;
+            return true;
+        }
+
+        /// <summary>
+        /// The target array is disposed here after use, so it must not be kept past this call.
+        /// </summary>
+        private void DoForce(BaseBattleField battleField, long releaseID, SkillData skillData)
+        {
+            var targets = skillData.Deployer.GetSelectTargets(releaseID);
+            if (targets != null)
+            {
+                for (int i = 0; i < targets.Length; i++)
+                {
+                    var target = battleField.GetUnit(targets[i]);
+                    if (target == null || target.IsDie)
+                    {
+                        continue;
+                    }
+
+                    battleField.FightComponent.ForceUpdateUnitEnemy(target, skillData.UnitIID, true);
+                }
+                targets.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Only releases attackers whose forced target is still this unit; an attacker forced by
+        /// another source keeps its lock.
+        /// </summary>
+        private void CancelForce(BaseBattleField battleField, SkillData skillData)
+        {
+            var fd = battleField.FightComponent.GetFightDistance(skillData.UnitIID);
+            if (fd != null)
+            {
+                var guards = fd.GetAllAttackedList();
+                // Iterates backward because releasing a force may remove the entry from the
+                // attacked list.
+                for (int i = guards.Count - 1; i >= 0; i--)
+                {
+                    var guard = battleField.GetUnit(guards[i]);
+                    if (guard == null || guard.IsDie || battleField.FightComponent.GetUnitForceTarget(guard) != skillData.UnitIID)
+                    {
+                        continue;
+                    }
+
+                    battleField.FightComponent.ForceUpdateUnitEnemy(guard, 0L, false);
+                }
+            }
+        }
+    }
+}

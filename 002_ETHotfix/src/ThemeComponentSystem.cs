@@ -1,0 +1,998 @@
+using System;
+using System.Collections.Generic;
+using ETModel;
+
+namespace ETHotfix
+{
+    public static partial class ThemeComponentSystem
+    {
+        /// <summary>
+        /// Handles an event shop purchase. All request checks run in CheckShop before the handler
+        /// is resolved, so DoShop can assume the theme, slot and count are valid.
+        /// </summary>
+        public static async ETTask<DData> CMD_THEME_SHOP(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            int no = args.QueryInt("no");
+            int num = args.QueryInt("num");
+
+            #region 检查
+            string err = CheckShop(self, role, tid, no, num);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+            var handler = GetHandler(self, tid);
+            err = handler.DoShop(role, no, num);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+
+            await ETTask.CompletedTask;
+            return ResponseUtil.Success;
+        }
+
+        /// <summary>
+        /// Claims a free reward slot. The check step runs first so that DoFreeBonus is only reached
+        /// for an open theme and a valid slot number.
+        /// </summary>
+        public static async ETTask<DData> CMD_THEME_BONUS_FREE(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            int no = args.QueryInt("no");
+
+            #region 检查
+            string err = CheckBonusFree(self, role, tid, no);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+
+            var handler = GetHandler(self, tid);
+            err = handler.DoFreeBonus(role, no);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+
+            await ETTask.CompletedTask;
+            return ResponseUtil.Success;
+        }
+
+        public static async ETTask<DData> CMD_THEME_SET_NEW(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+
+            var theme = role.GetTheme(tid);
+            if (theme == null)
+            {
+                return ResponseUtil.CommonError();
+            }
+            // Setting NewFlag is the only change made here; an unknown theme id returns a generic
+            // error and leaves the role unchanged.
+            theme.NewFlag = true;
+
+            await ETTask.CompletedTask;
+            return ResponseUtil.Success;
+        }
+
+        public static async ETTask<DData> CMD_THEME_TIMEMEMORY_VIEWED(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+
+            var theme = role.GetTheme(tid);
+            if (theme == null)
+            {
+                return ResponseUtil.CommonError();
+            }
+            // Only lifts a zero or negative progress value to 1, so calling this again never
+            // overwrites progress that has already advanced past 1.
+            if (theme.ProgValue <= 0)
+            {
+                theme.ProgValue = 1;
+            }
+
+            await ETTask.CompletedTask;
+            return ResponseUtil.Success;
+        }
+
+        public static async ETTask<DData> CMD_THEME_SET_FAVOR_PASS(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme<ThemeFavorPass>(tid);
+            int index = args.QueryInt("index");
+
+            #region 检查
+            // The theme is fetched before validation and may be null; CheckSetFavorPass must
+            // reject a null theme because the lines after it dereference it.
+            string err = CheckSetFavorPass(self, theme, index);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+            theme.NewFlag = true;
+            // ProgValue2 holds the chosen favour index for this theme type.
+            theme.ProgValue2 = index;
+            return ResponseUtil.Success;
+        }
+        public static async ETTask<DData> CMD_THEME_HERO_GRADE_FAVOR(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme<ThemeHeroGrade>(tid);
+            int index = args.QueryInt("index");
+
+            #region 检查
+            string err = CheckSetFavorHeroGrade(self, theme, index);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+
+            // Indexes HeroList with the client index further down, so CheckSetFavorHeroGrade has
+            // to keep index inside that list's bounds.
+            var heroGradeFavorConfig = ThemeHeroFavorConfigCategory.Instance.Get(theme.GetConfig().GroupId);
+            if (heroGradeFavorConfig == null)
+            {
+                return ResponseUtil.CommonError("Data_Error");
+            }
+            theme.NewFlag = true;
+            theme.ProgValue2 = index;
+            // ProgValue is re-seeded from the role's record 1507 for the chosen hero, so switching
+            // favour replaces the progress rather than carrying it over.
+            theme.ProgValue = role.GetRecord(1507, heroGradeFavorConfig.HeroList[index]);
+            return ResponseUtil.Success;
+        }
+        #region 购买积分
+        /// <summary>
+        /// 购买积分(确保是物品主题)
+        /// </summary>
+        public static async ETTask<DData> CMD_THEME_BUY_SCORE(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme(tid);
+            int num = args.QueryInt("num");
+
+            #region 检查
+            string err = null;
+            // Level-VIP themes have their own score-purchase rules; every other theme type goes
+            // through the generic check.
+            if (theme is ThemeLevelVip)
+            {
+                err = CheckBuyLevelScore(self, role, theme, num);
+            }
+            else
+            {
+                err = CheckBuyScore(self, role, theme, num);
+            }
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+
+            var handler = GetHandler(self, tid);
+            err = handler.DoBuyScore(role, num);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+
+            return ResponseUtil.Success;
+        }
+        #endregion
+
+        #region 抽取英雄
+        public static async ETTask<DData> CMD_THEME_HERO_DRAW(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme<ThemeHeroDraw>(tid);
+            int num = args.QueryInt("num");
+            #region 检查
+            string err = CheckHeroDraw(self, role, theme, num);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+            // Cost precedence: a single draw uses the unused free draw first, then the theme's
+            // draw item when enough is held, and otherwise diamonds (item 1002) at 270 each.
+            bool isFree = false;
+            int cost = 0, costNum = 0;
+            var themes = theme.GetConfig();
+            // Only a single draw can be free. A multi-draw always pays for every draw, even when
+            // the free draw is still unused.
+            if (num == 1 && !theme.FreeDraw)
+            {
+                isFree = true;
+                theme.FreeDraw = true;
+            }
+            else
+            {
+                cost = themes.GetItem();
+                // Item payment is all or nothing. If the role holds fewer items than num, diamonds
+                // pay for the whole batch and none of the held items are used.
+                if (role.GetItemNum(cost) >= num)
+                {
+                    costNum = num;
+                    role.CostItem(cost, num, themes.Name, true);
+                }
+                else
+                {
+                    cost = 1002;
+                    // For example, num = 10 gives costNum = 2700 diamonds.
+                    costNum = num * 270;
+                    role.UseDiamond(costNum, themes.Name);
+                    // Diamond-paid draws use up allowances in order: the daily cap of 20 first,
+                    // then LeftDrawTimes, then VipDrawTimes. For example, with DailyDrawTimes =
+                    // 15, LeftDrawTimes = 3 and num = 10, the daily counter goes to 20,
+                    // LeftDrawTimes goes to 0 and VipDrawTimes drops by 2.
+                    int residue = num;
+                    int dailyLeft = 20 - theme.DailyDrawTimes;
+                    if (dailyLeft > 0)
+                    {
+                        int dailyUse = Math.Min(num, dailyLeft);
+                        theme.DailyDrawTimes += dailyUse;
+                        residue -= dailyUse;
+                    }
+                    if (residue > 0)
+                    {
+                        int leftUse = Math.Min(residue, theme.LeftDrawTimes);
+                        if (leftUse > 0)
+                        {
+                            theme.LeftDrawTimes -= leftUse;
+                            residue -= leftUse;
+                        }
+                    }
+                    if (residue > 0)
+                    {
+                        // No lower bound is applied here, so VipDrawTimes may go negative unless
+                        // CheckHeroDraw caps num.
+                        theme.VipDrawTimes -= residue;
+                    }
+                }
+            }
+
+            #region 抽取
+            // Pity counters go in and come back through drawParam. ProgValue2 is the normal-pity
+            // count against 20 and ProgValue is the special-pity count against 120; both are
+            // written back after TryDraw.
+            var drawParam = new DrawParam(
+                theme.ProgValue2,
+                20,
+                theme.ProgValue,
+                120,
+                themes.RefConfig
+            );
+            drawParam.SetRecord(theme.ID, cost, costNum, theme.StartTime);
+            drawParam.SetExtra(90, HornType.ThemeDraw, isFree);
+            var result = role.TryDraw(DrawType.Theme, num, ref drawParam, themes.Name);
+            theme.ProgValue = drawParam.SpecialTimes;
+            theme.ProgValue2 = drawParam.NormalTimes;
+            #endregion
+            // Every draw also grants one secondary theme item, including the free draw.
+            role.AddItem(themes.GetItem2(), num, themes.Name);
+            // The bonus export is attached to TryDraw's result, so the accumulated rewards go back
+            // in the same response.
+            result.Set("bonus", role.ExportBonus());
+            return result;
+        }
+        #endregion
+
+        #region 排行榜点赞
+        public static async ETTask<DData> CMD_THEME_RANK_THUMB(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme<ThemeRank>(tid);
+
+            #region 检查
+            string err = CheckRankThumb(self, role, theme);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+
+            // ProgValue counts the likes already given; CheckRankThumb limits it. Each like grants
+            // 30 diamonds.
+            theme.ProgValue++;
+            var themes = theme.GetConfig();
+            role.GiveBonus(1002, 30, themes.Name);
+
+            return ResponseUtil.Success;
+        }
+        #endregion
+
+        #region 愿望扭蛋设定概率
+        public static async ETTask<DData> CMD_THEME_WISH_DRAW_SET(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme<ThemeWishDraw>(tid);
+            int wish = args.QueryInt("wish");
+
+            #region 检查
+            string err = CheckSetWishDraw(self, role, theme, wish);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+
+            // ProgValue holds the selected wish. It selects both the prize pool and the hero
+            // config used by the wish and shape draws.
+            theme.ProgValue = wish;
+            return ResponseUtil.Success;
+        }
+
+        /// <summary>
+        /// Shared payment step for wish and shape draws, using the same precedence and allowance
+        /// order as the hero draw. The draw is reported as free exactly when no cost item was set,
+        /// which only happens on the free single draw.
+        /// </summary>
+        private static (bool isFree, int cost, int costNum) CostWishDraw(Role role, ThemeWishDraw theme, int times)
+        {
+            int cost = 0, costNum = 0;
+            var config = theme.GetConfig();
+            if (times == 1 && !theme.FreeDraw)
+            {
+                theme.FreeDraw = true;
+            }
+            else
+            {
+                cost = config.GetItem();
+                if (role.GetItemNum(cost) >= times)
+                {
+                    costNum = times;
+                    role.CostItem(cost, times, config.Name, true);
+                }
+                else
+                {
+                    cost = 1002;
+                    costNum = times * 270;
+                    role.UseDiamond(costNum, config.Name);
+                    int residue = times;
+                    int dailyLeft = 20 - theme.DailyDrawTimes;
+                    if (dailyLeft > 0)
+                    {
+                        int dailyUse = Math.Min(times, dailyLeft);
+                        theme.DailyDrawTimes += dailyUse;
+                        residue -= dailyUse;
+                    }
+                    if (residue > 0)
+                    {
+                        int leftUse = Math.Min(residue, theme.LeftDrawTimes);
+                        if (leftUse > 0)
+                        {
+                            theme.LeftDrawTimes -= leftUse;
+                            residue -= leftUse;
+                        }
+                    }
+                    if (residue > 0)
+                    {
+                        theme.VipDrawTimes -= residue;
+                    }
+                }
+            }
+            return (cost == 0, cost, costNum);
+        }
+
+        public static async ETTask<DData> CMD_THEME_WISH_DRAW(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme<ThemeWishDraw>(tid);
+            int num = args.QueryInt("num");
+
+            #region 检查
+            string err = CheckWishDraw(self, role, theme, num);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+
+            var (isFree, cost, costNum) = CostWishDraw(role, theme, num);
+            #region 执行抽奖
+            var config = theme.GetConfig();
+            // The pool index matters. Entry 0 is the hero (Index 0), and the code treats an
+            // entry's Index as its position when it looks up gachaProp[kv.Key] and drawTimes by
+            // Index.
+            var gachaProp = WishDrawPropConfigCategory.Instance.GetPool(theme.ID, theme.ProgValue);
+            Dictionary<int, int> firstGuardTimes = null;
+            var drawTimes = new Dictionary<int, int>();
+            for (int i = 0; i < gachaProp.Count; i++)
+            {
+                // Collects first-time guarantees that have not been granted yet, keyed by pool
+                // index, with the total draw count at which each one triggers.
+                if (gachaProp[i].ItemFirstGuardTimes > 0 && !theme.CheckFirstItemGuard(gachaProp[i].Index))
+                {
+                    if (firstGuardTimes == null)
+                    {
+                        firstGuardTimes = new Dictionary<int, int>();
+                    }
+                    firstGuardTimes.Add(gachaProp[i].Index, gachaProp[i].ItemFirstGuardTimes);
+                }
+                // Per-entry dry-streak counters are tracked only for the hero and for entries
+                // whose weight ramps up to a threshold. They are keyed by list position and stored
+                // as position + 1.
+                if (gachaProp[i].Threshold > 0 || gachaProp[i].Index == 0)
+                {
+                    drawTimes.Add(i, theme.GetDrawTimes(i + 1));
+                }
+            }
+            var heroConfig = WishDrawHeroConfigCategory.Instance.GetConfig(theme.ID, theme.ProgValue);
+            var logUID = RadixHelper.UID(IdGenerater.GenerateId());
+            var logHeros = new[] { heroConfig.Hero };
+            var chargeType = string.Empty;
+
+            switch (config.ThemeId)
+            {
+                case 30:
+                    {
+                        chargeType = "p7";
+                        break;
+                    }
+                case 31:
+                    {
+                        chargeType = "p8";
+                        break;
+                    }
+                case 47:
+                    {
+                        chargeType = "p9";
+                        break;
+                    }
+            }
+            int[] chargeNums = null;
+            int countT = num;
+            int[] results = new int[countT];
+            int[] rewards = new int[countT];
+            int normalTimes = theme.ProgValue2;
+            int totalTimes = theme.ProgValue3;
+            int guardTiems = heroConfig.GuradTimes;
+            for (int i = 0; i < countT; i++)
+            {
+                int playerOldGuardTimes = normalTimes;
+                int heroOldGuardTimes = theme.LastHeroGuardTimes;
+                bool isHero = false;
+                normalTimes++;
+                WishDrawPropConfig gachaProp1 = null;
+                // Hard pity. The hero is forced once normalTimes reaches the pending
+                // NextGuardTimes when one is set, and otherwise reaches the config's GuradTimes,
+                // taking the lower of the two.
+                if (normalTimes >= (theme.NextGuardTimes > 0 ? Math.Min(theme.NextGuardTimes, guardTiems) : guardTiems))
+                {
+                    gachaProp1 = gachaProp[0];
+                    isHero = true;
+                }
+                else
+                {
+                    // The diamond guard counter only advances on draws that are not already forced
+                    // to the hero.
+                    role.DrawInfo.AddDiamondTotalTimes();
+                    if (role.DrawInfo.CheckDiamondGuard())
+                    {
+                        for (int j = 0; j < gachaProp.Count; j++)
+                        {
+                            if (gachaProp[j].ItemId == 1002 && gachaProp[j].Num == 20000)
+                            {
+                                gachaProp1 = gachaProp[j];
+                                break;
+                            }
+                        }
+                    }
+                    if (gachaProp1 == null && firstGuardTimes != null)
+                    {
+                        foreach (var kv in firstGuardTimes)
+                        {
+                            // totalTimes + i + 1 is the lifetime draw number of this pull. For
+                            // example, with 48 previous draws, a threshold of 50 fires on the
+                            // second pull of this batch.
+                            if (totalTimes + i + 1 >= kv.Value && !theme.CheckFirstItemGuard(kv.Key))
+                            {
+                                gachaProp1 = gachaProp[kv.Key];
+                                break;
+                            }
+                        }
+                    }
+                    if (gachaProp1 == null)
+                    {
+                        // The luck penalty applies only when the last hero came early (before draw
+                        // 50) and there has been at least one hero. It then cuts the hero weight
+                        // by 75% under 30 dry draws and by 50% under 80; near hard pity (20 or
+                        // fewer draws away) the weight is tripled.
+                        int luckyFactor = heroOldGuardTimes == 0 || heroOldGuardTimes >= 50 ? 0 : 1;
+                        gachaProp1 = RandomX.I.Select(gachaProp, (p, j) =>
+                        {
+                            if (p.Index == 0)
+                            {
+                                if (drawTimes[j] < 30)
+                                {
+                                    return p.Weight - (int)(p.Weight * 0.75f) * luckyFactor;
+                                }
+                                else if (drawTimes[j] < 80)
+                                {
+                                    return p.Weight - (int)(p.Weight * 0.5f) * luckyFactor;
+                                }
+                                else if (drawTimes[j] >= guardTiems - 20)
+                                {
+                                    return p.Weight * 3;
+                                }
+
+                                return p.Weight;
+                            }
+                            else
+                            {
+                                if (p.Threshold > 0 && drawTimes[j] < p.Threshold)
+                                {
+                                    // Linear ramp. For example, with weight 100 and threshold 40,
+                                    // 10 dry draws give a weight of 25, until the threshold
+                                    // restores the full 100.
+                                    return drawTimes[j] * p.Weight / p.Threshold;
+                                }
+
+                                return p.Weight;
+                            }
+                        }
+                        );
+                    }
+                }
+
+                // Every tracked streak grows by one each pull, and the drawn entry's streak is
+                // then reset.
+                foreach (int key in drawTimes.Keys)
+                {
+                    drawTimes[key] += 1;
+                }
+                if (drawTimes.ContainsKey(gachaProp1.Index))
+                {
+                    drawTimes[gachaProp1.Index] = 0;
+                }
+                if (gachaProp1.Index == 0)
+                {
+                    // Stores the pity count at which this hero landed. It feeds the luck factor on
+                    // the next pulls.
+                    theme.LastHeroGuardTimes = normalTimes;//记录角色抽取大保底次数
+                    theme.NextGuardTimes = 0;
+                    normalTimes = 0;
+                    #region 下次抽取四号大保底
+                    if (isHero)
+                    {
+                        // After a hero that came from hard pity, the next hard pity is moved
+                        // earlier by one of two configured offsets, chosen at random.
+                        int num1 = heroConfig.GuradTimes - CommonConfig.ThemeDrawNextGuard[0];
+                        int num2 = heroConfig.GuradTimes - CommonConfig.ThemeDrawNextGuard[1];
+                        theme.NextGuardTimes = RandomX.I.Select(num1, num2);
+                    }
+                    #endregion
+                }
+                #region 钻石特殊保底
+                if (gachaProp1.ItemId == 1002 && gachaProp1.Num == 20000)
+                {
+                    role.DrawInfo.ResetDiamondGuardTimes();
+                }
+                #endregion
+                #region 首次抽取保底
+                // Marks the first-time guarantee as granted even when the entry was won by random
+                // selection, so the guarantee never fires again for it.
+                if (gachaProp1.ItemFirstGuardTimes > 0 && !theme.CheckFirstItemGuard(gachaProp1.Index))
+                {
+                    theme.SetFirstItemGuard(gachaProp1.Index);
+                }
+                #endregion
+                results[i] = gachaProp1.Index;
+                int itemId = gachaProp1.Index == 0 ? heroConfig.Hero : gachaProp1.ItemId;
+                int itemNum = gachaProp1.Num > 0 ? gachaProp1.Num : 1;
+                #region 发放奖励
+                if (gachaProp1.IsRandom)
+                {
+                    // Random boxes are opened at once. The reward reported is the single item
+                    // inside; if the box yields anything else, only an error is logged and the box
+                    // id stays in the response.
+                    role.UseBox(itemId, itemNum, config.Name, out var gift);
+                    if (gift.Count == 1)
+                    {
+                        foreach (var ins in gift)
+                        {
+                            itemId = ins.Key;
+                            itemNum = ins.Value;
+                        }
+                    }
+                    else
+                    {
+                        Log.Error($"抽取到错误物品{itemId},{itemNum}");
+                    }
+                }
+                else
+                {
+                    role.GiveBonus(itemId, itemNum, config.Name, 1);
+                }
+                rewards[i] = itemId;
+                // Counts are recorded only when above 1. The array is created lazily, so it stays
+                // null when every reward is a single item.
+                if (VER.EnableChargeRecord && itemNum > 1)
+                {
+                    if (chargeNums == null)
+                    {
+                        chargeNums = new int[countT];
+                    }
+                    chargeNums[i] = itemNum;
+                }
+                #endregion
+                #region 广播
+                if (gachaProp1.IsBroadcast)
+                {
+                    // Broadcast type 106 is used for a hero and 102 for any other item.
+                    var horn = (HornType)(gachaProp1.Index == 0 ? 106 : 102);
+                    // The charge type decides whether the broadcast goes to the zone or the
+                    // distribution; themes not listed in the switch keep an empty charge type.
+                    if (LogRecordType.IsZoneServerRecord(chargeType))
+                    {
+                        Api.Horn.SendZone(horn, role.Name, config.Id, itemId, itemNum);
+                    }
+                    else
+                    {
+                        Api.Horn.SendDist(horn, role.Name, config.Id, itemId, itemNum);
+                    }
+                    Api.LogRecord.SendServer(chargeType, config.Id, role.Name, itemId, itemNum);
+                }
+                #endregion
+                DA.LogDraw(role.Player, logUID, 99, countT, logHeros, i + 1, itemId, isHero, playerOldGuardTimes, normalTimes, isFree);
+            }
+            var specialItems = config.GetItems();
+            var ret = new DData();
+            if (specialItems.Length >= 2 && specialItems[1] > 0)
+            {
+                // A bonus item of 10 per draw, given only when the config lists a second item.
+                role.GiveBonus(specialItems[1], countT * 10, config.Name, 1);
+                ret.SetInt("item", specialItems[1]);
+                ret.SetInt("num", countT * 10);
+            }
+            // Counters are written back only after the whole batch, so pity state inside the batch
+            // lives in the local variables.
+            theme.ProgValue2 = normalTimes;
+            foreach (var kv in drawTimes)
+            {
+                theme.SetDrawTimes(kv.Key + 1, kv.Value);
+            }
+            #region 计数与排行榜
+            // Lifetime draw total, also used as the ranking score.
+            theme.ProgValue3 += countT;
+            TryInsertRank(self, role, theme, theme.ProgValue3, 0);
+            #endregion
+            #endregion
+            ret.Set("cards", results);
+            ret.Set("keys", rewards);
+            // Free draws are never sent to the charge log.
+            if (VER.EnableChargeRecord && !isFree)
+            {
+                Api.LogRecord.SendDraw(role.ActorId, theme.ID, theme.StartTime, cost, costNum, rewards, chargeNums);
+            }
+            return ret;
+        }
+        #endregion
+
+        #region 形态扭蛋
+        public static async ETTask<DData> CMD_THEME_SHAPE_DRAW(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme<ThemeWishDraw>(tid);
+            int num = args.QueryInt("num");
+
+            #region 检查
+            string err = CheckWishDraw(self, role, theme, num);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+
+            var (isFree, cost, costNum) = CostWishDraw(role, theme, num);
+            var config = theme.GetConfig();
+            // Same pool and streak setup as the wish draw; entries flagged for the ten-draw
+            // guarantee are gathered for DrawHelper.
+            var gachaProp = WishDrawPropConfigCategory.Instance.GetPool(theme.ID, theme.ProgValue);
+            var tenGuardProps = new List<WishDrawPropConfig>();
+            var drawTimes = new Dictionary<int, int>();
+            for (int i = 0; i < gachaProp.Count; i++)
+            {
+                var prop = gachaProp[i];
+                if (prop.Threshold > 0 || prop.Index == 0)
+                {
+                    drawTimes.Add(i, theme.GetDrawTimes(i + 1));
+                }
+                if (prop.IsTenGuard)
+                {
+                    tenGuardProps.Add(prop);
+                }
+            }
+            var heroConfig = WishDrawHeroConfigCategory.Instance.GetConfig(tid, theme.ProgValue);
+            var logUID = RadixHelper.UID(IdGenerater.GenerateId());
+            var logHeros = new[] { heroConfig.Hero };
+            var chargeType = string.Empty;
+            int countThemeType = 0;
+            switch (config.ThemeId)
+            {
+                case 181:
+                    {
+                        chargeType = "p23";
+                        countThemeType = 183;
+                        break;
+                    }
+                case 196:
+                    {
+                        chargeType = "p24";
+                        countThemeType = 198;
+                        break;
+                    }
+            }
+            int[] chargeNums = null;
+            int[] results = new int[num];
+            int[] rewards = new int[num];
+            int normalTimes = theme.ProgValue2;
+            int totalTimes = theme.ProgValue3;
+            int tenGuardProp = theme.TenGuardProp;
+            int guardTimes = heroConfig.GuradTimes;
+            bool lastGuarantee = theme.GetLastGuarantee();
+            for (int i = 0; i < num; i++)
+            {
+                int oldNormalTimes = normalTimes;
+                role.DrawInfo.AddDiamondTotalTimes();
+                bool diamondGuard = role.DrawInfo.CheckDiamondGuard();
+                // DrawHelper owns all pity logic for shape draws and updates the counters through
+                // its ref parameters, including the last-guarantee flag.
+                var prop = DrawHelper.DrawThemeShape(tid, heroConfig.Hero, guardTimes, drawTimes, tenGuardProps, ref normalTimes, ref totalTimes, ref tenGuardProp, out bool isHero, RandomX.I, diamondGuard, ref lastGuarantee);
+                results[i] = prop.Index;
+                int itemId = prop.Index == 0 ? heroConfig.Hero : prop.ItemId;
+                int itemNum = prop.Num > 0 ? prop.Num : 1;
+                #region 发放奖励
+                if (prop.IsRandom)
+                {
+                    role.UseBox(itemId, itemNum, config.Name, out var gift);
+                    if (gift.Count == 1)
+                    {
+                        foreach (var ins in gift)
+                        {
+                            itemId = ins.Key;
+                            itemNum = ins.Value;
+                        }
+                    }
+                    else
+                    {
+                        Log.Error($"抽取到错误物品{itemId},{itemNum}");
+                    }
+                }
+                else
+                {
+                    role.GiveBonus(itemId, itemNum, config.Name, 1);
+                }
+                #endregion
+                #region 钻石特殊保底
+                if (prop.ItemId == 1002 && prop.Num == 20000)
+                {
+                    role.DrawInfo.ResetDiamondGuardTimes();
+                }
+                #endregion
+                rewards[i] = itemId;
+                if (VER.EnableChargeRecord && itemNum > 1)
+                {
+                    if (chargeNums == null)
+                    {
+                        chargeNums = new int[num];
+                    }
+                    chargeNums[i] = itemNum;
+                }
+                #region 广播
+                if (prop.IsBroadcast)
+                {
+                    if (LogRecordType.IsZoneServerRecord(chargeType))
+                    {
+                        Api.Horn.SendZone(HornType.WishDraw, role.Name, config.Id, itemId, itemNum);
+                    }
+                    else
+                    {
+                        Api.Horn.SendDist(HornType.WishDraw, role.Name, config.Id, itemId, itemNum);
+                    }
+                    Api.LogRecord.SendServer(chargeType, config.Id, role.Name, itemId, itemNum);
+                }
+                #endregion
+                DA.LogDraw(role.Player, logUID, 98, num, logHeros, i + 1, itemId, isHero, oldNormalTimes, normalTimes, isFree);
+            }
+            var specialItems = config.GetItems();
+            var ret = new DData();
+            if (specialItems.Length >= 2 && specialItems[1] > 0)
+            {
+                role.GiveBonus(specialItems[1], num * 10, config.Name, 1);
+                ret.SetInt("item", specialItems[1]);
+                ret.SetInt("num", num * 10);
+            }
+            theme.ProgValue2 = normalTimes;
+            theme.TenGuardProp = tenGuardProp;
+            theme.SetLastGuarantee(lastGuarantee);
+            foreach (var kv in drawTimes)
+            {
+                theme.SetDrawTimes(kv.Key + 1, kv.Value);
+            }
+            #region 计数与排行榜
+            theme.ProgValue3 = totalTimes;
+            TryInsertRank(self, role, theme, totalTimes, 0);
+            // Shape themes 181 and 196 also add to a linked counting theme in the same group. Any
+            // other theme id leaves countThemeType at 0, so GetConfigByType is called with 0 and
+            // the counting update is skipped only if that lookup returns null.
+            var countConfig = config.Group.GetConfigByType(countThemeType);
+            if (countConfig != null)
+            {
+                var countTheme = role.GetTheme(countConfig.Id);
+                if (countTheme != null)
+                {
+                    countTheme.ProgValue += num;
+                }
+            }
+            #endregion
+            ret.Set("cards", results);
+            ret.Set("keys", rewards);
+            if (VER.EnableChargeRecord && !isFree)
+            {
+                Api.LogRecord.SendDraw(role.ActorId, theme.ID, theme.StartTime, cost, costNum, rewards, chargeNums);
+            }
+            return ret;
+        }
+        #endregion
+
+        #region 愿望扭蛋累计送奖
+        public static async ETTask<DData> CMD_THEME_WISH_TIMES_REWARD(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme<ThemeWishDraw>(tid);
+            int times = args.QueryInt("times");
+
+            #region 检查
+            string err = CheckGetWishDrawTimesReward(self, role, theme, times);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+
+            // Marks the reward as claimed before granting it; the check step rejects tiers that
+            // are unknown or already claimed.
+            theme.SetBonused(times);
+            var config = theme.GetConfig();
+            var timesConfig = WishDrawTimesConfigCategory.Instance.GetConfig(theme.ID, times);
+            role.GiveBonus(timesConfig.GetBonusInfos(), config.Name);
+
+            return ResponseUtil.Success;
+        }
+        #endregion
+
+        #region 称王 
+        public static async ETTask<DData> CMD_THEME_ASSIGN_SET(this ThemeComponent self, Role role, DData args)
+        {
+            var theme = role.GetTheme<ThemeAssign>(args.QueryInt("id"));
+            // "at" picks between setting throne slots and setting normal slots. Both settle the
+            // pending income through Balance(true) before the layout changes.
+            if (args.QueryBoolean("at"))
+            {
+                var items = args.QueryIntArray("items");
+                #region 检查
+                string err = CheckThemeAssignThroneSet(self, role, theme, items);
+                if (err != null)
+                {
+                    return ResponseUtil.CommonError(err);
+                }
+                #endregion
+                theme.Balance(true);
+                theme.Thrones = items;
+            }
+            else
+            {
+                var items = args.QueryIntArray("items");
+                #region 检查
+                string err = CheckThemeAssignSet(self, role, theme, items);
+                if (err != null)
+                {
+                    return ResponseUtil.CommonError(err);
+                }
+                #endregion
+                theme.Balance(true);
+                theme.Normal = items;
+            }
+            // Changing the layout pays out the accumulated income and restarts the balance clock
+            // from now.
+            int value = theme.ProgValue;
+            theme.ProgValue = 0;
+            theme.BalanceValue = 0;
+            theme.BalanceTime = 
+            DateMgr.Game.Now;
+            if (value > 0)
+            {
+                var themes = theme.GetConfig();
+                role.GiveBonus(themes.GetItem(), value, themes.Name);
+            }
+            return ResponseUtil.Success;
+        }
+
+        public static async ETTask<DData> CMD_THEME_ASSIGN_GET(this ThemeComponent self, Role role, DData args)
+        {
+            var theme = role.GetTheme<ThemeAssign>(args.QueryInt("id"));
+
+            #region 检查
+            string err = CheckThemeAssignGet(self, role, theme);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+
+            // Claims the accumulated income, clears it and adds progress to theme type 53; the
+            // balance time is left unchanged.
+            int value = theme.ProgValue;
+            theme.ProgValue = 0;
+            theme.BalanceValue = 0;
+            var themes = theme.GetConfig();
+            role.GiveBonus(themes.GetItem(), value, themes.Name);
+            role.AddThemeProg(53, 1);
+            return ResponseUtil.Success;
+        }
+        #endregion
+
+        #region 召唤
+        /// <summary>
+        /// 打开大地图 图鉴战斗流程
+        /// </summary>
+        public static async ETTask<DData> CMD_THEME_DISPLAY_BATTLE(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            var theme = role.GetTheme<ThemeDisplay>(tid);
+            int cond = args.QueryInt("cond");
+            #region 检查
+            string err = CheckDisplayBattle(self, role, theme, cond);
+            if (err != null)
+            {
+                return ResponseUtil.CommonError(err);
+            }
+            #endregion
+            // The chosen theme and chapter are stored on the player for the battle flow that
+            // follows. The returned seed is always 0.
+            role.Player.Other.SetInt("ThemeDisplay", theme.ID);
+            role.Player.Other.SetInt("ThemeDisplayBaseChapterConfig", cond);
+            long seed = 0;
+            return new DData("seed", seed);
+        }
+        #endregion
+
+        #region 活动人气赠礼选择
+        public static async ETTask<DData> CMD_THEME_PERSENT_SELECT(this ThemeComponent self, Role role, DData args)
+        {
+            int tid = args.QueryInt("id");
+            int no= args.QueryInt("no");
+            int group = args.QueryInt("group");
+            var theme = role.GetTheme<ThemePresent>(tid);
+            if ( theme == null || !theme.IsOpening() )
+            {
+                return ResponseUtil.CommonError("Activity_Over");
+            }
+            if ( theme.IsBonused(no) )
+            {
+                return ResponseUtil.CommonError("Activity_Bonused");
+            }
+            // The gift group can only be changed before any reward in this theme has been claimed.
+            if ( theme.TotalBonused() > 0 )
+            {
+                return ResponseUtil.CommonError("Theme_Bonus_CantChange");
+            }
+            var pgCategory = theme.GetConfig().GetCategory2<ThemePresentGroupConfigCategory>();
+            if ( pgCategory.Get(group) == null )
+            {
+                return ResponseUtil.CommonError("Data_Error");
+            }
+            theme.SetDrawBonus(no, group);
+            var result = await ResponseUtil.SuccessTask();
+            return result;
+        }
+        #endregion
+    }
+}
