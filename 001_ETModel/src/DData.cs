@@ -1,0 +1,119 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace ETModel
+{
+    /// <summary>
+    /// A key/value bag of the game's data; written as a flat JSON object.
+    /// </summary>
+    public class DData : Dictionary<string, object>
+    {
+        public static readonly DData Empty = new DData();
+
+        public DData()
+        {
+        }
+
+        public DData(int capacity) : base(capacity)
+        {
+        }
+
+        /// <summary>
+        /// Takes keys and values in turn: new DData("a", 1, "b", "x").
+        /// </summary>
+        public DData(params object[] keyValues) : base(keyValues.Length / 2)
+        {
+            for (int i = 0; i + 1 < keyValues.Length; i += 2)
+            {
+                this[(string)keyValues[i]] = keyValues[i + 1];
+            }
+        }
+
+        public void Set(string key, object value)
+        {
+            this[key] = value;
+        }
+
+        public object Query(string key)
+        {
+            return this.TryGetValue(key, out object value) ? value : null;
+        }
+
+        public int QueryInt(string key, int def = 0)
+        {
+            object value = this.Query(key);
+            return value == null ? def : Convert.ToInt32(value, CultureInfo.InvariantCulture);
+        }
+
+        public long QueryLong(string key, long def = 0)
+        {
+            object value = this.Query(key);
+            return value == null ? def : Convert.ToInt64(value, CultureInfo.InvariantCulture);
+        }
+
+        public bool QueryBoolean(string key, bool def = false)
+        {
+            object value = this.Query(key);
+            return value == null ? def : Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+        }
+
+        public string QueryString(string key, string def = null)
+        {
+            object value = this.Query(key);
+            return value == null ? def : Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        public DData QueryData(string key)
+        {
+            return ToData(this.Query(key));
+        }
+
+        public DData[] QueryDataArray(string key)
+        {
+            object value = this.Query(key);
+            if (value is DData[] array)
+            {
+                return array;
+            }
+            if (value is IEnumerable list && !(value is string) && !(value is IDictionary))
+            {
+                var result = new List<DData>();
+                foreach (object item in list)
+                {
+                    result.Add(ToData(item));
+                }
+                return result.ToArray();
+            }
+            return null;
+        }
+
+        private static DData ToData(object value)
+        {
+            switch (value)
+            {
+                case DData data:
+                    return data;
+                case IDictionary<string, object> dict:
+                    return new DData(dict.Count).Fill(dict);
+                default:
+                    return null;
+            }
+        }
+
+        private DData Fill(IDictionary<string, object> dict)
+        {
+            foreach (KeyValuePair<string, object> pair in dict)
+            {
+                this[pair.Key] = pair.Value;
+            }
+            return this;
+        }
+
+        public override string ToString()
+        {
+            return Serializer.JsonText.Serialize(this);
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using ETModel;
+
+namespace ETServer
+{
+    /// <summary>
+    /// The start: reads the settings, creates the components they name, then runs the main loop
+    /// and the console. Run it from a folder one level below the root (003_Server), so ../Config
+    /// is the settings folder.
+    /// </summary>
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            SynchronizationContext.SetSynchronizationContext(MainThreadSynchronizationContext.Instance);
+            AppConfig config = App.Load(args.Length > 0 ? args[0] : "../Config/Server.json");
+            Log.Init(App.Options.GetLogFile(""), App.AppType, App.AppId);
+
+            EventSystem.Instance.Add(typeof(App).Assembly);
+            EventSystem.Instance.Add(Assembly.Load("ETHotfix"));
+            EventSystem.Instance.Create<TimerComponent>();
+
+            if (config.CollectorStandIn > 0)
+            {
+                new Stubs.CollectorReceiver(config.CollectorStandIn).Start();
+            }
+            if (config.DataPlatform != null)
+            {
+                EventSystem.Instance.Create<DataPlatformComponent>().DA = new DABatchConsumer(config.DataPlatform.Url, config.DataPlatform.AppId);
+            }
+            if (config.Hive != null)
+            {
+                var hive = EventSystem.Instance.Create<HiveDataComponent>();
+                hive.HA = new HiveBatchConsumer(config.Hive.AppId, config.Hive.Url);
+                hive.ClcsApi = new HiveChatApi(config.HiveChat[0].Url, config.HiveChat[0].AppId, config.HiveChat[0].AppSecret);
+                hive.CadsApi = new HiveChatApi(config.HiveChat[1].Url, config.HiveChat[1].AppId, config.HiveChat[1].AppSecret);
+            }
+            EventSystem.Instance.Create<PushNotificationComponent>().PN = config.PushNotification switch
+            {
+                "ZK" => new ZKPushNotification(),
+                "Hive" => new HivePushNotification(),
+                _ => new NonePushNotification(),
+            };
+
+            var repl = EventSystem.Instance.Create<ReplComponent>();
+            repl.Load(EventSystem.Instance.Assemblies);
+            repl.StartConsole(Console.In, Console.Out);
+
+            Log.Info($"server {App.Name} started: AppId={App.AppId} AppType={App.AppType} DistId={App.DistId}");
+            while (true)
+            {
+                Thread.Sleep(1);
+                EventSystem.Instance.Update();
+            }
+        }
+    }
+}
