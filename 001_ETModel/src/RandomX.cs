@@ -385,7 +385,7 @@ namespace ETModel
 		    var totalWeight = 0;
 		    foreach (int w in weights)
 		    {
-			    totalWeight += w;
+			    totalWeight += Math.Max(w, 0);
 		    }
 
 		    if (totalWeight <= 0)
@@ -673,7 +673,7 @@ namespace ETModel
 			    {
 				    var weight = weightGetter(source[i]);
 				    weights[i] =  weight;
-				    totalWeight      += weight;
+				    totalWeight      += Math.Max(weight, 0);
 			    }
 			    if (totalWeight > 0)
 			    {
@@ -686,13 +686,8 @@ namespace ETModel
 			    for (var i = 0; i < length; i++)
 			    {
 				    var weight = weightGetter(source[i]);
-				    // A negative weight is left out of the list, so list positions no longer match
-				    // source indices past that item.
-				    if (weight >= 0)
-				    {
-					    weights.Add(weight);
-					    totalWeight += weight;
-				    }
+				    weights.Add(weight);
+				    totalWeight += Math.Max(weight, 0);
 			    }
 
 			    selectIdx = Select(weights, totalWeight);
@@ -748,7 +743,7 @@ namespace ETModel
 			    {
 				    var weight = weightGetter(source[i], i);
 				    weights[i] =  weight;
-				    totalWeight      += weight;
+				    totalWeight      += Math.Max(weight, 0);
 			    }
 			    if (totalWeight > 0)
 			    {
@@ -761,11 +756,8 @@ namespace ETModel
 			    for (var i = 0; i < length; i++)
 			    {
 				    var weight = weightGetter(source[i], i);
-				    if (weight >= 0)
-				    {
-					    weights.Add(weight);
-					    totalWeight += weight;
-				    }
+				    weights.Add(weight);
+				    totalWeight += Math.Max(weight, 0);
 			    }
 
 			    selectIdx = Select(weights, totalWeight);

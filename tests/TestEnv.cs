@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using ETModel;
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the tests as the server runs: working directory one level below the root, logs
+    /// under a folder of their own.
+    /// </summary>
+    public static class TestEnv
+    {
+        public static readonly string Root;
+        public static readonly string LogRoot;
+
+        static TestEnv()
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Server.sln")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            Root = dir;
+            Directory.SetCurrentDirectory(Path.Combine(Root, "tests"));
+            LogRoot = Path.Combine(Path.GetTempPath(), "etserver-tests-" + Guid.NewGuid().ToString("N"));
+            App.Options.LogRoot = LogRoot;
+            Log.Init(LogRoot, App.AppType, App.AppId, false);
+        }
+
+        public static void Init()
+        {
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
+        {
+            var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (DateTime.UtcNow < deadline)
+            {
+                if (condition())
+                {
+                    return true;
+                }
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// The lines of today's file of a log category.
+        /// </summary>
+        public static string ReadLog(string category)
+        {
+            Log.Flush();
+            string dir = Path.Combine(LogRoot, category);
+            if (!Directory.Exists(dir))
+            {
+                return "";
+            }
+            string text = "";
+            foreach (string file in Directory.GetFiles(dir, $"{category}-{App.AppType}-{App.AppId:D4}-*.log"))
+            {
+                using var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                text += new StreamReader(stream).ReadToEnd();
+            }
+            return text;
+        }
+    }
+}
