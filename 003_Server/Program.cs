@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Threading;
 using ETModel;
 
@@ -19,8 +18,9 @@ namespace ETServer
             Log.Init(App.Options.GetLogFile(""), App.AppType, App.AppId);
 
             EventSystem.Instance.Add(typeof(App).Assembly);
-            EventSystem.Instance.Add(Assembly.Load("ETHotfix"));
+            EventSystem.Instance.Add(typeof(ETHotfix.ConfigComponentHelper).Assembly);
             EventSystem.Instance.Create<TimerComponent>();
+            ETHotfix.ConfigComponentHelper.Load(EventSystem.Instance.Create<ConfigComponent>());
 
             if (config.CollectorStandIn > 0)
             {

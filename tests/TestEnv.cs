@@ -4,6 +4,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using ETModel;
+using Xunit;
+
+// Tests share the process's clocks and singletons, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {
@@ -32,6 +36,32 @@ namespace Tests
 
         public static void Init()
         {
+        }
+
+        private static ConfigComponent s_Configs;
+
+        /// <summary>
+        /// Loads the config tables of Config/ as the start does, once.
+        /// </summary>
+        public static ConfigComponent LoadConfigs()
+        {
+            if (s_Configs == null)
+            {
+                EventSystem.Instance.Add(typeof(App).Assembly);
+                EventSystem.Instance.Add(typeof(ETHotfix.ConfigComponentHelper).Assembly);
+                s_Configs = new ConfigComponent();
+                ETHotfix.ConfigComponentHelper.Load(s_Configs);
+            }
+            return s_Configs;
+        }
+
+        /// <summary>
+        /// Moves the game clock so that its now is the given time (yyyy-MM-dd HH:mm:ss).
+        /// </summary>
+        public static void SetGameNow(string time)
+        {
+            DateMgr.Game.Offset = 0;
+            DateMgr.Game.Offset = DateMgr.Game.GetTime(time) - DateMgr.Game.Now;
         }
 
         public static int FreePort()

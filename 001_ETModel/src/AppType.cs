@@ -11,15 +11,17 @@ namespace ETModel
         None = 0,
         Manager = 1,
         Gate = 1 << 1,
-        Game = 1 << 2,
-        Cross = 1 << 3,
-        Zone = 1 << 4,
-        Rank = 1 << 5,
-        Battle = 1 << 6,
-        DailyBoss = 1 << 7,
-        ZoneTools = 1 << 8,
+        Zone = 1 << 2,
+        Rank = 1 << 3,
+        Battle = 1 << 4,
+        DailyBoss = 1 << 5,
+        ZoneTools = 1 << 6,
+        Game = 1 << 8,
+        Cross = 1 << 11,
+        ClientH = 1 << 30,
+        ClientM = 1 << 31,
 
-        AllServer = Manager | Gate | Game | Cross | Zone | Rank | Battle | DailyBoss | ZoneTools,
+        AllServer = Manager | Gate | Zone | Rank | Battle | DailyBoss | ZoneTools | Game | Cross,
     }
 
     public static class AppTypeHelper

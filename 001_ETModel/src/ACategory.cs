@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+
+namespace ETModel
+{
+    /// <summary>
+    /// A config table: BeginInit reads its file into rows, EndInit builds what it derives from them.
+    /// </summary>
+    public abstract class ACategory
+    {
+        public abstract Type ConfigType { get; }
+        public abstract string ConfigFile { get; }
+
+        public abstract void BeginInit();
+
+        public virtual void EndInit()
+        {
+        }
+
+        public abstract IEnumerable<IConfig> GetAll();
+    }
+
+    public abstract class ACategory<T> : ACategory where T : IConfig, new()
+    {
+        protected Dictionary<int, T> dict = new Dictionary<int, T>();
+
+        public int MaxId { get; private set; }
+
+        public Dictionary<int, T>.ValueCollection Values => this.dict.Values;
+
+        public override Type ConfigType => typeof(T);
+
+        public T Get(int id)
+        {
+            return this.dict.TryGetValue(id, out T config) ? config : null;
+        }
+
+        public override IEnumerable<IConfig> GetAll()
+        {
+            return this.dict.Values;
+        }
+
+        /// <summary>
+        /// Reads Config/&lt;ConfigFile&gt;.txt: a JSON array of rows, or one JSON row a line. A column
+        /// that names a settable property of the row also sets it.
+        /// </summary>
+        public override void BeginInit()
+        {
+            this.dict = new Dictionary<int, T>();
+            this.MaxId = 0;
+            foreach (DData row in ConfigHelper.ReadRows(this.ConfigFile))
+            {
+                var config = new T();
+                config.Load(row);
+                foreach (KeyValuePair<string, object> column in row)
+                {
+                    PropertyInfo property = typeof(T).GetProperty(column.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (property != null && property.SetMethod != null && column.Value != null && column.Key != "Id")
+                    {
+                        property.SetValue(config, ToValue(column.Value, property.PropertyType));
+                    }
+                }
+                this.dict.Add(config.Id, config);
+                this.MaxId = Math.Max(this.MaxId, config.Id);
+            }
+        }
+
+        private static object ToValue(object value, Type type)
+        {
+            if (type.IsEnum)
+            {
+                return value is string name ? Enum.Parse(type, name) : Enum.ToObject(type, value);
+            }
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        public override void EndInit()
+        {
+            this.OnInitialized();
+        }
+
+        protected virtual void OnInitialized()
+        {
+        }
+    }
+}
