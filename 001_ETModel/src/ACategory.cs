@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
@@ -72,6 +73,19 @@ namespace ETModel
             if (type.IsEnum)
             {
                 return value is string name ? Enum.Parse(type, name) : Enum.ToObject(type, value);
+            }
+            if (type == typeof(Fix64))
+            {
+                return IConfig.ToFix64(value);
+            }
+            if (type.IsArray && value is IList list)
+            {
+                Array array = Array.CreateInstance(type.GetElementType(), list.Count);
+                for (int i = 0; i < list.Count; i++)
+                {
+                    array.SetValue(ToValue(list[i], type.GetElementType()), i);
+                }
+                return array;
             }
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }

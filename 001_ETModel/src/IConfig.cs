@@ -66,7 +66,12 @@ namespace ETModel
         protected Fix64 QueryFix64(string key)
         {
             object value = this.m_Row.Query(key);
-            return value == null ? Fix64.zero : Fix64.FromRaw((long)Math.Round(Convert.ToDouble(value, CultureInfo.InvariantCulture) * 4294967296.0));
+            return value == null ? Fix64.zero : ToFix64(value);
+        }
+
+        internal static Fix64 ToFix64(object value)
+        {
+            return Fix64.FromRaw((long)Math.Round(Convert.ToDouble(value, CultureInfo.InvariantCulture) * 4294967296.0));
         }
 
         /// <summary>
