@@ -20,6 +20,8 @@ namespace ETServer
             EventSystem.Instance.Add(typeof(App).Assembly);
             EventSystem.Instance.Add(typeof(ETHotfix.ConfigComponentHelper).Assembly);
             EventSystem.Instance.Create<TimerComponent>();
+            Redis.Connect(config.Redis);
+            EventSystem.Instance.Create<PlayerComponent>();
             ETHotfix.ConfigComponentHelper.Load(EventSystem.Instance.Create<ConfigComponent>());
 
             if (config.CollectorStandIn > 0)

@@ -38,6 +38,45 @@ namespace Tests
         {
         }
 
+        private static bool s_Redis;
+
+        /// <summary>
+        /// Connects to the Redis server that .ci/run starts on 127.0.0.1:6379.
+        /// </summary>
+        public static void UseRedis()
+        {
+            if (!s_Redis)
+            {
+                Redis.Connect("127.0.0.1:6379");
+                s_Redis = true;
+            }
+        }
+
+        /// <summary>
+        /// Pumps the main loop until the task is done, as the server's main thread does.
+        /// </summary>
+        public static T Run<T>(ETTask<T> task)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!task.IsCompleted && DateTime.UtcNow < deadline)
+            {
+                EventSystem.Instance.Update();
+                Thread.Sleep(1);
+            }
+            return task.GetResult();
+        }
+
+        public static void Run(ETTask task)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!task.IsCompleted && DateTime.UtcNow < deadline)
+            {
+                EventSystem.Instance.Update();
+                Thread.Sleep(1);
+            }
+            task.GetResult();
+        }
+
         private static ConfigComponent s_Configs;
 
         /// <summary>

@@ -13,6 +13,11 @@ namespace ETModel
         public Options Options = new Options();
 
         /// <summary>
+        /// The Redis server, host:port.
+        /// </summary>
+        public string Redis = "127.0.0.1:6379";
+
+        /// <summary>
         /// The analytics collectors and the push service: each section that is present starts its
         /// component.
         /// </summary>

@@ -2,12 +2,15 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace ETModel
 {
     /// <summary>
     /// A key/value bag of the game's data; written as a flat JSON object.
     /// </summary>
+    [JsonConverter(typeof(DDataReader))]
     public class DData : Dictionary<string, object>
     {
         public static readonly DData Empty = new DData();
@@ -32,6 +35,11 @@ namespace ETModel
         }
 
         public void Set(string key, object value)
+        {
+            this[key] = value;
+        }
+
+        public void SetInt(string key, int value)
         {
             this[key] = value;
         }
@@ -114,6 +122,26 @@ namespace ETModel
         public override string ToString()
         {
             return Serializer.JsonText.Serialize(this);
+        }
+    }
+
+    /// <summary>
+    /// Reads a DData held in other JSON data the way Serializer.JsonText reads one.
+    /// </summary>
+    public class DDataReader : JsonConverter
+    {
+        public override bool CanWrite => false;
+
+        public override bool CanConvert(Type objectType) => objectType == typeof(DData);
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            return JsonTextSerializer.FromToken(JToken.Load(reader));
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            throw new NotSupportedException();
         }
     }
 }

@@ -1,0 +1,54 @@
+using System.Reflection;
+using Newtonsoft.Json;
+
+namespace ETModel
+{
+    /// <summary>
+    /// A player's character and its data. Each public part is stored in Redis under its own key,
+    /// RedisConst.GenerateKey(Guid, part name).
+    /// </summary>
+    public class Role
+    {
+        [JsonIgnore]
+        public long Id;
+
+        [JsonIgnore]
+        public Player Player;
+
+        public RoleProfile Profile = new RoleProfile();
+        public DrawInfo DrawInfo = new DrawInfo();
+        public Bag Bag = new Bag();
+        public UnitContainer UnitContainer = new UnitContainer();
+
+        public string Guid => this.Id.UID();
+
+        /// <summary>
+        /// The parts that are stored.
+        /// </summary>
+        public static readonly FieldInfo[] Parts = System.Array.FindAll(typeof(Role).GetFields(BindingFlags.Public | BindingFlags.Instance),
+            f => f.GetCustomAttribute<JsonIgnoreAttribute>() == null);
+
+        public long GetItemNum(int itemId)
+        {
+            return this.Bag.Items.TryGetValue(itemId, out long num) ? num : 0;
+        }
+
+        public int GetHeroBagLimit()
+        {
+            return this.UnitContainer.HeroBagLimit;
+        }
+
+        /// <summary>
+        /// The bag slots in use, one for each kind of item held.
+        /// </summary>
+        public int GetUsedSpace()
+        {
+            return this.Bag.Items.Count;
+        }
+
+        public void LogError(string message)
+        {
+            Log.Error($"[{this.Guid}] {message}");
+        }
+    }
+}
