@@ -44,7 +44,8 @@ namespace ETModel
 
         /// <summary>
         /// Reads Config/&lt;ConfigFile&gt;.txt: a JSON array of rows, or one JSON row a line. A column
-        /// that names a settable property of the row also sets it.
+        /// that names a settable property of the row of a plain type (number, bool, string, enum)
+        /// also sets it; the row reads the others itself.
         /// </summary>
         public override void BeginInit()
         {
@@ -57,7 +58,7 @@ namespace ETModel
                 foreach (KeyValuePair<string, object> column in row)
                 {
                     PropertyInfo property = typeof(T).GetProperty(column.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (property != null && property.SetMethod != null && column.Value != null && column.Key != "Id")
+                    if (property != null && property.SetMethod != null && column.Value != null && column.Key != "Id" && typeof(IConvertible).IsAssignableFrom(property.PropertyType))
                     {
                         property.SetValue(config, ToValue(column.Value, property.PropertyType));
                     }
