@@ -57,10 +57,7 @@ namespace ETHotfix
                         
                         if (item.Data.IsBattle)
                         {
-                            // This stores the previous level's object, not the clone, so battle
-                            // entries carried over are not updated when the value grows at this
-                            // level.
-                            battleAttrs[item.Data.Attr] = item;
+                            battleAttrs[item.Data.Attr] = attrs[attrs.Count - 1];
                         }
                     }
                 }
