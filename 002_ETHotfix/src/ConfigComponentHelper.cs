@@ -52,6 +52,7 @@ namespace ETHotfix
             }
 
             self.AllConfigs = loaded;
+            GlobalAttrHelper.Instance = new GlobalAttrHelper();
             Log.Info($"loaded {loaded.Count} config tables: {string.Join(", ", loaded.Values.Select(c => c.ConfigFile).OrderBy(n => n))}");
         }
     }
