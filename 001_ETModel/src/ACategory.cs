@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
@@ -45,7 +44,8 @@ namespace ETModel
 
         /// <summary>
         /// Reads Config/&lt;ConfigFile&gt;.txt: a JSON array of rows, or one JSON row a line. A column
-        /// that names a settable property of the row also sets it.
+        /// that names a settable property of the row of a plain type (number, bool, string, enum)
+        /// also sets it; the row reads the others itself.
         /// </summary>
         public override void BeginInit()
         {
@@ -58,7 +58,7 @@ namespace ETModel
                 foreach (KeyValuePair<string, object> column in row)
                 {
                     PropertyInfo property = typeof(T).GetProperty(column.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (property != null && property.SetMethod != null && column.Value != null && column.Key != "Id")
+                    if (property != null && property.SetMethod != null && column.Value != null && column.Key != "Id" && typeof(IConvertible).IsAssignableFrom(property.PropertyType))
                     {
                         property.SetValue(config, ToValue(column.Value, property.PropertyType));
                     }
@@ -73,19 +73,6 @@ namespace ETModel
             if (type.IsEnum)
             {
                 return value is string name ? Enum.Parse(type, name) : Enum.ToObject(type, value);
-            }
-            if (type == typeof(Fix64))
-            {
-                return IConfig.ToFix64(value);
-            }
-            if (type.IsArray && value is IList list)
-            {
-                Array array = Array.CreateInstance(type.GetElementType(), list.Count);
-                for (int i = 0; i < list.Count; i++)
-                {
-                    array.SetValue(ToValue(list[i], type.GetElementType()), i);
-                }
-                return array;
             }
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
