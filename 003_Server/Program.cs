@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using ETModel;
 
@@ -23,6 +24,9 @@ namespace ETServer
             Redis.Connect(config.Redis);
             EventSystem.Instance.Create<PlayerComponent>();
             ETHotfix.ConfigComponentHelper.Load(EventSystem.Instance.Create<ConfigComponent>());
+            var drawHelper = EventSystem.Instance.Create<ETHotfix.DrawHelper>();
+            drawHelper.Awake();
+            Log.Info($"hero pools built: {drawHelper.Configs.Values.Sum(p => p.Count)} heroes in {drawHelper.Configs.Count} qualities, {drawHelper.RaceConfigs.Count} races");
 
             if (config.CollectorStandIn > 0)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
@@ -13,7 +14,15 @@ namespace ETModel
         public abstract Type ConfigType { get; }
         public abstract string ConfigFile { get; }
 
-        public abstract void BeginInit();
+        public virtual void BeginInit()
+        {
+            this.BeginInit(this.ConfigFile);
+        }
+
+        /// <summary>
+        /// Reads the rows from the given file instead (a theme's own tables).
+        /// </summary>
+        public abstract void BeginInit(string file);
 
         public virtual void EndInit()
         {
@@ -44,21 +53,21 @@ namespace ETModel
 
         /// <summary>
         /// Reads Config/&lt;ConfigFile&gt;.txt: a JSON array of rows, or one JSON row a line. A column
-        /// that names a settable property of the row of a plain type (number, bool, string, enum)
-        /// also sets it; the row reads the others itself.
+        /// that names a settable property of the row also sets it (numbers, strings, enums, Fix64,
+        /// arrays, DData).
         /// </summary>
-        public override void BeginInit()
+        public override void BeginInit(string file)
         {
             this.dict = new Dictionary<int, T>();
             this.MaxId = 0;
-            foreach (DData row in ConfigHelper.ReadRows(this.ConfigFile))
+            foreach (DData row in ConfigHelper.ReadRows(file))
             {
                 var config = new T();
                 config.Load(row);
                 foreach (KeyValuePair<string, object> column in row)
                 {
                     PropertyInfo property = typeof(T).GetProperty(column.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (property != null && property.SetMethod != null && column.Value != null && column.Key != "Id" && typeof(IConvertible).IsAssignableFrom(property.PropertyType))
+                    if (property != null && property.SetMethod != null && column.Value != null && column.Key != "Id")
                     {
                         property.SetValue(config, ToValue(column.Value, property.PropertyType));
                     }
@@ -70,6 +79,23 @@ namespace ETModel
 
         private static object ToValue(object value, Type type)
         {
+            if (type.IsInstanceOfType(value))
+            {
+                return value;
+            }
+            if (type == typeof(Fix64))
+            {
+                return IConfig.ToFix64(value);
+            }
+            if (type.IsArray && value is IList list)
+            {
+                Array array = Array.CreateInstance(type.GetElementType(), list.Count);
+                for (int i = 0; i < list.Count; i++)
+                {
+                    array.SetValue(ToValue(list[i], type.GetElementType()), i);
+                }
+                return array;
+            }
             if (type.IsEnum)
             {
                 return value is string name ? Enum.Parse(type, name) : Enum.ToObject(type, value);

@@ -69,7 +69,7 @@ namespace ETModel
             return value == null ? Fix64.zero : ToFix64(value);
         }
 
-        private static Fix64 ToFix64(object value)
+        internal static Fix64 ToFix64(object value)
         {
             return Fix64.FromRaw((long)Math.Round(Convert.ToDouble(value, CultureInfo.InvariantCulture) * 4294967296.0));
         }

@@ -40,5 +40,13 @@ namespace ETModel
             }
             key = (key & ~(max << startBit)) | (bits << startBit);
         }
+
+        /// <summary>
+        /// Sets one bit of a sort key.
+        /// </summary>
+        public static void SetSortValueBits(ref this ulong key, int bit, bool flag)
+        {
+            key.SetSortValueBits(bit, 1, flag ? 1 : 0);
+        }
     }
 }

@@ -10,5 +10,16 @@ namespace ETHotfix
         /// threshold goes to the n-th service of AreaTrainConfig.AreaTrainService.
         /// </summary>
         public static int[] AreaTrainLevel = { 10, 15, 20, 25, 30, 35, 40, 45, 50 };
+
+        /// <summary>
+        /// After a guaranteed wish, the next pity is shortened by an amount between these two.
+        /// </summary>
+        public static int[] ThemeDrawNextGuard = { 10, 20 };
+
+        /// <summary>
+        /// Crystal-core draw weights: [a hero of the race, an item].
+        /// </summary>
+        public static int[] RaceDrawAccuProp = { 100, 0 };
+        public static int[] RaceDrawAccuDimmingProp = { 100, 0 };
     }
 }

@@ -42,5 +42,27 @@ namespace ETHotfix
                 action(key);
             }
         }
+    
+        /// <summary>
+        /// Adds to the count of the key, which starts at 0.
+        /// </summary>
+        public static void AddValue<K>(this Dictionary<K, int> dict, K key, int value)
+        {
+            dict.TryGetValue(key, out int old);
+            dict[key] = old + value;
+        }
+
+        /// <summary>
+        /// Appends the value to the key's list, creating the list.
+        /// </summary>
+        public static void Add(this Dictionary<int, List<int>> dict, int key, int value)
+        {
+            if (!dict.TryGetValue(key, out List<int> list))
+            {
+                list = new List<int>();
+                dict.Add(key, list);
+            }
+            list.Add(value);
+        }
     }
 }
