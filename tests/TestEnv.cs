@@ -95,6 +95,29 @@ namespace Tests
         }
 
         /// <summary>
+        /// What the action writes to a log category.
+        /// </summary>
+        public static string Capture(string category, Action action)
+        {
+            int before = ReadLog(category).Length;
+            action();
+            return ReadLog(category).Substring(before);
+        }
+
+        /// <summary>
+        /// The tables and DrawHelper with its hero pools, as the start makes them.
+        /// </summary>
+        public static ETHotfix.DrawHelper Draw()
+        {
+            LoadConfigs();
+            if (ETHotfix.DrawHelper.Instance == null)
+            {
+                EventSystem.Instance.Create<ETHotfix.DrawHelper>().Awake();
+            }
+            return ETHotfix.DrawHelper.Instance;
+        }
+
+        /// <summary>
         /// Moves the game clock so that its now is the given time (yyyy-MM-dd HH:mm:ss).
         /// </summary>
         public static void SetGameNow(string time)

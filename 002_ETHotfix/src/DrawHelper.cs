@@ -322,7 +322,7 @@ namespace ETHotfix
 			for (int i = 0; i < drawProps.Count; i++)
 			{
 				// 用id和数量组合作为keyvalue 用于匹配之前统计抽奖记录的字典
-				int kk = drawProps[i].Num * 100000 + drawProps[i].ItemId;
+				int kk = drawProps[i].Index == 0 ? 0 : Math.Max(drawProps[i].Num, 1) * 100000 + drawProps[i].ItemId;
 				poolDict[kk] = drawProps[i];
 			}
 			
@@ -330,13 +330,10 @@ namespace ETHotfix
 				ulong value = 0UL;
 				// 1) 主键权重（越大越靠前）
 				if (poolDict.TryGetValue(a, out var w))
-					SortHelper.SetSortValueBits(ref value, 0, 40, w.Weight, true); // 40bit 权重
+					SortHelper.SetSortValueBits(ref value, 0, 40, w.Weight, false); // 40bit 权重
 
 				// 2) 次级布尔：主角优先
-				int itemId = a % 100000;
-				// The hero's result key is 0, whose item id part is 0, so this matches only if
-				// hero is 0. The hero row is still found by itemId==0 further down.
-				SortHelper.SetSortValueBits(ref value, 50, itemId == hero); // 主角放第50bit
+				SortHelper.SetSortValueBits(ref value, 50, a == 0); // 主角放第50bit
 
 				// 返回一个 ulong，主角位在高位，权重在低位
 				return value;
@@ -610,7 +607,7 @@ namespace ETHotfix
 				{
 					heroAccu[0] = times;
 				}
-				else
+				else if (kv.Key != 0)
 				{
 					// 更新独立组别保底的计时器
 					heroAccu[kv.Key] = kv.Value;
@@ -2056,13 +2053,11 @@ namespace ETHotfix
 				dict.TryGetValue(g.Id, out var num);
 				if (g.RandomLimit > 0)
 				{
-					// The observed rate is divided by amount while groupTimes items come per open,
-					// so with several items per open the rates add up to more than 100%.
-					Log.Error($"*** 大奖 物品:{g.ClassId} 数量:{g.Amount} 次数:{num} 概率:{num * 1f / amount * 100f}% 权重{g.Weight} 期望概率{g.Weight * 1f / total * 100f}% 限制数量{g.RandomLimit}***");
+					Log.Error($"*** 大奖 物品:{g.ClassId} 数量:{g.Amount} 次数:{num} 概率:{num * 1f / (amount * groupTimes) * 100f}% 权重{g.Weight} 期望概率{g.Weight * 1f / total * 100f}% 限制数量{g.RandomLimit}***");
 				}
 				else
 				{
-					Log.Error($"物品:{g.ClassId} 数量:{g.Amount} 次数:{num} 概率:{num * 1f / amount * 100f}% 权重{g.Weight} 期望概率{g.Weight * 1f / total * 100f}%");
+					Log.Error($"物品:{g.ClassId} 数量:{g.Amount} 次数:{num} 概率:{num * 1f / (amount * groupTimes) * 100f}% 权重{g.Weight} 期望概率{g.Weight * 1f / total * 100f}%");
 				}
 			}
 		}
