@@ -80,19 +80,6 @@ namespace FirebaseAdmin
             }
         }
 
-        public void Delete()
-        {
-            lock (Sync)
-            {
-                if (defaultInstance == this)
-                {
-                    defaultInstance = null;
-                }
-            }
-
-            Messaging.FirebaseMessaging.ResetFor(this);
-        }
-
         // The project id as the real SDK finds it: from a service-account credential first, then from the options.
         internal string GetProjectId()
         {
@@ -191,22 +178,16 @@ namespace FirebaseAdmin.Messaging
         internal BatchResponse(IReadOnlyList<SendResponse> responses)
         {
             this.Responses = responses;
-            int success = 0;
             foreach (SendResponse response in responses)
             {
-                if (response.IsSuccess)
+                if (!response.IsSuccess)
                 {
-                    success++;
+                    this.FailureCount++;
                 }
             }
-
-            this.SuccessCount = success;
-            this.FailureCount = responses.Count - success;
         }
 
         public IReadOnlyList<SendResponse> Responses { get; }
-
-        public int SuccessCount { get; }
 
         public int FailureCount { get; }
     }
@@ -327,17 +308,6 @@ namespace FirebaseAdmin.Messaging
             }
 
             return Task.FromResult(new BatchResponse(responses));
-        }
-
-        internal static void ResetFor(FirebaseApp app)
-        {
-            lock (StaticSync)
-            {
-                if (defaultInstance != null && defaultInstance.app == app)
-                {
-                    defaultInstance = null;
-                }
-            }
         }
 
         private static bool IsWellFormed(string token)

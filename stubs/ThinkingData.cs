@@ -1,4 +1,4 @@
-// Stand-in for the ThinkingData analytics SDK: TDAnalytics builds track events and hands them to an ITDConsumer.
+// Stand-in for the ThinkingData analytics SDK: the consumer contract the game's uploaders implement, its exception and its console log.
 using System;
 using System.Collections.Generic;
 
@@ -23,37 +23,11 @@ namespace ThinkingData.Analytics
         bool IsStrict();
     }
 
+    /// <summary>
+    /// The SDK's client; the game's components only hold one.
+    /// </summary>
     public class TDAnalytics
     {
-        private readonly ITDConsumer consumer;
-
-        public TDAnalytics(ITDConsumer consumer)
-        {
-            this.consumer = consumer ?? throw new ArgumentNullException(nameof(consumer));
-        }
-
-        public void Track(string accountId, string eventName, Dictionary<string, object> properties)
-        {
-            Dictionary<string, object> message = new Dictionary<string, object>
-            {
-                { "#account_id", accountId },
-                { "#type", "track" },
-                { "#event_name", eventName },
-                { "#time", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") },
-                { "properties", properties != null ? new Dictionary<string, object>(properties) : new Dictionary<string, object>() },
-            };
-            this.consumer.Send(message);
-        }
-
-        public void Flush()
-        {
-            this.consumer.Flush();
-        }
-
-        public void Close()
-        {
-            this.consumer.Close();
-        }
     }
 
     public class TDException : Exception
