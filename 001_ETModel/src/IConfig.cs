@@ -91,20 +91,6 @@ namespace ETModel
             return result;
         }
 
-        protected string[] QueryStringArray(string key)
-        {
-            if (!(this.m_Row.Query(key) is IList list))
-            {
-                return Array.Empty<string>();
-            }
-            var result = new string[list.Count];
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = Convert.ToString(list[i], CultureInfo.InvariantCulture);
-            }
-            return result;
-        }
-
         /// <summary>
         /// An enum column, by name or by number.
         /// </summary>

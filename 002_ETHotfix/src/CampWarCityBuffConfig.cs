@@ -6,64 +6,14 @@ namespace ETHotfix
     /// </summary>
     public class CampWarCityBuffConfig : ETModel.IConfig
     {
-        protected int m_BuffType;
-        protected int m_TargetType;
-        protected string[] m_AttrKeys;
-        protected int[] m_AttrValues;
+        public int BuffType { get; protected set; }
+        public int TargetType { get; protected set; }
+        public string[] AttrKeys { get; protected set; }
+        public int[] AttrValues { get; protected set; }
 
         public CampWarCityBuffConfig()
         {
             m_HasBonus = false;
-        }
-
-        public int BuffType
-        {
-            get
-            {
-                Initialize();
-                return m_BuffType;
-            }
-        }
-
-        public int TargetType
-        {
-            get
-            {
-                Initialize();
-                return m_TargetType;
-            }
-        }
-
-        public string[] AttrKeys
-        {
-            get
-            {
-                Initialize();
-                return m_AttrKeys;
-            }
-        }
-
-        public int[] AttrValues
-        {
-            get
-            {
-                Initialize();
-                return m_AttrValues;
-            }
-        }
-
-        public override bool Initialize()
-        {
-            if (m_Initialized)
-            {
-                return false;
-            }
-
-            m_BuffType = QueryInt("BuffType");
-            m_TargetType = QueryInt("TargetType");
-            m_AttrKeys = QueryStringArray("AttrKeys");
-            m_AttrValues = QueryIntArrayS("AttrValues");
-            return base.Initialize();
         }
     }
 }

@@ -5,42 +5,12 @@ namespace ETHotfix
     /// </summary>
     public class CampWarCityConfig : ETModel.IConfig
     {
-        protected bool m_IsBase;
-        protected int[] m_Neighbors;
+        public bool IsBase { get; protected set; }
+        public int[] Neighbors { get; protected set; }
 
         public CampWarCityConfig()
         {
             m_HasBonus = false;
-        }
-
-        public bool IsBase
-        {
-            get
-            {
-                Initialize();
-                return m_IsBase;
-            }
-        }
-
-        public int[] Neighbors
-        {
-            get
-            {
-                Initialize();
-                return m_Neighbors;
-            }
-        }
-
-        public override bool Initialize()
-        {
-            if (m_Initialized)
-            {
-                return false;
-            }
-
-            m_IsBase = QueryBoolean("IsBase");
-            m_Neighbors = QueryIntArrayS("Neighbors");
-            return base.Initialize();
         }
 
         /// <summary>

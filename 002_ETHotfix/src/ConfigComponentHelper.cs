@@ -41,6 +41,8 @@ namespace ETHotfix
                     }
                     catch (Exception e)
                     {
+                        // Read again, so the retry starts from rows no failed attempt touched.
+                        category.BeginInit();
                         failed.Add((category, e));
                     }
                 }

@@ -8,8 +8,6 @@ namespace ETHotfix
     /// </summary>
     public class ThemesConfig : ETModel.IConfig
     {
-        protected int m_Duration;
-
         public int ThemeId { get; protected set; }
         public string Name { get; protected set; }
         public string Category2 { get; protected set; }
@@ -25,14 +23,7 @@ namespace ETHotfix
         /// <summary>
         /// 活动持续天数
         /// </summary>
-        public int Duration
-        {
-            get
-            {
-                Initialize();
-                return m_Duration;
-            }
-        }
+        public int Duration { get; protected set; }
 
         /// <summary>
         /// The theme's table of file Category2, loaded on first use; null when it has none.
@@ -61,17 +52,6 @@ namespace ETHotfix
                 m_Categories.Add(file, category);
             }
             return (T)category;
-        }
-
-        public override bool Initialize()
-        {
-            if (m_Initialized)
-            {
-                return false;
-            }
-
-            m_Duration = QueryInt("Duration");
-            return base.Initialize();
         }
     }
 }
