@@ -57,24 +57,24 @@ namespace Tests
         /// </summary>
         public static T Run<T>(ETTask<T> task)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!task.IsCompleted && DateTime.UtcNow < deadline)
-            {
-                EventSystem.Instance.Update();
-                Thread.Sleep(1);
-            }
+            Pump(() => task.IsCompleted);
             return task.GetResult();
         }
 
         public static void Run(ETTask task)
         {
+            Pump(() => task.IsCompleted);
+            task.GetResult();
+        }
+
+        private static void Pump(Func<bool> done)
+        {
             var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!task.IsCompleted && DateTime.UtcNow < deadline)
+            while (!done() && DateTime.UtcNow < deadline)
             {
                 EventSystem.Instance.Update();
                 Thread.Sleep(1);
             }
-            task.GetResult();
         }
 
         private static ConfigComponent s_Configs;
