@@ -27,6 +27,9 @@ namespace ETServer
             var drawHelper = EventSystem.Instance.Create<ETHotfix.DrawHelper>();
             drawHelper.Awake();
             Log.Info($"hero pools built: {drawHelper.Configs.Values.Sum(p => p.Count)} heroes in {drawHelper.Configs.Count} qualities, {drawHelper.RaceConfigs.Count} races");
+            EventSystem.Instance.Create<ETHotfix.MapComponent>();
+            EventSystem.Instance.Create<ETHotfix.SkillHelper>();
+            Log.Info($"behaviour trees loaded: {EventSystem.Instance.Create<ETHotfix.BehaviourComponent>().TreeIds.Count}");
 
             if (config.CollectorStandIn > 0)
             {

@@ -44,6 +44,61 @@ namespace ETModel
             this[key] = value;
         }
 
+        public void SetLong(string key, long value)
+        {
+            this[key] = value;
+        }
+
+        public void SetBoolean(string key, bool value)
+        {
+            this[key] = value;
+        }
+
+        public void SetFloat(string key, float value)
+        {
+            this[key] = value;
+        }
+
+        public void SetFix64(string key, Fix64 value)
+        {
+            this[key] = value;
+        }
+
+        public void AddInt(string key, int value = 1)
+        {
+            this[key] = this.QueryInt(key) + value;
+        }
+
+        public void AddLong(string key, long value)
+        {
+            this[key] = this.QueryLong(key) + value;
+        }
+
+        /// <summary>
+        /// The value as T, or T's default when it is missing or of another type.
+        /// </summary>
+        public T Query<T>(string key)
+        {
+            return this.Query(key) is T value ? value : default;
+        }
+
+        public float QueryFloat(string key, float def = 0)
+        {
+            object value = this.Query(key);
+            return value == null ? def : Convert.ToSingle(value, CultureInfo.InvariantCulture);
+        }
+
+        public Fix64 QueryFix64(string key)
+        {
+            object value = this.Query(key);
+            return value == null ? Fix64.zero : value is Fix64 fix ? fix : IConfig.ToFix64(value);
+        }
+
+        public Fix3 QueryFix3(string key)
+        {
+            return this.Query<Fix3>(key);
+        }
+
         public object Query(string key)
         {
             return this.TryGetValue(key, out object value) ? value : null;

@@ -36,6 +36,33 @@ public struct Fix64 : IEquatable<Fix64>, IComparable<Fix64>
 
     public static implicit operator Fix64(int value) => New(value);
 
+    public static implicit operator Fix64(float value) => New(value);
+
+    public static Fix64 Clamp(Fix64 value, Fix64 min, Fix64 max)
+    {
+        return value < min ? min : value > max ? max : value;
+    }
+
+    /// <summary>
+    /// The square root, exact to the last fraction bit (0 for a negative value).
+    /// </summary>
+    public static Fix64 Sqrt(Fix64 value)
+    {
+        if (value.raw <= 0)
+        {
+            return zero;
+        }
+        // sqrt(raw / 2^32) * 2^32 = sqrt(raw * 2^32): Newton's method on the integer.
+        Int128 n = (Int128)value.raw << FRACTIONAL_BITS;
+        Int128 x = n, y = (x + 1) / 2;
+        while (y < x)
+        {
+            x = y;
+            y = (x + n / x) / 2;
+        }
+        return new Fix64((long)x);
+    }
+
     public static Fix64 operator +(Fix64 a, Fix64 b) => new Fix64(a.raw + b.raw);
     public static Fix64 operator -(Fix64 a, Fix64 b) => new Fix64(a.raw - b.raw);
     public static Fix64 operator -(Fix64 a) => new Fix64(-a.raw);

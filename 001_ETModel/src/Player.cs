@@ -7,6 +7,11 @@ namespace ETModel
     {
         public Role Role;
 
+        /// <summary>
+        /// The battles the player has been given and not fought yet, by battle type.
+        /// </summary>
+        public readonly System.Collections.Generic.Dictionary<int, DData> Battles = new System.Collections.Generic.Dictionary<int, DData>();
+
         public string Guid => this.Role.Guid;
 
         public string Name => this.Role.Profile.Name;

@@ -77,7 +77,7 @@ namespace ETHotfix
                 // The callback is only built when IsAuto is set. It checks IsDie again when the
                 // clip ends, because the unit may have died during playback and must not be put
                 // back to Idle.
-                Action callback = null;
+                System.Action callback = null;
                 if (IsAuto)
                 {
                     callback = () =>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ETModel;
 
 namespace ETHotfix
 {
@@ -38,6 +39,34 @@ namespace ETHotfix
                 return pool;
             }
             return pool.FindAll(id => UnitConfigCategory.Instance.Get(id).GetUnitExDrawType() == exDrawType);
+        }
+    
+        /// <summary>
+        /// Gives the player a battle to fight: its seed and the enemy's team document.
+        /// </summary>
+        public static void AddBattle(this Player player, BattleType battleType, long seed, DData enemy)
+        {
+            player.Battles[(int)battleType] = new DData("seed", seed, "enemy", enemy);
+        }
+
+        public static DData GetBattle(this Player player, BattleType battleType)
+        {
+            return player.Battles.TryGetValue((int)battleType, out DData battle) ? battle : null;
+        }
+
+        public static long GetBattleSeed(this Player player, BattleType battleType)
+        {
+            return player.GetBattle(battleType)?.QueryLong("seed") ?? 0;
+        }
+
+        public static DData GetBattleEnemy(this Player player, BattleType battleType)
+        {
+            return player.GetBattle(battleType)?.QueryData("enemy");
+        }
+
+        public static void RemoveBattle(this Player player, BattleType battleType)
+        {
+            player.Battles.Remove((int)battleType);
         }
     }
 }

@@ -1,30 +1,20 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
+using NPBehave;
 
 namespace ETHotfix
 {
-    /// <summary>
-    /// A list field of behaviour-tree data, serialised as its List.
-    /// </summary>
     [Serializable]
-    public class SerializedFieldList<T> : IEnumerable<T>
+    public class FloatList : SerializedFieldList<float>
     {
-        public List<T> List = new List<T>();
-
-        public int Count => this.List.Count;
-
-        public T this[int index] => this.List[index];
-
-        public int IndexOf(T item) => this.List.IndexOf(item);
-
-        public IEnumerator<T> GetEnumerator() => this.List.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => this.List.GetEnumerator();
     }
 
     [Serializable]
-    public class FloatList : SerializedFieldList<float>
+    public class IntList : SerializedFieldList<int>
+    {
+    }
+
+    [Serializable]
+    public class StringList : SerializedFieldList<string>
     {
     }
 
@@ -34,10 +24,15 @@ namespace ETHotfix
     }
 
     /// <summary>
-    /// A buff that behaviour-tree data applies.
+    /// A buff that behaviour-tree data applies: Id is the buff's unique id (given by InitBuffId when
+    /// the data leaves it 0), Time how long it lasts in seconds (0: the whole battle), Layer the
+    /// stacks it adds.
     /// </summary>
     [Serializable]
     public class SingleBuffData
     {
+        public long Id;
+        public float Time;
+        public int Layer = 1;
     }
 }

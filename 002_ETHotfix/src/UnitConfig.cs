@@ -16,6 +16,18 @@ namespace ETHotfix
         public bool IsLimitDraw { get; protected set; }
         public ExDrawType ExDrawType { get; protected set; }
 
+        // Battle stats at level 1: health, attack, reach, seconds between plain attacks (AtkType
+        // 0 has none), speed, and the skills it brings.
+        public int Hp { get; protected set; }
+        public Fix64 Atk { get; protected set; }
+        public Fix64 AtkRange { get; protected set; }
+        public Fix64 AtkSpeed { get; protected set; }
+        public Fix64 MoveSpeed { get; protected set; }
+        public int AtkType { get; protected set; }
+        public int[] Skills { get; protected set; }
+        public UnitSite UnitSite { get; protected set; }
+        public bool IsCharger { get; protected set; }
+
         public UnitConfig()
         {
             m_HasBonus = false;

@@ -1,0 +1,21 @@
+using System;
+
+namespace ETHotfix
+{
+    /// <summary>
+    /// A point set in a node's data.
+    /// </summary>
+    [Serializable]
+    public class SharedFix3
+    {
+        public Fix3 Value;
+    }
+
+    /// <summary>
+    /// A list of points set in a node's data.
+    /// </summary>
+    [Serializable]
+    public class VectorArray : NPBehave.SerializedFieldList<SharedFix3>
+    {
+    }
+}
