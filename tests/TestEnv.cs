@@ -118,6 +118,21 @@ namespace Tests
         }
 
         /// <summary>
+        /// The tables and the battle components (map, skill rules, behaviour trees), as the start
+        /// makes them.
+        /// </summary>
+        public static void Battles()
+        {
+            LoadConfigs();
+            if (ETHotfix.BehaviourComponent.Instance == null)
+            {
+                EventSystem.Instance.Create<ETHotfix.MapComponent>();
+                EventSystem.Instance.Create<ETHotfix.SkillHelper>();
+                EventSystem.Instance.Create<ETHotfix.BehaviourComponent>();
+            }
+        }
+
+        /// <summary>
         /// Moves the game clock so that its now is the given time (yyyy-MM-dd HH:mm:ss).
         /// </summary>
         public static void SetGameNow(string time)

@@ -114,10 +114,15 @@ namespace ETHotfix
             }
         }
 
+        /// <summary>
+        /// A frame: the waits that are due resume, then each unit that was there when the frame began
+        /// acts, then the per-unit update actions run.
+        /// </summary>
         public void Tick()
         {
+            SubUnit[] units = this.Units.ToArray();
             this.FrameTimer.Update();
-            foreach (SubUnit unit in this.Units.ToArray())
+            foreach (SubUnit unit in units)
             {
                 if (this.IsOver)
                 {

@@ -27,13 +27,4 @@ namespace ETHotfix
             return this.QueryInt(key) > max;
         }
     }
-
-    /// <summary>
-    /// Where a unit stands in its formation: the floor its height is on, and its column.
-    /// </summary>
-    public class BattleUnitData
-    {
-        public int RealFloor;
-        public int Column;
-    }
 }

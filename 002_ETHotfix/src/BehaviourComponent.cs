@@ -15,7 +15,11 @@ namespace ETHotfix
     /// </summary>
     public class BehaviourComponent : SingleComponent<BehaviourComponent>
     {
-        private static readonly JsonSerializer s_Serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new Fix64Converter() } });
+        private static readonly JsonSerializer s_Serializer = JsonSerializer.Create(new JsonSerializerSettings
+        {
+            Converters = { new Fix64Converter() },
+            ContractResolver = new NodeContractResolver(),
+        });
 
         private readonly Dictionary<string, JObject> trees = new Dictionary<string, JObject>();
 
@@ -65,6 +69,24 @@ namespace ETHotfix
                 throw new ArgumentException($"unknown behaviour node {name}");
             }
             return (NPBehave.Node)json.ToObject(type, s_Serializer);
+        }
+
+        /// <summary>
+        /// Reads a node's list fields as the objects they are ({"List": [...]}), not as arrays.
+        /// </summary>
+        private class NodeContractResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+        {
+            protected override Newtonsoft.Json.Serialization.JsonContract CreateContract(Type objectType)
+            {
+                for (Type type = objectType; type != null; type = type.BaseType)
+                {
+                    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(NPBehave.SerializedFieldList<>))
+                    {
+                        return this.CreateObjectContract(objectType);
+                    }
+                }
+                return base.CreateContract(objectType);
+            }
         }
 
         /// <summary>

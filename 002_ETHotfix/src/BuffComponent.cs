@@ -48,20 +48,4 @@ namespace ETHotfix
             }
         }
     }
-
-    public class Buff
-    {
-        public long Id;
-        public long FromId;
-        public int EndFrame;
-        public readonly RefCounter RefCounter = new RefCounter();
-    }
-
-    /// <summary>
-    /// How many times a thing is held.
-    /// </summary>
-    public class RefCounter
-    {
-        public int RefCount;
-    }
 }

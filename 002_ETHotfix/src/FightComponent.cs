@@ -5,7 +5,8 @@ namespace ETHotfix
 {
     /// <summary>
     /// Who attacks whom: a unit attacks its forced target, else its priority (bound) target, else
-    /// the nearest selectable living enemy; each unit knows who attacks it (FightDistance).
+    /// the nearest selectable living enemy; each unit knows who attacks it or is forced onto it
+    /// (FightDistance).
     /// </summary>
     public class FightComponent
     {
@@ -37,17 +38,17 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// With force the attacker attacks the target until released; without, it is released.
+        /// With force the attacker attacks the target until released (while the target lives);
+        /// without, it is released.
         /// </summary>
         public void ForceUpdateUnitEnemy(SubUnit attacker, long targetIID, bool force)
         {
+            this.GetFightDistance(this.GetUnitForceTarget(attacker))?.Attacked.Remove(attacker.Id);
+            this.forced.Remove(attacker.Id);
             if (force)
             {
                 this.forced[attacker.Id] = targetIID;
-            }
-            else
-            {
-                this.forced.Remove(attacker.Id);
+                this.AddAttacked(targetIID, attacker.Id);
             }
             this.FindEnemy(attacker);
         }
@@ -99,13 +100,21 @@ namespace ETHotfix
             return target != null && target.IsEnemy != unit.IsEnemy ? target : null;
         }
 
+        /// <summary>
+        /// A unit stays in the attacked list of the target it is forced onto.
+        /// </summary>
         private void SetEnemy(SubUnit unit, long id)
         {
-            if (this.enemies.TryGetValue(unit.Id, out long old))
+            if (this.enemies.TryGetValue(unit.Id, out long old) && old != this.GetUnitForceTarget(unit))
             {
                 this.GetFightDistance(old)?.Attacked.Remove(unit.Id);
             }
             this.enemies[unit.Id] = id;
+            this.AddAttacked(id, unit.Id);
+        }
+
+        private void AddAttacked(long id, long attackerId)
+        {
             if (id == 0)
             {
                 return;
@@ -115,20 +124,10 @@ namespace ETHotfix
                 fd = new FightDistance();
                 this.distances.Add(id, fd);
             }
-            fd.Attacked.Add(unit.Id);
-        }
-    }
-
-    /// <summary>
-    /// The units that attack one unit.
-    /// </summary>
-    public class FightDistance
-    {
-        public readonly List<long> Attacked = new List<long>();
-
-        public List<long> GetAllAttackedList()
-        {
-            return this.Attacked;
+            if (!fd.Attacked.Contains(attackerId))
+            {
+                fd.Attacked.Add(attackerId);
+            }
         }
     }
 }

@@ -33,6 +33,8 @@ namespace ETHotfix
             if (from != null)
             {
                 this.unit.BattleField.Damage[(int)from.BattleCamp] += real;
+                SkillData skill = this.unit.BattleField.SkillRelease.Get(releaseID)?.Query<SkillData>(SkillHelper.SkillData);
+                this.unit.BattleField.BattleInfo.AddLog($"[{from.GetName()}]{(skill == null ? "攻击" : "技能" + skill.SkillID)}[{this.unit.GetName()}]-{real}", from.IsEnemy);
             }
             if (this.unit.Hp <= 0)
             {

@@ -85,6 +85,9 @@ namespace ETHotfix
                 await battleField.FrameTimer.WaitAsync(1);
                 if (UnAvailable)
                 {
+                    // Cut short: the caster gets its selectability and AI back.
+                    skillData.Unit.ReleaseCanSelect();
+                    skillData.Unit.RefreshCustomeAI(false);
                     return false;
                 }
 
@@ -140,13 +143,9 @@ namespace ETHotfix
                 skillData.Unit.LifeComponent.DoCure(cureHp, skillData.Unit, "None", false, skillData.GetSkillKind(), releaseID);
             }
 
-            // Selectability and AI are restored only when the node is still available; otherwise
-            // the caster keeps them.
-            if (!UnAvailable)
-            {
-                skillData.Unit.ReleaseCanSelect();
-                skillData.Unit.RefreshCustomeAI(false);
-            }
+            // Selectability and AI come back whether the heal ran out or was cut short.
+            skillData.Unit.ReleaseCanSelect();
+            skillData.Unit.RefreshCustomeAI(false);
 
             list.Dispose();
             return true;

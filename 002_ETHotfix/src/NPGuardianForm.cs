@@ -15,7 +15,7 @@ namespace ETHotfix
 
         /// <summary>
         /// Holds the motion overrides and forced targeting for `time` seconds, then restores them;
-        /// returns false when the skill is cancelled either before or after the wait.
+        /// returns false when the skill is cancelled before or during the wait.
         /// </summary>
         public override async ETModel.ETTask<bool> Execute(BaseBattleField battleField, long releaseID, SubUnit target)
         {
@@ -38,15 +38,11 @@ namespace ETHotfix
             {
                 skillData.Unit.SetUnitState(skillData.Unit.UnitState, null, true);
             }
-            // On cancel during the wait the force and motion overrides stay set, since the second
-            // check returns before restoring them.
+            // On cancel during the wait the force and motion overrides are undone all the same, and
+            // the node fails.
             await skillData.BattleField.FrameTimer.WaitAsync(FixHelper.MicroSec((Fix64)this.time));
 
-
-            if (battleField.UnAvailableSkill(releaseID))
-            {
-                return false;
-            }
+            bool available = !battleField.UnAvailableSkill(releaseID);
 
             CancelForce(battleField, skillData);
 
@@ -59,7 +55,7 @@ namespace ETHotfix
                 skillData.Unit.SetUnitState(skillData.Unit.UnitState, null, true);
             }
             await ETModel.ETTask.CompletedTask;
-            return true;
+            return available;
         }
 
         /// <summary>

@@ -134,9 +134,8 @@ namespace ETHotfix
                     }
                     else if (targets != null && targets.Length > 0)
                     {
-                        // Only a new LongArray of matching capacity is created here; the incoming
-                        // ids are not copied into it.
-                        publishTargets = LongArray.Create(targets.Length);
+                        // A copy of the ids, since the publishing disposes the array it is given.
+                        publishTargets = targets.Copy();
                     }
                     break;
                 case "Heros":

@@ -10,12 +10,4 @@ namespace ETHotfix
     {
         public Fix3 Value;
     }
-
-    /// <summary>
-    /// A list of points set in a node's data.
-    /// </summary>
-    [Serializable]
-    public class VectorArray : NPBehave.SerializedFieldList<SharedFix3>
-    {
-    }
 }

@@ -3,7 +3,8 @@ using ETModel;
 namespace ETHotfix
 {
     /// <summary>
-    /// A skill of a unit in battle: its config, cooldown, current release and the summons it made.
+    /// A skill of a unit in battle: its config, cooldown (a skill starts ready), current release
+    /// and the summons it made.
     /// </summary>
     public class SkillData
     {
@@ -23,7 +24,6 @@ namespace ETHotfix
         {
             this.Unit = unit;
             this.Config = config;
-            this.CoolDown = config.CD;
             this.Deployer = new SkillDeployer(this);
         }
 
@@ -101,27 +101,6 @@ namespace ETHotfix
                 default:
                     return pos;
             }
-        }
-    }
-
-    /// <summary>
-    /// Hands out the targets a skill's release has chosen.
-    /// </summary>
-    public class SkillDeployer
-    {
-        private readonly SkillData skill;
-
-        public SkillDeployer(SkillData skill)
-        {
-            this.skill = skill;
-        }
-
-        /// <summary>
-        /// A copy of the release's target group, for the caller to dispose; null when it has none.
-        /// </summary>
-        public LongArray GetSelectTargets(long releaseID)
-        {
-            return this.skill.BattleField.SkillRelease.Get(releaseID)?.Query<ETRuntimeTree>("Tree")?.Targets?.Copy();
         }
     }
 }

@@ -50,17 +50,4 @@ namespace ETHotfix
             return this.Skin != null && skins != null && skins.Contains(this.Skin) ? this.Skin : null;
         }
     }
-
-    /// <summary>
-    /// The model a unit is shown with.
-    /// </summary>
-    public class DisplayCfg
-    {
-        public string Model;
-
-        public void RefreshConfigModel(string model)
-        {
-            this.Model = model;
-        }
-    }
 }
