@@ -53,6 +53,13 @@ namespace ETServer
                 _ => new NonePushNotification(),
             };
 
+            EventSystem.Instance.Create<PlayerSessionComponent>();
+            EventSystem.Instance.Create<CommandComponent>();
+            if ((App.AppType & AppType.Gate) != 0)
+            {
+                ETHotfix.GateComponentSystem.Start(EventSystem.Instance.Create<GateComponent>(), config.Gate);
+            }
+
             var repl = EventSystem.Instance.Create<ReplComponent>();
             repl.Load(EventSystem.Instance.Assemblies);
             repl.StartConsole(Console.In, Console.Out);

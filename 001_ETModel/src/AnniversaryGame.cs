@@ -1,15 +1,9 @@
 namespace ETModel
 {
     /// <summary>
-    /// A role's anniversary game theme: the theme's config id and the time it started.
+    /// A role's anniversary game theme.
     /// </summary>
-    public class AnniversaryGame
+    public class AnniversaryGame : Theme
     {
-        public int ID { get; set; }
-
-        /// <summary>
-        /// Unix seconds on the game clock.
-        /// </summary>
-        public long StartTime { get; set; }
     }
 }

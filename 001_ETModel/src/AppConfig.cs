@@ -31,6 +31,11 @@ namespace ETModel
         public string PushNotification = "None";
 
         /// <summary>
+        /// Port on 127.0.0.1 of the clients' gate, started when the app type includes Gate.
+        /// </summary>
+        public int Gate = 18080;
+
+        /// <summary>
         /// Port on 127.0.0.1 of the local stand-in for the analytics collectors; 0 starts none.
         /// </summary>
         public int CollectorStandIn;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json;
 
@@ -20,7 +21,30 @@ namespace ETModel
         public Bag Bag = new Bag();
         public UnitContainer UnitContainer = new UnitContainer();
 
+        /// <summary>
+        /// The role's themes (activities) by their ThemesConfig id.
+        /// </summary>
+        [JsonProperty(ItemTypeNameHandling = TypeNameHandling.Auto)]
+        public Dictionary<int, Theme> Themes = new Dictionary<int, Theme>();
+
         public string Guid => this.Id.UID();
+
+        public long ActorId => this.Id;
+
+        public string Name => this.Profile.Name;
+
+        public Theme GetTheme(int id)
+        {
+            return this.Themes.TryGetValue(id, out Theme theme) ? theme : null;
+        }
+
+        /// <summary>
+        /// The theme when it is of type T, else null.
+        /// </summary>
+        public T GetTheme<T>(int id) where T : Theme
+        {
+            return this.GetTheme(id) as T;
+        }
 
         /// <summary>
         /// The parts that are stored.

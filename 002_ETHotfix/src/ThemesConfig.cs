@@ -26,6 +26,32 @@ namespace ETHotfix
         public int Duration { get; protected set; }
 
         /// <summary>
+        /// When a role's theme of this row opens (game clock, yyyy-MM-dd HH:mm:ss); a row without
+        /// it is opened by its own timer, not at login.
+        /// </summary>
+        public string StartTime { get; protected set; }
+
+        /// <summary>
+        /// Whether a role entering the world at the time gets this theme: from StartTime for
+        /// Duration days (0: no end).
+        /// </summary>
+        public bool IsOpen(long now)
+        {
+            long start = this.GetStartTime();
+            return start > 0 && now >= start && (this.GetEndTime() == 0 || now < this.GetEndTime());
+        }
+
+        public long GetStartTime()
+        {
+            return string.IsNullOrEmpty(this.StartTime) ? 0 : ETModel.DateMgr.Game.GetTime(this.StartTime);
+        }
+
+        public long GetEndTime()
+        {
+            return this.Duration > 0 ? this.GetStartTime() + this.Duration * 86400L : 0;
+        }
+
+        /// <summary>
         /// The theme's table of file Category2, loaded on first use; null when it has none.
         /// </summary>
         public T GetCategory2<T>() where T : ETModel.ACategory, new()

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+
+namespace ETModel
+{
+    /// <summary>
+    /// A role's theme (activity): its ThemesConfig id, its open time on the game clock, the
+    /// progress values its rules keep, and the rewards it has paid.
+    /// </summary>
+    public class Theme
+    {
+        public int ID { get; set; }
+
+        /// <summary>
+        /// Unix seconds on the game clock; EndTime 0 means it does not end.
+        /// </summary>
+        public long StartTime { get; set; }
+        public long EndTime { get; set; }
+
+        public int ProgValue { get; set; }
+        public int ProgValue2 { get; set; }
+        public int ProgValue3 { get; set; }
+        public bool NewFlag { get; set; }
+        public HashSet<int> Bonused { get; set; } = new HashSet<int>();
+
+        public bool IsExpired()
+        {
+            return this.EndTime > 0 && DateMgr.Game.Now >= this.EndTime;
+        }
+
+        public bool IsOpening()
+        {
+            return DateMgr.Game.Now >= this.StartTime && !this.IsExpired();
+        }
+
+        public bool IsBonused(int no)
+        {
+            return this.Bonused.Contains(no);
+        }
+
+        public void SetBonused(int no, bool bonused = true)
+        {
+            if (bonused)
+            {
+                this.Bonused.Add(no);
+            }
+            else
+            {
+                this.Bonused.Remove(no);
+            }
+        }
+    }
+}

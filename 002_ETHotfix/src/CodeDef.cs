@@ -1,0 +1,17 @@
+namespace ETHotfix
+{
+    /// <summary>
+    /// The error codes that replies carry; each is its own name.
+    /// </summary>
+    public static class CodeDef
+    {
+        public const string Data_Error = "Data_Error";
+        public const string Server_Error = "Server_Error";
+        public const string Command_Unknown = "Command_Unknown";
+        public const string Command_Disabled = "Command_Disabled";
+        public const string Command_Unavailable = "Command_Unavailable";
+        public const string Account_Exists = "Account_Exists";
+        public const string Account_Password_Error = "Account_Password_Error";
+        public const string Session_Invalid = "Session_Invalid";
+    }
+}

@@ -1,0 +1,63 @@
+using ETModel;
+
+namespace ETHotfix
+{
+    /// <summary>
+    /// The gate's requests. POST /login {"account", "password"} logs in (registering a new
+    /// account) and answers {"session", "guid", "name"}; POST /cmd {"session", "cmd", "args"} runs
+    /// the command for the session's role, answers the handler's reply, and saves the role.
+    /// </summary>
+    public static class GateComponentSystem
+    {
+        public static void Start(this GateComponent self, int port)
+        {
+            self.Handler = Handle;
+            self.Start(port);
+        }
+
+        public static async ETTask<string> Handle(string path, string body)
+        {
+            DData request;
+            try
+            {
+                request = Serializer.JsonText.Deserialize<DData>(body) as DData ?? new DData();
+            }
+            catch (Newtonsoft.Json.JsonException)
+            {
+                request = new DData();
+            }
+            DData reply = path switch
+            {
+                "/login" => await Login(request),
+                "/cmd" => await Command(request),
+                _ => ResponseUtil.CommonError(CodeDef.Command_Unknown),
+            };
+            return Serializer.JsonText.Serialize(reply);
+        }
+
+        private static async ETTask<DData> Login(DData request)
+        {
+            (Player player, string error) = await RoleSystem.Login(request.QueryString("account"), request.QueryString("password"));
+            if (error != null)
+            {
+                return ResponseUtil.CommonError(error);
+            }
+            PlayerSession session = SingleComponent<PlayerSessionComponent>.Instance.Create(player);
+            await SingleComponent<PlayerComponent>.Instance.Save(player.Role);
+            return new DData("session", session.Token, "guid", player.Guid, "name", player.Name);
+        }
+
+        private static async ETTask<DData> Command(DData request)
+        {
+            PlayerSession session = SingleComponent<PlayerSessionComponent>.Instance.Get(request.QueryString("session"));
+            if (session == null)
+            {
+                return ResponseUtil.CommonError(CodeDef.Session_Invalid);
+            }
+            Role role = session.Player.Role;
+            DData reply = await RoleCommandSystem.Run(role, request.QueryString("cmd"), request.QueryData("args"));
+            await SingleComponent<PlayerComponent>.Instance.Save(role);
+            return reply;
+        }
+    }
+}
