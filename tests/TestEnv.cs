@@ -133,6 +133,53 @@ namespace Tests
         }
 
         /// <summary>
+        /// The start's components for players and their gate (sessions, blocks, battles), with
+        /// Redis.
+        /// </summary>
+        public static void Gate()
+        {
+            UseRedis();
+            Battles();
+            if (SingleComponent<PlayerComponent>.Instance == null)
+            {
+                EventSystem.Instance.Create<PlayerComponent>();
+            }
+            if (SingleComponent<PlayerSessionComponent>.Instance == null)
+            {
+                EventSystem.Instance.Create<PlayerSessionComponent>();
+                EventSystem.Instance.Create<CommandComponent>();
+            }
+        }
+
+        /// <summary>
+        /// A request to the gate as a client sends it; the reply as the client reads it.
+        /// </summary>
+        public static DData Post(string path, DData body)
+        {
+            return Serializer.JsonText.Deserialize<DData>(Run(ETHotfix.GateComponentSystem.Handle(path, Serializer.JsonText.Serialize(body))));
+        }
+
+        /// <summary>
+        /// Logs in a new account of a name that no other run has used; its session token.
+        /// </summary>
+        public static string Login(string prefix = "t")
+        {
+            Gate();
+            DData reply = Post("/login", new DData("account", prefix + Guid.NewGuid().ToString("N"), "password", "pw"));
+            return reply.QueryString("session");
+        }
+
+        public static DData Cmd(string session, string cmd, DData args = null)
+        {
+            return Post("/cmd", new DData("session", session, "cmd", cmd, "args", args ?? new DData()));
+        }
+
+        public static Role RoleOf(string session)
+        {
+            return SingleComponent<PlayerSessionComponent>.Instance.Get(session).Player.Role;
+        }
+
+        /// <summary>
         /// Moves the game clock so that its now is the given time (yyyy-MM-dd HH:mm:ss).
         /// </summary>
         public static void SetGameNow(string time)

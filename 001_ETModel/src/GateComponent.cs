@@ -15,7 +15,7 @@ namespace ETModel
 
         private HttpListener listener;
 
-        public void Start(int port)
+        public void Listen(int port)
         {
             this.listener = new HttpListener();
             this.listener.Prefixes.Add($"http://127.0.0.1:{port}/");

@@ -27,7 +27,23 @@ namespace ETModel
         [JsonProperty(ItemTypeNameHandling = TypeNameHandling.Auto)]
         public Dictionary<int, Theme> Themes = new Dictionary<int, Theme>();
 
+        /// <summary>
+        /// The teams the role has set, by team id (a TeamType, or a theme's team config id).
+        /// </summary>
+        public Dictionary<int, RoleTeam> Teams = new Dictionary<int, RoleTeam>();
+
+        /// <summary>
+        /// Rewards given since the last reply, for the reply to show (not stored).
+        /// </summary>
+        [JsonIgnore]
+        public List<BonusInfo> PendingBonus = new List<BonusInfo>();
+
         public string Guid => this.Id.UID();
+
+        public RoleTeam GetTeam(int id)
+        {
+            return this.Teams.TryGetValue(id, out RoleTeam team) ? team : null;
+        }
 
         public long ActorId => this.Id;
 

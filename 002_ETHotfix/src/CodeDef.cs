@@ -7,6 +7,8 @@ namespace ETHotfix
     {
         public const string Data_Error = "Data_Error";
         public const string Server_Error = "Server_Error";
+        public const string NotEnough_Diamond = "NotEnough_Diamond";
+        public const string NotEnough_Item = "NotEnough_Item";
         public const string Command_Unknown = "Command_Unknown";
         public const string Command_Disabled = "Command_Disabled";
         public const string Command_Unavailable = "Command_Unavailable";

@@ -12,7 +12,7 @@ namespace ETHotfix
         public static void Start(this GateComponent self, int port)
         {
             self.Handler = Handle;
-            self.Start(port);
+            self.Listen(port);
         }
 
         public static async ETTask<string> Handle(string path, string body)

@@ -42,6 +42,30 @@ namespace ETHotfix
         }
     
         /// <summary>
+        /// The team document of a role's team for battle ({"Name", "team": {"Power", "units"}}):
+        /// the team of the type, or the role's first nine heroes when it has set none. Each unit's
+        /// power is its health plus ten times its attack, over ten.
+        /// </summary>
+        public static DData GetTeamDb(this Player player, TeamType teamType)
+        {
+            Role role = player.Role;
+            List<int> heroes = role.GetTeam((int)teamType)?.Heroes ?? role.UnitContainer.Heroes.GetRange(0, System.Math.Min(9, role.UnitContainer.Heroes.Count));
+            var units = new List<DData>();
+            long power = 0;
+            for (int i = 0; i < heroes.Count && i < 9; i++)
+            {
+                UnitConfig config = UnitConfigCategory.Instance.Get(heroes[i]);
+                if (config == null)
+                {
+                    continue;
+                }
+                units.Add(new DData("id", heroes[i], "lv", 1, "slot", i + 1));
+                power += (config.Hp + (config.Atk * 10).int_value) / 10;
+            }
+            return new DData("Name", role.Name, "Guid", role.Guid, "team", new DData("Power", power, "units", units));
+        }
+
+        /// <summary>
         /// Gives the player a battle to fight: its seed and the enemy's team document.
         /// </summary>
         public static void AddBattle(this Player player, BattleType battleType, long seed, DData enemy)

@@ -46,15 +46,15 @@ namespace ETHotfix
         /// </summary>
         public static async ETTask<DData> Run(Role role, string name, DData args)
         {
+            int id = CommandConfigCategory.Instance.GetId(name ?? "");
+            if (SingleComponent<CommandComponent>.Instance?.IsDisabled((ushort)id) == true)
+            {
+                return ResponseUtil.CommonError(CodeDef.Command_Disabled);
+            }
             MethodInfo handler = GetHandler(name);
             if (handler == null)
             {
                 return ResponseUtil.CommonError(CodeDef.Command_Unknown);
-            }
-            int id = CommandConfigCategory.Instance.GetId(name);
-            if (SingleComponent<CommandComponent>.Instance?.IsDisabled((ushort)id) == true)
-            {
-                return ResponseUtil.CommonError(CodeDef.Command_Disabled);
             }
             ParameterInfo[] parameters = handler.GetParameters();
             object self = parameters[0].ParameterType.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null);

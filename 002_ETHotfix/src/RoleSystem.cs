@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using ETModel;
@@ -76,6 +77,115 @@ namespace ETHotfix
             }
             await EventSystem.Instance.RunAsync(new AsyncEvent.EnterWorld { Role = player.Role });
             return (player, null);
+        }
+
+        /// <summary>
+        /// The item id of diamonds.
+        /// </summary>
+        public const int Diamond = 1002;
+
+        /// <summary>
+        /// Adds items to the bag; a hero's unit id adds the hero that many times instead.
+        /// </summary>
+        public static void AddItem(this Role role, int itemId, int num, string src)
+        {
+            if (num <= 0)
+            {
+                return;
+            }
+            if (UnitConfigCategory.Instance.Get(itemId)?.IsHero == true)
+            {
+                for (int i = 0; i < num; i++)
+                {
+                    role.UnitContainer.Heroes.Add(itemId);
+                }
+                return;
+            }
+            role.Bag.Items[itemId] = role.GetItemNum(itemId) + num;
+        }
+
+        public static bool CheckCost(this Role role, int itemId, int num)
+        {
+            return num >= 0 && role.GetItemNum(itemId) >= num;
+        }
+
+        /// <summary>
+        /// Null when the role holds enough of the item, else the error code.
+        /// </summary>
+        public static string CheckCostX(this Role role, int itemId, int num)
+        {
+            if (role.CheckCost(itemId, num))
+            {
+                return null;
+            }
+            return itemId == Diamond ? CodeDef.NotEnough_Diamond : CodeDef.NotEnough_Item;
+        }
+
+        public static bool CheckDiamond(this Role role, int num)
+        {
+            return role.CheckCost(Diamond, num);
+        }
+
+        /// <summary>
+        /// Takes items from the bag; taking more than the role holds throws, so callers check first.
+        /// </summary>
+        public static void CostItem(this Role role, int itemId, int num, string src, bool log = true)
+        {
+            if (!role.CheckCost(itemId, num))
+            {
+                throw new InvalidOperationException($"{role.Guid} holds {role.GetItemNum(itemId)} of item {itemId}, not {num} ({src})");
+            }
+            long left = role.GetItemNum(itemId) - num;
+            if (left > 0)
+            {
+                role.Bag.Items[itemId] = left;
+            }
+            else
+            {
+                role.Bag.Items.Remove(itemId);
+            }
+        }
+
+        public static void Cost(this Role role, int itemId, int num, string src)
+        {
+            role.CostItem(itemId, num, src);
+        }
+
+        public static void UseDiamond(this Role role, int num, string src)
+        {
+            role.CostItem(Diamond, num, src);
+        }
+
+        /// <summary>
+        /// Gives a reward, which the next reply shows (ExportBonus).
+        /// </summary>
+        public static void GiveBonus(this Role role, int itemId, int num, string src, int flag = 0)
+        {
+            role.GiveBonus(BonusInfo.Build(itemId, num, 0), src, flag);
+        }
+
+        public static void GiveBonus(this Role role, BonusInfo bonus, string src, int flag = 0)
+        {
+            role.AddItem(bonus.ItemId, bonus.Count, src);
+            role.PendingBonus.Add(bonus);
+        }
+
+        public static void GiveBonus(this Role role, List<BonusInfo> bonus, string src, int flag = 0)
+        {
+            foreach (BonusInfo info in bonus ?? new List<BonusInfo>())
+            {
+                role.GiveBonus(info, src, flag);
+            }
+        }
+
+        /// <summary>
+        /// The rewards given since the last export, for a reply ({id, num} each).
+        /// </summary>
+        public static object ExportBonus(this Role role)
+        {
+            DData[] bonus = BonusInfo.Export(role.PendingBonus, "");
+            role.PendingBonus.Clear();
+            return bonus;
         }
     }
 }

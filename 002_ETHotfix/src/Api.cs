@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using ETModel;
+
+namespace ETHotfix
+{
+    /// <summary>
+    /// The calls this game makes to the other servers of the cluster. On this machine one process
+    /// plays every role, so each reaches its receiver in process.
+    /// </summary>
+    public static partial class Api
+    {
+        /// <summary>
+        /// The rank service: boards by rank type, sub id (a theme, a region, 0) and period.
+        /// </summary>
+        public static class Rank
+        {
+            public static Stubs.RankService Service = new Stubs.RankService();
+
+            public static async ETTask InsertAsync(int rankType, long sub, long period, string guid, long score)
+            {
+                Service.Insert(rankType, sub, period, guid, score, App.DistId);
+                await ETTask.CompletedTask;
+            }
+
+            /// <summary>
+            /// The role and those around it ({guid, score, rank, dist} each).
+            /// </summary>
+            public static async ETTask<List<DData>> QueryAroundAsync(int rankType, long sub, string guid, int before, int after, long period)
+            {
+                return ToData(Service.Around(rankType, sub, period, guid, before, after));
+            }
+
+            public static async ETTask<RankMember[]> QueryMembersAsync(int board, int from, int to)
+            {
+                return Service.Range(board, 0, 0, from, to).ConvertAll(e => new RankMember { Rank = e.Rank, Dist = e.Dist, Guid = e.Guid, Score = e.Score }).ToArray();
+            }
+
+            /// <summary>
+            /// Settles a board at the time: the service keeps its whole ranking then (n is the
+            /// callers' and the stand-in does not read it).
+            /// </summary>
+            public static async ETTask BalanceRankAsync(int rankType, int id, long time, int n)
+            {
+                Service.Balance(rankType, id, 0, time);
+                await ETTask.CompletedTask;
+            }
+
+            public static async ETTask DropAsync(int rankType, long sub)
+            {
+                Service.Drop(rankType, sub);
+                await ETTask.CompletedTask;
+            }
+
+            private static List<DData> ToData(List<Stubs.RankService.Entry> entries)
+            {
+                return entries.ConvertAll(e => new DData("guid", e.Guid, "score", e.Score, "rank", e.Rank, "dist", e.Dist));
+            }
+        }
+    }
+
+    /// <summary>
+    /// A member of a rank board.
+    /// </summary>
+    public class RankMember
+    {
+        public int Rank;
+        public int Dist;
+        public string Guid;
+        public long Score;
+    }
+}

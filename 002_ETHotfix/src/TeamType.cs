@@ -1,0 +1,13 @@
+namespace ETHotfix
+{
+    /// <summary>
+    /// A role's teams; a team of a type is the key of Role.Teams.
+    /// </summary>
+    public enum TeamType
+    {
+        Normal = 1,
+        CountryPvpDefense = 2,
+        ZoneCup = 3,
+        BossActivity = 4,
+    }
+}
