@@ -55,6 +55,8 @@ namespace ETServer
 
             EventSystem.Instance.Create<PlayerSessionComponent>();
             EventSystem.Instance.Create<CommandComponent>();
+            EventSystem.Instance.Create<ETHotfix.ThemeComponent>();
+            EventSystem.Instance.Create<ETHotfix.RedPacketComponent>();
             if ((App.AppType & AppType.Gate) != 0)
             {
                 ETHotfix.GateComponentSystem.Start(EventSystem.Instance.Create<GateComponent>(), config.Gate);

@@ -98,7 +98,7 @@ namespace Tests
             // Once they have ended, the next login drops them.
             TestEnv.SetGameNow("2026-12-20 12:00:00");
             ThemeTypeAttribute.Refresh(loaded.Role);
-            Assert.Empty(loaded.Role.Themes);
+            Assert.DoesNotContain(loaded.Role.Themes.Keys, k => k >= 701 && k <= 704);
         }
     }
 }

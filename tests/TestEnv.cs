@@ -148,7 +148,10 @@ namespace Tests
             {
                 EventSystem.Instance.Create<PlayerSessionComponent>();
                 EventSystem.Instance.Create<CommandComponent>();
+                EventSystem.Instance.Create<ETHotfix.ThemeComponent>();
+                EventSystem.Instance.Create<ETHotfix.RedPacketComponent>();
             }
+            Draw();
         }
 
         /// <summary>

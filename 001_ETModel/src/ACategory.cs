@@ -62,11 +62,11 @@ namespace ETModel
             this.MaxId = 0;
             foreach (DData row in ConfigHelper.ReadRows(file))
             {
-                var config = new T();
+                T config = this.NewRow(row);
                 config.Load(row);
                 foreach (KeyValuePair<string, object> column in row)
                 {
-                    PropertyInfo property = typeof(T).GetProperty(column.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    PropertyInfo property = config.GetType().GetProperty(column.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     if (property != null && property.SetMethod != null && column.Value != null && column.Key != "Id")
                     {
                         property.SetValue(config, ToValue(column.Value, property.PropertyType));
@@ -75,6 +75,14 @@ namespace ETModel
                 this.dict.Add(config.Id, config);
                 this.MaxId = Math.Max(this.MaxId, config.Id);
             }
+        }
+
+        /// <summary>
+        /// The row object for a row of the file: a T, or a subclass that the table picks.
+        /// </summary>
+        protected virtual T NewRow(DData row)
+        {
+            return new T();
         }
 
         private static object ToValue(object value, Type type)

@@ -128,6 +128,29 @@ namespace ETModel
             return value == null ? def : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// An int array value (a JSON array of numbers); null when there is none.
+        /// </summary>
+        public int[] QueryIntArray(string key)
+        {
+            List<int> list = this.QueryIntList(key);
+            return list?.ToArray();
+        }
+
+        public List<int> QueryIntList(string key)
+        {
+            if (!(this.Query(key) is IEnumerable items) || items is string || items is IDictionary)
+            {
+                return null;
+            }
+            var result = new List<int>();
+            foreach (object item in items)
+            {
+                result.Add(Convert.ToInt32(item, CultureInfo.InvariantCulture));
+            }
+            return result;
+        }
+
         public DData QueryData(string key)
         {
             return ToData(this.Query(key));

@@ -57,6 +57,14 @@ namespace ETModel
         }
 
         /// <summary>
+        /// The start of today.
+        /// </summary>
+        public int GetDayStartTime()
+        {
+            return this.GetDayStartTime(this.Now);
+        }
+
+        /// <summary>
         /// The start of the local day that holds the given time.
         /// </summary>
         public int GetDayStartTime(long time)

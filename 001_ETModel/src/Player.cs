@@ -12,7 +12,17 @@ namespace ETModel
         /// </summary>
         public readonly System.Collections.Generic.Dictionary<int, DData> Battles = new System.Collections.Generic.Dictionary<int, DData>();
 
+        /// <summary>
+        /// What the player's current flows keep while it is online (not stored).
+        /// </summary>
+        public readonly DData Other = new DData();
+
         public string Guid => this.Role.Guid;
+
+        public long GetItemNum(int itemId)
+        {
+            return this.Role.GetItemNum(itemId);
+        }
 
         public string Name => this.Role.Profile.Name;
 

@@ -33,6 +33,28 @@ namespace ETModel
         public Dictionary<int, RoleTeam> Teams = new Dictionary<int, RoleTeam>();
 
         /// <summary>
+        /// What the role did today; it starts anew each day.
+        /// </summary>
+        public RoleDaily Daily = new RoleDaily();
+
+        /// <summary>
+        /// Lasting records: record kind to (key to value), e.g. 1507 a hero's grade by its unit id.
+        /// </summary>
+        public Dictionary<int, Dictionary<int, int>> Records = new Dictionary<int, Dictionary<int, int>>();
+
+        /// <summary>
+        /// The shapes (forms) and the thrones the role has unlocked.
+        /// </summary>
+        public HashSet<int> ShapeContainer = new HashSet<int>();
+        public HashSet<int> Thrones = new HashSet<int>();
+
+        /// <summary>
+        /// The legion the role belongs to, null when it has none.
+        /// </summary>
+        [JsonIgnore]
+        public Legion Legion;
+
+        /// <summary>
         /// Rewards given since the last reply, for the reply to show (not stored).
         /// </summary>
         [JsonIgnore]
@@ -84,6 +106,11 @@ namespace ETModel
         public int GetUsedSpace()
         {
             return this.Bag.Items.Count;
+        }
+
+        public int GetRecord(int kind, int key)
+        {
+            return this.Records.TryGetValue(kind, out Dictionary<int, int> records) && records.TryGetValue(key, out int value) ? value : 0;
         }
 
         public void LogError(string message)

@@ -22,6 +22,11 @@ namespace ETModel
         public bool NewFlag { get; set; }
         public HashSet<int> Bonused { get; set; } = new HashSet<int>();
 
+        /// <summary>
+        /// The times each row of the theme's shop was bought.
+        /// </summary>
+        public Dictionary<int, int> ShopTimes { get; set; } = new Dictionary<int, int>();
+
         public bool IsExpired()
         {
             return this.EndTime > 0 && DateMgr.Game.Now >= this.EndTime;

@@ -58,6 +58,58 @@ namespace ETHotfix
         }
     }
 
+    public static partial class Api
+    {
+        /// <summary>
+        /// The broadcast service: a line for the players of this dist, or of the whole zone.
+        /// </summary>
+        public static class Horn
+        {
+            public static Stubs.HornService Service = new Stubs.HornService();
+
+            public const string Zone = "zone";
+
+            public static void SendZone(HornType type, string name, int cfgId, int item, int num)
+            {
+                Service.Send(Zone, Line(type, name, cfgId, item, num));
+            }
+
+            public static void SendDist(HornType type, string name, int cfgId, int item, int num)
+            {
+                Service.Send(App.DistId.ToString(), Line(type, name, cfgId, item, num));
+            }
+
+            private static DData Line(HornType type, string name, int cfgId, int item, int num)
+            {
+                return new DData("type", (int)type, "name", name, "cfg", cfgId, "item", item, "num", num, "dist", App.DistId);
+            }
+        }
+
+        /// <summary>
+        /// The log server: news of a server (by charge type) and the charge records of draws.
+        /// </summary>
+        public static class LogRecord
+        {
+            public static Stubs.LogRecordService Service = new Stubs.LogRecordService();
+
+            public const string Draw = "draw";
+
+            public static void SendServer(string type, int cfgId, string name, int item, int num)
+            {
+                Service.Add(type ?? "", new DData("cfg", cfgId, "name", name, "item", item, "num", num, "dist", App.DistId, "time", DateMgr.Game.Now));
+            }
+
+            /// <summary>
+            /// A paid draw: what paid for it and what it gave (nums: counts above 1, or null).
+            /// </summary>
+            public static void SendDraw(long actorId, int themeId, long start, int cost, int costNum, int[] rewards, int[] nums)
+            {
+                Service.Add(Draw, new DData("actor", actorId, "theme", themeId, "start", start, "cost", cost, "costNum", costNum,
+                    "rewards", rewards, "nums", nums, "dist", App.DistId, "time", DateMgr.Game.Now));
+            }
+        }
+    }
+
     /// <summary>
     /// A member of a rank board.
     /// </summary>

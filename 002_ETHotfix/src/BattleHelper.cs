@@ -21,16 +21,23 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// Fights the pending battle with the team that args name ("team") and replies with its
-        /// report: logDb (iswin, seed, frame, damage and, for a fought battle, its lines),
-        /// resultDb (the units' health left), result (1 won, 0 lost) and checkDamage (the damage
-        /// the attacker dealt).
+        /// Fights the pending battle with the team that args name ("team"), else the player's team
+        /// of the battle's team type, and replies with its report: logDb (iswin, seed, frame,
+        /// damage and, for a fought battle, its lines), resultDb (the units' health left), result
+        /// (1 won, 0 lost) and checkDamage (the damage the attacker dealt; a relay's teams then
+        /// fight the enemy in turn and their damage adds up). The enemy is the battle's own, else
+        /// the one of the theme config that args name (GetThemeEnemy).
         /// </summary>
         public static async ETTask<DData> QueryBattle(BattleType battleType, Player player, DData args, BattleCheckKind checkKind)
         {
             DData battle = player.GetBattle(battleType);
             DData team = args.QueryData("team");
-            if (battle == null || battle.QueryData("enemy") == null)
+            if (team == null && battle?.ContainsKey("teamType") == true)
+            {
+                team = player.GetTeamDb((TeamType)battle.QueryInt("teamType"));
+            }
+            DData enemy = battle?.QueryData("enemy") ?? GetThemeEnemy(args);
+            if (battle == null || enemy == null)
             {
                 return ResponseUtil.CommonError(ErrType.Battle_Data_Expired);
             }
@@ -38,11 +45,57 @@ namespace ETHotfix
             {
                 return ResponseUtil.CommonError(ErrType.Data_Error);
             }
-            BaseBattleField battleField = CreateField(battleType, battle.QueryLong("seed"), team, battle.QueryData("enemy"), checkKind);
+            long seed = battle.QueryLong("seed");
+            BaseBattleField battleField = CreateField(battleType, seed, team, enemy, checkKind);
             battleField.Run();
             DData reply = Reply(battleField);
+            if (battle.Query("relay") is System.Collections.Generic.List<int> relay)
+            {
+                long damage = reply.QueryLong("checkDamage");
+                for (int i = 0; i < relay.Count; i++)
+                {
+                    BaseBattleField next = CreateField(battleType, seed + i + 1, player.GetTeamDb((TeamType)relay[i]), enemy, checkKind);
+                    next.Run();
+                    damage += next.Damage[(int)BattleCamp.Player];
+                }
+                reply.SetLong("checkDamage", damage);
+            }
             battle.Set("db", reply);
+            battle.Set("team", team);
+            if (battle.QueryBoolean("once"))
+            {
+                player.RemoveBattle(battleType);
+            }
             return reply;
+        }
+
+        /// <summary>
+        /// The enemy of a theme battle: the boss that args name ("boss" at "level"), else the
+        /// Enemy units of stage "no" (1 when none) of the theme ("id", else "theme") in its
+        /// Category2 table, at the stage's Level; null when there is none.
+        /// </summary>
+        public static DData GetThemeEnemy(DData args)
+        {
+            var units = new System.Collections.Generic.List<DData>();
+            int boss = args.QueryInt("boss");
+            if (boss > 0)
+            {
+                units.Add(new DData("id", boss, "lv", System.Math.Max(1, args.QueryInt("level", 1)), "slot", 5));
+            }
+            else
+            {
+                ThemesConfig theme = ThemesConfigCategory.Instance.Get(args.QueryInt("id", args.QueryInt("theme")));
+                ThemeConfig stage = theme?.GetCategory2<ThemeConfigCategory>()?.Get(args.QueryInt("no", 1));
+                if (stage?.Enemy == null)
+                {
+                    return null;
+                }
+                for (int i = 0; i < stage.Enemy.Length && i < 9; i++)
+                {
+                    units.Add(new DData("id", stage.Enemy[i], "lv", System.Math.Max(1, stage.Level), "slot", i + 1));
+                }
+            }
+            return new DData("Name", "Boss", "team", new DData("Power", 0L, "units", units));
         }
 
         /// <summary>

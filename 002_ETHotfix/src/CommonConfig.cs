@@ -21,5 +21,47 @@ namespace ETHotfix
         /// </summary>
         public static int[] RaceDrawAccuProp = { 100, 0 };
         public static int[] RaceDrawAccuDimmingProp = { 100, 0 };
+
+        /// <summary>
+        /// Diamonds of a Tohno Tower sweep, by the sweeps made before it; its length caps them.
+        /// </summary>
+        public static int[] ThemeTohnoTowerCost = { 0, 50, 100, 200 };
+
+        /// <summary>
+        /// What each Halloween draw also gives: (item, count) pairs.
+        /// </summary>
+        public static int[] HalloweenDrawExtraItems = { 3101, 1 };
+
+        /// <summary>
+        /// Auto-play scores of the mini games, [min, max] for levels 1 to 3.
+        /// </summary>
+        public static int[] JumpMapGameAutoScore = { 100, 200, 200, 400, 400, 800 };
+        public static int[] MergeBigWatermelonAutoScore = { 500, 1000, 1000, 2000, 2000, 4000 };
+        public static int[] CarnivalCardAutoScore = { 100, 300 };
+
+        /// <summary>
+        /// The cards of a carnival board, by level.
+        /// </summary>
+        public static int[] CarnivalCardLevelNum = { 8, 12, 16, 20 };
+
+        /// <summary>
+        /// Stacking game props: each kind can be bought this many times a run, at this many
+        /// diamonds; plays: free a day, bought at most, diamonds each.
+        /// </summary>
+        public static int MergeBigWatermelonPropBuyLimit = 2;
+        public static int MergeBigWatermelonPropCost = 20;
+        public static int MiniGameDailyTimes = 3;
+        public static int MergeBigWatermelonBuyLimit = 10;
+
+        /// <summary>
+        /// Likes a role gives on a rank board.
+        /// </summary>
+        public static int ThemeRankThumbTimes = 3;
+
+        /// <summary>
+        /// Boss relay battles: free a day, bought at most.
+        /// </summary>
+        public static int BossRelayDailyTimes = 1;
+        public static int BossRelayBuyLimit = 5;
     }
 }

@@ -29,6 +29,14 @@ namespace ETHotfix
         public HornType HornType;
         public bool IsFree;
 
+        /// <summary>
+        /// The charge record of the draw: the theme, its start and what paid for it.
+        /// </summary>
+        public int ThemeId;
+        public int Cost;
+        public int CostNum;
+        public long StartTime;
+
         public DrawParam(int normalTimes, int normalGuard, int specialTimes = 0, int specialGuard = 0, int specialCard = 0) : this()
         {
             this.NormalTimes = normalTimes;
@@ -36,6 +44,14 @@ namespace ETHotfix
             this.SpecialTimes = specialTimes;
             this.SpecialGuard = specialGuard;
             this.SpecialCard = specialCard;
+        }
+
+        public void SetRecord(int themeId, int cost, int costNum, long startTime)
+        {
+            this.ThemeId = themeId;
+            this.Cost = cost;
+            this.CostNum = costNum;
+            this.StartTime = startTime;
         }
 
         public void SetExtra(int extra, HornType hornType, bool isFree = false)

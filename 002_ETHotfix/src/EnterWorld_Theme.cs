@@ -29,6 +29,26 @@ namespace ETHotfix
 
         private static Dictionary<int, Type> s_Classes;
 
+        /// <summary>
+        /// The theme classes of ETModel (which cannot carry this attribute), by theme type; a type
+        /// of neither here nor an attribute gets a plain Theme (a counting theme, a theme of rows).
+        /// </summary>
+        private static readonly Dictionary<int, Type> s_ModelClasses = new Dictionary<int, Type>
+        {
+            [20] = typeof(ThemeFavorPass), [21] = typeof(ThemeHeroGrade), [22] = typeof(ThemeLevelVip),
+            [23] = typeof(ThemeHeroDraw), [24] = typeof(ThemeRank), [25] = typeof(ThemeDisplay),
+            [26] = typeof(ThemePresent), [27] = typeof(ThemeTohnoTower), [28] = typeof(ThemeRedPacket),
+            [30] = typeof(ThemeWishDraw), [31] = typeof(ThemeWishDraw), [47] = typeof(ThemeWishDraw),
+            [181] = typeof(ThemeWishDraw), [196] = typeof(ThemeWishDraw),
+            [50] = typeof(ThemeAssign), [51] = typeof(MarketDisplay), [52] = typeof(YummyDisplay),
+            [ThemeSets.BossRiseDragonSt] = typeof(BossRiseBattle), [ThemeSets.BossBalanceCup] = typeof(BossRiseBattle),
+            [72] = typeof(ThemeChainGift), [73] = typeof(ThemeCustomGift), [74] = typeof(ThemeHeroBoostGift),
+            [75] = typeof(RedPacketRain), [76] = typeof(SpringExchange), [77] = typeof(HalloweenDraw),
+            [79] = typeof(BossRelayBattle), [(int)EThemeType.JumpMapGame] = typeof(ThemeJumpMapGame),
+            [(int)EThemeType.MergeBigWatermelon] = typeof(ThemeMergeBigWatermelon), [82] = typeof(ThemeNewSpringSign),
+            [83] = typeof(AnniversaryGame), [84] = typeof(CarnivalCard),
+        };
+
         public ThemeTypeAttribute(params int[] types)
         {
             this.Types = types;
@@ -38,7 +58,7 @@ namespace ETHotfix
         {
             if (s_Classes == null)
             {
-                s_Classes = new Dictionary<int, Type>();
+                s_Classes = new Dictionary<int, Type>(s_ModelClasses);
                 foreach (Assembly assembly in EventSystem.Instance.Assemblies)
                 {
                     foreach (Type type in assembly.GetTypes())

@@ -7,5 +7,8 @@ namespace ETHotfix
     {
         None = 0,
         DrawPurple = 1,
+        ThemeDraw = 101,
+        WishDraw = 102,
+        WishDrawHero = 106,
     }
 }

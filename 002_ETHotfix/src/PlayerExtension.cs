@@ -73,6 +73,63 @@ namespace ETHotfix
             player.Battles[(int)battleType] = new DData("seed", seed, "enemy", enemy);
         }
 
+        /// <summary>
+        /// Gives the player a battle that its team of the type fights (the enemy comes from the
+        /// battle's theme config); a battle once is gone when fought.
+        /// </summary>
+        public static void AddBattle(this Player player, BattleType battleType, long seed, TeamType teamType, bool once = false)
+        {
+            player.Battles[(int)battleType] = new DData("seed", seed, "teamType", (int)teamType, "once", once);
+        }
+
+        /// <summary>
+        /// Adds a team to the pending battle: one of the player's camp fights the enemy after the
+        /// first (a relay), one of the enemy camp is the enemy.
+        /// </summary>
+        public static void AddBattleTeam(this Player player, BattleType battleType, BattleCamp camp, TeamType teamType)
+        {
+            DData battle = player.GetBattle(battleType);
+            if (battle == null)
+            {
+                return;
+            }
+            if (camp == BattleCamp.Enemy)
+            {
+                battle.Set("enemy", player.GetTeamDb(teamType));
+                return;
+            }
+            var relay = battle.Query("relay") as List<int> ?? new List<int>();
+            relay.Add((int)teamType);
+            battle.Set("relay", relay);
+        }
+
+        /// <summary>
+        /// The report of the pending battle once fought, else null.
+        /// </summary>
+        public static DData GetBattleDb(this Player player, BattleType battleType)
+        {
+            return player.GetBattle(battleType)?.QueryData("db");
+        }
+
+        /// <summary>
+        /// The team that fought the pending battle, else null.
+        /// </summary>
+        public static object GetBattleTeam(this Player player, BattleType battleType)
+        {
+            return player.GetBattle(battleType)?.Query("team");
+        }
+
+        /// <summary>
+        /// An error of a battle: the pending battle of the type is dropped.
+        /// </summary>
+        public static DData CommonError(this Player player, BattleType battleType, string code)
+        {
+            player.RemoveBattle(battleType);
+            DData error = ResponseUtil.CommonError(code);
+            error.SetInt("type", (int)battleType);
+            return error;
+        }
+
         public static DData GetBattle(this Player player, BattleType battleType)
         {
             return player.Battles.TryGetValue((int)battleType, out DData battle) ? battle : null;

@@ -9,6 +9,17 @@ namespace ETHotfix
     {
         public const string ErrKey = "err";
 
+        /// <summary>
+        /// A success reply with nothing more (a new one each time, for the caller may add to it).
+        /// </summary>
+        public static DData Success => new DData();
+
+        public static async ETTask<DData> SuccessTask()
+        {
+            await ETTask.CompletedTask;
+            return Success;
+        }
+
         public static DData CommonError(string code = null)
         {
             return new DData(ErrKey, string.IsNullOrEmpty(code) ? ErrType.Data_Error : code);

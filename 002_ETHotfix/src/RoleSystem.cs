@@ -179,6 +179,71 @@ namespace ETHotfix
         }
 
         /// <summary>
+        /// Recruits num heroes of the draw type: the pity counters of param go in and come back,
+        /// each hero joins the role, an orange one is broadcast (param's horn), and a paid draw
+        /// goes to the charge records. The reply holds the heroes' unit ids ("cards").
+        /// </summary>
+        public static DData TryDraw(this Role role, DrawType type, int num, ref DrawParam param, string src)
+        {
+            var cards = new int[num];
+            var exDrawTypes = new ExDrawType[num];
+            param.MaxQuality = (int)Quality.Orange;
+            DrawResult result = DrawHelper.Instance.PreDraw(ref param, cards, exDrawTypes, type);
+            Dictionary<int, List<int>> pool = PlayerExtension.GetDrawPool(true, UnitRace.None);
+            Dictionary<int, int> weights = DrawUnitPropConfigCategory.Instance.GetDrawWeights(param.SpecialTimes, (int)Quality.Orange, type);
+            var drawn = new Dictionary<int, int>();
+            for (int i = 0; i < num; i++)
+            {
+                int card = cards[i];
+                if (card < 66)
+                {
+                    int quality = card;
+                    card = DrawHelper.Instance.Select(role.Player, pool.GetValue(quality) ?? new List<int>(), drawn, weights, exDrawTypes[i]);
+                    if (card == 0)
+                    {
+                        card = DrawHelper.Instance.Select(role.Player, pool.GetValue((int)Quality.Purple) ?? new List<int>(), drawn, weights);
+                    }
+                    drawn[card] = drawn.GetValueOrDefault(card) + 1;
+                }
+                cards[i] = card;
+                role.AddItem(card, 1, src);
+                if (param.HornType != HornType.None && UnitConfigCategory.Instance.Get(card)?.Quality.IsQualityGreaterOrEqual(Quality.Orange) == true)
+                {
+                    Api.Horn.SendDist(param.HornType, role.Name, param.Extra, card, 1);
+                }
+            }
+            if (VER.EnableChargeRecord && !param.IsFree && param.ThemeId > 0)
+            {
+                Api.LogRecord.SendDraw(role.ActorId, param.ThemeId, param.StartTime, param.Cost, param.CostNum, cards, null);
+            }
+            return new DData("cards", cards, "guard", result.GuardSpecial);
+        }
+
+        /// <summary>
+        /// Raises by add the progress of the role's open themes of the theme type kind (the
+        /// themes that count it).
+        /// </summary>
+        public static void AddThemeProg(this Role role, int kind, int add = 1)
+        {
+            foreach (Theme theme in role.Themes.Values)
+            {
+                if (theme.IsOpening() && theme.GetConfig()?.ThemeId == kind)
+                {
+                    theme.ProgValue += add;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds to today's count of the kind.
+        /// </summary>
+        public static void AddDailyRecord(this Role role, int kind, int add)
+        {
+            Dictionary<int, int> records = role.Daily.Records;
+            records[kind] = records.GetValueOrDefault(kind) + add;
+        }
+
+        /// <summary>
         /// The rewards given since the last export, for a reply ({id, num} each).
         /// </summary>
         public static object ExportBonus(this Role role)

@@ -13,6 +13,50 @@ namespace ETHotfix
         public string Category2 { get; protected set; }
         public string Category3 { get; protected set; }
 
+        /// <summary>
+        /// Themes of one GroupId belong together (a hero favour group, a draw and its counter).
+        /// </summary>
+        public int GroupId { get; protected set; }
+        public int RankType { get; protected set; }
+
+        /// <summary>
+        /// The hero a hero gacha features.
+        /// </summary>
+        public int RefConfig { get; protected set; }
+
+        /// <summary>
+        /// The theme's items: its own item (draw ticket, income), then a second one given with draws.
+        /// </summary>
+        public int[] Items { get; protected set; }
+
+        /// <summary>
+        /// Score bought: ScoreUnit points (a level of a level pass) for ScorePrice diamonds.
+        /// </summary>
+        public int ScorePrice { get; protected set; }
+        public int ScoreUnit { get; protected set; } = 1;
+
+        /// <summary>
+        /// A ranked boss theme runs in stages of StageDays days (0: one stage), each a rank period.
+        /// </summary>
+        public int StageDays { get; protected set; }
+
+        public ThemesGroup Group => new ThemesGroup(this.GroupId);
+
+        public int[] GetItems()
+        {
+            return this.Items ?? System.Array.Empty<int>();
+        }
+
+        public int GetItem()
+        {
+            return this.GetItems().Length > 0 ? this.Items[0] : 0;
+        }
+
+        public int GetItem2()
+        {
+            return this.GetItems().Length > 1 ? this.Items[1] : 0;
+        }
+
         private readonly Dictionary<string, ETModel.ACategory> m_Categories = new Dictionary<string, ETModel.ACategory>();
 
         public ThemesConfig()
@@ -52,7 +96,7 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// The theme's table of file Category2, loaded on first use; null when it has none.
+        /// The theme's table of file Category2 read as T, loaded on first use; null when it has none.
         /// </summary>
         public T GetCategory2<T>() where T : ETModel.ACategory, new()
         {
@@ -70,12 +114,13 @@ namespace ETHotfix
             {
                 return null;
             }
-            if (!m_Categories.TryGetValue(file, out ETModel.ACategory category))
+            string key = file + "|" + typeof(T).Name;
+            if (!m_Categories.TryGetValue(key, out ETModel.ACategory category))
             {
                 category = new T();
                 category.BeginInit(file);
                 category.EndInit();
-                m_Categories.Add(file, category);
+                m_Categories.Add(key, category);
             }
             return (T)category;
         }

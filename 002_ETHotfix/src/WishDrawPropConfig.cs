@@ -23,6 +23,16 @@ namespace ETHotfix
         public bool IsBroadcast { get; protected set; }
         public bool IsTenGuard { get; protected set; }
 
+        /// <summary>
+        /// The entry comes for sure by this many draws in all, the first time (0: no such guarantee).
+        /// </summary>
+        public int ItemFirstGuardTimes { get; protected set; }
+
+        /// <summary>
+        /// The entry is a box (ItemId a BoxConfig), opened at once.
+        /// </summary>
+        public bool IsRandom { get; protected set; }
+
         public WishDrawPropConfig()
         {
             m_HasBonus = false;

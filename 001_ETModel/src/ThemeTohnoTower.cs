@@ -1,0 +1,9 @@
+namespace ETModel
+{
+    /// <summary>
+    /// A Tohno Tower theme: ProgValue counts the sweeps, ProgValue2 the battles today.
+    /// </summary>
+    public class ThemeTohnoTower : Theme
+    {
+    }
+}
