@@ -13,6 +13,11 @@ namespace ETModel
         public readonly System.Collections.Generic.Dictionary<int, DData> Battles = new System.Collections.Generic.Dictionary<int, DData>();
 
         /// <summary>
+        /// The team that last fought a battle of each type.
+        /// </summary>
+        public readonly System.Collections.Generic.Dictionary<int, DData> BattleTeams = new System.Collections.Generic.Dictionary<int, DData>();
+
+        /// <summary>
         /// What the player's current flows keep while it is online (not stored).
         /// </summary>
         public readonly DData Other = new DData();

@@ -61,7 +61,7 @@ namespace ETHotfix
                 reply.SetLong("checkDamage", damage);
             }
             battle.Set("db", reply);
-            battle.Set("team", team);
+            player.BattleTeams[(int)battleType] = team;
             if (battle.QueryBoolean("once"))
             {
                 player.RemoveBattle(battleType);

@@ -112,11 +112,11 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// The team that fought the pending battle, else null.
+        /// The team that last fought a battle of the type (kept after the battle is gone), else null.
         /// </summary>
         public static object GetBattleTeam(this Player player, BattleType battleType)
         {
-            return player.GetBattle(battleType)?.Query("team");
+            return player.BattleTeams.TryGetValue((int)battleType, out DData team) ? team : null;
         }
 
         /// <summary>

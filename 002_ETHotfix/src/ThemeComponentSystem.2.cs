@@ -30,6 +30,8 @@ namespace ETHotfix
             // 抽取礼包
             var gameConfig = theme.GetConfig().GetCategory3<ThemeConfigCategory>();
             IThemePresentDrawConfig drawConfig = gameConfig.Get(donateCount) as IThemePresentDrawConfig;
+            if (!role.CheckCost(drawConfig.DrawItem, drawConfig.DrawNum))
+                return ResponseUtil.CommonError("NotEnough_Item");
             List<IThemePresentConfig> reward = new List<IThemePresentConfig>();
             Dictionary<int, ThemeConfig> dic = theme.GetConfigs();
             foreach (IThemePresentConfig presentConfig in dic.Values)
@@ -531,8 +533,7 @@ namespace ETHotfix
             error = handler.DoBonus(role, bonusId);
             if (error != null)
                 return ResponseUtil.CommonError(error);
-            role.ExportBonus();
-            return ResponseUtil.Success;
+            return new DData("bonus", role.ExportBonus());
         }
         #endregion
 
