@@ -53,6 +53,23 @@ namespace ETServer
                 _ => new NonePushNotification(),
             };
 
+            // The role-data helpers, legions, battle records, the ladder and, on a cross-server
+            // node, its upkeep components.
+            EventSystem.Instance.Create<ETHotfix.ItemHelper>();
+            EventSystem.Instance.Create<ETHotfix.ThroneHelper>();
+            EventSystem.Instance.Create<ETHotfix.UnitHelper>();
+            EventSystem.Instance.Create<LegionComponent>();
+            EventSystem.Instance.Create<BattleRecordComponent>();
+            ETHotfix.LadderComponentSystem.Init(EventSystem.Instance.Create<LadderComponent>()).Coroutine();
+            if (AppTypeHelper.Is(App.AppType, AppType.Zone | AppType.ZoneTools | AppType.Cross))
+            {
+                EventSystem.Instance.Create<ZoneThemeComponent>();
+                EventSystem.Instance.Create<ZoneDestinyArenaCupComponent>();
+                ETHotfix.ZoneDestinyArenaComponentSystem.StartTimer(EventSystem.Instance.Create<ZoneDestinyArenaComponent>());
+                EventSystem.Instance.Create<ZoneLegionCupComponent>();
+                EventSystem.Instance.Create<AreaPlayServiceComponent>();
+            }
+
             EventSystem.Instance.Create<PlayerSessionComponent>();
             EventSystem.Instance.Create<CommandComponent>();
             if ((App.AppType & AppType.Gate) != 0)

@@ -73,6 +73,14 @@ namespace ETModel
         }
 
         /// <summary>
+        /// Drops the player from memory without saving it.
+        /// </summary>
+        public void Remove(long id)
+        {
+            this.players.Remove(id);
+        }
+
+        /// <summary>
         /// Saves the player's role and drops it from memory.
         /// </summary>
         public async ETTask Unload(long id)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using StackExchange.Redis;
 
@@ -29,6 +30,48 @@ namespace ETModel
         public ETTask<bool> RemoveKeyAsync(string key)
         {
             return Resume(this.db.KeyDeleteAsync(key), ok => ok);
+        }
+
+        /// <summary>
+        /// One field of a hash, null when it has none.
+        /// </summary>
+        public ETTask<string> HashGetAsync(string key, string field)
+        {
+            return Resume(this.db.HashGetAsync(key, field), value => (string)value);
+        }
+
+        /// <summary>
+        /// A hash read as data: each field's value as the JSON it was saved as; an empty hash (or
+        /// none) gives an empty DData.
+        /// </summary>
+        public ETTask<DData> LoadDDataAsync(string key)
+        {
+            return Resume(this.db.HashGetAllAsync(key), entries =>
+            {
+                var data = new DData();
+                foreach (HashEntry entry in entries)
+                {
+                    data[entry.Name] = Serializer.JsonText.Deserialize<object>(entry.Value);
+                }
+                return data;
+            });
+        }
+
+        /// <summary>
+        /// Writes each entry of the data as a field of the hash, its value as JSON.
+        /// </summary>
+        public ETTask<bool> SaveDDataAsync(string key, DData data)
+        {
+            var entries = new List<HashEntry>();
+            foreach (KeyValuePair<string, object> pair in data)
+            {
+                entries.Add(new HashEntry(pair.Key, Serializer.JsonText.Serialize(pair.Value)));
+            }
+            if (entries.Count == 0)
+            {
+                return ETTask<bool>.FromResult(true);
+            }
+            return Resume(this.db.HashSetAsync(key, entries.ToArray()).ContinueWith(t => t.IsFaulted ? throw t.Exception.InnerException : true), ok => ok);
         }
 
         private static ETTask<R> Resume<T, R>(Task<T> task, Func<T, R> convert)

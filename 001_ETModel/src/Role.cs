@@ -20,6 +20,35 @@ namespace ETModel
         public DrawInfo DrawInfo = new DrawInfo();
         public Bag Bag = new Bag();
         public UnitContainer UnitContainer = new UnitContainer();
+        public RoleFigure Figure = new RoleFigure();
+        public RoleCastle Castle = new RoleCastle();
+
+        /// <summary>
+        /// What the server keeps of the role and never sends to its client.
+        /// </summary>
+        public RoleSerProfile SerProfile = new RoleSerProfile();
+
+        public EnsContainer<EmblemEns> Emblems = new EnsContainer<EmblemEns>();
+
+        /// <summary>
+        /// Equips worn by the role's heroes; Equips are those in the bag.
+        /// </summary>
+        public EnsContainer<HeroEquipEns> HeroEquips = new EnsContainer<HeroEquipEns>();
+        public EnsContainer<EquipEns> Equips = new EnsContainer<EquipEns>();
+        public ThroneContainer Thrones = new ThroneContainer();
+        public DroneContainer DroneContainer = new DroneContainer();
+        public EngramForgeInfo EngramForgeInfo = new EngramForgeInfo();
+        public MazeInfo MazeInfo = new MazeInfo();
+
+        /// <summary>
+        /// The role's activities (shops and the like) by activity id.
+        /// </summary>
+        public Dictionary<int, Activity> Activities = new Dictionary<int, Activity>();
+
+        /// <summary>
+        /// Task progress by task type.
+        /// </summary>
+        public Dictionary<int, long> TaskProgs = new Dictionary<int, long>();
 
         /// <summary>
         /// The role's themes (activities) by their ThemesConfig id.
@@ -30,7 +59,7 @@ namespace ETModel
         /// <summary>
         /// The teams the role has set, by team id (a TeamType, or a theme's team config id).
         /// </summary>
-        public Dictionary<int, RoleTeam> Teams = new Dictionary<int, RoleTeam>();
+        public RoleTeams Teams = new RoleTeams();
 
         /// <summary>
         /// Rewards given since the last reply, for the reply to show (not stored).
@@ -38,7 +67,24 @@ namespace ETModel
         [JsonIgnore]
         public List<BonusInfo> PendingBonus = new List<BonusInfo>();
 
+        /// <summary>
+        /// What changed since the last reply (a message type and the id of what it names), for
+        /// the client to refresh (not stored).
+        /// </summary>
+        [JsonIgnore]
+        public List<(int Type, long Id)> ExtraMessages = new List<(int Type, long Id)>();
+
+        private CultivateData cultivateData;
+
+        /// <summary>
+        /// The totals the role's cultivation (drones, throne fetters) gives, worked out from its
+        /// data.
+        /// </summary>
+        public CultivateData CultivateData => this.cultivateData ??= new CultivateData(this);
+
         public string Guid => this.Id.UID();
+
+        public int DistId => this.Figure.DistId;
 
         public RoleTeam GetTeam(int id)
         {
@@ -68,9 +114,69 @@ namespace ETModel
         public static readonly FieldInfo[] Parts = System.Array.FindAll(typeof(Role).GetFields(BindingFlags.Public | BindingFlags.Instance),
             f => f.GetCustomAttribute<JsonIgnoreAttribute>() == null);
 
-        public long GetItemNum(int itemId)
+        /// <summary>
+        /// The item id of diamonds, which the profile keeps instead of the bag.
+        /// </summary>
+        public const int Diamond = 1002;
+
+        public int GetItemNum(int itemId)
         {
-            return this.Bag.Items.TryGetValue(itemId, out long num) ? num : 0;
+            long num = itemId == Diamond ? this.Profile.Diamond : this.Bag.Items.TryGetValue(itemId, out long n) ? n : 0;
+            return (int)System.Math.Min(num, int.MaxValue);
+        }
+
+        /// <summary>
+        /// Sets how many of the item the role holds; none drops it from the bag.
+        /// </summary>
+        public void SetItemNum(int itemId, long num)
+        {
+            if (itemId == Diamond)
+            {
+                this.Profile.Diamond = num;
+            }
+            else if (num > 0)
+            {
+                this.Bag.Items[itemId] = num;
+            }
+            else
+            {
+                this.Bag.Items.Remove(itemId);
+            }
+        }
+
+        public UnitEns GetUnit(long iid)
+        {
+            return this.UnitContainer.Get(iid);
+        }
+
+        /// <summary>
+        /// The instance ids of the role's units of the class; null when it has none.
+        /// </summary>
+        public List<long> GetUnitList(int unitId)
+        {
+            List<long> list = this.UnitContainer.Values.FindAll(u => u.UnitId == unitId).ConvertAll(u => u.IID);
+            return list.Count > 0 ? list : null;
+        }
+
+        public void AddExtraMessage(int type, long id)
+        {
+            if (!this.ExtraMessages.Contains((type, id)))
+            {
+                this.ExtraMessages.Add((type, id));
+            }
+        }
+
+        /// <summary>
+        /// The role's activity of the id, made when it has none yet.
+        /// </summary>
+        public T GetActivity<T>(int id) where T : Activity, new()
+        {
+            if (!(this.Activities.TryGetValue(id, out Activity activity) && activity is T result))
+            {
+                result = new T { Id = id };
+                this.Activities[id] = result;
+            }
+            return result;
         }
 
         public int GetHeroBagLimit()

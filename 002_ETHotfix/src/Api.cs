@@ -36,6 +36,14 @@ namespace ETHotfix
             }
 
             /// <summary>
+            /// The members of a board (rank type, sub id, period) ranked from to to.
+            /// </summary>
+            public static async ETTask<RankMember[]> QueryRangeAsync(int rankType, long sub, long period, int from, int to)
+            {
+                return Service.Range(rankType, sub, period, from, to).ConvertAll(e => new RankMember { Rank = e.Rank, Dist = e.Dist, Guid = e.Guid, Score = e.Score }).ToArray();
+            }
+
+            /// <summary>
             /// Settles a board at the time: the service keeps its whole ranking then (n is the
             /// callers' and the stand-in does not read it).
             /// </summary>

@@ -24,7 +24,8 @@ namespace ETHotfix
         /// Fights the pending battle with the team that args name ("team") and replies with its
         /// report: logDb (iswin, seed, frame, damage and, for a fought battle, its lines),
         /// resultDb (the units' health left), result (1 won, 0 lost) and checkDamage (the damage
-        /// the attacker dealt).
+        /// the attacker dealt). The battle's report is kept (BattleRecordSystem) under the
+        /// player's id as its group.
         /// </summary>
         public static async ETTask<DData> QueryBattle(BattleType battleType, Player player, DData args, BattleCheckKind checkKind)
         {
@@ -42,6 +43,11 @@ namespace ETHotfix
             battleField.Run();
             DData reply = Reply(battleField);
             battle.Set("db", reply);
+            BattleRecordComponent records = SingleComponent<BattleRecordComponent>.Instance;
+            if (records != null)
+            {
+                await records.Record(battleType, player.Role.Id, team, battle.QueryData("enemy"), reply);
+            }
             return reply;
         }
 

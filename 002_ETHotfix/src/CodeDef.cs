@@ -15,5 +15,6 @@ namespace ETHotfix
         public const string Account_Exists = "Account_Exists";
         public const string Account_Password_Error = "Account_Password_Error";
         public const string Session_Invalid = "Session_Invalid";
+        public const string BattleRecord_NotFound = "BattleRecord_NotFound";
     }
 }

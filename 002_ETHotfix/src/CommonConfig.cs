@@ -21,5 +21,18 @@ namespace ETHotfix
         /// </summary>
         public static int[] RaceDrawAccuProp = { 100, 0 };
         public static int[] RaceDrawAccuDimmingProp = { 100, 0 };
+
+        /// <summary>
+        /// The share of a throne's level-up costs given back when it is reborn.
+        /// </summary>
+        public static float ThroneRebirthPec = 0.5f;
+
+        /// <summary>
+        /// The destiny arena's first season start (yyyyMMddHHmmss, game clock), the days a season
+        /// lasts and the day of it the season is balanced on.
+        /// </summary>
+        public static string DestinyArenaSeasonStart = "20260105000000";
+        public static int DestinyArenaSeasonDays = 14;
+        public static int DestinyArenaBalanceDay = 13;
     }
 }

@@ -5,7 +5,8 @@ namespace ETHotfix
 {
     /// <summary>
     /// An item. A soul stone or a star-up material belongs to a race (ChildType, 0 for every race);
-    /// Other holds a soul stone's pool shares (BlueProp, SSProp, SSSProp, DimmingProp).
+    /// Other holds a soul stone's pool shares (BlueProp, SSProp, SSSProp, DimmingProp). A chip
+    /// (Piece) makes ComposeItem (a unit, an equip or a throne) from ComposeNum of it.
     /// </summary>
     public class ItemConfig : IConfig
     {
@@ -13,6 +14,8 @@ namespace ETHotfix
         public int Quality { get; protected set; }
         public int ChildType { get; protected set; }
         public DData Other { get; protected set; } = new DData();
+        public int ComposeItem { get; protected set; }
+        public int ComposeNum { get; protected set; }
 
         public ItemConfig()
         {
@@ -26,6 +29,7 @@ namespace ETHotfix
         public static ItemConfigCategory Instance;
 
         private Dictionary<(ItemType, int, int), int> m_RaceItems;
+        private Dictionary<int, int> m_Pieces;
 
         protected override void OnInitialized()
         {
@@ -34,6 +38,14 @@ namespace ETHotfix
             foreach (ItemConfig config in dict.Values)
             {
                 m_RaceItems.TryAdd((config.ItemType, config.ChildType, config.Quality), config.Id);
+            }
+            m_Pieces = new Dictionary<int, int>();
+            foreach (ItemConfig config in dict.Values)
+            {
+                if (config.ItemType == ItemType.Piece)
+                {
+                    m_Pieces.TryAdd(config.ComposeItem, config.Id);
+                }
             }
         }
 
@@ -59,6 +71,28 @@ namespace ETHotfix
         public int GetRandomDimmingSoulStone(RandomX random)
         {
             return GetRaceSoulStone(random.Next(2) == 0 ? UnitRace.Demigod : UnitRace.Darkin, Quality.Orange);
+        }
+
+        public ItemType GetItemType(int id)
+        {
+            return Get(id)?.ItemType ?? ItemType.None;
+        }
+
+        /// <summary>
+        /// The slot of an equip item, None for any other item.
+        /// </summary>
+        public EquipType GetEquipType(int id)
+        {
+            ItemConfig config = Get(id);
+            return config?.ItemType == ItemType.Equip ? (EquipType)config.ChildType : EquipType.None;
+        }
+
+        /// <summary>
+        /// The chip that makes the item (a unit, an equip or a throne id), 0 when there is none.
+        /// </summary>
+        public int GetPiece(int item)
+        {
+            return m_Pieces.GetValue(item);
         }
 
         public override System.Type ConfigType => typeof(ItemConfig);

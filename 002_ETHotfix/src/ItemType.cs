@@ -5,5 +5,13 @@ namespace ETHotfix
         None = 0,
         SoulStone = 1,
         UnitQualityItem = 2,
+        /// <summary>
+        /// A chip: ComposeNum of them make its ComposeItem; its ChildType is a PeiceType.
+        /// </summary>
+        Piece = 3,
+        /// <summary>
+        /// An equip; its ChildType is its EquipType.
+        /// </summary>
+        Equip = 4,
     }
 }

@@ -50,6 +50,14 @@ namespace ETHotfix
         {
             Role role = player.Role;
             List<int> heroes = role.GetTeam((int)teamType)?.Heroes ?? role.UnitContainer.Heroes.GetRange(0, System.Math.Min(9, role.UnitContainer.Heroes.Count));
+            return GetTeamDb(role.Name, role.Guid, heroes);
+        }
+
+        /// <summary>
+        /// The team document of the heroes (unit ids by slot) under the name and guid.
+        /// </summary>
+        public static DData GetTeamDb(string name, string guid, List<int> heroes)
+        {
             var units = new List<DData>();
             long power = 0;
             for (int i = 0; i < heroes.Count && i < 9; i++)
@@ -62,7 +70,7 @@ namespace ETHotfix
                 units.Add(new DData("id", heroes[i], "lv", 1, "slot", i + 1));
                 power += (config.Hp + (config.Atk * 10).int_value) / 10;
             }
-            return new DData("Name", role.Name, "Guid", role.Guid, "team", new DData("Power", power, "units", units));
+            return new DData("Name", name, "Guid", guid, "team", new DData("Power", power, "units", units));
         }
 
         /// <summary>
@@ -91,6 +99,59 @@ namespace ETHotfix
         public static void RemoveBattle(this Player player, BattleType battleType)
         {
             player.Battles.Remove((int)battleType);
+        }
+
+        public static int GetItemNum(this Player player, int itemId)
+        {
+            return player.Role.GetItemNum(itemId);
+        }
+
+        public static void CostItem(this Player player, int itemId, int num, string src, bool log = true)
+        {
+            player.Role.CostItem(itemId, num, src, log);
+        }
+
+        public static void GiveBonus(this Player player, int itemId, int num, string src)
+        {
+            player.Role.GiveBonus(itemId, num, src);
+        }
+
+        public static void GiveBonus(this Player player, RewardInfos infos, string src)
+        {
+            foreach (KeyValuePair<int, int> info in infos.Items)
+            {
+                player.Role.GiveBonus(info.Key, info.Value, src);
+            }
+        }
+
+        /// <summary>
+        /// Sets the experience the role's next level needs, for the level given (its own level
+        /// when not above 0).
+        /// </summary>
+        public static void RefreshNextExp(this Player player, int level)
+        {
+            RoleFigure figure = player.Role.Figure;
+            figure.NextExp = RoleLevelConfigCategory.Instance.Get(level > 0 ? level : figure.Level)?.Exp ?? 0;
+        }
+
+        /// <summary>
+        /// Takes a worn equip off its hero into the bag, where it stands alone with its growth.
+        /// </summary>
+        public static void TakeOffEquip(this Player player, long iid, bool notify)
+        {
+            HeroEquipEns equip = player.HeroEquips.Get(iid);
+            if (equip == null)
+            {
+                return;
+            }
+            UnitEns unit = player.GetUnit(equip.Equiper);
+            unit?.SetEquip(ItemConfigCategory.Instance.GetEquipType(equip.ClassId), 0);
+            player.HeroEquips.Remove(equip.Index);
+            player.Equips.Add(new EquipEns { IID = equip.IID, ClassId = equip.ClassId, IsUnaided = true, Level = equip.Level, Star = equip.Star });
+            if (notify && unit != null)
+            {
+                player.AddExtraMessage((int)ExtraMessageType.TakeOffEquip, unit.IID);
+            }
         }
     }
 }

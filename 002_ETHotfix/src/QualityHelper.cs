@@ -20,5 +20,15 @@ namespace ETHotfix
         {
             return quality < other;
         }
+
+        public static bool IsQualityGreater(this int quality, Quality other)
+        {
+            return quality > (int)other;
+        }
+
+        public static bool IsQualitySmaller(this int quality, Quality other)
+        {
+            return quality < (int)other;
+        }
     }
 }

@@ -127,7 +127,7 @@ namespace ETHotfix
 		/// </summary>
 		public async ETTask ResetPlayerLevel(ExecutionContext context, string guid, int level)
 		{
-			await RUN(context, guid, r => { return ResetLevel(context, r, level); }, nameof(ResetPlayerLevel));
+			await RUN(context, guid, r => { return DoFixLevel(context, r, level); }, nameof(ResetPlayerLevel));
 		}
 
 		public void LogList(ExecutionContext context, string category = "Error", string fileNameContains = "", int count = 20)

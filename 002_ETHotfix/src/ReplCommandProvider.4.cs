@@ -15,6 +15,7 @@ namespace ETHotfix
 		public ETTask RankBalanceTheme(AReplCommandProvider.ExecutionContext context, int themeId, long rankDate, long bonusTime) => RankBalanceTheme(context, themeId, rankDate, bonusTime, 0);
 		public ETTask RankBalanceTheme(AReplCommandProvider.ExecutionContext context, int themeId, string rankDate, string bonusTime, int threshold) => RankBalanceTheme(context, themeId, Time(rankDate), Time(bonusTime), threshold);
 		public ETTask RankBalanceTheme(AReplCommandProvider.ExecutionContext context, int themeId, string rankDate, string bonusTime) => RankBalanceTheme(context, themeId, Time(rankDate), Time(bonusTime), 0);
+		public ETTask RankBalanceTheme(AReplCommandProvider.ExecutionContext context, int themeId, long rankDate, long bonusTime, int threshold) => RankBalanceThemeTo(context, App.DistId, themeId, rankDate, bonusTime, threshold);
 		public async ETTask RankBalanceThemeTo(AReplCommandProvider.ExecutionContext context, int distId, int themeId, long rankDate, long bonusTime, int threshold)
 		{
 			// The distribution is looked up only to confirm it exists and to name it in the result
@@ -198,7 +199,7 @@ namespace ETHotfix
 			var args = new DData
 			{
 				["type"] = type,
-				["group"] = (int)group,
+				["group"] = group,
 			};
 			var records = await BattleRecordSystem.CMD_LOAD_BATTLE_RECORD(SingleComponent<BattleRecordComponent>.Instance, args);
 			if (records == null || records.Count <= 0)
@@ -341,7 +342,7 @@ namespace ETHotfix
 						avatar?.Remove("LadderInfo");
 						// The original log entry is kept next to the detail as "baseLog". The
 						// output keeps the log's own keys.
-						detail.SetData("baseLog", tempDb);
+						detail?.SetData("baseLog", tempDb);
 						db.SetData(kv.Key, detail);
 					}
 				}
@@ -367,7 +368,7 @@ namespace ETHotfix
 				return;
 			}
 
-			await RUN(context, guid, r => RollbackItem(context, r, classId, amount, currency, price), "RollbackItem");
+			await RUN(context, guid, r => FixCostItem(context, r, classId, amount, currency, price), "RollbackItem");
 		}
 
 		public async ETTask GiveBonus(AReplCommandProvider.ExecutionContext context, string guid, int classId, int amount, int magicType = 0)
@@ -378,7 +379,7 @@ namespace ETHotfix
 				return;
 			}
 
-			await RUN(context, guid, r => GiveBonus(context, r, classId, amount, magicType: magicType), "GiveBonus");
+			await RUN(context, guid, r => FixBonusItem(context, r, classId, amount, magicType: magicType), "GiveBonus");
 		}
 
 		public async ETTask CostItem(AReplCommandProvider.ExecutionContext context, string guid, int classId, int amount, bool checkNum = true)
@@ -389,27 +390,27 @@ namespace ETHotfix
 				return;
 			}
 
-			await RUN(context, guid, r => CostItem(context, r, classId, amount, checkNum), "RUN");
+			await RUN(context, guid, r => FixCostBag(context, r, classId, amount, checkNum), "RUN");
 		}
 		
 		public async ETTask FixShopLimit(AReplCommandProvider.ExecutionContext context, string guid, int item, int amount)
 		{
-			await RUN(context, guid, r => FixShopLimit(r, item, amount), "FixShopLimit");
+			await RUN(context, guid, r => DoFixItems(r, item, amount), "FixShopLimit");
 		}
 
 		public async ETTask AddDiamond(AReplCommandProvider.ExecutionContext context, string guid, int amount)
 		{
-			await RUN(context, guid, r => AddDiamond(r, amount), "AddDiamondEx");
+			await RUN(context, guid, r => DoAddDiamond(r, amount), "AddDiamondEx");
 		}
 
 		public async ETTask FixItem(AReplCommandProvider.ExecutionContext context, string guid, int item, int amount)
 		{
-			await RUN(context, guid, r => FixItem(context, r, item, amount), "FixItemEx");
+			await RUN(context, guid, r => DoSubItems(context, r, item, amount), "FixItemEx");
 		}
 
 		public async ETTask FixEmblem(AReplCommandProvider.ExecutionContext context, string guid, string uid)
 		{
-			await RUN(context, guid, r => FixEmblem(r, uid), "FixEmblemEx");
+			await RUN(context, guid, r => DoRemoveEmblem(r, uid), "FixEmblemEx");
 		}
 
 		public async ETTask FixReturnGift(AReplCommandProvider.ExecutionContext context, string guid, int level, int voucher)
@@ -580,7 +581,7 @@ namespace ETHotfix
 
 		public async ETTask FixMergeBigWatermelonRunState(AReplCommandProvider.ExecutionContext context, string guid, int themeId = 3206)
 		{
-			await RUN(context, guid, r => FixMergeBigWatermelonRunState(context, r, themeId), "FixMergeBigWatermelonRunState");
+			await RUN(context, guid, r => DoFixThemeMergeBigWatermelon(context, r, themeId), "FixMergeBigWatermelonRunState");
 		}
 
 		public async ETTask FixMergeBigWatermelonFailedBalance(AReplCommandProvider.ExecutionContext context, string guid, int refundPropBuyTimes = -1, int themeId = 3206,
@@ -594,7 +595,7 @@ namespace ETHotfix
 				context.Print($"Invalid MergeBigWatermelon refundPropBuyTimes: {refundPropBuyTimes}");
 				return;
 			}
-			await RUN(context, guid, r => FixMergeBigWatermelonFailedBalance(context, r, refundPropBuyTimes, themeId, restoreJoinTimes), "FixMergeBigWatermelonFailedBalance");
+			await RUN(context, guid, r => DoFixThemeMergeBigWatermelonFailureBalance(context, r, refundPropBuyTimes, themeId, restoreJoinTimes), "FixMergeBigWatermelonFailedBalance");
 		}
 
 		public void FixChatShare(AReplCommandProvider.ExecutionContext context)
@@ -663,12 +664,12 @@ namespace ETHotfix
 
 		public async ETTask FixHolyEquip(AReplCommandProvider.ExecutionContext context, string guid, string eqUid)
 		{
-			await RUN(context, guid, r => FixHolyEquip(context, r, eqUid), "FixHolyEquipFun");
+			await RUN(context, guid, r => DoDecomposeEquipGod(context, r, eqUid), "FixHolyEquipFun");
 		}
 
 		public async ETTask FixHolyEquip2(AReplCommandProvider.ExecutionContext context, string guid, int classId)
 		{
-			await RUN(context, guid, r => FixHolyEquip2(context, r, classId), "FixHolyEquipFun");
+			await RUN(context, guid, r => DoDecomposeEquipGod(context, r, classId), "FixHolyEquipFun");
 		}
 		
 		public async ETTask FixLegionReplica(AReplCommandProvider.ExecutionContext context, string guid)
@@ -690,42 +691,42 @@ namespace ETHotfix
 
 		public async ETTask FixRoleDailyChargeHero(AReplCommandProvider.ExecutionContext context, string guid, int classId)
 		{
-			await RUN(context, guid, r => FixRoleDailyChargeHelper(context, r, classId), "FixRoleDailyChargeHero");
+			await RUN(context, guid, r => DoReclaimHeroOrange(context, r, classId), "FixRoleDailyChargeHero");
 		}
 		
 		public async ETTask FixRoleEmblem(AReplCommandProvider.ExecutionContext context, string guid, string iid, int lSkill, int rSkill)
 		{
-			await RUN(context, guid, r => FixRoleEmblem(context, r, iid, lSkill, rSkill), "FixRoleEmblem");
+			await RUN(context, guid, r => DoModifyEmblem(context, r, iid, lSkill, rSkill), "FixRoleEmblem");
 		}
 		
 		public async ETTask FixRoleEmblem2(AReplCommandProvider.ExecutionContext context, string guid, string iid, int lSkill, int lLevel, int rSkill, int rLevel)
 		{
-			await RUN(context, guid, r => FixRoleEmblem2(context, r, iid, lSkill, lLevel, rSkill, rLevel), "FixRoleEmblem2");
+			await RUN(context, guid, r => DoModifyEmblem(context, r, iid, lSkill, lLevel, rSkill, rLevel), "FixRoleEmblem2");
 		}
 
 		public async ETTask FixThrone(AReplCommandProvider.ExecutionContext context, string guid, int from, int to)
 		{
-			await RUN(context, guid, r => FixThrone(context, r, from, to), "FixThroneFun");
+			await RUN(context, guid, r => ConvertThrone(context, r, from, to), "FixThroneFun");
 		}
 
 		public async ETTask RefreshMaze(AReplCommandProvider.ExecutionContext context, string guid)
 		{
-			await RUN(context, guid, r => RefreshMaze(context, r), "RefreshMazeEx");
+			await RUN(context, guid, r => InternalReloadRoleTask(r, context), "RefreshMazeEx");
 		}
 		
 		public async ETTask FixRoleErrorEmblem(AReplCommandProvider.ExecutionContext context, string guid)
 		{
-			await RUN(context, guid, r => FixRoleErrorEmblem(context, r), "FixRoleErrorEmblem");
+			await RUN(context, guid, r => FixEmblemEquiper(context, r), "FixRoleErrorEmblem");
 		}
 		
 		public async ETTask FixRoleRepeatEmblem(AReplCommandProvider.ExecutionContext context, string guid)
 		{
-			await RUN(context, guid, r => FixRoleRepeatEmblem(context, r), "FixRoleRepeatEmblem");
+			await RUN(context, guid, r => FixDuplicateEmblems(context, r), "FixRoleRepeatEmblem");
 		}
 		
 		public async ETTask FixRoleEmptyEmblem(AReplCommandProvider.ExecutionContext context, string guid)
 		{
-			await RUN(context, guid, r => FixRoleEmptyEmblem(context, r), "FixRoleEmptyEmblem");
+			await RUN(context, guid, r => FixOrphanEmblems(context, r), "FixRoleEmptyEmblem");
 		}
 
 		public async ETTask FixLegionCupRecords(AReplCommandProvider.ExecutionContext context)

@@ -35,7 +35,7 @@ namespace ETHotfix
         {
             await RUN(context, guid, r =>
             {
-                DoSendPush(context, r, title, content);
+                PushNotificationToRole(context, r, title, content);
             }, nameof(SendPushNotification));
         }
 
@@ -72,7 +72,7 @@ namespace ETHotfix
             }
             await RUN(context, guid, r =>
             {
-                TakeOffForgeTeam(context, r, teamId);
+                UnloadEngramTeam(context, r, teamId);
             }, nameof(TakeOffEngramForgeTeam));
         }
 
@@ -145,7 +145,7 @@ namespace ETHotfix
         {
             await RUN(context, guid, r =>
             {
-                DoFixRoleDroneLevel(context, r);
+                ResetDroneLevels(context, r);
             }, nameof(FixRoleDroneLevel));
         }
 
@@ -176,7 +176,7 @@ namespace ETHotfix
             }
             await RUN(context, guid, r =>
             {
-                DoFixEquipChip(context, r, chipId, equipId, amount);
+                DeductEquipChips(context, r, chipId, equipId, amount);
             }, nameof(FixEquipChip));
         }
 
@@ -240,8 +240,9 @@ namespace ETHotfix
             return result;
         }
 
-        internal static async ETTask DoSendLetter(ExecutionContext context, Role role, string newAccount)
+        internal ETTask Transfer(ExecutionContext context, Role role, string newAccount)
         {
+            return InternalUpdateRoleAccount(role, newAccount, context);
         }
 
         internal static async ETTask DoFixLevel(ExecutionContext context, Role role, int level)
@@ -262,16 +263,19 @@ namespace ETHotfix
             context.Print($"[{App.Name}-{role.Name}-{role.Guid}] 登记修改 {oldLevel} -> {level}");
         }
 
-        internal static async ETTask GMTutorialReward(DData failure, DData args)
+        internal ETTask SendMail(DData failure, DData args)
         {
+            return InternalSendMailRoleAttach(args, failure);
         }
 
-        private async ETTask DoSendTutorialReward(ExecutionContext context, DData failure, string role, int dist)
+        private ETTask GetSaveRoleFile(ExecutionContext context, DData failure, string role, int dist)
         {
+            return CheckRoleFile(context, role, dist, failure);
         }
 
-        private async ETTask DoFixTutorialReward(ExecutionContext context, DData failure, string role, int dist)
+        private ETTask GetSaveRoleFileByName(ExecutionContext context, DData failure, string role, int dist)
         {
+            return InternalCheckRoleState(context, role, dist, failure);
         }
 
         internal static void SkipTutorial(ExecutionContext context, Role role, string tutorialId, int tutorialKey)
@@ -283,8 +287,9 @@ namespace ETHotfix
             context.Print($"{App.Name}-{role.Name}-{role.Guid} skip tutorial success: {tutorialId}({tutorialKey}), wasFinished:{tutorialFinished}");
         }
 
-        internal static async ETTask DoCheckTutorialReward(HashSet<string> accounts, HashSet<string> roles, int num, string prefix)
+        internal static ETTask CreateSuperAccount(HashSet<string> accounts, HashSet<string> roles, int num, string prefix)
         {
+            return RegisterTestAccounts(prefix, accounts, roles, num);
         }
 
         internal static async ETTask DoCheckTutorialRoleExist(HashSet<string> accounts, HashSet<string> roles, string account)
@@ -629,7 +634,7 @@ namespace ETHotfix
 
             if (unit == null)
             {
-                context.Print($"英雄不存在，无法回收：{unit}");
+                context.Print($"英雄不存在，无法回收：{classId}");
                 return;
             }
 
@@ -648,7 +653,7 @@ namespace ETHotfix
 
             if (unit.Awaken > 1)
             {
-                context.Print($"英雄觉醒未初始化，无法回收：{unit.Level}");
+                context.Print($"英雄觉醒未初始化，无法回收：{unit.Awaken}");
                 return;
             }
 

@@ -85,6 +85,7 @@ namespace ETHotfix
                         context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] * 卸下被注能：{injected.ClassId}");
                     }
                 }
+                int oldStar = fromThrone.Star;
                 if (fromThrone.Star > 0)
                 {
                     int star = fromThrone.Star;
@@ -103,7 +104,7 @@ namespace ETHotfix
                 }
                 if (fromThrone.Level > 1)
                 {
-                    int star = fromThrone.Star;
+                    int star = oldStar;
                     int level = fromThrone.Level;
                     long totalGold = 0;
                     long totalStone = 0;
@@ -226,6 +227,14 @@ namespace ETHotfix
                 }
                 await tasks.Run();
             }
+        }
+
+        /// <summary>
+        /// Binds the login account to the role (with the test accounts' password).
+        /// </summary>
+        internal static async ETTask SaveAccount(string account, Role role)
+        {
+            await RoleSystem.RegisterAccount(account, "123456", role.DistId, role.Guid);
         }
 
         /// <summary>
@@ -539,16 +548,17 @@ namespace ETHotfix
             {
                 int decomposeNum = equip.Amount;
                 // Stacked non-unaided equips are decomposed only as far as remain needs, each
-                // giving MaxLogFileCount chips. With remain 25 and MaxLogFileCount 10,
+                // giving the chips one of them decomposes into. With remain 25 and 10 chips each,
                 // needPerEquip is 3 (ceiling division) and 30 chips are granted.
                 if (!equip.IsUnaided && decomposeNum > 1)
                 {
-                    int needPerEquip = (remain + MaxLogFileCount - 1) / MaxLogFileCount;
+                    int chips = Math.Max(1, EquipHelper.GetEquipDecompose(equip, equipType).GetAmount(chipId));
+                    int needPerEquip = (remain + chips - 1) / chips;
                     // The Math.Max floor of one still decomposes a stack when remain is already
                     // zero, as can happen in the hero loop.
                     decomposeNum = Math.Min(decomposeNum, Math.Max(needPerEquip, 1));
                     RewardInfos reward = new RewardInfos();
-                    reward.Add(chipId, MaxLogFileCount * decomposeNum);
+                    reward.Add(chipId, chips * decomposeNum);
                     DA.LogEquipOper(player, equip, (int)EquipOpType.Alone, 0, equip.Level);
                     player.CostEquip(equip.Index, decomposeNum, "GM");
                     player.GiveBonus(reward, "GM");

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using ETModel;
+using Newtonsoft.Json;
 
 namespace ETHotfix
 {
@@ -51,6 +53,35 @@ namespace ETHotfix
         }
 
         /// <summary>
+        /// Registers an account of this dist with a new role: the role's guid, null when the
+        /// account can't be registered.
+        /// </summary>
+        public static async ETTask<string> RegisterAccount(string account, string pwd)
+        {
+            if (await RegisterAccount(account, pwd, App.DistId, null) != null)
+            {
+                return null;
+            }
+            return (await GetAccount(account)).QueryString("guid");
+        }
+
+        /// <summary>
+        /// Makes the role of the guid a copy of the player's role under the name, and saves it.
+        /// </summary>
+        public static async ETTask CopyRole(Player player, string guid, string name)
+        {
+            var role = new Role { Id = guid.UID() };
+            foreach (FieldInfo part in Role.Parts)
+            {
+                part.SetValue(role, JsonConvert.DeserializeObject(JsonConvert.SerializeObject(part.GetValue(player.Role)), part.FieldType));
+            }
+            role.Profile.Name = name;
+            // A copy of the old role still in memory would write it back over this one.
+            SingleComponent<PlayerComponent>.Instance.Remove(role.Id);
+            await SingleComponent<PlayerComponent>.Instance.Save(role);
+        }
+
+        /// <summary>
         /// Logs an account in, registering it with a new role when it has none: the role's player,
         /// or the error code when the password is wrong.
         /// </summary>
@@ -82,10 +113,11 @@ namespace ETHotfix
         /// <summary>
         /// The item id of diamonds.
         /// </summary>
-        public const int Diamond = 1002;
+        public const int Diamond = Role.Diamond;
 
         /// <summary>
-        /// Adds items to the bag; a hero's unit id adds the hero that many times instead.
+        /// Adds items to the bag; a hero's unit id adds the hero that many times instead, and an
+        /// equip goes on its stack of bag equips.
         /// </summary>
         public static void AddItem(this Role role, int itemId, int num, string src)
         {
@@ -93,15 +125,22 @@ namespace ETHotfix
             {
                 return;
             }
-            if (UnitConfigCategory.Instance.Get(itemId)?.IsHero == true)
+            UnitConfig unit = UnitConfigCategory.Instance.Get(itemId);
+            if (unit?.IsHero == true)
             {
                 for (int i = 0; i < num; i++)
                 {
-                    role.UnitContainer.Heroes.Add(itemId);
+                    role.UnitContainer.Add(itemId, unit.Quality);
                 }
                 return;
             }
-            role.Bag.Items[itemId] = role.GetItemNum(itemId) + num;
+            if (ItemConfigCategory.Instance.GetItemType(itemId) == ItemType.Equip)
+            {
+                EquipEns stack = role.Equips.Get(itemId) ?? role.Equips.Add(new EquipEns { IID = itemId, ClassId = itemId, Amount = 0 });
+                stack.Amount += num;
+                return;
+            }
+            role.SetItemNum(itemId, (long)role.GetItemNum(itemId) + num);
         }
 
         public static bool CheckCost(this Role role, int itemId, int num)
@@ -135,15 +174,7 @@ namespace ETHotfix
             {
                 throw new InvalidOperationException($"{role.Guid} holds {role.GetItemNum(itemId)} of item {itemId}, not {num} ({src})");
             }
-            long left = role.GetItemNum(itemId) - num;
-            if (left > 0)
-            {
-                role.Bag.Items[itemId] = left;
-            }
-            else
-            {
-                role.Bag.Items.Remove(itemId);
-            }
+            role.SetItemNum(itemId, role.GetItemNum(itemId) - num);
         }
 
         public static void Cost(this Role role, int itemId, int num, string src)
@@ -154,6 +185,36 @@ namespace ETHotfix
         public static void UseDiamond(this Role role, int num, string src)
         {
             role.CostItem(Diamond, num, src);
+        }
+
+        public static void AddDiamond(this Role role, int num, string src)
+        {
+            role.AddItem(Diamond, num, src);
+        }
+
+        /// <summary>
+        /// Works a task type's progress out again from the role's data.
+        /// </summary>
+        public static void RefreshTaskProg(this Role role, int type)
+        {
+            long prog = 0;
+            switch ((TaskType)type)
+            {
+                case TaskType.EquipUp:
+                    foreach (HeroEquipEns equip in role.HeroEquips.Values)
+                    {
+                        prog += equip.Level;
+                    }
+                    break;
+                case TaskType.CreateEquip:
+                    prog = role.HeroEquips.Items.Count;
+                    foreach (EquipEns equip in role.Equips.Values)
+                    {
+                        prog += equip.Amount;
+                    }
+                    break;
+            }
+            role.TaskProgs[type] = prog;
         }
 
         /// <summary>

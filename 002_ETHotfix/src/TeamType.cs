@@ -5,6 +5,7 @@ namespace ETHotfix
     /// </summary>
     public enum TeamType
     {
+        None = 0,
         Normal = 1,
         CountryPvpDefense = 2,
         ZoneCup = 3,

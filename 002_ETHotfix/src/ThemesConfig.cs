@@ -13,6 +13,16 @@ namespace ETHotfix
         public string Category2 { get; protected set; }
         public string Category3 { get; protected set; }
 
+        /// <summary>
+        /// The rank type of the theme's rank boards, 0 when it has none.
+        /// </summary>
+        public int RankType { get; protected set; }
+
+        /// <summary>
+        /// The theme settings of the row (the row itself).
+        /// </summary>
+        public ThemesConfig Theme => this;
+
         private readonly Dictionary<string, ETModel.ACategory> m_Categories = new Dictionary<string, ETModel.ACategory>();
 
         public ThemesConfig()

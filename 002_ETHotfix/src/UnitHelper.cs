@@ -1,8 +1,8 @@
 namespace ETHotfix
 {
-    public class UnitHelper
+    public class UnitHelper : ETModel.SingleComponent<UnitHelper>
     {
-        public static readonly UnitHelper Instance = new UnitHelper();
+        public static readonly new UnitHelper Instance = new UnitHelper();
 
         /// <summary>
         /// The unit's display name, or its id when it has no config.

@@ -1,0 +1,8 @@
+namespace ETModel
+{
+    public class DroneEns : Ens
+    {
+        public int Level = 1;
+        public int BreakLevel;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ETModel
+{
+    public class LegionMember
+    {
+        public string Guid;
+    }
+}

@@ -1,0 +1,12 @@
+namespace ETHotfix
+{
+    /// <summary>
+    /// What a chip (ItemType.Piece) composes into: its ChildType.
+    /// </summary>
+    public enum PeiceType
+    {
+        Unit = 1,
+        Equip = 2,
+        Throne = 3,
+    }
+}
