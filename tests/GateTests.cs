@@ -94,6 +94,7 @@ namespace Tests
             TestEnv.Run(SingleComponent<PlayerComponent>.Instance.Unload(role.Id));
             Player loaded = TestEnv.Run(SingleComponent<PlayerComponent>.Instance.GetOrLoad(role.Id));
             Assert.Equal(7, loaded.Role.GetTheme(701).ProgValue);
+            Assert.IsType<ThemeWishDraw>(loaded.Role.GetTheme(701));
 
             // Once they have ended, the next login drops them.
             TestEnv.SetGameNow("2026-12-20 12:00:00");

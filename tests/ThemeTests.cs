@@ -176,7 +176,7 @@ namespace Tests
         {
             var (s, role) = Login();
             role.ShapeContainer.Add(201);
-            role.Thrones.Add(301);
+            role.Thrones.Add(new ThroneEns { ClassId = 301 });
             Assert.Equal(CodeDef.Activity_NoProduct, Err(TestEnv.Cmd(s, "THEME_ASSIGN_GET", Args("id", 810))));
             Assert.True(TestEnv.Cmd(s, "THEME_ASSIGN_SET", Args("id", 810, "at", false, "items", new[] { 100, 201 })).IsSuccess());
             Assert.True(TestEnv.Cmd(s, "THEME_ASSIGN_SET", Args("id", 810, "at", true, "items", new[] { 301 })).IsSuccess());

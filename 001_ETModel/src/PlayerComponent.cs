@@ -11,6 +11,12 @@ namespace ETModel
     {
         private readonly Dictionary<long, Player> players = new Dictionary<long, Player>();
 
+        /// <summary>
+        /// A part keeps the class of a value held under a base type (a theme is one of its
+        /// subclasses).
+        /// </summary>
+        private static readonly JsonSerializerSettings PartSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+
         public int Count => this.players.Count;
 
         public IEnumerable<Player> GetAll()
@@ -46,7 +52,7 @@ namespace ETModel
                 string json = await Redis.USER.GetAsync(RedisConst.GenerateKey(guid, part.Name));
                 if (json != null)
                 {
-                    part.SetValue(role, JsonConvert.DeserializeObject(json, part.FieldType));
+                    part.SetValue(role, JsonConvert.DeserializeObject(json, part.FieldType, PartSettings));
                     found = true;
                 }
             }
@@ -68,8 +74,16 @@ namespace ETModel
         {
             foreach (FieldInfo part in Role.Parts)
             {
-                await Redis.USER.SetAsync(RedisConst.GenerateKey(role.Guid, part.Name), JsonConvert.SerializeObject(part.GetValue(role)));
+                await Redis.USER.SetAsync(RedisConst.GenerateKey(role.Guid, part.Name), JsonConvert.SerializeObject(part.GetValue(role), part.FieldType, PartSettings));
             }
+        }
+
+        /// <summary>
+        /// Drops the player from memory without saving it.
+        /// </summary>
+        public void Remove(long id)
+        {
+            this.players.Remove(id);
         }
 
         /// <summary>

@@ -27,6 +27,7 @@ namespace ETHotfix
         /// (1 won, 0 lost) and checkDamage (the damage the attacker dealt; a relay's teams then
         /// fight the enemy in turn and their damage adds up). The enemy is the battle's own, else
         /// the one of the theme config that args name (GetThemeEnemy).
+        /// The battle's report is kept (BattleRecordSystem) under the player's id as its group.
         /// </summary>
         public static async ETTask<DData> QueryBattle(BattleType battleType, Player player, DData args, BattleCheckKind checkKind)
         {
@@ -62,6 +63,11 @@ namespace ETHotfix
             }
             battle.Set("db", reply);
             player.BattleTeams[(int)battleType] = team;
+            BattleRecordComponent records = SingleComponent<BattleRecordComponent>.Instance;
+            if (records != null)
+            {
+                await records.Record(battleType, player.Role.Id, team, enemy, reply);
+            }
             if (battle.QueryBoolean("once"))
             {
                 player.RemoveBattle(battleType);

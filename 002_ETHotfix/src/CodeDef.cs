@@ -30,5 +30,6 @@ namespace ETHotfix
         public const string Theme_AnniversaryGame_CantSweep = "Theme_AnniversaryGame_CantSweep";
         public const string Theme_AnniversaryGame_NoCamp = "Theme_AnniversaryGame_NoCamp";
         public const string Battle_NotMatch = "Battle_NotMatch";
+        public const string BattleRecord_NotFound = "BattleRecord_NotFound";
     }
 }

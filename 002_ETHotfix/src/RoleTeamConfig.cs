@@ -5,7 +5,8 @@ using ETModel;
 namespace ETHotfix
 {
     /// <summary>
-    /// A team a theme's battles use: the role's team Id, of type TeamType, in Id order.
+    /// A role team id that a theme's battles use or that is not a TeamType itself: the theme it
+    /// belongs to and the team type it counts as.
     /// </summary>
     public class RoleTeamConfig : IConfig
     {
@@ -23,12 +24,22 @@ namespace ETHotfix
     {
         public static RoleTeamConfigCategory Instance;
 
+        /// <summary>
+        /// The theme's teams, in Id order.
+        /// </summary>
         public List<RoleTeamConfig> GetConfigsByTheme(int themeId)
         {
             return dict.Values.Where(c => c.Theme == themeId).OrderBy(c => c.Id).ToList();
         }
 
-        public override System.Type ConfigType => typeof(RoleTeamConfig);
+        /// <summary>
+        /// The row of the team id, null when it has none.
+        /// </summary>
+        public RoleTeamConfig GetConfig(int id)
+        {
+            return Get(id);
+        }
+
         public override string ConfigFile => "Theme/RoleTeamConfig";
 
         public override void EndInit()

@@ -57,6 +57,11 @@ namespace ETHotfix
             return this.GetItems().Length > 1 ? this.Items[1] : 0;
         }
 
+        /// <summary>
+        /// The theme settings of the row (the row itself).
+        /// </summary>
+        public ThemesConfig Theme => this;
+
         private readonly Dictionary<string, ETModel.ACategory> m_Categories = new Dictionary<string, ETModel.ACategory>();
 
         public ThemesConfig()
