@@ -21,8 +21,12 @@ namespace ETServer
             EventSystem.Instance.Add(typeof(App).Assembly);
             EventSystem.Instance.Add(typeof(ETHotfix.ConfigComponentHelper).Assembly);
             EventSystem.Instance.Create<TimerComponent>();
+            EventSystem.Instance.Create<CoroutineLockComponent>();
+            var state = EventSystem.Instance.Create<ServerStateComponent>();
             Redis.Connect(config.Redis);
+            EventSystem.Instance.Create<ServerConfigComponent>().Reload();
             EventSystem.Instance.Create<PlayerComponent>();
+            ServerResources.Initialize();
             ETHotfix.ConfigComponentHelper.Load(EventSystem.Instance.Create<ConfigComponent>());
             var drawHelper = EventSystem.Instance.Create<ETHotfix.DrawHelper>();
             drawHelper.Awake();
@@ -43,8 +47,7 @@ namespace ETServer
             {
                 var hive = EventSystem.Instance.Create<HiveDataComponent>();
                 hive.HA = new HiveBatchConsumer(config.Hive.AppId, config.Hive.Url);
-                hive.ClcsApi = new HiveChatApi(config.HiveChat[0].Url, config.HiveChat[0].AppId, config.HiveChat[0].AppSecret);
-                hive.CadsApi = new HiveChatApi(config.HiveChat[1].Url, config.HiveChat[1].AppId, config.HiveChat[1].AppSecret);
+                ETHotfix.HA.InitializeChatApis(hive);
             }
             EventSystem.Instance.Create<PushNotificationComponent>().PN = config.PushNotification switch
             {
@@ -55,21 +58,41 @@ namespace ETServer
 
             EventSystem.Instance.Create<PlayerSessionComponent>();
             EventSystem.Instance.Create<CommandComponent>();
+            EventSystem.Instance.Create<LoginComponent>();
+            ETHotfix.NameComponentSystem.Load(EventSystem.Instance.Create<NameComponent>()).Coroutine();
+            ETHotfix.ChargeComponentSystem.Load(EventSystem.Instance.Create<ChargeComponent>()).Coroutine();
+            EventSystem.Instance.Create<ChatComponent>();
+            EventSystem.Instance.Create<BattleLogDataComponent>();
+            EventSystem.Instance.Create<ZoneMergeComponent>();
+            ETHotfix.WhiteListSystem.Load(EventSystem.Instance.Create<WhiteListComponent>());
+            ETHotfix.VersionComponentSystem.Load(EventSystem.Instance.Create<VersionComponent>());
             if ((App.AppType & AppType.Gate) != 0)
             {
+                ETHotfix.GiftCodeComponentSystem.Load(EventSystem.Instance.Create<GiftCodeComponent>());
                 ETHotfix.GateComponentSystem.Start(EventSystem.Instance.Create<GateComponent>(), config.Gate);
+            }
+            if ((App.AppType & AppType.Manager) != 0)
+            {
+                EventSystem.Instance.Create<AdminServerComponent>();
+                EventSystem.Instance.Create<ManagerServerComponent>();
+            }
+            if (config.WebAdmin != null && new Uri(config.WebAdmin).Host == "127.0.0.1")
+            {
+                new Stubs.WebAdminService(new Uri(config.WebAdmin).Port).Start();
             }
 
             var repl = EventSystem.Instance.Create<ReplComponent>();
             repl.Load(EventSystem.Instance.Assemblies);
             repl.StartConsole(Console.In, Console.Out);
 
+            ETHotfix.ServerStateComponentSystem.SetState(state, ServerState.Ready).Coroutine();
             Log.Info($"server {App.Name} started: AppId={App.AppId} AppType={App.AppType} DistId={App.DistId}");
-            while (true)
+            while (!state.Stopped)
             {
                 Thread.Sleep(1);
                 EventSystem.Instance.Update();
             }
+            Log.Flush();
         }
     }
 }

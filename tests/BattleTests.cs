@@ -316,6 +316,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AFoughtBattleIsLogged()
+        {
+            TestEnv.Gate();
+            if (SingleComponent<BattleLogDataComponent>.Instance == null)
+            {
+                new BattleLogDataComponent();
+            }
+            var player = new Player(new Role { Id = IdGenerater.GenerateId() });
+            DData team = Team((131, 1, null));
+            Assert.False(TestEnv.Run(BattleHelper.QueryBattle(BattleType.Normal, player, new DData("team", team), BattleCheckKind.Battle)).IsSuccess());
+
+            player.AddBattle(BattleType.Normal, 7, Team((123, 1, null)));
+            TestEnv.Run(BattleHelper.QueryBattle(BattleType.Normal, player, new DData("team", team), BattleCheckKind.Battle));
+            Assert.True(TestEnv.WaitFor(() => TestEnv.Run(Redis.USER.LoadDDataAsync(BattleLogDataComponent.RedisKey)).Values.Any(v => v.ToString().Contains(player.Guid))));
+        }
+
+        [Fact]
         public void SameSeedAndTeamsGiveTheSameBattle()
         {
             DData atk = Team((131, 1, null), (121, 2, null), (122, 3, null), (101, 4, new[] { 6001, 2004 }));

@@ -49,6 +49,7 @@ namespace Tests
 
                 var again = Serializer.JsonText.Deserialize<DData>(PostHttp(port, "/login", $"{{\"account\":\"{account}\",\"password\":\"pw1\"}}"));
                 Assert.Equal(guid, again.QueryString("guid"));
+                Assert.Equal("127.0.0.1", SingleComponent<PlayerSessionComponent>.Instance.Get(again.QueryString("session")).Player.Role.Profile.Ip);
                 Assert.NotEqual(first.QueryString("session"), again.QueryString("session"));
                 Assert.Null(SingleComponent<PlayerSessionComponent>.Instance.Get(first.QueryString("session")));
 
@@ -80,6 +81,24 @@ namespace Tests
                 commands.Restore(2202);
             }
             Assert.NotEqual(CodeDef.Command_Disabled, TestEnv.Cmd(session, "MAIL_LIST").QueryString("err"));
+        }
+
+        [Fact]
+        public void HornsReachLoggedInClientsAndAKickedClientIsToldWhy()
+        {
+            string session = TestEnv.Login();
+            Role role = TestEnv.RoleOf(session);
+            SingleComponent<PlayerComponent>.Instance.ServerHorn(0, new object[] { "hello" });
+            DData[] pushed = TestEnv.Post("/push", new DData("session", session)).QueryDataArray("push");
+            Assert.Contains(pushed, m => m.QueryInt("horn") == 0 && ((object[])m.Query("args"))[0].Equals("hello"));
+            Assert.Empty(TestEnv.Post("/push", new DData("session", session)).QueryDataArray("push"));
+
+            TestEnv.Run(SingleComponent<LoginComponent>.Instance.Kickout(role.ActorId, "maintenance"));
+            Assert.Null(SingleComponent<PlayerComponent>.Instance.Get(role.Id));
+            DData kicked = TestEnv.Cmd(session, "MAIL_LIST");
+            Assert.Equal(CodeDef.Session_Kicked, kicked.QueryString("err"));
+            Assert.Equal("maintenance", kicked.QueryString("prompt"));
+            Assert.Equal(CodeDef.Session_Invalid, TestEnv.Post("/push", new DData("session", session)).QueryString("err"));
         }
 
         [Fact]

@@ -32,6 +32,7 @@ namespace Tests
             LogRoot = Path.Combine(Path.GetTempPath(), "etserver-tests-" + Guid.NewGuid().ToString("N"));
             App.Options.LogRoot = LogRoot;
             Log.Init(LogRoot, App.AppType, App.AppId, false);
+            new CoroutineLockComponent();
         }
 
         public static void Init()
@@ -133,8 +134,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// The start's components for players and their gate (sessions, blocks, battles), with
-        /// Redis.
+        /// The start's components for players and their gate (sessions, blocks, logins, names,
+        /// battles), with Redis.
         /// </summary>
         public static void Gate()
         {
@@ -148,6 +149,8 @@ namespace Tests
             {
                 EventSystem.Instance.Create<PlayerSessionComponent>();
                 EventSystem.Instance.Create<CommandComponent>();
+                EventSystem.Instance.Create<LoginComponent>();
+                EventSystem.Instance.Create<NameComponent>();
             }
         }
 

@@ -15,11 +15,20 @@ namespace ETModel
         public static int AppId => Config.Options.AppId;
         public static int DistId => Config.DistId;
         public static AppType AppType => Config.Options.AppType;
+        public static GameServerConfig GameServerConfig => Config.GameServer;
 
         /// <summary>
         /// The server's opening time, unix seconds.
         /// </summary>
         public static int OpenTime => DateMgr.Local.GetTime(Config.OpenTime);
+
+        /// <summary>
+        /// A text the client localizes: its key, then its arguments, joined by '|'.
+        /// </summary>
+        public static string JoinLocalize(string key, params object[] args)
+        {
+            return args.Length == 0 ? key : key + "|" + string.Join("|", args);
+        }
 
         /// <summary>
         /// Reads the settings file (JSON); relative paths in it are relative to the working

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace ETModel
 {
@@ -39,6 +40,30 @@ namespace ETModel
         /// Port on 127.0.0.1 of the local stand-in for the analytics collectors; 0 starts none.
         /// </summary>
         public int CollectorStandIn;
+
+        /// <summary>
+        /// The cluster settings file (its dists and cross servers).
+        /// </summary>
+        public string Cluster = "../Config/Cluster/Cluster.json";
+
+        /// <summary>
+        /// The web admin backend (base URL); on 127.0.0.1 the start runs its stand-in on that port.
+        /// </summary>
+        public string WebAdmin;
+
+        /// <summary>
+        /// The folder that stands in for the object storage ("Cos") that role exports go to.
+        /// </summary>
+        public string Cos = "../Data/Cos";
+
+        /// <summary>
+        /// This dist in the cluster settings, and the cross server it belongs to now.
+        /// </summary>
+        [JsonIgnore]
+        public GameServerConfig GameServer;
+
+        [JsonIgnore]
+        public CrossServerConfig CrossServer;
     }
 
     public class AnalyticsConfig

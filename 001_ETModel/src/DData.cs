@@ -54,6 +54,16 @@ namespace ETModel
             this[key] = value;
         }
 
+        public void SetString(string key, string value)
+        {
+            this[key] = value;
+        }
+
+        public void SetData(string key, DData value)
+        {
+            this[key] = value;
+        }
+
         public void SetFloat(string key, float value)
         {
             this[key] = value;
@@ -126,6 +136,23 @@ namespace ETModel
         {
             object value = this.Query(key);
             return value == null ? def : Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Bytes kept as such, or as Base64 text (as JSON writes them); null when missing.
+        /// </summary>
+        public byte[] QueryByteArray(string key)
+        {
+            object value = this.Query(key);
+            return value is string text ? Convert.FromBase64String(text) : value as byte[];
+        }
+
+        /// <summary>
+        /// Reads a DData from its JSON text in UTF-8.
+        /// </summary>
+        public static DData FromBytes(byte[] bytes)
+        {
+            return Serializer.JsonText.Deserialize<DData>(System.Text.Encoding.UTF8.GetString(bytes));
         }
 
         public DData QueryData(string key)

@@ -31,6 +31,11 @@ namespace ETModel
 
         public string NowStdFormat => this.NowDate.ToString(StdFormat, CultureInfo.InvariantCulture);
 
+        /// <summary>
+        /// Now as yyyyMMddHHmmss, for file names.
+        /// </summary>
+        public string NowFormat => this.NowDate.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+
         public string GetFormatTime(string format)
         {
             return this.NowDate.ToString(format, CultureInfo.InvariantCulture);

@@ -7,11 +7,11 @@ namespace ETModel
 {
     /// <summary>
     /// The clients' gate: plain HTTP with JSON bodies on 127.0.0.1. Each request is handled on the
-    /// main thread by Handler (path, body → reply body).
+    /// main thread by Handler (path, body, the client's address → reply body).
     /// </summary>
     public class GateComponent : SingleComponent<GateComponent>
     {
-        public Func<string, string, ETTask<string>> Handler;
+        public Func<string, string, string, ETTask<string>> Handler;
 
         private HttpListener listener;
 
@@ -45,7 +45,7 @@ namespace ETModel
             string reply;
             try
             {
-                reply = await this.Handler(context.Request.Url.AbsolutePath, body);
+                reply = await this.Handler(context.Request.Url.AbsolutePath, body, context.Request.RemoteEndPoint?.ToString());
             }
             catch (Exception e)
             {

@@ -18,5 +18,29 @@ namespace ETModel
         {
             return Path.Combine(this.LogRoot, name);
         }
+
+        /// <summary>
+        /// The path of an exported role's file (Role/&lt;key&gt;.json under the log root); its folder
+        /// is made.
+        /// </summary>
+        public string GetRoleFile(string key)
+        {
+            return MakeFolder(this.GetLogFile(Path.Combine("Role", key + ".json")));
+        }
+
+        /// <summary>
+        /// The path of a file of made accounts (Account/&lt;name&gt; under the log root); its folder
+        /// is made.
+        /// </summary>
+        public string GetAccountFile(string name)
+        {
+            return MakeFolder(this.GetLogFile(Path.Combine("Account", name)));
+        }
+
+        private static string MakeFolder(string file)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            return file;
+        }
     }
 }

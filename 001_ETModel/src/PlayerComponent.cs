@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -38,6 +39,12 @@ namespace ETModel
                 return player;
             }
 
+            using CoroutineLock dbLock = await CoroutineLockComponent.Instance.Wait(CoroutineLockType.DB, id, nameof(GetOrLoad));
+            player = this.Get(id);
+            if (player != null)
+            {
+                return player;
+            }
             string guid = id.UID();
             var role = new Role { Id = id };
             bool found = false;
@@ -55,8 +62,7 @@ namespace ETModel
                 return null;
             }
 
-            // Another load of the same role may have finished while this one waited.
-            player = this.Get(id) ?? new Player(role);
+            player = new Player(role);
             this.players[id] = player;
             return player;
         }
@@ -69,6 +75,45 @@ namespace ETModel
             foreach (FieldInfo part in Role.Parts)
             {
                 await Redis.USER.SetAsync(RedisConst.GenerateKey(role.Guid, part.Name), JsonConvert.SerializeObject(part.GetValue(role)));
+            }
+        }
+
+        /// <summary>
+        /// Runs the action in the player's queue, unless the queue already holds limit operations.
+        /// </summary>
+        public ETTask Dispatch(Player player, Func<Role, ETTask> action, string name, int limit)
+        {
+            CoroutineLockTable table = CoroutineLockComponent.Instance.Get(CoroutineLockType.Player);
+            if (table.TryGetValue(player.Role.Id, out CoroutineLockQueue queue) && queue.Count >= limit)
+            {
+                throw new InvalidOperationException($"{name}: the queue of {player.Guid} holds {queue.Count} operations");
+            }
+            return player.ExecuteAction(action, name);
+        }
+
+        /// <summary>
+        /// A horn (a broadcast of its type and arguments) to every logged-in client.
+        /// </summary>
+        public void ServerHorn(int type, object[] args)
+        {
+            foreach (Player player in this.players.Values)
+            {
+                player.Session?.Push(new DData("horn", type, "args", args));
+            }
+        }
+
+        /// <summary>
+        /// Drops an inactive player from memory, saving it first with save.
+        /// </summary>
+        public async ETTask Recycle(Player player, bool save)
+        {
+            if (save)
+            {
+                await this.Save(player.Role);
+            }
+            if (!player.IsConnected && !player.IsBusy && this.Get(player.Role.Id) == player)
+            {
+                this.players.Remove(player.Role.Id);
             }
         }
 

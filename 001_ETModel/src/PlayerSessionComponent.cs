@@ -30,24 +30,44 @@ namespace ETModel
             this.Remove(player);
             var session = new PlayerSession { Token = Guid.NewGuid().ToString("N"), Player = player };
             this.sessions.Add(session.Token, session);
+            player.Session = session;
             return session;
         }
 
-        public void Remove(Player player)
+        /// <summary>
+        /// Ends the player's session; the one ended, or null.
+        /// </summary>
+        public PlayerSession Remove(Player player)
         {
-            foreach (PlayerSession session in new List<PlayerSession>(this.sessions.Values))
+            PlayerSession session = player.Session;
+            if (session != null)
             {
-                if (session.Player == player)
-                {
-                    this.sessions.Remove(session.Token);
-                }
+                this.sessions.Remove(session.Token);
+                player.Session = null;
             }
+            return session;
         }
     }
 
     public class PlayerSession
     {
+        private const int MaxMessages = 100;
+
         public string Token;
         public Player Player;
+
+        /// <summary>
+        /// Messages pushed to the client that it has not fetched yet (the newest MaxMessages).
+        /// </summary>
+        public List<DData> Messages = new List<DData>();
+
+        public void Push(DData message)
+        {
+            if (this.Messages.Count >= MaxMessages)
+            {
+                this.Messages.RemoveAt(0);
+            }
+            this.Messages.Add(message);
+        }
     }
 }

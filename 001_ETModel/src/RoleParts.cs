@@ -5,6 +5,12 @@ namespace ETModel
     public class RoleProfile
     {
         public string Name;
+
+        /// <summary>
+        /// Where the client last logged in from: its IP, and its address (IP and port).
+        /// </summary>
+        public string Ip;
+        public string Address;
     }
 
     public class DrawInfo

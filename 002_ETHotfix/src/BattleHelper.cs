@@ -24,7 +24,7 @@ namespace ETHotfix
         /// Fights the pending battle with the team that args name ("team") and replies with its
         /// report: logDb (iswin, seed, frame, damage and, for a fought battle, its lines),
         /// resultDb (the units' health left), result (1 won, 0 lost) and checkDamage (the damage
-        /// the attacker dealt).
+        /// the attacker dealt). The log goes to the battle-log store where the server keeps one.
         /// </summary>
         public static async ETTask<DData> QueryBattle(BattleType battleType, Player player, DData args, BattleCheckKind checkKind)
         {
@@ -42,6 +42,7 @@ namespace ETHotfix
             battleField.Run();
             DData reply = Reply(battleField);
             battle.Set("db", reply);
+            SingleComponent<BattleLogDataComponent>.Instance?.Save(player.Guid, (int)battleType, reply.QueryData("logDb"));
             return reply;
         }
 

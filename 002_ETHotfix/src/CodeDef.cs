@@ -14,6 +14,8 @@ namespace ETHotfix
         public const string Command_Unavailable = "Command_Unavailable";
         public const string Account_Exists = "Account_Exists";
         public const string Account_Password_Error = "Account_Password_Error";
+        public const string Account_Not_Found = "Account_Not_Found";
         public const string Session_Invalid = "Session_Invalid";
+        public const string Session_Kicked = "Session_Kicked";
     }
 }

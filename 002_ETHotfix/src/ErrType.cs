@@ -14,5 +14,13 @@ namespace ETHotfix
         {
             return response != null && !response.ContainsKey(ResponseUtil.ErrKey);
         }
+
+        /// <summary>
+        /// The error code of a failed reply.
+        /// </summary>
+        public static string GetErrorDesc(this DData response)
+        {
+            return response?.QueryString(ResponseUtil.ErrKey);
+        }
     }
 }

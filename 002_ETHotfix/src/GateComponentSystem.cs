@@ -5,7 +5,9 @@ namespace ETHotfix
     /// <summary>
     /// The gate's requests. POST /login {"account", "password"} logs in (registering a new
     /// account) and answers {"session", "guid", "name"}; POST /cmd {"session", "cmd", "args"} runs
-    /// the command for the session's role, answers the handler's reply, and saves the role.
+    /// the command for the session's role, answers the handler's reply, and saves the role; POST
+    /// /push {"session"} answers {"push"}, the messages pushed to the client since it last asked.
+    /// A kicked-out session is answered {"err": Session_Kicked, "prompt"} once.
     /// </summary>
     public static class GateComponentSystem
     {
@@ -15,7 +17,7 @@ namespace ETHotfix
             self.Listen(port);
         }
 
-        public static async ETTask<string> Handle(string path, string body)
+        public static async ETTask<string> Handle(string path, string body, string address = null)
         {
             DData request;
             try
@@ -28,20 +30,23 @@ namespace ETHotfix
             }
             DData reply = path switch
             {
-                "/login" => await Login(request),
+                "/login" => await Login(request, address),
                 "/cmd" => await Command(request),
+                "/push" => Push(request),
                 _ => ResponseUtil.CommonError(CodeDef.Command_Unknown),
             };
             return Serializer.JsonText.Serialize(reply);
         }
 
-        private static async ETTask<DData> Login(DData request)
+        private static async ETTask<DData> Login(DData request, string address)
         {
             (Player player, string error) = await RoleSystem.Login(request.QueryString("account"), request.QueryString("password"));
             if (error != null)
             {
                 return ResponseUtil.CommonError(error);
             }
+            player.Role.Profile.Address = address;
+            player.Role.Profile.Ip = address?.Substring(0, address.LastIndexOf(':'));
             PlayerSession session = SingleComponent<PlayerSessionComponent>.Instance.Create(player);
             await SingleComponent<PlayerComponent>.Instance.Save(player.Role);
             return new DData("session", session.Token, "guid", player.Guid, "name", player.Name);
@@ -52,12 +57,35 @@ namespace ETHotfix
             PlayerSession session = SingleComponent<PlayerSessionComponent>.Instance.Get(request.QueryString("session"));
             if (session == null)
             {
-                return ResponseUtil.CommonError(CodeDef.Session_Invalid);
+                return Ended(request);
             }
             Role role = session.Player.Role;
             DData reply = await RoleCommandSystem.Run(role, request.QueryString("cmd"), request.QueryData("args"));
             await SingleComponent<PlayerComponent>.Instance.Save(role);
             return reply;
+        }
+
+        private static DData Push(DData request)
+        {
+            PlayerSession session = SingleComponent<PlayerSessionComponent>.Instance.Get(request.QueryString("session"));
+            if (session == null)
+            {
+                return Ended(request);
+            }
+            DData reply = new DData("push", session.Messages.ToArray());
+            session.Messages.Clear();
+            return reply;
+        }
+
+        private static DData Ended(DData request)
+        {
+            LoginComponent login = SingleComponent<LoginComponent>.Instance;
+            string token = request.QueryString("session") ?? "";
+            if (login.Kicked.Remove(token, out string prompt))
+            {
+                return new DData(ResponseUtil.ErrKey, CodeDef.Session_Kicked, "prompt", prompt);
+            }
+            return ResponseUtil.CommonError(CodeDef.Session_Invalid);
         }
     }
 }

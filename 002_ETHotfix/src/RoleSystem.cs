@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using ETModel;
+using Newtonsoft.Json;
 
 namespace ETHotfix
 {
@@ -26,8 +28,9 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// Registers an account for a role of the dist: the given role guid, else a new role made
-        /// and saved now. Null when it is registered, else the error code.
+        /// Registers an account for a role of the dist: the given role guid, else a new role made,
+        /// named and saved now. Null when it is registered, else the error code. Registrations of
+        /// one account run one after another.
         /// </summary>
         public static async ETTask<string> RegisterAccount(string account, string pwd, int dist, string guid)
         {
@@ -35,6 +38,7 @@ namespace ETHotfix
             {
                 return CodeDef.Data_Error;
             }
+            using CoroutineLock accountLock = await CoroutineLockComponent.Instance.Wait(CoroutineLockType.Account, account.GetHashCode(), $"{nameof(RegisterAccount)}({account})");
             if (await GetAccount(account) != null)
             {
                 return CodeDef.Account_Exists;
@@ -44,18 +48,89 @@ namespace ETHotfix
                 var role = new Role { Id = IdGenerater.GenerateId() };
                 role.Profile.Name = "指挥官" + role.Guid;
                 await SingleComponent<PlayerComponent>.Instance.Save(role);
+                await SingleComponent<NameComponent>.Instance.SetRoleName(role.Guid, role.Profile.Name);
                 guid = role.Guid;
             }
             await Redis.COMMON.SetAsync(AccountKey(account), Serializer.JsonText.Serialize(new DData("pwd", Hash(account, pwd), "dist", dist, "guid", guid)));
+            await Redis.COMMON.SetAsync(RoleAccountKey(guid), account);
             return null;
         }
 
         /// <summary>
+        /// Registers an account with a new role of this dist: the role's guid, or null when it
+        /// could not be registered.
+        /// </summary>
+        public static async ETTask<string> RegisterAccount(string account, string pwd)
+        {
+            if (await RegisterAccount(account, pwd, App.DistId, null) != null)
+            {
+                return null;
+            }
+            return (await GetAccount(account)).QueryString("guid");
+        }
+
+        /// <summary>
+        /// The account of each role, kept beside the accounts ("roleaccount:&lt;guid&gt;").
+        /// </summary>
+        private static string RoleAccountKey(string guid) => "roleaccount:" + guid;
+
+        /// <summary>
+        /// Moves the role to a new account: its account is renamed and keeps its password (the
+        /// hash's salt stays the first account name). Null when moved, else the error code.
+        /// </summary>
+        public static async ETTask<string> MoveAccount(string guid, string account)
+        {
+            using CoroutineLock accountLock = await CoroutineLockComponent.Instance.Wait(CoroutineLockType.Account, account.GetHashCode(), $"{nameof(MoveAccount)}({account})");
+            string old = await Redis.COMMON.GetAsync(RoleAccountKey(guid));
+            DData data = old == null ? null : await GetAccount(old);
+            if (data == null)
+            {
+                return CodeDef.Account_Not_Found;
+            }
+            if (await GetAccount(account) != null)
+            {
+                return CodeDef.Account_Exists;
+            }
+            data.Set("salt", data.QueryString("salt", old));
+            await Redis.COMMON.SetAsync(AccountKey(account), Serializer.JsonText.Serialize(data));
+            await Redis.COMMON.SetAsync(RoleAccountKey(guid), account);
+            await Redis.COMMON.RemoveKeyAsync(AccountKey(old));
+            Log.Info($"{guid} moved from account {old} to {account}");
+            return null;
+        }
+
+        /// <summary>
+        /// Makes the role of dstGuid a copy of the source role's data, under the name.
+        /// </summary>
+        public static async ETTask CopyRole(Player src, string dstGuid, string name)
+        {
+            Player dst = await SingleComponent<PlayerComponent>.Instance.GetOrLoad(dstGuid.UID());
+            if (dst == null)
+            {
+                throw new ArgumentException($"no role {dstGuid}");
+            }
+            Role copy = JsonConvert.DeserializeObject<Role>(JsonConvert.SerializeObject(src.Role));
+            await dst.ExecuteAction(role =>
+            {
+                foreach (FieldInfo part in Role.Parts)
+                {
+                    part.SetValue(role, part.GetValue(copy));
+                }
+                role.Profile.Name = name;
+            }, nameof(CopyRole));
+            await SingleComponent<NameComponent>.Instance.SetRoleName(dstGuid, name);
+            await SingleComponent<PlayerComponent>.Instance.Save(dst.Role);
+            dst.RecycleIfInactive(false);
+        }
+
+        /// <summary>
         /// Logs an account in, registering it with a new role when it has none: the role's player,
-        /// or the error code when the password is wrong.
+        /// or the error code when the password is wrong. Logins of one account run one after
+        /// another.
         /// </summary>
         public static async ETTask<(Player, string)> Login(string account, string pwd)
         {
+            using CoroutineLock loginLock = await CoroutineLockComponent.Instance.Wait(CoroutineLockType.Login, (account ?? "").GetHashCode(), $"{nameof(Login)}({account})");
             DData data = await GetAccount(account);
             if (data == null)
             {
@@ -66,7 +141,7 @@ namespace ETHotfix
                 }
                 data = await GetAccount(account);
             }
-            if (data.QueryString("pwd") != Hash(account, pwd))
+            if (data.QueryString("pwd") != Hash(data.QueryString("salt", account), pwd))
             {
                 return (null, CodeDef.Account_Password_Error);
             }

@@ -1,0 +1,22 @@
+namespace ETModel
+{
+    /// <summary>
+    /// The cluster settings this server runs in: its own dist and the cross server it belongs to
+    /// now (App.GameServerConfig, App.Config.CrossServer).
+    /// </summary>
+    public class ServerConfigComponent : SingleComponent<ServerConfigComponent>
+    {
+        public ClusterConfig Cluster;
+
+        /// <summary>
+        /// Reads the cluster settings again.
+        /// </summary>
+        public void Reload()
+        {
+            this.Cluster = ClusterConfig.Load(App.Config.Cluster);
+            App.Config.GameServer = this.Cluster.GetGameServer(App.DistId);
+            App.Config.CrossServer = App.Config.GameServer?.GetZoneServer(DateMgr.Game.Now);
+            Log.Info($"cluster settings loaded: {this.Cluster.GameServers.Count} dists, {this.Cluster.CrossServers.Count} cross servers; dist {App.DistId} in cross server {App.Config.CrossServer?.Id}");
+        }
+    }
+}
