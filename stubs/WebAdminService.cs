@@ -71,30 +71,30 @@ namespace Stubs
                     this.battlePriorityAging = Int(a, "second");
                     return this.battlePriorityAging;
                 },
-                ["SendHornDistBatch"] = a => this.Add(this.horns, a, Text(a, "content")),
+                ["SendHornDistBatch"] = a => this.Add(this.horns, a, "content"),
                 ["AddHornTask"] = a =>
                 {
                     if (Int(a, "interval") <= 0 || Int(a, "limit") <= 0)
                     {
                         throw new Error(BadArgs, "interval and limit must be positive");
                     }
-                    JsonObject task = Record(a, ++this.nextId, Text(a, "content"));
+                    JsonObject task = Record(a, ++this.nextId, "content");
                     this.hornTasks.Add(this.nextId, task);
                     return task.DeepClone();
                 },
                 ["DelHornTask"] = a => this.hornTasks.Remove((long)a["id"], out JsonObject task) ? task : throw new Error(NotFound, "horn task " + a["id"]),
-                ["SendMailRoleConfig"] = a => this.RoleMail(a, One(a, "role")),
-                ["SendMailRoleConfigBatch"] = a => this.RoleMail(a, Many(a, "list")),
-                ["SendMailRoleMessage"] = a => this.RoleMail(a, One(a, "role"), Text(a, "title")),
-                ["SendMailRoleMessageBatch"] = a => this.RoleMail(a, Many(a, "list"), Text(a, "title")),
-                ["SendMailRoleAttach"] = a => this.RoleMail(a, One(a, "role"), Text(a, "title"), Attach(a)),
-                ["SendMailRoleAttachBatch"] = a => this.RoleMail(a, Many(a, "list"), Text(a, "title"), Attach(a)),
-                ["SendMailDistConfig"] = a => this.Add(this.mails, a, a["id"]),
-                ["SendMailDistConfigBatch"] = a => this.Add(this.mails, a, a["id"]),
-                ["SendMailDistMessage"] = a => this.Add(this.mails, a, Text(a, "title")),
-                ["SendMailDistMessageBatch"] = a => this.Add(this.mails, a, Text(a, "title")),
-                ["SendMailDistAttach"] = a => this.Add(this.mails, a, Attach(a)),
-                ["SendMailDistAttachBatch"] = a => this.Add(this.mails, a, Attach(a)),
+                ["SendMailRoleConfig"] = a => this.RoleMail(a, One(a, "role"), "id"),
+                ["SendMailRoleConfigBatch"] = a => this.RoleMail(a, Many(a, "list"), "id"),
+                ["SendMailRoleMessage"] = a => this.RoleMail(a, One(a, "role"), "title"),
+                ["SendMailRoleMessageBatch"] = a => this.RoleMail(a, Many(a, "list"), "title"),
+                ["SendMailRoleAttach"] = a => this.RoleMail(a, One(a, "role"), "title", "attach"),
+                ["SendMailRoleAttachBatch"] = a => this.RoleMail(a, Many(a, "list"), "title", "attach"),
+                ["SendMailDistConfig"] = a => this.Add(this.mails, a, "dist", "id"),
+                ["SendMailDistConfigBatch"] = a => this.Add(this.mails, a, "list", "id"),
+                ["SendMailDistMessage"] = a => this.Add(this.mails, a, "dist", "title"),
+                ["SendMailDistMessageBatch"] = a => this.Add(this.mails, a, "title"),
+                ["SendMailDistAttach"] = a => this.Add(this.mails, a, "dist", "title", "attach"),
+                ["SendMailDistAttachBatch"] = a => this.Add(this.mails, a, "title", "attach"),
                 ["SetRoleName"] = a =>
                 {
                     string role = Text(a, "role");
@@ -146,7 +146,7 @@ namespace Stubs
                     {
                         throw new Error(BadArgs, "request " + id + " exists");
                     }
-                    JsonObject export = Record(a, 0, Many(a, "roles").Length);
+                    JsonObject export = Record(a, 0, "roles");
                     export.Remove("id");
                     export["state"] = "running";
                     export["files"] = new JsonObject();
@@ -266,24 +266,27 @@ namespace Stubs
             return list == null || list.Length == 0 ? throw new Error(BadArgs, key + " is empty") : list;
         }
 
-        private static JsonNode Attach(JsonObject args)
-        {
-            return args["attach"] is JsonArray attach && attach.Count > 0 ? attach : throw new Error(BadArgs, "attach is empty");
-        }
-
         /// <summary>
-        /// A copy of the arguments with an id and the time they came (the arguments the action
-        /// needs were checked as its callers read them for the last parameter).
+        /// A copy of the arguments with an id and the time they came; each required one must be
+        /// there, not empty.
         /// </summary>
-        private static JsonObject Record(JsonObject args, long id, JsonNode required)
+        private static JsonObject Record(JsonObject args, long id, params string[] required)
         {
+            foreach (string key in required)
+            {
+                JsonNode value = args[key];
+                if (value == null || (value is JsonArray array && array.Count == 0) || (value is JsonValue && value.ToString().Length == 0))
+                {
+                    throw new Error(BadArgs, key + " is empty");
+                }
+            }
             var record = (JsonObject)args.DeepClone();
             record["id"] = id;
             record["at"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             return record;
         }
 
-        private JsonNode Add(List<JsonObject> list, JsonObject args, JsonNode required)
+        private JsonNode Add(List<JsonObject> list, JsonObject args, params string[] required)
         {
             JsonObject record = Record(args, ++this.nextId, required);
             list.Add(record);
@@ -319,9 +322,9 @@ namespace Stubs
             return record;
         }
 
-        private JsonNode RoleMail(JsonObject args, string[] targets, params JsonNode[] required)
+        private JsonNode RoleMail(JsonObject args, string[] targets, params string[] required)
         {
-            JsonNode result = this.Add(this.mails, args, null);
+            JsonNode result = this.Add(this.mails, args, required);
             foreach (string role in targets)
             {
                 this.Role(role, true)["mails"] ??= new JsonArray();
