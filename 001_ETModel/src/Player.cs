@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace ETModel
 {
@@ -25,7 +24,23 @@ namespace ETModel
         /// </summary>
         public readonly DData Other = new DData();
 
+        /// <summary>
+        /// The client's session, while one is logged in.
+        /// </summary>
+        public PlayerSession Session;
+
+        private int actions;
+
         public string Guid => this.Role.Guid;
+
+        public long ActorId => this.Role.ActorId;
+
+        public bool IsConnected => this.Session != null;
+
+        /// <summary>
+        /// An action on the player is running: it is not recycled meanwhile.
+        /// </summary>
+        public bool IsBusy => this.actions > 0;
 
         public long GetItemNum(int itemId)
         {
@@ -48,13 +63,6 @@ namespace ETModel
         private ResonanceInfo resonanceInfo;
 
         public ResonanceInfo ResonanceInfo => this.resonanceInfo ??= new ResonanceInfo(this.Role);
-
-        /// <summary>
-        /// Actions in progress (BeginAction to EndAction); a player is not recycled during one.
-        /// </summary>
-        public int Actions { get; private set; }
-
-        private bool recycle;
 
         public UnitEns GetUnit(long iid)
         {
@@ -134,63 +142,68 @@ namespace ETModel
         }
 
         /// <summary>
-        /// Drops the player from memory when it has no session and no action runs: saved first
-        /// unless the caller has just saved it.
+        /// Runs the action in the player's queue, after the actions queued before it.
         /// </summary>
-        public void RecycleIfInactive(bool save = true)
+        public async ETTask ExecuteAction(Func<Role, ETTask> action, string name = "ExecuteAction")
         {
-            PlayerComponent players = SingleComponent<PlayerComponent>.Instance;
-            if (this.Actions > 0 || players?.Get(this.Role.Id) != this || SingleComponent<PlayerSessionComponent>.Instance?.GetAll().Any(s => s.Player == this) == true)
+            using (await CoroutineLockComponent.Instance.Wait(CoroutineLockType.Player, this.Role.Id, name))
             {
-                return;
-            }
-            if (save)
-            {
-                players.Unload(this.Role.Id).Coroutine();
-            }
-            else
-            {
-                players.Remove(this.Role.Id);
+                this.actions++;
+                try
+                {
+                    await action(this.Role);
+                }
+                finally
+                {
+                    this.actions--;
+                }
             }
         }
 
-        /// <summary>
-        /// Starts an action on the player; with recycle the player is recycled when the last
-        /// action ends.
-        /// </summary>
-        public void BeginAction(bool recycle)
+        public ETTask ExecuteAction(Action<Role> action, string name = "ExecuteAction")
         {
-            this.Actions++;
-            this.recycle |= recycle;
+            return this.ExecuteAction(role =>
+            {
+                action(role);
+                return ETTask.CompletedTask;
+            }, name);
         }
 
         /// <summary>
-        /// Ends an action: the role is saved, and recycled when asked and no other action runs.
+        /// Marks an action on the player as begun; with online, the player must be logged in.
         /// </summary>
-        public async ETTask EndAction(bool recycle)
+        public void BeginAction(bool online)
         {
-            this.Actions--;
-            await SingleComponent<PlayerComponent>.Instance.Save(this.Role);
-            if (this.Actions == 0 && (recycle || this.recycle))
+            if (online && !this.IsConnected)
             {
-                this.recycle = false;
+                throw new InvalidOperationException($"{this.Guid} is not online");
+            }
+            this.actions++;
+        }
+
+        /// <summary>
+        /// Ends an action begun with BeginAction and saves the role; an action not only for an
+        /// online player then recycles it if it is inactive.
+        /// </summary>
+        public async ETTask EndAction(bool online)
+        {
+            this.actions--;
+            await PlayerComponent.Instance.Save(this.Role);
+            if (!online)
+            {
                 this.RecycleIfInactive(false);
             }
         }
 
         /// <summary>
-        /// Runs the action on the role now, as one action.
+        /// Drops the player from memory (saving it first with save) when no client is logged in
+        /// and no action runs.
         /// </summary>
-        public async ETTask ExecuteAction(Action<Role> action)
+        public void RecycleIfInactive(bool save = true)
         {
-            this.BeginAction(false);
-            try
+            if (!this.IsConnected && !this.IsBusy)
             {
-                action(this.Role);
-            }
-            finally
-            {
-                await this.EndAction(false);
+                PlayerComponent.Instance.Recycle(this, save).Coroutine();
             }
         }
 

@@ -33,11 +33,47 @@ namespace ETModel
         }
 
         /// <summary>
+        /// Deletes a key at once (blocking); true when it was there.
+        /// </summary>
+        public bool RemoveKey(string key)
+        {
+            return this.db.KeyDelete(key);
+        }
+
+        /// <summary>
+        /// Adds to a counter at once (blocking) and gives its new value.
+        /// </summary>
+        public long Increment(string key, long by)
+        {
+            return this.db.StringIncrement(key, by);
+        }
+
+        public ETTask<bool> HashSetAsync(string key, string field, string value)
+        {
+            return Resume(this.db.HashSetAsync(key, field, value), added => added);
+        }
+
+        /// <summary>
         /// One field of a hash, null when it has none.
         /// </summary>
         public ETTask<string> HashGetAsync(string key, string field)
         {
             return Resume(this.db.HashGetAsync(key, field), value => (string)value);
+        }
+
+        public ETTask<bool> HashDeleteAsync(string key, string field)
+        {
+            return Resume(this.db.HashDeleteAsync(key, field), ok => ok);
+        }
+
+        public ETTask<string[]> HashKeysAsync(string key)
+        {
+            return Resume(this.db.HashKeysAsync(key), keys => Array.ConvertAll(keys, k => (string)k));
+        }
+
+        public ETTask<long> HashLengthAsync(string key)
+        {
+            return Resume(this.db.HashLengthAsync(key), n => n);
         }
 
         /// <summary>

@@ -8,6 +8,10 @@ namespace ETModel
         public string Name;
 
         /// <summary>
+        /// Where the client last logged in from: its IP, and its address (IP and port).
+        /// </summary>
+        public string Ip;
+        public string Address;
         /// The diamonds the role holds (item Role.Diamond).
         /// </summary>
         public long Diamond;

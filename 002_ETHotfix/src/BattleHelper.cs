@@ -72,6 +72,7 @@ namespace ETHotfix
             {
                 player.RemoveBattle(battleType);
             }
+            SingleComponent<BattleLogDataComponent>.Instance?.Save(player.Guid, (int)battleType, reply.QueryData("logDb"));
             return reply;
         }
 

@@ -14,6 +14,7 @@ namespace ETHotfix
         public const string Command_Unavailable = "Command_Unavailable";
         public const string Account_Exists = "Account_Exists";
         public const string Account_Password_Error = "Account_Password_Error";
+        public const string Account_Not_Found = "Account_Not_Found";
         public const string Session_Invalid = "Session_Invalid";
         public const string Activity_Over = "Activity_Over";
         public const string Activity_Bonused = "Activity_Bonused";
@@ -31,5 +32,6 @@ namespace ETHotfix
         public const string Theme_AnniversaryGame_NoCamp = "Theme_AnniversaryGame_NoCamp";
         public const string Battle_NotMatch = "Battle_NotMatch";
         public const string BattleRecord_NotFound = "BattleRecord_NotFound";
+        public const string Session_Kicked = "Session_Kicked";
     }
 }

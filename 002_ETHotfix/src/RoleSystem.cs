@@ -28,8 +28,9 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// Registers an account for a role of the dist: the given role guid, else a new role made
-        /// and saved now. Null when it is registered, else the error code.
+        /// Registers an account for a role of the dist: the given role guid, else a new role made,
+        /// named and saved now. Null when it is registered, else the error code. Registrations of
+        /// one account run one after another.
         /// </summary>
         public static async ETTask<string> RegisterAccount(string account, string pwd, int dist, string guid)
         {
@@ -37,6 +38,7 @@ namespace ETHotfix
             {
                 return CodeDef.Data_Error;
             }
+            using CoroutineLock accountLock = await CoroutineLockComponent.Instance.Wait(CoroutineLockType.Account, account.GetHashCode(), $"{nameof(RegisterAccount)}({account})");
             if (await GetAccount(account) != null)
             {
                 return CodeDef.Account_Exists;
@@ -46,15 +48,17 @@ namespace ETHotfix
                 var role = new Role { Id = IdGenerater.GenerateId() };
                 role.Profile.Name = "指挥官" + role.Guid;
                 await SingleComponent<PlayerComponent>.Instance.Save(role);
+                await SingleComponent<NameComponent>.Instance.SetRoleName(role.Guid, role.Profile.Name);
                 guid = role.Guid;
             }
             await Redis.COMMON.SetAsync(AccountKey(account), Serializer.JsonText.Serialize(new DData("pwd", Hash(account, pwd), "dist", dist, "guid", guid)));
+            await Redis.COMMON.SetAsync(RoleAccountKey(guid), account);
             return null;
         }
 
         /// <summary>
-        /// Registers an account of this dist with a new role: the role's guid, null when the
-        /// account can't be registered.
+        /// Registers an account with a new role of this dist: the role's guid, or null when it
+        /// could not be registered.
         /// </summary>
         public static async ETTask<string> RegisterAccount(string account, string pwd)
         {
@@ -66,27 +70,67 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// Makes the role of the guid a copy of the player's role under the name, and saves it.
+        /// The account of each role, kept beside the accounts ("roleaccount:&lt;guid&gt;").
         /// </summary>
-        public static async ETTask CopyRole(Player player, string guid, string name)
+        private static string RoleAccountKey(string guid) => "roleaccount:" + guid;
+
+        /// <summary>
+        /// Moves the role to a new account: its account is renamed and keeps its password (the
+        /// hash's salt stays the first account name). Null when moved, else the error code.
+        /// </summary>
+        public static async ETTask<string> MoveAccount(string guid, string account)
         {
-            var role = new Role { Id = guid.UID() };
-            foreach (FieldInfo part in Role.Parts)
+            using CoroutineLock accountLock = await CoroutineLockComponent.Instance.Wait(CoroutineLockType.Account, account.GetHashCode(), $"{nameof(MoveAccount)}({account})");
+            string old = await Redis.COMMON.GetAsync(RoleAccountKey(guid));
+            DData data = old == null ? null : await GetAccount(old);
+            if (data == null)
             {
-                part.SetValue(role, JsonConvert.DeserializeObject(JsonConvert.SerializeObject(part.GetValue(player.Role)), part.FieldType));
+                return CodeDef.Account_Not_Found;
             }
-            role.Profile.Name = name;
-            // A copy of the old role still in memory would write it back over this one.
-            SingleComponent<PlayerComponent>.Instance.Remove(role.Id);
-            await SingleComponent<PlayerComponent>.Instance.Save(role);
+            if (await GetAccount(account) != null)
+            {
+                return CodeDef.Account_Exists;
+            }
+            data.Set("salt", data.QueryString("salt", old));
+            await Redis.COMMON.SetAsync(AccountKey(account), Serializer.JsonText.Serialize(data));
+            await Redis.COMMON.SetAsync(RoleAccountKey(guid), account);
+            await Redis.COMMON.RemoveKeyAsync(AccountKey(old));
+            Log.Info($"{guid} moved from account {old} to {account}");
+            return null;
+        }
+
+        /// <summary>
+        /// Makes the role of dstGuid a copy of the source role's data, under the name.
+        /// </summary>
+        public static async ETTask CopyRole(Player src, string dstGuid, string name)
+        {
+            Player dst = await SingleComponent<PlayerComponent>.Instance.GetOrLoad(dstGuid.UID());
+            if (dst == null)
+            {
+                throw new ArgumentException($"no role {dstGuid}");
+            }
+            Role copy = JsonConvert.DeserializeObject<Role>(JsonConvert.SerializeObject(src.Role));
+            await dst.ExecuteAction(role =>
+            {
+                foreach (FieldInfo part in Role.Parts)
+                {
+                    part.SetValue(role, part.GetValue(copy));
+                }
+                role.Profile.Name = name;
+            }, nameof(CopyRole));
+            await SingleComponent<NameComponent>.Instance.SetRoleName(dstGuid, name);
+            await SingleComponent<PlayerComponent>.Instance.Save(dst.Role);
+            dst.RecycleIfInactive(false);
         }
 
         /// <summary>
         /// Logs an account in, registering it with a new role when it has none: the role's player,
-        /// or the error code when the password is wrong.
+        /// or the error code when the password is wrong. Logins of one account run one after
+        /// another.
         /// </summary>
         public static async ETTask<(Player, string)> Login(string account, string pwd)
         {
+            using CoroutineLock loginLock = await CoroutineLockComponent.Instance.Wait(CoroutineLockType.Login, (account ?? "").GetHashCode(), $"{nameof(Login)}({account})");
             DData data = await GetAccount(account);
             if (data == null)
             {
@@ -97,7 +141,7 @@ namespace ETHotfix
                 }
                 data = await GetAccount(account);
             }
-            if (data.QueryString("pwd") != Hash(account, pwd))
+            if (data.QueryString("pwd") != Hash(data.QueryString("salt", account), pwd))
             {
                 return (null, CodeDef.Account_Password_Error);
             }
