@@ -55,6 +55,19 @@ namespace ETServer
 
             EventSystem.Instance.Create<PlayerSessionComponent>();
             EventSystem.Instance.Create<CommandComponent>();
+            EventSystem.Instance.Create<LegionComponent>();
+            EventSystem.Instance.Create<MailComponent>();
+            EventSystem.Instance.Create<ETHotfix.LogRecordComponent>();
+            EventSystem.Instance.Create<ETHotfix.BulletChatComponent>();
+            EventSystem.Instance.Create<ETHotfix.CupMatchComponent>();
+            // The ladder's data is loaded before its timers start (Init, then Ready).
+            var castlePeak = EventSystem.Instance.Create<ETHotfix.CastlePeakComponent>();
+            Wait(ETHotfix.CastlePeakSystem.Init(castlePeak));
+            ETHotfix.CastlePeakSystem.Ready(castlePeak);
+            if (AppTypeHelper.Is(App.AppType, AppType.DailyBoss))
+            {
+                EventSystem.Instance.Create<ETHotfix.DailyBossComponent>();
+            }
             if ((App.AppType & AppType.Gate) != 0)
             {
                 ETHotfix.GateComponentSystem.Start(EventSystem.Instance.Create<GateComponent>(), config.Gate);
@@ -65,11 +78,35 @@ namespace ETServer
             repl.StartConsole(Console.In, Console.Out);
 
             Log.Info($"server {App.Name} started: AppId={App.AppId} AppType={App.AppType} DistId={App.DistId}");
-            while (true)
+            bool stopping = false;
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                stopping = true;
+            };
+            while (!stopping)
             {
                 Thread.Sleep(1);
                 EventSystem.Instance.Update();
             }
+
+            Log.Info($"server {App.Name} stopping");
+            Wait(ETHotfix.CastlePeakSystem.Unload(castlePeak));
+            Log.Flush();
+            Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// Pumps the main loop until the task is done (for the start and the stop, outside it).
+        /// </summary>
+        private static void Wait(ETTask task)
+        {
+            while (!task.IsCompleted)
+            {
+                Thread.Sleep(1);
+                EventSystem.Instance.Update();
+            }
+            task.GetResult();
         }
     }
 }

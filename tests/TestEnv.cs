@@ -152,6 +152,41 @@ namespace Tests
         }
 
         /// <summary>
+        /// The start's Castle Peak, cup and daily boss components (with the legions, mail, battle
+        /// reports and bullet chats they reach) and the timer component that drives their timers
+        /// on the game clock, as the start makes them.
+        /// </summary>
+        public static void Peak()
+        {
+            Gate();
+            if (TimerComponent.Instance == null)
+            {
+                EventSystem.Instance.Create<TimerComponent>();
+            }
+            if (ETHotfix.CastlePeakComponent.Instance == null)
+            {
+                EventSystem.Instance.Create<LegionComponent>();
+                EventSystem.Instance.Create<MailComponent>();
+                EventSystem.Instance.Create<ETHotfix.LogRecordComponent>();
+                EventSystem.Instance.Create<ETHotfix.BulletChatComponent>();
+                EventSystem.Instance.Create<ETHotfix.CupMatchComponent>();
+                var castlePeak = EventSystem.Instance.Create<ETHotfix.CastlePeakComponent>();
+                Run(ETHotfix.CastlePeakSystem.Init(castlePeak));
+                ETHotfix.CastlePeakSystem.Ready(castlePeak);
+                EventSystem.Instance.Create<ETHotfix.DailyBossComponent>();
+            }
+        }
+
+        /// <summary>
+        /// Pumps the main loop for a while, so queued work and due timers run.
+        /// </summary>
+        public static void Pump(int ms = 50)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(ms);
+            Pump(() => DateTime.UtcNow >= until);
+        }
+
+        /// <summary>
         /// A request to the gate as a client sends it; the reply as the client reads it.
         /// </summary>
         public static DData Post(string path, DData body)

@@ -15,6 +15,7 @@ namespace ETModel
         public static int AppId => Config.Options.AppId;
         public static int DistId => Config.DistId;
         public static AppType AppType => Config.Options.AppType;
+        public static GameServerConfig GameServerConfig => Config.GameServer;
 
         /// <summary>
         /// The server's opening time, unix seconds.

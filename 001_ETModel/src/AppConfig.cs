@@ -39,6 +39,11 @@ namespace ETModel
         /// Port on 127.0.0.1 of the local stand-in for the analytics collectors; 0 starts none.
         /// </summary>
         public int CollectorStandIn;
+
+        /// <summary>
+        /// The game server's own settings (a zone merge in progress).
+        /// </summary>
+        public GameServerConfig GameServer = new GameServerConfig();
     }
 
     public class AnalyticsConfig

@@ -34,6 +34,17 @@ namespace ETModel
             }
         }
 
+        /// <summary>
+        /// Takes every entry of the other, over its own of the same key.
+        /// </summary>
+        public void Copy(DData other)
+        {
+            foreach (KeyValuePair<string, object> pair in other)
+            {
+                this[pair.Key] = pair.Value;
+            }
+        }
+
         public void Set(string key, object value)
         {
             this[key] = value;

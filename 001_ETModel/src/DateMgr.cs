@@ -63,5 +63,19 @@ namespace ETModel
         {
             return this.GetTime(this.ToDate(time).Date);
         }
+
+        /// <summary>
+        /// The start of the local week (Monday 00:00) that holds the given time.
+        /// </summary>
+        public int GetWeekStartTime(long time)
+        {
+            DateTime day = this.ToDate(time).Date;
+            return this.GetTime(day.AddDays(-(((int)day.DayOfWeek + 6) % 7)));
+        }
+
+        public int GetWeekStartTime()
+        {
+            return this.GetWeekStartTime(this.Now);
+        }
     }
 }

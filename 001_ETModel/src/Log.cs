@@ -21,6 +21,7 @@ namespace ETModel
         private static readonly Logger s_Fatal = LogManager.GetLogger("Fatal");
         private static readonly Logger s_Acquisition = LogManager.GetLogger("Acquisition");
         private static readonly Logger s_Analytics = LogManager.GetLogger("Analytics");
+        private static readonly Logger s_Event = LogManager.GetLogger("Event");
 
         /// <summary>
         /// Points every category at the given log root and names the files after this app.
@@ -45,6 +46,7 @@ namespace ETModel
                 {
                     config.AddRule(LogLevel.Trace, LogLevel.Fatal, stdout, name, true);
                 }
+                config.AddRule(LogLevel.Warn, LogLevel.Fatal, stdout, "Event", true);
             }
             LogManager.Configuration = config;
         }
@@ -66,6 +68,16 @@ namespace ETModel
         public static void Acquisition(string message) => s_Acquisition.Info(message);
 
         public static void Analytics(string message) => s_Analytics.Info(message);
+
+        /// <summary>
+        /// A gameplay event (a season's node, a balance...).
+        /// </summary>
+        public static void Event(string message) => s_Event.Info(message);
+
+        /// <summary>
+        /// A gameplay event that someone should look at; the console shows it too.
+        /// </summary>
+        public static void EventRed(string message) => s_Event.Warn(message);
 
         public static void Flush() => LogManager.Flush();
     }

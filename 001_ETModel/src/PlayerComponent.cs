@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -70,6 +71,69 @@ namespace ETModel
             {
                 await Redis.USER.SetAsync(RedisConst.GenerateKey(role.Guid, part.Name), JsonConvert.SerializeObject(part.GetValue(role)));
             }
+        }
+
+        /// <summary>
+        /// Runs the action on the role of every player in memory; a failing one is logged under
+        /// the tag and the others still run.
+        /// </summary>
+        public void BroadcastAction(Action<Role> action, string tag)
+        {
+            foreach (Player player in new List<Player>(this.players.Values))
+            {
+                try
+                {
+                    action(player.Role);
+                }
+                catch (Exception e)
+                {
+                    Log.Error($"{tag} on {player.Guid}: {e}");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends a push to the role's home server (this one): the IPushHandler of that name runs
+        /// on the role, loaded when it is not in memory, and the role is saved.
+        /// </summary>
+        public void Push(string guid, string name, DData args)
+        {
+            this.PushAsync(guid, name, args).Coroutine();
+        }
+
+        private async ETVoid PushAsync(string guid, string name, DData args)
+        {
+            IPushHandler handler = IPushHandler.Get(name);
+            if (handler == null)
+            {
+                Log.Error($"push {name} to {guid}: no such handler");
+                return;
+            }
+            Player player = await this.GetOrLoad(guid.UID());
+            if (player == null)
+            {
+                Log.Error($"push {name} to {guid}: no such role");
+                return;
+            }
+            await handler.Run(player.Role, args);
+            await this.Save(player.Role);
+        }
+
+        /// <summary>
+        /// The recent server-wide horns (banners that every online client shows), oldest first.
+        /// </summary>
+        public readonly List<DData> Horns = new List<DData>();
+
+        public const int MaxHorns = 50;
+
+        public void ServerHorn(int type, object[] args)
+        {
+            this.Horns.Add(new DData("type", type, "args", args, "time", DateMgr.Game.Now));
+            if (this.Horns.Count > MaxHorns)
+            {
+                this.Horns.RemoveAt(0);
+            }
+            Log.Info($"horn {type}: {string.Join(",", args)}");
         }
 
         /// <summary>

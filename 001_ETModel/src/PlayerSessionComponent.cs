@@ -30,6 +30,7 @@ namespace ETModel
             this.Remove(player);
             var session = new PlayerSession { Token = Guid.NewGuid().ToString("N"), Player = player };
             this.sessions.Add(session.Token, session);
+            player.IsLogined = true;
             return session;
         }
 
@@ -40,6 +41,7 @@ namespace ETModel
                 if (session.Player == player)
                 {
                     this.sessions.Remove(session.Token);
+                    player.IsLogined = false;
                 }
             }
         }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using StackExchange.Redis;
 
@@ -29,6 +31,46 @@ namespace ETModel
         public ETTask<bool> RemoveKeyAsync(string key)
         {
             return Resume(this.db.KeyDeleteAsync(key), ok => ok);
+        }
+
+        /// <summary>
+        /// Adds one to the number at the key (0 when missing); the new number.
+        /// </summary>
+        public ETTask<long> IncrementAsync(string key)
+        {
+            return Resume(this.db.StringIncrementAsync(key), n => n);
+        }
+
+        public ETTask<bool> HashSetAsync(string key, string field, string value)
+        {
+            return Resume(this.db.HashSetAsync(key, field, value), ok => ok);
+        }
+
+        public ETTask<Dictionary<string, string>> HashGetAllAsync(string key)
+        {
+            return Resume(this.db.HashGetAllAsync(key), entries => entries.ToDictionary(e => (string)e.Name, e => (string)e.Value));
+        }
+
+        /// <summary>
+        /// Removes fields of the hash; how many there were.
+        /// </summary>
+        public ETTask<long> HashDeleteAsync(string key, string[] fields)
+        {
+            return Resume(this.db.HashDeleteAsync(key, fields.Select(f => (RedisValue)f).ToArray()), n => n);
+        }
+
+        /// <summary>
+        /// Puts a value at the head of the list and keeps only its first count values.
+        /// </summary>
+        public async ETTask ListPushAsync(string key, string value, int count)
+        {
+            await Resume(this.db.ListLeftPushAsync(key, value), n => n);
+            await Resume(this.db.ListTrimAsync(key, 0, count - 1).ContinueWith(t => t.Exception == null ? true : throw t.Exception.InnerException), ok => ok);
+        }
+
+        public ETTask<string[]> ListRangeAsync(string key)
+        {
+            return Resume(this.db.ListRangeAsync(key), values => values.Select(v => (string)v).ToArray());
         }
 
         private static ETTask<R> Resume<T, R>(Task<T> task, Func<T, R> convert)

@@ -32,6 +32,17 @@ namespace ETModel
         /// </summary>
         public Dictionary<int, RoleTeam> Teams = new Dictionary<int, RoleTeam>();
 
+        public RoleFigure Figure = new RoleFigure();
+        public RoleLegion Legion = new RoleLegion();
+        public RoleFriends Friends = new RoleFriends();
+        public RoleTask Task = new RoleTask();
+        public CastlePeakInfo CastlePeakInfo = new CastlePeakInfo();
+        public ZoneCupInfo ZoneCup = new ZoneCupInfo();
+        public ZoneDanInfo ZoneDanInfo = new ZoneDanInfo();
+
+        [JsonIgnore]
+        public RoleWeekly Weekly = new RoleWeekly();
+
         /// <summary>
         /// Rewards given since the last reply, for the reply to show (not stored).
         /// </summary>
@@ -39,6 +50,30 @@ namespace ETModel
         public List<BonusInfo> PendingBonus = new List<BonusInfo>();
 
         public string Guid => this.Id.UID();
+
+        public int Level => this.Figure.Level;
+
+        public int Icon => this.Figure.Icon;
+
+        public Role()
+        {
+            this.BindParts();
+        }
+
+        /// <summary>
+        /// Points the parts that reach back to their role (IRoleObject) at this role; done again
+        /// when parts are loaded.
+        /// </summary>
+        public void BindParts()
+        {
+            foreach (FieldInfo part in Parts)
+            {
+                if (part.GetValue(this) is IRoleObject roleObject)
+                {
+                    roleObject.Domain = this;
+                }
+            }
+        }
 
         public RoleTeam GetTeam(int id)
         {

@@ -12,6 +12,9 @@ namespace ETModel
 
         public static long NowMs => Environment.TickCount64;
 
+        private int second;
+        private int day;
+
         /// <summary>
         /// Resumes after the given milliseconds with true, or with false when the component is
         /// disposed first.
@@ -32,6 +35,7 @@ namespace ETModel
         public void Update()
         {
             ChainTimer.UpdateAll();
+            this.UpdateDay();
             long now = NowMs;
             while (this.waits.Count > 0)
             {
@@ -46,6 +50,27 @@ namespace ETModel
                 {
                     task.SetResult(true);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Raises the "Daily" event when the game clock enters a new day (not when it is moved
+        /// back).
+        /// </summary>
+        private void UpdateDay()
+        {
+            int now = DateMgr.Game.Now;
+            if (now == this.second)
+            {
+                return;
+            }
+            this.second = now;
+            int today = DateMgr.Game.GetDayStartTime(now);
+            bool next = this.day != 0 && today > this.day;
+            this.day = today;
+            if (next)
+            {
+                EventSystem.Instance.Run("Daily");
             }
         }
 

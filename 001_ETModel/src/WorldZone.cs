@@ -13,6 +13,11 @@ namespace ETModel
         public long LastOpenTime { get; set; } = App.OpenTime;
 
         /// <summary>
+        /// Whether the god region's last season left a host (区服主) for the zone.
+        /// </summary>
+        public bool HasGodHost { get; set; }
+
+        /// <summary>
         /// How many days the zone's newest server has been open at the given time; its opening day
         /// is day 1.
         /// </summary>

@@ -80,7 +80,7 @@ namespace ETHotfix
             {
                 self.Data.Members.Clear();
             }
-            // A new timer is created here, but the one in Timer is not disposed in this method.
+            // A new timer is created here; CreateTimer disposes the one in Timer first.
             self.CreateTimer();
         }
         public static void Sync(this CastlePeakComponent self, Role role)
@@ -1106,7 +1106,7 @@ namespace ETHotfix
             DA.LogCastlePeakBattle(role.Player, (int)BattleLogType.Normal, (int)BattlePvpType.Cross,
                 seed.UID(), defender.UID(), atkPower, defPower,
                 diamond, isWin, "7", "7",
-                preAtkRank, godRank, ZoneGodConfig.GetRankScore(preAtkRank), ZoneGodConfig.GetRankScore(godRank), freeTimes);
+                preAtkRank, isWin ? godRank : preAtkRank, ZoneGodConfig.GetRankScore(preAtkRank), ZoneGodConfig.GetRankScore(isWin ? godRank : preAtkRank), freeTimes);
             #endregion
             // 再返回
             var dd = new DData(2)
@@ -1359,7 +1359,7 @@ namespace ETHotfix
                 , args);
             return result;
         }
-        public static async ETTask<DData> GODREGION_OVER_BLESSING(this CastlePeakComponent self,
+        public static async ETTask<DData> CMD_GODREGION_OVER_BLESSING(this CastlePeakComponent self,
             Role role, DData args)
         {
             if (!self.InGodSeason())

@@ -1,6 +1,4 @@
-using ETHotfix.Configuration;
 using ETModel;
-using PF;
 
 namespace ETHotfix
 {

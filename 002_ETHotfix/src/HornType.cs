@@ -1,11 +1,12 @@
 namespace ETHotfix
 {
     /// <summary>
-    /// The broadcast a draw result makes.
+    /// The server-wide broadcasts (horns): a draw result's, a dan win streak's.
     /// </summary>
     public enum HornType
     {
         None = 0,
         DrawPurple = 1,
+        ZoneDanWin = 2,
     }
 }

@@ -44,7 +44,8 @@ namespace ETHotfix
         /// <summary>
         /// The team document of a role's team for battle ({"Name", "team": {"Power", "units"}}):
         /// the team of the type, or the role's first nine heroes when it has set none. Each unit's
-        /// power is its health plus ten times its attack, over ten.
+        /// power is its health plus ten times its attack, over ten; the PvP defense team's power is
+        /// the role's PvP power.
         /// </summary>
         public static DData GetTeamDb(this Player player, TeamType teamType)
         {
@@ -62,7 +63,23 @@ namespace ETHotfix
                 units.Add(new DData("id", heroes[i], "lv", 1, "slot", i + 1));
                 power += (config.Hp + (config.Atk * 10).int_value) / 10;
             }
+            if (teamType == TeamType.CountryPvpDefense)
+            {
+                role.Figure.PvpPower = power;
+            }
             return new DData("Name", role.Name, "Guid", role.Guid, "team", new DData("Power", power, "units", units));
+        }
+
+        /// <summary>
+        /// Sounds the server's horn for a cross-server dan win streak of 3, and of each 5 wins
+        /// after.
+        /// </summary>
+        public static void HornZoneDan(this Player player, int winStreak)
+        {
+            if (winStreak == 3 || (winStreak > 3 && winStreak % 5 == 0))
+            {
+                SingleComponent<PlayerComponent>.Instance.ServerHorn((int)HornType.ZoneDanWin, new object[] { player.Name, winStreak });
+            }
         }
 
         /// <summary>

@@ -30,7 +30,8 @@ namespace ETHotfix
                 {
                     foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static))
                     {
-                        if (method.Name.StartsWith("CMD_") && method.GetParameters().Length > 0)
+                        // CMD_CS2G_ handlers answer the cross-server zone (ZoneMessageSystem), not clients.
+                        if (method.Name.StartsWith("CMD_") && !method.Name.StartsWith("CMD_CS2G_") && method.GetParameters().Length > 0)
                         {
                             s_Handlers[method.Name.Substring(4)] = method;
                         }

@@ -43,6 +43,7 @@ namespace ETHotfix
             {
                 var role = new Role { Id = IdGenerater.GenerateId() };
                 role.Profile.Name = "指挥官" + role.Guid;
+                role.Figure.DistId = dist;
                 await SingleComponent<PlayerComponent>.Instance.Save(role);
                 guid = role.Guid;
             }
@@ -186,6 +187,75 @@ namespace ETHotfix
             DData[] bonus = BonusInfo.Export(role.PendingBonus, "");
             role.PendingBonus.Clear();
             return bonus;
+        }
+    
+        public static void GiveBonus(this Role role, BonusType bonusType, int num, string src)
+        {
+            role.GiveBonus((int)bonusType, num, src);
+        }
+
+        /// <summary>
+        /// Whether the feature (an UnlockConfig id) is open at the role's level.
+        /// </summary>
+        public static bool IsUnlock(this Role role, int id)
+        {
+            UnlockConfig config = UnlockConfigCategory.Instance?.Get(id);
+            return config != null && role.Level >= config.Level;
+        }
+
+        public static void AddTaskRecord(this Role role, int type, int n = 1)
+        {
+            role.Task.Records[type] = role.Task.GetRecord(type) + n;
+        }
+
+        /// <summary>
+        /// Keeps the best value of a task record.
+        /// </summary>
+        public static void SetTaskMaxRecord(this Role role, int type, int value)
+        {
+            if (value > role.Task.GetRecord(type))
+            {
+                role.Task.Records[type] = value;
+            }
+        }
+
+        public static void AddDailyTaskProg(this Role role, int type, int n)
+        {
+            role.Task.DailyProgs[type] = role.Task.GetDailyProg(type) + n;
+        }
+
+        /// <summary>
+        /// Starts the role's daily counts afresh when the game clock is in a later day than they
+        /// count.
+        /// </summary>
+        public static void RefreshDaily(this Role role)
+        {
+            int today = DateMgr.Game.GetDayStartTime(DateMgr.Game.Now);
+            role.Task.ResetDaily(today);
+            role.CastlePeakInfo.ResetDaily(today);
+            role.ZoneDanInfo.ResetDaily(today);
+        }
+
+        public static bool IsFriend(this Role role, string guid)
+        {
+            return role.Friends.Guids.Contains(guid);
+        }
+
+        public static void AddZoneCupVoteCoin(this Role role, int num, string src)
+        {
+            role.ZoneCup.VoteCoin += num;
+        }
+
+        /// <summary>
+        /// Takes cup vote coins; taking more than the role holds throws, so callers check first.
+        /// </summary>
+        public static void SubZoneCupVoteCoin(this Role role, int num, string src)
+        {
+            if (num < 0 || num > role.ZoneCup.VoteCoin)
+            {
+                throw new InvalidOperationException($"{role.Guid} holds {role.ZoneCup.VoteCoin} cup vote coins, not {num} ({src})");
+            }
+            role.ZoneCup.VoteCoin -= num;
         }
     }
 }

@@ -1,0 +1,10 @@
+namespace ETModel
+{
+    /// <summary>
+    /// The game world this server runs.
+    /// </summary>
+    public static class GameWorld
+    {
+        public static readonly World I = new World();
+    }
+}

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+
+namespace ETModel
+{
+    /// <summary>
+    /// The builders of the game's mail: Everyone (system mail every role gets) and Personal (one
+    /// role's), and the texts that mails show.
+    /// </summary>
+    public static class Mail
+    {
+        public static class Everyone
+        {
+            public static EveryoneBody Create(string title, string content, params object[] args)
+            {
+                return new EveryoneBody { Title = title, Content = Format(content, args) };
+            }
+        }
+
+        public static class Personal
+        {
+            public static PersonalBody Create(string title, string content, params object[] args)
+            {
+                return new PersonalBody { Title = title, Content = Format(content, args) };
+            }
+        }
+
+        private static Dictionary<string, string> s_Texts;
+
+        /// <summary>
+        /// The text of a key of Config/Localization.txt ({"Key", "Text"} rows); the key itself
+        /// when it has none.
+        /// </summary>
+        public static string Localize(string key)
+        {
+            if (s_Texts == null)
+            {
+                var texts = new Dictionary<string, string>();
+                foreach (DData row in ConfigHelper.ReadRows("Localization"))
+                {
+                    texts[row.QueryString("Key")] = row.QueryString("Text");
+                }
+                s_Texts = texts;
+            }
+            return s_Texts.TryGetValue(key, out string text) ? text : key;
+        }
+
+        private static string Format(string content, object[] args)
+        {
+            return args == null || args.Length == 0 ? content : string.Format(content, args);
+        }
+    }
+}

@@ -1,0 +1,50 @@
+namespace ETModel
+{
+    /// <summary>
+    /// A mail being built: title, content, type, and the attached rewards with who sends them;
+    /// Export gives the mail as it is stored.
+    /// </summary>
+    public abstract class MailBody<T> where T : MailBody<T>
+    {
+        public string Title;
+        public string Content;
+        public int Type;
+        public string Sender;
+        public DData[] Attach;
+
+        /// <summary>
+        /// Whether the attachments go to the role as soon as the mail arrives.
+        /// </summary>
+        public bool TakeAttach;
+
+        public T SetType(int type)
+        {
+            this.Type = type;
+            return (T)this;
+        }
+
+        /// <summary>
+        /// Attaches rewards ({id, num} each).
+        /// </summary>
+        public T SetAttach(DData[] bonus, string sender)
+        {
+            this.Attach = bonus;
+            this.Sender = sender;
+            return (T)this;
+        }
+
+        public T SetAttach(BonusInfo bonus, string sender, bool takeAttach)
+        {
+            this.Attach = new[] { new DData("id", bonus.ItemId, "num", bonus.Count) };
+            this.Sender = sender;
+            this.TakeAttach = takeAttach;
+            return (T)this;
+        }
+
+        public virtual DData Export()
+        {
+            return new DData("title", this.Title, "content", this.Content, "type", this.Type, "sender", this.Sender,
+                "attach", this.Attach, "take", this.TakeAttach, "time", DateMgr.Game.Now);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace ETModel
+{
+    /// <summary>
+    /// How other roles see a role: its level, looks, server and PvP power.
+    /// </summary>
+    public class RoleFigure
+    {
+        public int Level = 1;
+        public int Icon;
+        public int HeadFrame;
+        public int Vip;
+
+        /// <summary>
+        /// The dist (server) the role belongs to.
+        /// </summary>
+        public int DistId;
+
+        /// <summary>
+        /// The power of its PvP defense team when that was last made.
+        /// </summary>
+        public long PvpPower;
+    }
+}
