@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using ETModel;
 
@@ -78,12 +79,15 @@ namespace ETServer
             repl.StartConsole(Console.In, Console.Out);
 
             Log.Info($"server {App.Name} started: AppId={App.AppId} AppType={App.AppType} DistId={App.DistId}");
+            // Ctrl+C or a stop signal ends the loop, so the start's components unload in it.
             bool stopping = false;
-            Console.CancelKeyPress += (sender, e) =>
+            Action<PosixSignalContext> stop = context =>
             {
-                e.Cancel = true;
+                context.Cancel = true;
                 stopping = true;
             };
+            using var onInterrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, stop);
+            using var onTerminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, stop);
             while (!stopping)
             {
                 Thread.Sleep(1);

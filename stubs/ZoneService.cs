@@ -1,5 +1,5 @@
 // Stand-in for the cross-server zone (another server of the cluster): the god region's seasons
-// (ranks, battles, its host with guards, blessing requests and rewards), the cup (this
+// (ranks, battles, its host with guards, blessing requests and rewards), the cup (the game
 // servers' parts, teams, votes, matches) and the dan seasons (members, matches, results). It
 // keeps what the game servers send it in memory, answers from that, and sends its messages to a
 // game server through the callback that server registered (the handler's name and its data).
@@ -403,11 +403,13 @@ namespace Stubs
         }
 
         /// <summary>
-        /// The cup's players: the best 16 of the dan season of the same key (week).
+        /// The cup's players: the best 16 of the latest dan season with players up to the cup's
+        /// key (its own week's, else the week's before).
         /// </summary>
         private List<DanMember> Participants(long key)
         {
-            return this.Dan(key).Values.OrderByDescending(m => m.Score).ThenBy(m => m.ActorId).Take(16).ToList();
+            var season = this.dans.Where(p => p.Key <= key && p.Value.Count > 0).OrderBy(p => p.Key).Select(p => p.Value).LastOrDefault();
+            return season == null ? new List<DanMember>() : season.Values.OrderByDescending(m => m.Score).ThenBy(m => m.ActorId).Take(16).ToList();
         }
 
         /// <summary>

@@ -98,6 +98,12 @@ namespace Tests
             Assert.Equal(version, Cup.Version);
             Assert.True(Cup.Number >= 2);
             Assert.Equal(0, a.ZoneCup.GetVote(1));
+
+            // The next week's cup, of this week's dan players, starts with no cached vote list.
+            Cup.VoteList = new DData[0];
+            MoveTo("2026-05-11 00:00:01");
+            Assert.Equal((ZoneCupState.Start, DateMgr.Game.GetTime("2026-05-11 00:00:00")), (Cup.Timer.State, Cup.Version));
+            Assert.Null(Cup.VoteList);
         }
 
         [Fact]
@@ -224,6 +230,8 @@ namespace Tests
             Assert.True(TestEnv.Cmd(sw, "ZONECUP_VOTE", new DData("num", 20, "round", 1, "target", 1)).IsSuccess());
             Assert.True(TestEnv.Cmd(sl, "ZONECUP_VOTE", new DData("num", 50, "round", 1, "target", 2)).IsSuccess());
             TestEnv.Run(SingleComponent<PlayerComponent>.Instance.Unload(away.Id));
+            // Only the zone pays: a client cannot send the zone's message.
+            Assert.Equal(CodeDef.Command_Unknown, TestEnv.Cmd(sv, "CS2G_ZONECUP_VOTE", new DData("num", 1000)).QueryString("err"));
 
             // With no teams sent the first side wins; its votes are paid twice their stake.
             Assert.Equal(1, Api.Zone.Service.SettleCupRound(Cup.Version, 1));
