@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using ETModel;
 
@@ -85,6 +86,18 @@ namespace ETServer
             EventSystem.Instance.Create<ZoneMergeComponent>();
             ETHotfix.WhiteListSystem.Load(EventSystem.Instance.Create<WhiteListComponent>());
             ETHotfix.VersionComponentSystem.Load(EventSystem.Instance.Create<VersionComponent>());
+            EventSystem.Instance.Create<MailComponent>();
+            EventSystem.Instance.Create<ETHotfix.LogRecordComponent>();
+            EventSystem.Instance.Create<ETHotfix.BulletChatComponent>();
+            EventSystem.Instance.Create<ETHotfix.CupMatchComponent>();
+            // The ladder's data is loaded before its timers start (Init, then Ready).
+            var castlePeak = EventSystem.Instance.Create<ETHotfix.CastlePeakComponent>();
+            Wait(ETHotfix.CastlePeakSystem.Init(castlePeak));
+            ETHotfix.CastlePeakSystem.Ready(castlePeak);
+            if (AppTypeHelper.Is(App.AppType, AppType.DailyBoss))
+            {
+                EventSystem.Instance.Create<ETHotfix.DailyBossComponent>();
+            }
             if ((App.AppType & AppType.Gate) != 0)
             {
                 ETHotfix.GiftCodeComponentSystem.Load(EventSystem.Instance.Create<GiftCodeComponent>());
@@ -106,12 +119,38 @@ namespace ETServer
 
             ETHotfix.ServerStateComponentSystem.SetState(state, ServerState.Ready).Coroutine();
             Log.Info($"server {App.Name} started: AppId={App.AppId} AppType={App.AppType} DistId={App.DistId}");
-            while (!state.Stopped)
+            // Ctrl+C or a stop signal ends the loop, so the start's components unload in it.
+            bool stopping = false;
+            Action<PosixSignalContext> stop = context =>
+            {
+                context.Cancel = true;
+                stopping = true;
+            };
+            using var onInterrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, stop);
+            using var onTerminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, stop);
+            while (!stopping && !state.Stopped)
             {
                 Thread.Sleep(1);
                 EventSystem.Instance.Update();
             }
+
+            Log.Info($"server {App.Name} stopping");
+            Wait(ETHotfix.CastlePeakSystem.Unload(castlePeak));
             Log.Flush();
+            Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// Pumps the main loop until the task is done (for the start and the stop, outside it).
+        /// </summary>
+        private static void Wait(ETTask task)
+        {
+            while (!task.IsCompleted)
+            {
+                Thread.Sleep(1);
+                EventSystem.Instance.Update();
+            }
+            task.GetResult();
         }
     }
 }

@@ -24,6 +24,12 @@ namespace ETModel
         /// </summary>
         public Dictionary<string, int> Zones = new Dictionary<string, int>();
 
+        /// <summary>
+        /// Whether the dist is merging another server's roles into its own, and that server.
+        /// </summary>
+        public bool IsMerging;
+        public MergedServerConfig MergedServer;
+
         [JsonIgnore]
         public ClusterConfig Cluster;
 

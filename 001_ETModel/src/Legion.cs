@@ -14,5 +14,10 @@ namespace ETModel
         public Dictionary<string, LegionMember> Members = new Dictionary<string, LegionMember>();
         public BargainInfo BargainInfo = new BargainInfo();
         public LegionWildRoarInfo LegionWildRoarInfo = new LegionWildRoarInfo();
+
+        public bool IsMember(string guid)
+        {
+            return guid != null && this.Members.ContainsKey(guid);
+        }
     }
 }

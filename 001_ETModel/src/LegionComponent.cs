@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace ETModel
 {
@@ -12,5 +13,25 @@ namespace ETModel
 
         public Dictionary<string, Legion> Legions = new Dictionary<string, Legion>();
         public Dictionary<string, LegionReplica> Replicas = new Dictionary<string, LegionReplica>();
+
+        /// <summary>
+        /// The legion of the zone's servers (which share Redis), loaded when it is not yet; null when
+        /// there is none of that guid.
+        /// </summary>
+        public async ETTask<Legion> GetZoneLegionAsync(string guid)
+        {
+            if (this.Legions.TryGetValue(guid, out Legion legion))
+            {
+                return legion;
+            }
+            string json = await Redis.COMMON.HashGetAsync(RedisKey, guid);
+            if (json == null)
+            {
+                return null;
+            }
+            legion = JsonConvert.DeserializeObject<Legion>(json);
+            this.Legions[guid] = legion;
+            return legion;
+        }
     }
 }

@@ -46,11 +46,6 @@ namespace ETModel
         public Dictionary<int, Activity> Activities = new Dictionary<int, Activity>();
 
         /// <summary>
-        /// Task progress by task type.
-        /// </summary>
-        public Dictionary<int, long> TaskProgs = new Dictionary<int, long>();
-
-        /// <summary>
         /// The role's themes (activities) by their ThemesConfig id.
         /// </summary>
         public Dictionary<int, Theme> Themes = new Dictionary<int, Theme>();
@@ -75,11 +70,15 @@ namespace ETModel
         /// </summary>
         public HashSet<int> ShapeContainer = new HashSet<int>();
 
-        /// <summary>
-        /// The legion the role belongs to, null when it has none.
-        /// </summary>
+        public RoleLegion Legion = new RoleLegion();
+        public RoleFriends Friends = new RoleFriends();
+        public RoleTask Task = new RoleTask();
+        public CastlePeakInfo CastlePeakInfo = new CastlePeakInfo();
+        public ZoneCupInfo ZoneCup = new ZoneCupInfo();
+        public ZoneDanInfo ZoneDanInfo = new ZoneDanInfo();
+
         [JsonIgnore]
-        public Legion Legion;
+        public RoleWeekly Weekly = new RoleWeekly();
 
         /// <summary>
         /// Rewards given since the last reply, for the reply to show (not stored).
@@ -105,6 +104,30 @@ namespace ETModel
         public string Guid => this.Id.UID();
 
         public int DistId => this.Figure.DistId;
+
+        public int Level => this.Figure.Level;
+
+        public int Icon => this.Figure.Icon;
+
+        public Role()
+        {
+            this.BindParts();
+        }
+
+        /// <summary>
+        /// Points the parts that reach back to their role (IRoleObject) at this role; done again
+        /// when parts are loaded.
+        /// </summary>
+        public void BindParts()
+        {
+            foreach (FieldInfo part in Parts)
+            {
+                if (part.GetValue(this) is IRoleObject roleObject)
+                {
+                    roleObject.Domain = this;
+                }
+            }
+        }
 
         public RoleTeam GetTeam(int id)
         {

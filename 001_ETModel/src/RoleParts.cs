@@ -55,16 +55,6 @@ namespace ETModel
     }
 
     /// <summary>
-    /// The role's standing: its level, the experience the next level needs, and its dist.
-    /// </summary>
-    public class RoleFigure
-    {
-        public int Level = 1;
-        public long NextExp;
-        public int DistId = 1;
-    }
-
-    /// <summary>
     /// The role's castle: its instance id and the experience gathered toward the next level.
     /// </summary>
     public class RoleCastle

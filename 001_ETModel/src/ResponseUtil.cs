@@ -1,6 +1,4 @@
-using ETModel;
-
-namespace ETHotfix
+namespace ETModel
 {
     /// <summary>
     /// Replies to a client: an error is {"err": code}, anything else is a success.
