@@ -3,11 +3,16 @@ using System.Collections.Generic;
 namespace ETModel
 {
     /// <summary>
-    /// The builders of the game's mail: Everyone (system mail every role gets) and Personal (one
-    /// role's), and the texts that mails show.
+    /// A mail being built, and its builders: Everyone (system mail every role gets) and Personal
+    /// (one role's); and the texts that mails show.
     /// </summary>
-    public static class Mail
+    public abstract class Mail
     {
+        /// <summary>
+        /// The mail as it is stored.
+        /// </summary>
+        public abstract DData Export();
+
         public static class Everyone
         {
             public static EveryoneBody Create(string title, string content, params object[] args)

@@ -4,7 +4,7 @@ namespace ETModel
     /// A mail being built: title, content, type, and the attached rewards with who sends them;
     /// Export gives the mail as it is stored.
     /// </summary>
-    public abstract class MailBody<T> where T : MailBody<T>
+    public abstract class MailBody<T> : Mail where T : MailBody<T>
     {
         public string Title;
         public string Content;
@@ -16,6 +16,17 @@ namespace ETModel
         /// Whether the attachments go to the role as soon as the mail arrives.
         /// </summary>
         public bool TakeAttach;
+
+        /// <summary>
+        /// The client shows the mail as important.
+        /// </summary>
+        public bool Important;
+
+        public T SetImportant()
+        {
+            this.Important = true;
+            return (T)this;
+        }
 
         public T SetType(int type)
         {
@@ -35,16 +46,21 @@ namespace ETModel
 
         public T SetAttach(BonusInfo bonus, string sender, bool takeAttach)
         {
-            this.Attach = new[] { new DData("id", bonus.ItemId, "num", bonus.Count) };
+            return this.SetAttach(new[] { bonus }, sender, takeAttach);
+        }
+
+        public T SetAttach(BonusInfo[] bonus, string sender, bool takeAttach = false)
+        {
+            this.Attach = System.Array.ConvertAll(bonus, b => new DData("id", b.ItemId, "num", b.Count));
             this.Sender = sender;
             this.TakeAttach = takeAttach;
             return (T)this;
         }
 
-        public virtual DData Export()
+        public override DData Export()
         {
             return new DData("title", this.Title, "content", this.Content, "type", this.Type, "sender", this.Sender,
-                "attach", this.Attach, "take", this.TakeAttach, "time", DateMgr.Game.Now);
+                "attach", this.Attach, "take", this.TakeAttach, "important", this.Important, "time", DateMgr.Game.Now);
         }
     }
 }

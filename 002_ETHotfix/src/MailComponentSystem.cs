@@ -60,12 +60,12 @@ namespace ETHotfix
             WriteEveryoneAsync(SingleEntity<MailComponent>.Instance, body.Export()).Coroutine();
         }
 
-        public static void Post(this PersonalBody body, string guid)
+        public static void Post(this Mail body, string guid)
         {
             WriteMail(SingleEntity<MailComponent>.Instance, guid, body.Export());
         }
 
-        public static void Post(this PersonalBody body, string[] guids)
+        public static void Post(this Mail body, string[] guids)
         {
             WriteMail(SingleEntity<MailComponent>.Instance, guids, body.Export());
         }
