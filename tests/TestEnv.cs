@@ -187,6 +187,58 @@ namespace Tests
             }
         }
 
+        private static ReplComponent s_Repl;
+
+        /// <summary>
+        /// A line typed at the server's console, as the start runs it (the components the start
+        /// makes, the web-admin stand-in on a free port, every provider); what it prints.
+        /// </summary>
+        public static string Gm(string line)
+        {
+            if (s_Repl == null)
+            {
+                Peak();
+                if (SingleComponent<ServerStateComponent>.Instance == null)
+                {
+                    EventSystem.Instance.Create<ServerStateComponent>();
+                }
+                EventSystem.Instance.Create<PushNotificationComponent>().PN = new NonePushNotification();
+                EventSystem.Instance.Create<ETHotfix.ItemHelper>();
+                EventSystem.Instance.Create<ETHotfix.ThroneHelper>();
+                EventSystem.Instance.Create<ETHotfix.UnitHelper>();
+                if (SingleComponent<BattleRecordComponent>.Instance == null)
+                {
+                    EventSystem.Instance.Create<BattleRecordComponent>();
+                }
+                Run(ETHotfix.LadderComponentSystem.Init(EventSystem.Instance.Create<LadderComponent>()));
+                EventSystem.Instance.Create<ZoneThemeComponent>();
+                EventSystem.Instance.Create<ZoneDestinyArenaCupComponent>();
+                ETHotfix.ZoneDestinyArenaComponentSystem.StartTimer(EventSystem.Instance.Create<ZoneDestinyArenaComponent>());
+                EventSystem.Instance.Create<ZoneLegionCupComponent>();
+                EventSystem.Instance.Create<AreaPlayServiceComponent>();
+                Run(ETHotfix.ChargeComponentSystem.Load(EventSystem.Instance.Create<ChargeComponent>()));
+                EventSystem.Instance.Create<ChatComponent>();
+                if (SingleComponent<BattleLogDataComponent>.Instance == null)
+                {
+                    EventSystem.Instance.Create<BattleLogDataComponent>();
+                }
+                EventSystem.Instance.Create<ZoneMergeComponent>();
+                ETHotfix.WhiteListSystem.Load(EventSystem.Instance.Create<WhiteListComponent>());
+                ETHotfix.VersionComponentSystem.Load(EventSystem.Instance.Create<VersionComponent>());
+                ETHotfix.GiftCodeComponentSystem.Load(EventSystem.Instance.Create<GiftCodeComponent>());
+                EventSystem.Instance.Create<AdminServerComponent>();
+                EventSystem.Instance.Create<ManagerServerComponent>();
+                int port = FreePort();
+                new Stubs.WebAdminService(port).Start();
+                App.Config.WebAdmin = $"http://127.0.0.1:{port}";
+                s_Repl = new ReplComponent();
+                s_Repl.Load(EventSystem.Instance.Assemblies);
+            }
+            var output = new StringWriter();
+            Run(s_Repl.Execute(new AReplCommandProvider.ExecutionContext(output), line));
+            return output.ToString().Trim();
+        }
+
         /// <summary>
         /// Pumps the main loop for a while, so queued work and due timers run.
         /// </summary>
