@@ -198,6 +198,7 @@ namespace Tests
             if (s_Repl == null)
             {
                 Peak();
+                ServerResources.Initialize();
                 if (SingleComponent<ServerStateComponent>.Instance == null)
                 {
                     EventSystem.Instance.Create<ServerStateComponent>();

@@ -17,6 +17,11 @@ namespace ETModel
         public long Diamond;
 
         /// <summary>
+        /// The money the GM charged to the role without a payment (fake money), in total.
+        /// </summary>
+        public long FakeMoney;
+
+        /// <summary>
         /// The tutorials finished, by tutorial key.
         /// </summary>
         public HashSet<int> Tutorials = new HashSet<int>();

@@ -36,7 +36,7 @@ namespace ETHotfix
 				}
 			}
 			
-			context.Print($"[{App.Name}-{App.DistId}] 完成删除所有军团的 {{guid}}:{key} 数据({count}/{total})");
+			context.Print($"[{App.Name}-{App.DistId}] 完成删除所有军团的 {{legionId}}:{key} 数据({count}/{total})");
 		}
 
 		/// <summary>
