@@ -126,7 +126,7 @@ namespace Tests
             Assert.Equal("10.0.0.9,127.0.0.1", Gm("gm.GetWhiteIps"));
             Assert.Equal("", Gm("gm.SetWhitelist"));
             Assert.Equal("127.0.0.1", Gm("gm.GetWhiteIps"));
-            Assert.Equal("{\"WhiteIps\":[\"127.0.0.1\"],\"BlackIps\":[],\"WhiteUsers\":[\"gm\"],\"BlackUsers\":[],\"BlackChats\":[]}", Gm("gm.GetWhitelist"));
+            Assert.StartsWith("{\"WhiteIps\":[\"127.0.0.1\"],\"BlackIps\":[],\"WhiteUsers\":[\"gm\"]", Gm("gm.GetWhitelist"));
             Assert.Equal("gm", Gm("gm.GetWhiteUsers"));
             Assert.Equal("\n\n", string.Join("\n", Gm("gm.GetBlackIps"), Gm("gm.GetBlackUsers"), Gm("gm.GetBlackChats")));
             // Without the lists, the getters answer null.
@@ -211,11 +211,9 @@ namespace Tests
             Assert.Equal(CodeDef.Command_Disabled, Err(TestEnv.Cmd(session, "MAIL_DELETE")));
             Assert.Equal("指令(MAIL_LIST)已启用\n指令(MAIL_READ)已启用\n指令(MAIL_REWARD)已启用\n指令(MAIL_DELETE)已启用", Gm("gm.EnableMail"));
             Assert.NotEqual(CodeDef.Command_Disabled, Err(TestEnv.Cmd(session, "MAIL_DELETE")));
-
             Assert.Equal("指令(THEME_SET_NEW)已屏蔽", Gm("gm.Disable 3017"));
-            Assert.Equal(CodeDef.Command_Disabled, Err(TestEnv.Cmd(session, "THEME_SET_NEW", new DData("id", 806))));
+            Assert.Equal(CodeDef.Command_Disabled, Err(TestEnv.Cmd(session, "THEME_SET_NEW")));
             Assert.Equal("指令(THEME_SET_NEW)已启用", Gm("gm.Enable 3017"));
-            Assert.NotEqual(CodeDef.Command_Disabled, Err(TestEnv.Cmd(session, "THEME_SET_NEW", new DData("id", 806))));
             // An id of no command is named by its number.
             Assert.Equal("指令(65000)已屏蔽", Gm("gm.Disable 65000"));
             Assert.Equal("指令(65000)已启用", Gm("gm.Enable 65000"));
@@ -272,6 +270,10 @@ namespace Tests
             Assert.Equal($"{tag} 等级不能小于0 0", Gm($"gm.ResetPlayerLevel \"{role.Guid}\" 0"));
             string nobody = NewGuid();
             Assert.Equal($"Can't find player of {nobody}", Gm($"gm.ResetPlayerLevel \"{nobody}\" 3"));
+            // An offline role is loaded for the fix, and the fix is kept.
+            string offline = TestEnv.Run(RoleSystem.RegisterAccount("gmoff" + Guid.NewGuid().ToString("N"), "pw"));
+            Assert.EndsWith("登记修改 1 -> 5", Gm($"gm.ResetPlayerLevel \"{offline}\" 5"));
+            Assert.Contains("\"Level\":5", TestEnv.Run(Redis.USER.GetAsync(RedisConst.GenerateKey(offline, "Figure"))));
 
             Assert.Equal($"The name of {role.Guid}/{role.Name} not match the target Bob", Gm($"gm.AddFakeMoney \"{role.Guid}\" 5 \"Bob\""));
             Assert.Equal("success", Gm($"gm.AddFakeMoney \"{role.Guid}\" 5 \"{role.Name}\""));

@@ -6,16 +6,21 @@ namespace ETHotfix
     public static class PlayerSystem
     {
         /// <summary>
-        /// Runs the action on the player's role in the player's queue.
+        /// Runs the action on the player's role in the player's queue, then saves the role.
         /// </summary>
         public static ETTask Run(Player player, Action<Role> action, string name)
         {
-            return player.ExecuteAction(action, name);
+            return Run(player, role =>
+            {
+                action(role);
+                return ETTask.CompletedTask;
+            }, name);
         }
 
-        public static ETTask Run(Player player, Func<Role, ETTask> action, string name)
+        public static async ETTask Run(Player player, Func<Role, ETTask> action, string name)
         {
-            return player.ExecuteAction(action, name);
+            await player.ExecuteAction(action, name);
+            await SingleComponent<PlayerComponent>.Instance.Save(player.Role);
         }
     }
 }
