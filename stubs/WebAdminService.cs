@@ -168,6 +168,7 @@ namespace Stubs
             {
                 string key = list == "BlackUserByRole" ? "role" : "account";
                 this.actions["Add" + list] = a => this.AddTo(list, Text(a, key), a);
+                // ToList first: Last() of a Select over an array would add only the last entry.
                 this.actions["Add" + list + "Batch"] = a => Many(a, "list").Select(k => this.AddTo(list, k, a)).ToList().Last();
                 this.actions["Del" + list] = a => this.List(list).Remove(Text(a, key), out JsonObject entry) ? entry : throw new Error(NotFound, list + " " + a[key]);
                 this.actions["Del" + list + "Batch"] = a => new JsonArray(Many(a, "list").Where(k => this.List(list).Remove(k)).Select(k => (JsonNode)k).ToArray());
