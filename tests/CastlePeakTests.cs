@@ -299,7 +299,7 @@ namespace Tests
             Assert.Equal(ErrType.GodRegion_No_HostReward, TestEnv.Cmd(sh, "GODREGION_GET_HOST_REWARD").QueryString("err"));
         }
 
-        private class Recorder : IDAConsumer
+        internal class Recorder : IDAConsumer
         {
             public readonly List<(string, Dictionary<string, object>)> Events = new List<(string, Dictionary<string, object>)>();
 

@@ -156,7 +156,7 @@ namespace Tests
         private static readonly object s_Lock = new object();
         private static ZKPushNotification s_Push;
 
-        private static ZKPushNotification Push()
+        internal static ZKPushNotification Push()
         {
             TestEnv.Init();
             lock (s_Lock)

@@ -72,8 +72,10 @@ namespace Tests
             Assert.Equal("1.0.0", VersionComponent.Instance.Config.QueryString("Version"));
             Assert.Equal("Open(1)", Gm("gm.GetState"));
 
+            long lastOpen = GameWorld.I.Zone.LastOpenTime;
             Assert.Equal($"战区 [{App.Config.CrossServer.Id}] 开始执行合并操作\n战区 [{App.Config.CrossServer.Id}] 结束执行合并操作", Gm("gm.MergeZone"));
             Assert.Contains(App.DistId, ZoneMergeComponent.Instance.Dists);
+            GameWorld.I.Zone.LastOpenTime = lastOpen;
 
             string session = TestEnv.Login();
             Role role = TestEnv.RoleOf(session);
@@ -328,6 +330,7 @@ namespace Tests
         public void ChatIsCleared()
         {
             ChatComponent chat = ChatComponent.Instance;
+            chat.Channels.Clear();
             chat.Add(1, 1, "a", "hi");
             chat.Add(1, 2, "b", "yo");
             chat.Add(2, 1, "a", "x");

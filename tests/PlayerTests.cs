@@ -8,8 +8,8 @@ namespace Tests
         [Fact]
         public void OfflineRoleIsLoadedFromRedisAndSavedBack()
         {
-            TestEnv.UseRedis();
-            var players = new PlayerComponent();
+            TestEnv.Gate();
+            PlayerComponent players = PlayerComponent.Instance;
             var role = new Role { Id = IdGenerater.GenerateId() };
             role.Bag.Items[1201] = 7;
             role.DrawInfo.BoxRandomRecord.SetInt("9", 3);
@@ -25,7 +25,7 @@ namespace Tests
             player.Role.Bag.Items[1201] = 2;
             TestEnv.Run(players.Unload(role.Id));
             Assert.Null(players.Get(role.Id));
-            Assert.Equal(2, TestEnv.Run(new PlayerComponent().GetOrLoad(role.Id)).Role.GetItemNum(1201));
+            Assert.Equal(2, TestEnv.Run(players.GetOrLoad(role.Id)).Role.GetItemNum(1201));
             Assert.Null(TestEnv.Run(players.GetOrLoad(IdGenerater.GenerateId())));
         }
     }

@@ -20,7 +20,7 @@ namespace Tests
         [Fact]
         public void RewardsGoToTheirPlaceAndComeBackWithTheRole()
         {
-            var players = new PlayerComponent();
+            PlayerComponent players = PlayerComponent.Instance;
             var role = new Role { Id = IdGenerater.GenerateId() };
             role.GiveBonus(131, 2, "test");
             role.GiveBonus(5101, 3, "test");
@@ -28,7 +28,7 @@ namespace Tests
             role.GiveBonus(1201, 4, "test");
             TestEnv.Run(players.Save(role));
 
-            Role loaded = TestEnv.Run(new PlayerComponent().GetOrLoad(role.Id)).Role;
+            Role loaded = TestEnv.Run(players.GetOrLoad(role.Id)).Role;
             Assert.Equal(2, loaded.UnitContainer.GetHerosCount());
             Assert.Equal(role.GetUnitList(131), loaded.GetUnitList(131));
             Assert.All(loaded.UnitContainer.Values, u => Assert.Equal((3, 1), (u.Quality, u.Level)));
@@ -123,23 +123,18 @@ namespace Tests
         [Fact]
         public void DestinyArenaSeasonFollowsTheGameClock()
         {
-            var arena = new ZoneDestinyArenaComponent();
-            try
-            {
-                TestEnv.SetGameNow("2026-01-20 00:00:00");
-                arena.StartTimer();
-                Assert.Equal((2, ZoneDestinyArenaComponentSystem.Begin), (arena.Season, arena.State));
-                TestEnv.SetGameNow("2026-02-01 12:00:00");
-                ChainTimer.UpdateAll();
-                Assert.Equal((2, ZoneDestinyArenaComponentSystem.Balance), (arena.Season, arena.State));
-                TestEnv.SetGameNow("2026-02-02 00:00:01");
-                ChainTimer.UpdateAll();
-                Assert.Equal((3, ZoneDestinyArenaComponentSystem.Begin), (arena.Season, arena.State));
-            }
-            finally
-            {
-                arena.Dispose();
-            }
+            TestEnv.Console();
+            var arena = SingleComponent<ZoneDestinyArenaComponent>.Instance;
+            arena.Timer?.Dispose();
+            TestEnv.SetGameNow("2026-01-20 00:00:00");
+            arena.StartTimer();
+            Assert.Equal((2, ZoneDestinyArenaComponentSystem.Begin), (arena.Season, arena.State));
+            TestEnv.SetGameNow("2026-02-01 12:00:00");
+            ChainTimer.UpdateAll();
+            Assert.Equal((2, ZoneDestinyArenaComponentSystem.Balance), (arena.Season, arena.State));
+            TestEnv.SetGameNow("2026-02-02 00:00:01");
+            ChainTimer.UpdateAll();
+            Assert.Equal((3, ZoneDestinyArenaComponentSystem.Begin), (arena.Season, arena.State));
         }
     }
 }

@@ -190,10 +190,10 @@ namespace Tests
         private static ReplComponent s_Repl;
 
         /// <summary>
-        /// A line typed at the server's console, as the start runs it (the components the start
-        /// makes, the web-admin stand-in on a free port, every provider); what it prints.
+        /// The console as the start runs it: the components the start makes, the web-admin
+        /// stand-in on a free port, every provider. Made once.
         /// </summary>
-        public static string Gm(string line)
+        public static void Console()
         {
             if (s_Repl == null)
             {
@@ -235,6 +235,14 @@ namespace Tests
                 s_Repl = new ReplComponent();
                 s_Repl.Load(EventSystem.Instance.Assemblies);
             }
+        }
+
+        /// <summary>
+        /// A line typed at the server's console; what it prints.
+        /// </summary>
+        public static string Gm(string line)
+        {
+            Console();
             var output = new StringWriter();
             Run(s_Repl.Execute(new AReplCommandProvider.ExecutionContext(output), line));
             return output.ToString().Trim();

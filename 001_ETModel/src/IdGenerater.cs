@@ -22,15 +22,15 @@ namespace ETModel
         public static long GenerateId(int appId)
         {
             long time = (long)(DateTime.UtcNow - s_Epoch).TotalSeconds;
-            long id = (time << (AppBits + SeqBits)) | ((long)appId << SeqBits);
             while (true)
             {
                 long last = Interlocked.Read(ref s_Last);
-                // Within one second and app the sequence counts up.
-                long next = (last >> SeqBits) == (id >> SeqBits) ? last + 1 : id;
+                // Within one second the sequence counts up, whichever app the id is for, so ids of
+                // one app made around those of another never repeat.
+                long next = (last >> SeqBits) == time ? last + 1 : time << SeqBits;
                 if (Interlocked.CompareExchange(ref s_Last, next, last) == last)
                 {
-                    return next;
+                    return (time << (AppBits + SeqBits)) | ((long)appId << SeqBits) | (next & ((1L << SeqBits) - 1));
                 }
             }
         }

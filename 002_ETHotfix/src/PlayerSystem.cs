@@ -6,7 +6,8 @@ namespace ETHotfix
     public static class PlayerSystem
     {
         /// <summary>
-        /// Runs the action on the player's role in the player's queue, then saves the role.
+        /// Runs the action on the player's role in the player's queue, then saves the role, so a
+        /// change made to a role that is not logged in lasts.
         /// </summary>
         public static ETTask Run(Player player, Action<Role> action, string name)
         {

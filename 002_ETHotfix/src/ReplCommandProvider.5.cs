@@ -541,12 +541,12 @@ namespace ETHotfix
                 }
                 ens.Equiper = 0;
 
-                role.Player.HeroEquips.Remove(ens.Index);
                 if (unitEns != null)
                 {
                     role.Player.AddExtraMessage(23, unitEns.IID);
                 }
             }
+            role.Player.HeroEquips.Remove(ens.Index);
 
             role.Player.GiveBonus(infos, CurrencySource.GM.ToString());
 
