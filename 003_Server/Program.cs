@@ -128,11 +128,7 @@ namespace ETServer
             };
             using var onInterrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, stop);
             using var onTerminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, stop);
-            while (!stopping && !state.Stopped)
-            {
-                Thread.Sleep(1);
-                EventSystem.Instance.Update();
-            }
+            Pump(() => stopping || state.Stopped);
 
             Log.Info($"server {App.Name} stopping");
             Wait(ETHotfix.CastlePeakSystem.Unload(castlePeak));
@@ -145,12 +141,20 @@ namespace ETServer
         /// </summary>
         private static void Wait(ETTask task)
         {
-            while (!task.IsCompleted)
+            Pump(() => task.IsCompleted);
+            task.GetResult();
+        }
+
+        /// <summary>
+        /// The main loop: runs queued work and due timers until it is done.
+        /// </summary>
+        private static void Pump(Func<bool> done)
+        {
+            while (!done())
             {
                 Thread.Sleep(1);
                 EventSystem.Instance.Update();
             }
-            task.GetResult();
         }
     }
 }

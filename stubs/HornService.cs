@@ -1,6 +1,6 @@
 // Stand-in for the cluster's broadcast ("horn") service: the server sends it a line to show to
 // the players of its dist or of its whole zone; it keeps the lines it is sent, by scope, in
-// memory, and gives them back to whoever reads that scope.
+// memory.
 using System.Collections.Generic;
 
 namespace Stubs
@@ -17,14 +17,6 @@ namespace Stubs
                 this.lines.Add(scope, list);
             }
             list.Add(line);
-        }
-
-        /// <summary>
-        /// The lines sent to the scope, oldest first.
-        /// </summary>
-        public List<Dictionary<string, object>> Read(string scope)
-        {
-            return this.lines.TryGetValue(scope, out List<Dictionary<string, object>> list) ? new List<Dictionary<string, object>>(list) : new List<Dictionary<string, object>>();
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the log server: the game server sends it records (server-wide news of big draws,
-// the charge records of paid draws); it keeps them by kind, in memory, and answers a query of a
-// kind with the records it holds.
+// the charge records of paid draws); it keeps them by kind, in memory.
 using System.Collections.Generic;
 
 namespace Stubs
@@ -17,11 +16,6 @@ namespace Stubs
                 this.records.Add(kind, list);
             }
             list.Add(record);
-        }
-
-        public List<Dictionary<string, object>> Query(string kind)
-        {
-            return this.records.TryGetValue(kind, out List<Dictionary<string, object>> list) ? new List<Dictionary<string, object>>(list) : new List<Dictionary<string, object>>();
         }
     }
 }

@@ -118,9 +118,9 @@ namespace Stubs
                     }
                     return result;
                 },
-                ["GetRoleGuid"] = a => this.names.TryGetValue(Text(a, "role"), out string guid) ? guid : throw new Error(NotFound, "name " + a["role"]),
+                ["GetRoleGuid"] = a => this.GuidOf(a),
                 ["GetRoleFile"] = a => this.RoleFile(Text(a, "role")),
-                ["GetRoleFileByName"] = a => this.RoleFile(this.names.TryGetValue(Text(a, "role"), out string guid) ? guid : throw new Error(NotFound, "name " + a["role"])),
+                ["GetRoleFileByName"] = a => this.RoleFile(this.GuidOf(a)),
                 ["SendFakeMoney"] = a => this.FakeMoney(a),
                 ["SendFakeMoneyBatch"] = a =>
                 {
@@ -167,9 +167,9 @@ namespace Stubs
             foreach (string list in new[] { "WhiteUser", "BlackUser", "BlackChat", "BlackUserByRole" })
             {
                 string key = list == "BlackUserByRole" ? "role" : "account";
-                this.actions["Add" + list] = a => this.AddTo(list, Text(a, key), a);
+                this.actions["Add" + list] = a => this.AddTo(list, key, Text(a, key), a);
                 // ToList first: Last() of a Select over an array would add only the last entry.
-                this.actions["Add" + list + "Batch"] = a => Many(a, "list").Select(k => this.AddTo(list, k, a)).ToList().Last();
+                this.actions["Add" + list + "Batch"] = a => Many(a, "list").Select(k => this.AddTo(list, key, k, a)).ToList().Last();
                 this.actions["Del" + list] = a => this.List(list).Remove(Text(a, key), out JsonObject entry) ? entry : throw new Error(NotFound, list + " " + a[key]);
                 this.actions["Del" + list + "Batch"] = a => new JsonArray(Many(a, "list").Where(k => this.List(list).Remove(k)).Select(k => (JsonNode)k).ToArray());
             }
@@ -218,14 +218,11 @@ namespace Stubs
                 }
                 string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 JsonObject args = JsonNode.Parse(body.Length == 0 ? "{}" : body) as JsonObject ?? throw new Error(BadArgs, "arguments must be an object");
-                lock (this.actions)
+                JsonNode data = handler(args);
+                reply = new JsonObject { ["code"] = 0 };
+                if (data != null)
                 {
-                    JsonNode data = handler(args);
-                    reply = new JsonObject { ["code"] = 0 };
-                    if (data != null)
-                    {
-                        reply["data"] = data.Parent == null ? data : data.DeepClone();
-                    }
+                    reply["data"] = data.Parent == null ? data : data.DeepClone();
                 }
             }
             catch (Error e)
@@ -369,11 +366,19 @@ namespace Stubs
             return entries;
         }
 
-        private JsonNode AddTo(string list, string key, JsonObject args)
+        /// <summary>
+        /// The guid of the role named in the request's "role".
+        /// </summary>
+        private string GuidOf(JsonObject args)
+        {
+            return this.names.TryGetValue(Text(args, "role"), out string guid) ? guid : throw new Error(NotFound, "name " + args["role"]);
+        }
+
+        private JsonNode AddTo(string list, string field, string key, JsonObject args)
         {
             JsonObject entry = (JsonObject)args.DeepClone();
             entry.Remove("list");
-            entry[list == "BlackUserByRole" ? "role" : "account"] = key;
+            entry[field] = key;
             this.List(list)[key] = entry;
             return entry.DeepClone();
         }

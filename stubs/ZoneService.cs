@@ -409,7 +409,7 @@ namespace Stubs
         private List<DanMember> Participants(long key)
         {
             var season = this.dans.Where(p => p.Key <= key && p.Value.Count > 0).OrderBy(p => p.Key).Select(p => p.Value).LastOrDefault();
-            return season == null ? new List<DanMember>() : season.Values.OrderByDescending(m => m.Score).ThenBy(m => m.ActorId).Take(16).ToList();
+            return season == null ? new List<DanMember>() : Ranked(season).Take(16).ToList();
         }
 
         /// <summary>
@@ -547,6 +547,14 @@ namespace Stubs
             return members;
         }
 
+        /// <summary>
+        /// The members best first: the higher score, then the lower actor id.
+        /// </summary>
+        private static IEnumerable<DanMember> Ranked(Dictionary<long, DanMember> members)
+        {
+            return members.Values.OrderByDescending(m => m.Score).ThenBy(m => m.ActorId);
+        }
+
         private static int RankIn(Dictionary<long, DanMember> members, DanMember member)
         {
             return members.Values.Count(m => m.Score > member.Score || (m.Score == member.Score && m.ActorId < member.ActorId)) + 1;
@@ -610,8 +618,8 @@ namespace Stubs
         private Dictionary<string, object> DanRank(long season, long actorId)
         {
             var members = this.Dan(season);
-            var list = members.Values.OrderBy(m => RankIn(members, m)).Take(10)
-                .Select(m => Data("guid", m.Guid, "name", m.Name, "dist", m.Dist, "score", m.Score, "rank", RankIn(members, m))).ToList();
+            var list = Ranked(members).Take(10)
+                .Select((m, i) => Data("guid", m.Guid, "name", m.Name, "dist", m.Dist, "score", m.Score, "rank", i + 1)).ToList();
             members.TryGetValue(actorId, out DanMember me);
             return Data("list", list, "rank", me == null ? 0 : RankIn(members, me), "score", me?.Score ?? 0);
         }

@@ -319,10 +319,6 @@ namespace Tests
         public void AFoughtBattleIsLogged()
         {
             TestEnv.Gate();
-            if (SingleComponent<BattleLogDataComponent>.Instance == null)
-            {
-                new BattleLogDataComponent();
-            }
             var player = new Player(new Role { Id = IdGenerater.GenerateId() });
             DData team = Team((131, 1, null));
             Assert.False(TestEnv.Run(BattleHelper.QueryBattle(BattleType.Normal, player, new DData("team", team), BattleCheckKind.Battle)).IsSuccess());

@@ -30,12 +30,6 @@ namespace Tests
             TestEnv.Pump();
         }
 
-        private static void MoveTo(string now)
-        {
-            TestEnv.SetGameNow(now);
-            TestEnv.Pump();
-        }
-
         /// <summary>
         /// A new role with heroes (its first nine are its teams), its session.
         /// </summary>
@@ -85,16 +79,16 @@ namespace Tests
             Assert.Equal(DateMgr.Game.GetTime("2026-03-04 00:00:00"), Peak.Data.Profile.Version);
 
             // An empty ladder sends no balance.
-            MoveTo("2026-03-04 22:00:01");
+            TestEnv.MoveTo("2026-03-04 22:00:01");
             Assert.Equal(CastlePeakState.DailyBalance, Peak.Data.Profile.State);
             Assert.Null(Api.Rank.Service.GetBalanced(RankType.CastlePeak, 0, DateMgr.Game.GetTime("2026-03-04 22:00:00")));
 
-            MoveTo("2026-03-05 12:00:00");
+            TestEnv.MoveTo("2026-03-05 12:00:00");
             Assert.Equal(DateMgr.Game.GetTime("2026-03-05 00:00:00"), Peak.Data.Profile.Version);
             var (session, role) = Login();
             Assert.True(Load(session, 1001, 1, 1).IsSuccess());
             Assert.True(Won(TestEnv.Cmd(session, "CASTLEPEAK_STARTBATTLE")));
-            MoveTo("2026-03-05 22:00:01");
+            TestEnv.MoveTo("2026-03-05 22:00:01");
             var balanced = Api.Rank.Service.GetBalanced(RankType.CastlePeak, 0, DateMgr.Game.GetTime("2026-03-05 22:00:00"));
             Assert.Contains(balanced, e => e.Guid == role.Guid && e.Score == CastlePeakConfig.BuildScore(1, 1));
 
@@ -150,7 +144,7 @@ namespace Tests
             Place(role, 2, 8);
             Assert.Equal(new long[] { 3003, 3002, 3001, 2010, 2009 }, Ids(TestEnv.Cmd(session, "CASTLEPEAK_MATCH")));
 
-            MoveTo("2026-03-09 22:30:00");
+            TestEnv.MoveTo("2026-03-09 22:30:00");
             Assert.Equal(ErrType.CastlePeak_No_Time, TestEnv.Cmd(session, "CASTLEPEAK_MATCH").QueryString("err"));
         }
 
@@ -218,10 +212,7 @@ namespace Tests
         public void TheGodRegionLoadsEnemiesSettlesBattlesAndSyncsRanks()
         {
             At("2026-04-08 12:00:00");
-            string account = "cp" + Guid.NewGuid().ToString("N");
-            string session = TestEnv.Post("/login", new DData("account", account, "password", "pw")).QueryString("session");
-            Role role = TestEnv.RoleOf(session);
-            role.AddItem(132, 9, "test");
+            var (session, role) = Login();
             Assert.Equal(ErrType.GodRegion_No_Join, LoadEnemy(session, 10, GodRobot(10)).QueryString("err"));
 
             Place(role, CastlePeakRegion.Last, 1);
@@ -264,7 +255,7 @@ namespace Tests
             Place(host, CastlePeakRegion.Last, 3);
             Assert.True(LoadEnemy(sh, 1, GodRobot(1)).IsSuccess());
             Assert.True(Settle(sh, 1).QueryData(DK.Role.Result).QueryBoolean(DK.CastlePeak.IsWin));
-            MoveTo("2026-04-20 12:00:00");
+            TestEnv.MoveTo("2026-04-20 12:00:00");
             Assert.True(GameWorld.I.Zone.HasGodHost);
 
             DData show = TestEnv.Cmd(sg, "GODREGION_GET_SHOW_DATA");
@@ -354,8 +345,8 @@ namespace Tests
             Peak.Reset();
             string log = TestEnv.Capture("Event", () =>
             {
-                MoveTo("2026-05-26 22:00:01");
-                MoveTo("2026-05-27 00:00:01");
+                TestEnv.MoveTo("2026-05-26 22:00:01");
+                TestEnv.MoveTo("2026-05-27 00:00:01");
             });
             Assert.Single(log.Split('\n'), line => line.Contains("开始每日结算"));
         }

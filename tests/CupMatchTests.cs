@@ -19,12 +19,6 @@ namespace Tests
             TestEnv.Peak();
         }
 
-        private static void MoveTo(string now)
-        {
-            TestEnv.SetGameNow(now);
-            TestEnv.Pump();
-        }
-
         /// <summary>
         /// A role of the level that opens the cup and dan, logged in again so it entered the world
         /// at that level; its session.
@@ -75,14 +69,14 @@ namespace Tests
             Role locked = TestEnv.RoleOf(session);
             BulletChatComponent.Instance.Chats[1] = new System.Collections.Generic.List<DData> { new DData("text", "hi") };
 
-            MoveTo("2026-05-05 10:00:01");
+            TestEnv.MoveTo("2026-05-05 10:00:01");
             Assert.Equal(50, a.ZoneCup.VoteCoin);
             Assert.Equal(0, locked.ZoneCup.VoteCoin);
             Assert.False(BulletChatComponent.Instance.Chats.ContainsKey(1));
-            MoveTo("2026-05-05 12:00:01");
+            TestEnv.MoveTo("2026-05-05 12:00:01");
             Assert.Equal(100, a.ZoneCup.VoteCoin);
 
-            MoveTo("2026-05-09 00:00:01");
+            TestEnv.MoveTo("2026-05-09 00:00:01");
             Assert.Equal(ZoneCupState.Finish, Cup.Timer.State);
             Assert.Equal(0, a.ZoneCup.VoteCoin);
             DData mail = Mails(a).Datas.Values.Single();
@@ -101,7 +95,7 @@ namespace Tests
 
             // The next week's cup, of this week's dan players, starts with no cached vote list.
             Cup.VoteList = new DData[0];
-            MoveTo("2026-05-11 00:00:01");
+            TestEnv.MoveTo("2026-05-11 00:00:01");
             Assert.Equal((ZoneCupState.Start, DateMgr.Game.GetTime("2026-05-11 00:00:00")), (Cup.Timer.State, Cup.Version));
             Assert.Null(Cup.VoteList);
         }
@@ -122,7 +116,7 @@ namespace Tests
 
             // Away when the cup ends, it has its coins mailed when it comes back.
             TestEnv.Run(SingleComponent<PlayerComponent>.Instance.Unload(role.Id));
-            MoveTo("2026-05-16 12:00:00");
+            TestEnv.MoveTo("2026-05-16 12:00:00");
             role = TestEnv.RoleOf(TestEnv.Post("/login", new DData("account", account, "password", "pw")).QueryString("session"));
             Assert.True(role.ZoneCup.IsBalanced);
             Assert.Equal(0, role.ZoneCup.VoteCoin);
@@ -154,7 +148,7 @@ namespace Tests
         {
             var (sa, a, _, b) = StartCup("2026-05-25 12:00:00");
             Assert.True(TestEnv.Cmd(sa, "ZONECUP_UPDATE_TEAM").IsSuccess());
-            MoveTo("2026-05-26 12:00:00");
+            TestEnv.MoveTo("2026-05-26 12:00:00");
             Assert.Equal(ZoneCupInfo.Unavailable, TestEnv.Cmd(sa, "ZONECUP_UPDATE_TEAM").QueryString("err"));
 
             DData[] mine = TestEnv.Cmd(sa, "ZONECUP_MY_MATCH").QueryDataArray("list");
@@ -172,7 +166,7 @@ namespace Tests
         [Fact]
         public void ADanPlayerIsMatchedFightsAndScores()
         {
-            MoveTo("2026-06-02 12:00:00");
+            TestEnv.MoveTo("2026-06-02 12:00:00");
             Cup.Reset();
             var (sa, a) = Login();
             var (sb, _) = Login(0);
@@ -245,20 +239,20 @@ namespace Tests
         [Fact]
         public void TheDailyBossMovesToEachNewDay()
         {
-            MoveTo("2026-06-20 12:00:00");
+            TestEnv.MoveTo("2026-06-20 12:00:00");
             DailyBossComponent boss = DailyBossComponent.Instance;
             boss.Awake();
             App.Options.AppType = AppType.Game | AppType.Gate;
             try
             {
-                MoveTo("2026-06-21 00:00:01");
+                TestEnv.MoveTo("2026-06-21 00:00:01");
                 Assert.Equal(DateMgr.Game.GetTime("2026-06-20 00:00:00"), boss.Day);
             }
             finally
             {
                 App.Options.AppType = AppType.AllServer;
             }
-            MoveTo("2026-06-22 00:00:01");
+            TestEnv.MoveTo("2026-06-22 00:00:01");
             Assert.Equal(DateMgr.Game.GetTime("2026-06-22 00:00:00"), boss.Day);
         }
 
@@ -267,7 +261,7 @@ namespace Tests
         {
             StartCup("2026-06-15 12:00:00");
             Cup.Reset();
-            string log = TestEnv.Capture("Info", () => MoveTo("2026-06-16 10:00:01"));
+            string log = TestEnv.Capture("Info", () => TestEnv.MoveTo("2026-06-16 10:00:01"));
             Assert.Single(log.Split('\n'), line => line.Contains("广播发放第1轮竞猜币"));
         }
     }

@@ -23,11 +23,7 @@ namespace Tests
         {
             using var client = new HttpClient();
             var task = client.PostAsync($"http://127.0.0.1:{port}{path}", new StringContent(body, Encoding.UTF8, "application/json"));
-            while (!task.IsCompleted)
-            {
-                EventSystem.Instance.Update();
-                Thread.Sleep(1);
-            }
+            TestEnv.Pump(() => task.IsCompleted);
             var read = task.Result.Content.ReadAsStringAsync();
             read.Wait();
             return read.Result;
@@ -117,7 +113,7 @@ namespace Tests
 
             // Once they have ended, the next login drops them.
             TestEnv.SetGameNow("2026-12-20 12:00:00");
-            ThemeTypeAttribute.Refresh(loaded.Role);
+            EnterWorld_Theme.Refresh(loaded.Role);
             Assert.DoesNotContain(loaded.Role.Themes.Keys, k => k >= 701 && k <= 704);
         }
     }

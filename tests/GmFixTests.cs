@@ -17,10 +17,9 @@ namespace Tests
         /// <summary>
         /// A console line of the method and its arguments (strings quoted, arrays bracketed).
         /// </summary>
-        internal static string Gm(string method, params object[] args)
-        {
-            return TestEnv.Gm("gm." + method + string.Concat(args.Select(a => " " + Arg(a))));
-        }
+        internal static string Gm(string method, params object[] args) => TestEnv.Gm(Line(method, args));
+
+        private static string Line(string method, object[] args) => "gm." + method + string.Concat(args.Select(a => " " + Arg(a)));
 
         private static string Arg(object a) => a switch
         {
@@ -33,23 +32,11 @@ namespace Tests
         /// <summary>
         /// The line typed on a server of the one role; the role set back after.
         /// </summary>
-        internal static string As(AppType type, string method, params object[] args)
-        {
-            AppType old = App.Config.Options.AppType;
-            App.Config.Options.AppType = type;
-            try
-            {
-                return Gm(method, args);
-            }
-            finally
-            {
-                App.Config.Options.AppType = old;
-            }
-        }
+        internal static string As(AppType type, string method, params object[] args) => GmTests.As(type, Line(method, args));
 
         internal static Role NewRole()
         {
-            TestEnv.Gm("gm.Example \"\" 0 0");
+            TestEnv.Console();
             return TestEnv.RoleOf(TestEnv.Login("gmf"));
         }
 

@@ -14,7 +14,7 @@ namespace Tests
     {
         public GmManagerTests()
         {
-            TestEnv.Gm("gm.Now");
+            TestEnv.Console();
         }
 
         private static string Gm(string line) => TestEnv.Gm(line);

@@ -15,7 +15,7 @@ namespace Tests
     {
         public GmTests()
         {
-            TestEnv.Gm("gm.Now");
+            TestEnv.Console();
         }
 
         private static string Gm(string line) => TestEnv.Gm(line);
@@ -45,8 +45,6 @@ namespace Tests
         private static string Unb64(string text) => Encoding.UTF8.GetString(Convert.FromBase64String(text));
 
         private static string NewGuid() => IdGenerater.GenerateId().UID();
-
-        private static string Err(DData reply) => reply.QueryString("err");
 
         private static async ETVoid ReadyLater(ServerStateComponent state)
         {
@@ -84,7 +82,7 @@ namespace Tests
             {
                 Assert.Equal("", Gm("gm.Shutdown"));
                 Assert.True(state.Stopped);
-                Assert.Equal(CodeDef.Session_Kicked, Err(TestEnv.Cmd(session, "THEME_SET_NEW")));
+                Assert.Equal(CodeDef.Session_Kicked, ThemeTests.Err(TestEnv.Cmd(session, "THEME_SET_NEW")));
                 Assert.Contains("\"Level\":4", TestEnv.Run(Redis.USER.GetAsync(RedisConst.GenerateKey(role.Guid, "Figure"))));
             }
             finally
@@ -201,7 +199,7 @@ namespace Tests
             Assert.Equal("bye", TestEnv.Cmd(session, "THEME_SET_NEW").QueryString("prompt"));
             Assert.Equal("", Gm($"gm.Kickout \"{NewGuid()}\" \"nobody\""));
             Assert.Equal("", Gm("gm.Kickout"));
-            Assert.Equal(CodeDef.Session_Kicked, Err(TestEnv.Cmd(other, "THEME_SET_NEW")));
+            Assert.Equal(CodeDef.Session_Kicked, ThemeTests.Err(TestEnv.Cmd(other, "THEME_SET_NEW")));
             Assert.Equal("InvalidOperationException: GameServer", As(AppType.Manager, "gm.Total"));
         }
 
@@ -210,11 +208,11 @@ namespace Tests
         {
             string session = TestEnv.Login();
             Assert.Equal("指令(MAIL_LIST)已屏蔽\n指令(MAIL_READ)已屏蔽\n指令(MAIL_REWARD)已屏蔽\n指令(MAIL_DELETE)已屏蔽", Gm("gm.DisableMail"));
-            Assert.Equal(CodeDef.Command_Disabled, Err(TestEnv.Cmd(session, "MAIL_DELETE")));
+            Assert.Equal(CodeDef.Command_Disabled, ThemeTests.Err(TestEnv.Cmd(session, "MAIL_DELETE")));
             Assert.Equal("指令(MAIL_LIST)已启用\n指令(MAIL_READ)已启用\n指令(MAIL_REWARD)已启用\n指令(MAIL_DELETE)已启用", Gm("gm.EnableMail"));
-            Assert.NotEqual(CodeDef.Command_Disabled, Err(TestEnv.Cmd(session, "MAIL_DELETE")));
+            Assert.NotEqual(CodeDef.Command_Disabled, ThemeTests.Err(TestEnv.Cmd(session, "MAIL_DELETE")));
             Assert.Equal("指令(THEME_SET_NEW)已屏蔽", Gm("gm.Disable 3017"));
-            Assert.Equal(CodeDef.Command_Disabled, Err(TestEnv.Cmd(session, "THEME_SET_NEW")));
+            Assert.Equal(CodeDef.Command_Disabled, ThemeTests.Err(TestEnv.Cmd(session, "THEME_SET_NEW")));
             Assert.Equal("指令(THEME_SET_NEW)已启用", Gm("gm.Enable 3017"));
             // An id of no command is named by its number.
             Assert.Equal("指令(65000)已屏蔽", Gm("gm.Disable 65000"));
@@ -246,7 +244,7 @@ namespace Tests
             Assert.Equal(9, TestEnv.Run(PlayerComponent.Instance.GetOrLoad(target.Id)).Role.Figure.Level);
 
             from.Figure.Level = 11;
-            string login = TestEnv.Post("/login", new DData("account", "gmcos" + Guid.NewGuid().ToString("N"), "password", "pw")).QueryString("session");
+            string login = TestEnv.Login("gmcos");
             Role online = TestEnv.RoleOf(login);
             Assert.Equal($"Success export role({from.Guid}) data to cos role/{from.Guid}.json", Gm($"gm.ExportRoleCos \"{from.Guid}\""));
             Assert.Equal($"Success import role({online.Guid}) data from role/{from.Guid}.json", Gm($"gm.ImportRoleCos \"{online.Guid}\" \"{from.Guid}\" \"moved\""));

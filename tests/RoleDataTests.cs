@@ -47,10 +47,6 @@ namespace Tests
         [Fact]
         public void FoughtBattlesAreKeptForTheClient()
         {
-            if (SingleComponent<BattleRecordComponent>.Instance == null)
-            {
-                new BattleRecordComponent();
-            }
             string session = TestEnv.Login();
             Player player = TestEnv.RoleOf(session).Player;
             // Eleven battles, the first the weakest: it leaves both lists and its record goes.

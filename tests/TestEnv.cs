@@ -68,7 +68,7 @@ namespace Tests
             task.GetResult();
         }
 
-        private static void Pump(Func<bool> done)
+        internal static void Pump(Func<bool> done)
         {
             var deadline = DateTime.UtcNow.AddSeconds(10);
             while (!done() && DateTime.UtcNow < deadline)
@@ -89,8 +89,10 @@ namespace Tests
             {
                 EventSystem.Instance.Add(typeof(App).Assembly);
                 EventSystem.Instance.Add(typeof(ETHotfix.ConfigComponentHelper).Assembly);
+                ServerResources.Initialize();
                 s_Configs = new ConfigComponent();
                 ETHotfix.ConfigComponentHelper.Load(s_Configs);
+                EventSystem.Instance.Create<ETHotfix.UnitHelper>();
             }
             return s_Configs;
         }
@@ -157,6 +159,8 @@ namespace Tests
                 EventSystem.Instance.Create<ETHotfix.RedPacketComponent>();
                 EventSystem.Instance.Create<LoginComponent>();
                 EventSystem.Instance.Create<NameComponent>();
+                EventSystem.Instance.Create<BattleRecordComponent>();
+                EventSystem.Instance.Create<BattleLogDataComponent>();
             }
             Draw();
         }
@@ -198,7 +202,6 @@ namespace Tests
             if (s_Repl == null)
             {
                 Peak();
-                ServerResources.Initialize();
                 if (SingleComponent<ServerStateComponent>.Instance == null)
                 {
                     EventSystem.Instance.Create<ServerStateComponent>();
@@ -206,11 +209,6 @@ namespace Tests
                 EventSystem.Instance.Create<PushNotificationComponent>().PN = new NonePushNotification();
                 EventSystem.Instance.Create<ETHotfix.ItemHelper>();
                 EventSystem.Instance.Create<ETHotfix.ThroneHelper>();
-                EventSystem.Instance.Create<ETHotfix.UnitHelper>();
-                if (SingleComponent<BattleRecordComponent>.Instance == null)
-                {
-                    EventSystem.Instance.Create<BattleRecordComponent>();
-                }
                 Run(ETHotfix.LadderComponentSystem.Init(EventSystem.Instance.Create<LadderComponent>()));
                 EventSystem.Instance.Create<ZoneThemeComponent>();
                 EventSystem.Instance.Create<ZoneDestinyArenaCupComponent>();
@@ -219,10 +217,6 @@ namespace Tests
                 EventSystem.Instance.Create<AreaPlayServiceComponent>();
                 Run(ETHotfix.ChargeComponentSystem.Load(EventSystem.Instance.Create<ChargeComponent>()));
                 EventSystem.Instance.Create<ChatComponent>();
-                if (SingleComponent<BattleLogDataComponent>.Instance == null)
-                {
-                    EventSystem.Instance.Create<BattleLogDataComponent>();
-                }
                 EventSystem.Instance.Create<ZoneMergeComponent>();
                 ETHotfix.WhiteListSystem.Load(EventSystem.Instance.Create<WhiteListComponent>());
                 ETHotfix.VersionComponentSystem.Load(EventSystem.Instance.Create<VersionComponent>());
@@ -292,6 +286,15 @@ namespace Tests
         {
             DateMgr.Game.Offset = 0;
             DateMgr.Game.Offset = DateMgr.Game.GetTime(time) - DateMgr.Game.Now;
+        }
+
+        /// <summary>
+        /// Moves the game clock to the time and lets the timers due by then run.
+        /// </summary>
+        public static void MoveTo(string now)
+        {
+            SetGameNow(now);
+            Pump();
         }
 
         public static int FreePort()

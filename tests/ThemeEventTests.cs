@@ -13,11 +13,6 @@ namespace Tests
     /// </summary>
     public class ThemeEventTests
     {
-        private static void AddHeroes(Role role, int unitId, int count)
-        {
-            role.AddItem(unitId, count, "test");
-        }
-
         [Fact]
         public void PresentDrawGivesTheChosenGroupAndPays()
         {
@@ -43,7 +38,7 @@ namespace Tests
         public void TohnoTowerBattleJumpAndWipe()
         {
             var (s, role) = Login();
-            AddHeroes(role, 131, 3);
+            role.AddItem(131, 3, "test");
             Assert.Equal(CodeDef.Activity_Locked, Err(TestEnv.Cmd(s, "THEME_TOHNOTOWER_BATTLE", Args("id", 813, "no", 3))));
             Assert.Equal(CodeDef.Data_Error, Err(TestEnv.Cmd(s, "THEME_TOHNOTOWER_BATTLE", Args("id", 813, "no", 9))));
             long seed = TestEnv.Cmd(s, "THEME_TOHNOTOWER_BATTLE", Args("id", 813, "no", 1)).QueryLong("seed");
@@ -98,7 +93,7 @@ namespace Tests
         public void BossRisePlayAndBalanceWithItsRank()
         {
             var (s, role) = Login();
-            AddHeroes(role, 131, 9);
+            role.AddItem(131, 9, "test");
             Assert.Equal(CodeDef.Data_Error, Err(TestEnv.Cmd(s, "BOSS_RISE_PLAY", Args("id", 999))));
             DData play = TestEnv.Cmd(s, "BOSS_RISE_PLAY", Args("id", 815, "burdensBit", 6));
             Assert.True(play.QueryLong("seed") > 0);

@@ -39,10 +39,7 @@ namespace ETModel
         /// </summary>
         public void Copy(DData other)
         {
-            foreach (KeyValuePair<string, object> pair in other)
-            {
-                this[pair.Key] = pair.Value;
-            }
+            this.Fill(other);
         }
 
         public void Set(string key, object value)

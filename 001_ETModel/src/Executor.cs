@@ -11,19 +11,34 @@ namespace ETModel
     {
         public static readonly Executor I = new Executor();
 
-        public ETTask<T> Wait<T>(Func<T> work, string name)
+        public async ETTask<T> Wait<T>(Func<T> work, string name)
         {
-            var tcs = ETTask<T>.Create();
-            Task.Run(work).ContinueWith(t => MainThreadSynchronizationContext.Instance.Post(() =>
+            try
+            {
+                return await Resume(Task.Run(work), r => r);
+            }
+            catch (Exception e)
+            {
+                Log.Warning($"{name} failed: {e.Message}");
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// The task's result, converted, or its exception, given on the main thread.
+        /// </summary>
+        internal static ETTask<R> Resume<T, R>(Task<T> task, Func<T, R> convert)
+        {
+            var tcs = ETTask<R>.Create();
+            task.ContinueWith(t => MainThreadSynchronizationContext.Instance.Post(() =>
             {
                 if (t.IsFaulted)
                 {
-                    Log.Warning($"{name} failed: {t.Exception.InnerException.Message}");
                     tcs.SetException(t.Exception.InnerException);
                 }
                 else
                 {
-                    tcs.SetResult(t.Result);
+                    tcs.SetResult(convert(t.Result));
                 }
             }));
             return tcs;

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace ETModel
 {
     /// <summary>
@@ -29,24 +27,12 @@ namespace ETModel
             }
         }
 
-        private static Dictionary<string, string> s_Texts;
-
         /// <summary>
-        /// The text of a key of Config/Localization.txt ({"Key", "Text"} rows); the key itself
-        /// when it has none.
+        /// The server's text of the key (ServerResources); the key itself when it has none.
         /// </summary>
         public static string Localize(string key)
         {
-            if (s_Texts == null)
-            {
-                var texts = new Dictionary<string, string>();
-                foreach (DData row in ConfigHelper.ReadRows("Localization"))
-                {
-                    texts[row.QueryString("Key")] = row.QueryString("Text");
-                }
-                s_Texts = texts;
-            }
-            return s_Texts.TryGetValue(key, out string text) ? text : key;
+            return ServerResources.Get(key);
         }
 
         private static string Format(string content, object[] args)

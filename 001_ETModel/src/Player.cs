@@ -67,17 +67,7 @@ namespace ETModel
         /// </summary>
         public void SendAction(System.Action<Role> action)
         {
-            MainThreadSynchronizationContext.Instance.Post(() =>
-            {
-                try
-                {
-                    action(this.Role);
-                }
-                catch (System.Exception e)
-                {
-                    Log.Error($"action on {this.Guid}: {e}");
-                }
-            });
+            this.Run(action, "action").Coroutine();
         }
 
         /// <summary>

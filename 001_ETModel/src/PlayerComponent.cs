@@ -85,11 +85,14 @@ namespace ETModel
         }
 
         /// <summary>
-        /// Drops the player from memory without saving it.
+        /// Saves every player in memory.
         /// </summary>
-        public void Remove(long id)
+        public async ETTask SaveAll()
         {
-            this.players.Remove(id);
+            foreach (Player player in new List<Player>(this.GetAll()))
+            {
+                await this.Save(player.Role);
+            }
         }
 
         /// <summary>

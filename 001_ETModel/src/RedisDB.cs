@@ -20,17 +20,17 @@ namespace ETModel
 
         public ETTask<string> GetAsync(string key)
         {
-            return Resume(this.db.StringGetAsync(key), value => (string)value);
+            return Executor.Resume(this.db.StringGetAsync(key), value => (string)value);
         }
 
         public ETTask<bool> SetAsync(string key, string value)
         {
-            return Resume(this.db.StringSetAsync(key, value), ok => ok);
+            return Executor.Resume(this.db.StringSetAsync(key, value), ok => ok);
         }
 
         public ETTask<bool> RemoveKeyAsync(string key)
         {
-            return Resume(this.db.KeyDeleteAsync(key), ok => ok);
+            return Executor.Resume(this.db.KeyDeleteAsync(key), ok => ok);
         }
 
         /// <summary>
@@ -54,12 +54,12 @@ namespace ETModel
         /// </summary>
         public ETTask<long> IncrementAsync(string key)
         {
-            return Resume(this.db.StringIncrementAsync(key), n => n);
+            return Executor.Resume(this.db.StringIncrementAsync(key), n => n);
         }
 
         public ETTask<bool> HashSetAsync(string key, string field, string value)
         {
-            return Resume(this.db.HashSetAsync(key, field, value), added => added);
+            return Executor.Resume(this.db.HashSetAsync(key, field, value), added => added);
         }
 
         /// <summary>
@@ -67,22 +67,22 @@ namespace ETModel
         /// </summary>
         public ETTask<string> HashGetAsync(string key, string field)
         {
-            return Resume(this.db.HashGetAsync(key, field), value => (string)value);
+            return Executor.Resume(this.db.HashGetAsync(key, field), value => (string)value);
         }
 
         public ETTask<bool> HashDeleteAsync(string key, string field)
         {
-            return Resume(this.db.HashDeleteAsync(key, field), ok => ok);
+            return Executor.Resume(this.db.HashDeleteAsync(key, field), ok => ok);
         }
 
         public ETTask<string[]> HashKeysAsync(string key)
         {
-            return Resume(this.db.HashKeysAsync(key), keys => Array.ConvertAll(keys, k => (string)k));
+            return Executor.Resume(this.db.HashKeysAsync(key), keys => Array.ConvertAll(keys, k => (string)k));
         }
 
         public ETTask<long> HashLengthAsync(string key)
         {
-            return Resume(this.db.HashLengthAsync(key), n => n);
+            return Executor.Resume(this.db.HashLengthAsync(key), n => n);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace ETModel
         /// </summary>
         public ETTask<DData> LoadDDataAsync(string key)
         {
-            return Resume(this.db.HashGetAllAsync(key), entries =>
+            return Executor.Resume(this.db.HashGetAllAsync(key), entries =>
             {
                 var data = new DData();
                 foreach (HashEntry entry in entries)
@@ -116,13 +116,13 @@ namespace ETModel
             {
                 return ETTask<bool>.FromResult(true);
             }
-            return Resume(this.db.HashSetAsync(key, entries.ToArray()).ContinueWith(t => t.IsFaulted ? throw t.Exception.InnerException : true), ok => ok);
+            return Executor.Resume(this.db.HashSetAsync(key, entries.ToArray()).ContinueWith(t => t.IsFaulted ? throw t.Exception.InnerException : true), ok => ok);
 
         }
 
         public ETTask<Dictionary<string, string>> HashGetAllAsync(string key)
         {
-            return Resume(this.db.HashGetAllAsync(key), entries => entries.ToDictionary(e => (string)e.Name, e => (string)e.Value));
+            return Executor.Resume(this.db.HashGetAllAsync(key), entries => entries.ToDictionary(e => (string)e.Name, e => (string)e.Value));
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace ETModel
         /// </summary>
         public ETTask<long> HashDeleteAsync(string key, string[] fields)
         {
-            return Resume(this.db.HashDeleteAsync(key, fields.Select(f => (RedisValue)f).ToArray()), n => n);
+            return Executor.Resume(this.db.HashDeleteAsync(key, fields.Select(f => (RedisValue)f).ToArray()), n => n);
         }
 
         /// <summary>
@@ -138,30 +138,13 @@ namespace ETModel
         /// </summary>
         public async ETTask ListPushAsync(string key, string value, int count)
         {
-            await Resume(this.db.ListLeftPushAsync(key, value), n => n);
-            await Resume(this.db.ListTrimAsync(key, 0, count - 1).ContinueWith(t => t.Exception == null ? true : throw t.Exception.InnerException), ok => ok);
+            await Executor.Resume(this.db.ListLeftPushAsync(key, value), n => n);
+            await Executor.Resume(this.db.ListTrimAsync(key, 0, count - 1).ContinueWith(t => t.Exception == null ? true : throw t.Exception.InnerException), ok => ok);
         }
 
         public ETTask<string[]> ListRangeAsync(string key)
         {
-            return Resume(this.db.ListRangeAsync(key), values => values.Select(v => (string)v).ToArray());
-        }
-
-        private static ETTask<R> Resume<T, R>(Task<T> task, Func<T, R> convert)
-        {
-            var tcs = ETTask<R>.Create();
-            task.ContinueWith(t => MainThreadSynchronizationContext.Instance.Post(() =>
-            {
-                if (t.IsFaulted)
-                {
-                    tcs.SetException(t.Exception.InnerException);
-                }
-                else
-                {
-                    tcs.SetResult(convert(t.Result));
-                }
-            }));
-            return tcs;
+            return Executor.Resume(this.db.ListRangeAsync(key), values => values.Select(v => (string)v).ToArray());
         }
     }
 }

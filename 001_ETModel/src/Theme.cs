@@ -37,6 +37,14 @@ namespace ETModel
             return DateMgr.Game.Now >= this.StartTime && !this.IsExpired();
         }
 
+        /// <summary>
+        /// Whole days since the theme started (0 on its first day).
+        /// </summary>
+        public int GetDays()
+        {
+            return (DateMgr.Game.GetDayStartTime() - DateMgr.Game.GetDayStartTime(this.StartTime)) / 86400;
+        }
+
         public bool IsBonused(int no)
         {
             return this.Bonused.Contains(no);

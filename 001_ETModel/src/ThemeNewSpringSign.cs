@@ -13,7 +13,7 @@ namespace ETModel
         /// </summary>
         public bool CheckDailyReward(int day)
         {
-            return day == (DateMgr.Game.GetDayStartTime() - DateMgr.Game.GetDayStartTime(this.StartTime)) / 86400;
+            return day == this.GetDays();
         }
 
         /// <summary>

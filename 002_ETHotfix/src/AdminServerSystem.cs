@@ -43,10 +43,13 @@ namespace ETHotfix
 
         private static async ETTask SetState(int dist, int state)
         {
-            Manager.States[dist] = state;
             if (dist == App.DistId)
             {
                 await SingleComponent<ServerStateComponent>.Instance.SetState(state);
+            }
+            else
+            {
+                Manager.States[dist] = state;
             }
         }
 
@@ -86,10 +89,7 @@ namespace ETHotfix
             {
                 if (d == App.DistId)
                 {
-                    foreach (Player player in new List<Player>(SingleComponent<PlayerComponent>.Instance.GetAll()))
-                    {
-                        await SingleComponent<PlayerComponent>.Instance.Save(player.Role);
-                    }
+                    await SingleComponent<PlayerComponent>.Instance.SaveAll();
                 }
                 await SetState(d, ServerState.Closed);
             });

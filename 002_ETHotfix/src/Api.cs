@@ -30,9 +30,9 @@ namespace ETHotfix
                 return ToData(Service.Around(rankType, sub, period, guid, before, after));
             }
 
-            public static async ETTask<RankMember[]> QueryMembersAsync(int board, int from, int to)
+            public static ETTask<RankMember[]> QueryMembersAsync(int board, int from, int to)
             {
-                return Service.Range(board, 0, 0, from, to).ConvertAll(e => new RankMember { Rank = e.Rank, Dist = e.Dist, Guid = e.Guid, Score = e.Score }).ToArray();
+                return QueryRangeAsync(board, 0, 0, from, to);
             }
 
             /// <summary>

@@ -24,7 +24,7 @@ namespace ETHotfix
 
         public void Update()
         {
-            this.PassTime += Fix64.New(FrameTimer.FrameMs) / 1000;
+            this.PassTime += FrameTimer.FrameSeconds;
         }
 
         public bool TryAttack()

@@ -116,10 +116,7 @@ namespace ETHotfix
             {
                 return reply;
             }
-            foreach (var pair in reply)
-            {
-                response[pair.Key] = pair.Value;
-            }
+            response.Copy(reply);
             return null;
         }
 

@@ -20,10 +20,7 @@ namespace ETHotfix
             long power = team.QueryData("team")?.QueryLong("Power") ?? 0;
             long time = DateMgr.Game.Now;
             var avatar = new DData();
-            foreach (KeyValuePair<string, object> pair in team)
-            {
-                avatar[pair.Key] = pair.Value;
-            }
+            avatar.Copy(team);
             avatar["stat"] = new DData("damage", reply.QueryLong("checkDamage"), "units", reply.QueryData("resultDb")?.Query("atk"));
             var detail = new DData("id", id, "type", (int)type, "group", group, "time", time, "power", power,
                 "r", avatar, "e", enemy, "logDb", reply.QueryData("logDb"), "resultDb", reply.QueryData("resultDb"));

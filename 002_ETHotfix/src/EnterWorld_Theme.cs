@@ -1,39 +1,27 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using ETModel;
 
 namespace ETHotfix
 {
     /// <summary>
     /// At login a role gets a theme for each ThemesConfig row open at the game clock, of the Theme
-    /// class that names the row's theme type ([ThemeType]); themes that ended are dropped.
+    /// class of the row's theme type; themes that ended are dropped.
     /// </summary>
     [AsyncEvent]
     public class EnterWorld_Theme : AAsyncEvent<AsyncEvent.EnterWorld>
     {
         protected override async ETTask Run(AsyncEvent.EnterWorld arg)
         {
-            ThemeTypeAttribute.Refresh(arg.Role);
+            Refresh(arg.Role);
             await ETTask.CompletedTask;
         }
-    }
-
-    /// <summary>
-    /// The theme types (ThemesConfig.ThemeId) a Theme class is made for.
-    /// </summary>
-    [AttributeUsage(AttributeTargets.Class)]
-    public class ThemeTypeAttribute : Attribute
-    {
-        public readonly int[] Types;
-
-        private static Dictionary<int, Type> s_Classes;
 
         /// <summary>
-        /// The theme classes of ETModel (which cannot carry this attribute), by theme type; a type
-        /// of neither here nor an attribute gets a plain Theme (a counting theme, a theme of rows).
+        /// The theme classes by theme type (ThemesConfig.ThemeId); a type not here gets a plain
+        /// Theme (a counting theme, a theme of rows).
         /// </summary>
-        private static readonly Dictionary<int, Type> s_ModelClasses = new Dictionary<int, Type>
+        private static readonly Dictionary<int, Type> s_Classes = new Dictionary<int, Type>
         {
             [20] = typeof(ThemeFavorPass), [21] = typeof(ThemeHeroGrade), [22] = typeof(ThemeLevelVip),
             [23] = typeof(ThemeHeroDraw), [24] = typeof(ThemeRank), [25] = typeof(ThemeDisplay),
@@ -49,27 +37,8 @@ namespace ETHotfix
             [83] = typeof(AnniversaryGame), [84] = typeof(CarnivalCard),
         };
 
-        public ThemeTypeAttribute(params int[] types)
-        {
-            this.Types = types;
-        }
-
         public static Type GetClass(int themeType)
         {
-            if (s_Classes == null)
-            {
-                s_Classes = new Dictionary<int, Type>(s_ModelClasses);
-                foreach (Assembly assembly in EventSystem.Instance.Assemblies)
-                {
-                    foreach (Type type in assembly.GetTypes())
-                    {
-                        foreach (int id in type.GetCustomAttribute<ThemeTypeAttribute>()?.Types ?? Array.Empty<int>())
-                        {
-                            s_Classes[id] = type;
-                        }
-                    }
-                }
-            }
             return s_Classes.TryGetValue(themeType, out Type theme) ? theme : typeof(Theme);
         }
 

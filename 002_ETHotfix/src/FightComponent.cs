@@ -72,6 +72,20 @@ namespace ETHotfix
             return check && enemy != null && !enemy.CanSelect ? null : enemy;
         }
 
+        /// <summary>
+        /// The unit's enemy, found again when it has none that can be selected.
+        /// </summary>
+        public SubUnit GetOrFindEnemy(SubUnit unit)
+        {
+            SubUnit enemy = this.GetEnemyUnit(unit.Id, true);
+            if (enemy == null)
+            {
+                this.FindEnemy(unit);
+                enemy = this.GetEnemyUnit(unit.Id);
+            }
+            return enemy;
+        }
+
         public void FindEnemy(SubUnit unit)
         {
             SubUnit target = this.Valid(unit, this.GetUnitForceTarget(unit)) ?? this.Valid(unit, this.priority.TryGetValue(unit.Id, out long p) ? p : 0);

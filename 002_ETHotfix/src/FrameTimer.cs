@@ -12,6 +12,11 @@ namespace ETHotfix
     {
         public const int FrameMs = 200;
 
+        /// <summary>
+        /// A frame's length in seconds.
+        /// </summary>
+        public static readonly Fix64 FrameSeconds = Fix64.New(FrameMs) / 1000;
+
         public int Frame { get; private set; }
 
         private readonly SortedDictionary<int, List<ETTask<bool>>> waits = new SortedDictionary<int, List<ETTask<bool>>>();

@@ -32,10 +32,9 @@ namespace ETHotfix
 
         public static async ETTask LoadAsync(this LegionComponent self)
         {
-            DData all = await Redis.COMMON.LoadDDataAsync(LegionComponent.RedisKey);
-            foreach (KeyValuePair<string, object> pair in all)
+            foreach (KeyValuePair<string, string> pair in await Redis.COMMON.HashGetAllAsync(LegionComponent.RedisKey))
             {
-                self.Legions[pair.Key] = JsonConvert.DeserializeObject<Legion>(Serializer.JsonText.Serialize(pair.Value));
+                self.Legions[pair.Key] = JsonConvert.DeserializeObject<Legion>(pair.Value);
             }
         }
 

@@ -80,7 +80,7 @@ namespace ETHotfix
             {
                 return;
             }
-            Fix64 frame = Fix64.New(FrameTimer.FrameMs) / 1000;
+            Fix64 frame = FrameTimer.FrameSeconds;
             this.lifeLeft -= frame;
             if (!this.unit.UnitData.NoLifeHp)
             {

@@ -28,10 +28,7 @@ namespace ETHotfix
         {
             long index = await Redis.USER.IncrementAsync(VersionKey(role));
             var stored = new DData(mail.Count + 1);
-            foreach (KeyValuePair<string, object> pair in mail)
-            {
-                stored[pair.Key] = pair.Value;
-            }
+            stored.Copy(mail);
             stored["index"] = index;
             await Redis.USER.HashSetAsync(BoxKey(role), index.ToString(), stored.ToString());
             return index;

@@ -19,13 +19,20 @@ namespace ETHotfix
     {
         public static MergeBigWatermelonLevelConfigCategory Instance;
 
+        private Dictionary<int, List<MergeBigWatermelonLevelConfig>> m_Levels;
+
+        protected override void OnInitialized()
+        {
+            base.OnInitialized();
+            m_Levels = dict.Values.OrderBy(c => c.Id).GroupBy(c => c.Level).ToDictionary(g => g.Key, g => g.ToList());
+        }
+
         /// <summary>
         /// The star rewards of a level; null for a level that has none.
         /// </summary>
         public List<MergeBigWatermelonLevelConfig> GetConfigs(int level)
         {
-            List<MergeBigWatermelonLevelConfig> list = dict.Values.Where(c => c.Level == level).OrderBy(c => c.Id).ToList();
-            return list.Count > 0 ? list : null;
+            return m_Levels.GetValue(level);
         }
 
         public override System.Type ConfigType => typeof(MergeBigWatermelonLevelConfig);

@@ -176,11 +176,6 @@ namespace ETHotfix
             player.Battles.Remove((int)battleType);
         }
 
-        public static int GetItemNum(this Player player, int itemId)
-        {
-            return player.Role.GetItemNum(itemId);
-        }
-
         public static void CostItem(this Player player, int itemId, int num, string src, bool log = true)
         {
             player.Role.CostItem(itemId, num, src, log);

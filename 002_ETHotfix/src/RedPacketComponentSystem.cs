@@ -76,10 +76,7 @@ namespace ETHotfix
         private static DData Copy(DData packet)
         {
             var copy = new DData(packet.Count);
-            foreach (var pair in packet)
-            {
-                copy[pair.Key] = pair.Value;
-            }
+            copy.Copy(packet);
             return copy;
         }
     }

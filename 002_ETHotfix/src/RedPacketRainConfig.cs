@@ -24,13 +24,23 @@ namespace ETHotfix
     {
         public static RedPacketRainConfigCategory Instance;
 
+        private Dictionary<int, List<RedPacketRainConfig>> m_Types;
+
+        private Dictionary<int, int[]> m_Weights;
+
+        protected override void OnInitialized()
+        {
+            base.OnInitialized();
+            m_Types = dict.Values.OrderBy(c => c.Id).GroupBy(c => c.Type).ToDictionary(g => g.Key, g => g.ToList());
+            m_Weights = m_Types.ToDictionary(p => p.Key, p => p.Value.Select(c => c.Weight).ToArray());
+        }
+
         /// <summary>
         /// The packets of a rain type, in Id order; null when it has none.
         /// </summary>
         public List<RedPacketRainConfig> GetConfigs(int type)
         {
-            List<RedPacketRainConfig> list = dict.Values.Where(c => c.Type == type).OrderBy(c => c.Id).ToList();
-            return list.Count > 0 ? list : null;
+            return m_Types.GetValue(type);
         }
 
         /// <summary>
@@ -38,7 +48,7 @@ namespace ETHotfix
         /// </summary>
         public int[] GetWeight(int type)
         {
-            return this.GetConfigs(type)?.Select(c => c.Weight).ToArray();
+            return m_Weights.GetValue(type);
         }
 
         public override System.Type ConfigType => typeof(RedPacketRainConfig);

@@ -23,40 +23,61 @@ namespace ETHotfix
 
         private static MethodInfo GetHandler(string name)
         {
-            if (s_Handlers == null)
+            // CMD_CS2G_ handlers answer the cross-server zone (ZoneMessageSystem), not clients.
+            s_Handlers ??= FindHandlers(n => n.StartsWith("CMD_") && !n.StartsWith("CMD_CS2G_") ? n.Substring(4) : null);
+            return s_Handlers.TryGetValue(name ?? "", out MethodInfo handler) ? handler : null;
+        }
+
+        /// <summary>
+        /// The public static methods of the system classes that take a parameter, by the key that
+        /// their name gives (null leaves a method out).
+        /// </summary>
+        internal static Dictionary<string, MethodInfo> FindHandlers(Func<string, string> key)
+        {
+            var handlers = new Dictionary<string, MethodInfo>();
+            foreach (Type type in typeof(RoleCommandSystem).Assembly.GetTypes().Where(t => t.IsAbstract && t.IsSealed))
             {
-                s_Handlers = new Dictionary<string, MethodInfo>();
-                foreach (Type type in typeof(RoleCommandSystem).Assembly.GetTypes().Where(t => t.IsAbstract && t.IsSealed))
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static))
                 {
-                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static))
+                    string name = key(method.Name);
+                    if (name != null && method.GetParameters().Length > 0)
                     {
-                        // CMD_CS2G_ handlers answer the cross-server zone (ZoneMessageSystem), not clients.
-                        if (method.Name.StartsWith("CMD_") && !method.Name.StartsWith("CMD_CS2G_") && method.GetParameters().Length > 0)
-                        {
-                            s_Handlers[method.Name.Substring(4)] = method;
-                        }
+                        handlers[name] = method;
                     }
                 }
             }
-            return s_Handlers.TryGetValue(name ?? "", out MethodInfo handler) ? handler : null;
+            return handlers;
         }
 
         /// <summary>
         /// Runs the command for the role and gives the handler's reply, or an error reply for an
         /// unknown, blocked or failing command.
         /// </summary>
-        public static async ETTask<DData> Run(Role role, string name, DData args)
+        public static ETTask<DData> Run(Role role, string name, DData args)
         {
             int id = CommandConfigCategory.Instance.GetId(name ?? "");
             if (SingleComponent<CommandComponent>.Instance?.IsDisabled((ushort)id) == true)
             {
-                return ResponseUtil.CommonError(CodeDef.Command_Disabled);
+                return ETTask<DData>.FromResult(ResponseUtil.CommonError(CodeDef.Command_Disabled));
             }
             MethodInfo handler = GetHandler(name);
             if (handler == null)
             {
-                return ResponseUtil.CommonError(CodeDef.Command_Unknown);
+                return ETTask<DData>.FromResult(ResponseUtil.CommonError(CodeDef.Command_Unknown));
             }
+            return Invoke(handler, p => p.ParameterType == typeof(Role) ? role
+                : p.ParameterType == typeof(DData) ? args ?? new DData()
+                : p.HasDefaultValue ? p.DefaultValue
+                : null, $"command {name} of {role?.Guid}");
+        }
+
+        /// <summary>
+        /// Calls the handler with its component's instance and the other parameters as fill gives
+        /// them, awaits it and gives its reply (empty when it has none), or an error reply when
+        /// the component is not there or the handler throws.
+        /// </summary>
+        internal static async ETTask<DData> Invoke(MethodInfo handler, Func<ParameterInfo, object> fill, string what)
+        {
             ParameterInfo[] parameters = handler.GetParameters();
             object self = parameters[0].ParameterType.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null);
             if (self == null)
@@ -67,11 +88,7 @@ namespace ETHotfix
             values[0] = self;
             for (int i = 1; i < parameters.Length; i++)
             {
-                Type type = parameters[i].ParameterType;
-                values[i] = type == typeof(Role) ? role
-                    : type == typeof(DData) ? args ?? new DData()
-                    : parameters[i].HasDefaultValue ? parameters[i].DefaultValue
-                    : null;
+                values[i] = fill(parameters[i]);
             }
             try
             {
@@ -89,7 +106,7 @@ namespace ETHotfix
             }
             catch (Exception e)
             {
-                Log.Error($"command {name} of {role?.Guid}: {(e as TargetInvocationException)?.InnerException ?? e}");
+                Log.Error($"{what}: {(e as TargetInvocationException)?.InnerException ?? e}");
                 return ResponseUtil.CommonError(CodeDef.Server_Error);
             }
         }

@@ -55,10 +55,7 @@ namespace ETHotfix
             {
                 await SingleComponent<LoginComponent>.Instance.Kickout(session.Player.ActorId, null);
             }
-            foreach (Player player in new System.Collections.Generic.List<Player>(SingleComponent<PlayerComponent>.Instance.GetAll()))
-            {
-                await SingleComponent<PlayerComponent>.Instance.Save(player.Role);
-            }
+            await SingleComponent<PlayerComponent>.Instance.SaveAll();
             self.Stopped = true;
             Log.Info($"server {App.Name} shut down");
         }

@@ -78,7 +78,7 @@ namespace ETHotfix
 
         public void Update()
         {
-            Fix64 frame = Fix64.New(FrameTimer.FrameMs) / 1000;
+            Fix64 frame = FrameTimer.FrameSeconds;
             foreach (SkillData skill in this.skills.ToArray())
             {
                 skill.CoolDown -= frame;
@@ -94,13 +94,7 @@ namespace ETHotfix
                 {
                     continue;
                 }
-                FightComponent fight = this.unit.BattleField.FightComponent;
-                SubUnit enemy = fight.GetEnemyUnit(this.unit.Id, true);
-                if (enemy == null)
-                {
-                    fight.FindEnemy(this.unit);
-                    enemy = fight.GetEnemyUnit(this.unit.Id);
-                }
+                SubUnit enemy = this.unit.BattleField.FightComponent.GetOrFindEnemy(this.unit);
                 if (enemy != null)
                 {
                     LongArray targets = LongArray.Create(1);
@@ -127,7 +121,7 @@ namespace ETHotfix
             skill.CoolDown = skill.Config.CD;
 
             var tree = new ETRuntimeTree { SubUnit = this.unit, SkillConfig = skill.Config, BattleField = battleField, ReleaseId = rid, Targets = targets };
-            tree.DData.Set(ImpactDataKey.Position, this.unit.Position);
+            tree.SetPosition(this.unit.Position);
             data.Set("Tree", tree);
             if (parent != null)
             {

@@ -191,13 +191,7 @@ namespace ETHotfix
             {
                 return;
             }
-            FightComponent fight = this.BattleField.FightComponent;
-            SubUnit enemy = fight.GetEnemyUnit(this.Id, true);
-            if (enemy == null)
-            {
-                fight.FindEnemy(this);
-                enemy = fight.GetEnemyUnit(this.Id);
-            }
+            SubUnit enemy = this.BattleField.FightComponent.GetOrFindEnemy(this);
             if (enemy == null)
             {
                 this.SetUnitState(UnitState.Idle);

@@ -47,14 +47,6 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// Whole days since the theme started (0 on its first day).
-        /// </summary>
-        public static int GetDays(this Theme theme)
-        {
-            return (DateMgr.Game.GetDayStartTime() - DateMgr.Game.GetDayStartTime(theme.StartTime)) / 86400;
-        }
-
-        /// <summary>
         /// The seats of an assignment theme (Category2), by shape or throne id.
         /// </summary>
         public static ThemeConfigCategory GetGroupCategory(this ThemeAssign theme)

@@ -2,8 +2,6 @@ namespace ETHotfix
 {
     public class UnitHelper : ETModel.SingleComponent<UnitHelper>
     {
-        public static readonly new UnitHelper Instance = new UnitHelper();
-
         /// <summary>
         /// The unit's display name, or its id when it has no config.
         /// </summary>

@@ -111,10 +111,7 @@ namespace ETHotfix
             public DData Export()
             {
                 var export = new DData(this.data.Count);
-                foreach (var pair in this.data)
-                {
-                    export[pair.Key] = pair.Value;
-                }
+                export.Copy(this.data);
                 return export;
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using ETModel;
 
@@ -18,20 +17,7 @@ namespace ETHotfix
 
         private static MethodInfo GetHandler(string name)
         {
-            if (s_Handlers == null)
-            {
-                s_Handlers = new Dictionary<string, MethodInfo>();
-                foreach (Type type in typeof(ZoneMessageSystem).Assembly.GetTypes().Where(t => t.IsAbstract && t.IsSealed))
-                {
-                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static))
-                    {
-                        if ((method.Name.StartsWith("MSG_CS2G_") || method.Name.StartsWith("CMD_CS2G_")) && method.GetParameters().Length > 0)
-                        {
-                            s_Handlers[method.Name] = method;
-                        }
-                    }
-                }
-            }
+            s_Handlers ??= RoleCommandSystem.FindHandlers(n => n.StartsWith("MSG_CS2G_") || n.StartsWith("CMD_CS2G_") ? n : null);
             return s_Handlers.TryGetValue(name ?? "", out MethodInfo handler) ? handler : null;
         }
 
@@ -39,53 +25,21 @@ namespace ETHotfix
         /// Runs the message's handler and gives its reply (empty for a message without one), or
         /// an error reply for an unknown or failing message.
         /// </summary>
-        public static async ETTask<DData> Run(string name, DData args)
+        public static ETTask<DData> Run(string name, DData args)
         {
             MethodInfo handler = GetHandler(name);
             if (handler == null)
             {
                 Log.Error($"zone message {name}: no handler");
-                return ResponseUtil.CommonError(CodeDef.Command_Unknown);
-            }
-            ParameterInfo[] parameters = handler.GetParameters();
-            object self = parameters[0].ParameterType.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null);
-            if (self == null)
-            {
-                return ResponseUtil.CommonError(CodeDef.Command_Unavailable);
+                return ETTask<DData>.FromResult(ResponseUtil.CommonError(CodeDef.Command_Unknown));
             }
             string me = args.QueryString("me");
             Role role = me == null ? null : SingleComponent<PlayerComponent>.Instance.Get(me.UID())?.Role;
-            var values = new object[parameters.Length];
-            values[0] = self;
-            for (int i = 1; i < parameters.Length; i++)
-            {
-                Type type = parameters[i].ParameterType;
-                values[i] = type == typeof(Role) ? role
-                    : type == typeof(string) ? me
-                    : type == typeof(DData) ? args
-                    : parameters[i].HasDefaultValue ? parameters[i].DefaultValue
-                    : null;
-            }
-            try
-            {
-                switch (handler.Invoke(null, values))
-                {
-                    case ETTask<DData> task:
-                        return await task ?? new DData();
-                    case ETTask task:
-                        await task;
-                        return new DData();
-                    case DData reply:
-                        return reply;
-                    default:
-                        return new DData();
-                }
-            }
-            catch (Exception e)
-            {
-                Log.Error($"zone message {name}: {(e as TargetInvocationException)?.InnerException ?? e}");
-                return ResponseUtil.CommonError(CodeDef.Server_Error);
-            }
+            return RoleCommandSystem.Invoke(handler, p => p.ParameterType == typeof(Role) ? role
+                : p.ParameterType == typeof(string) ? me
+                : p.ParameterType == typeof(DData) ? args
+                : p.HasDefaultValue ? p.DefaultValue
+                : null, $"zone message {name}");
         }
     }
 }
