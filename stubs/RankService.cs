@@ -40,12 +40,9 @@ namespace Stubs
             {
                 return new List<Entry>();
             }
-            List<Entry> list = board.Values.OrderByDescending(e => e.Score).ThenBy(e => e.Time).ToList();
-            for (int i = 0; i < list.Count; i++)
-            {
-                list[i].Rank = i + 1;
-            }
-            return list;
+            // Copies: a balanced ranking keeps its ranks when the board is ranked again.
+            return board.Values.OrderByDescending(e => e.Score).ThenBy(e => e.Time)
+                .Select((e, i) => new Entry { Guid = e.Guid, Score = e.Score, Time = e.Time, Dist = e.Dist, Rank = i + 1 }).ToList();
         }
 
         /// <summary>
