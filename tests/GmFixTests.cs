@@ -182,7 +182,9 @@ namespace Tests
         [Fact]
         public void GodEquipsAreDecomposedForTheirRewards()
         {
-            Role role = NewRole();
+            TestEnv.Console();
+            string s = TestEnv.Login("gmf");
+            Role role = TestEnv.RoleOf(s);
             string g = role.Guid;
             UnitEns unit = role.UnitContainer.Add(131, 3);
             HeroEquipEns worn = Wear(role, 5201, unit);
@@ -193,6 +195,10 @@ namespace Tests
             Assert.DoesNotContain(worn, role.HeroEquips.Items.Values);
             Assert.Equal(new[] { (int)EquipType.Weapon }, unit.Equips.Keys);
             Assert.Equal((50, 1), (role.GetItemNum(15201), role.GetItemNum(8400)));
+            // The client is told of the wearer's change in its next reply, once.
+            DData extra = TestEnv.Cmd(s, "THEME_SET_NEW").QueryDataArray("extra").Single();
+            Assert.Equal((23, unit.IID), (extra.QueryInt("type"), extra.QueryLong("id")));
+            Assert.Null(TestEnv.Cmd(s, "THEME_SET_NEW").Query("extra"));
             // One not worn leaves too, so it is not paid twice.
             Assert.Equal("神装扣除成功：5201", Gm("FixHolyEquip", g, loose.IID.UID()));
             Assert.Equal($"不存在装备：{loose.IID.UID()}", Gm("FixHolyEquip", g, loose.IID.UID()));
@@ -406,6 +412,7 @@ namespace Tests
         [Fact]
         public void SuperAccountsAreCopiesOfARole()
         {
+            TestEnv.SetGameNow(ThemeTests.Now);
             Role role = NewRole();
             role.GiveBonus(1002, 77, "test");
             string prefix = "gmf" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -418,6 +425,7 @@ namespace Tests
                 string guid = TestEnv.Run(RoleSystem.GetAccount(account)).QueryString("guid");
                 Role copy = TestEnv.Run(SingleComponent<PlayerComponent>.Instance.GetOrLoad(guid.UID())).Role;
                 Assert.Equal(77, copy.GetItemNum(1002));
+                Assert.IsType<ThemeHeroDraw>(copy.Themes[805]);
                 Assert.Equal(copy.Name, TestEnv.Run(SingleComponent<NameComponent>.Instance.GetNameByGuid(guid)));
                 Assert.Matches("^指挥官[0-9]+$", copy.Name);
             });

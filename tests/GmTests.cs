@@ -231,6 +231,7 @@ namespace Tests
         [Fact]
         public void RolesAreExportedAndImportedByFileAndCos()
         {
+            TestEnv.SetGameNow(ThemeTests.Now);
             string to = TestEnv.Login();
             Role from = TestEnv.RoleOf(TestEnv.Login()), target = TestEnv.RoleOf(to);
             from.Figure.Level = 9;
@@ -242,6 +243,8 @@ namespace Tests
             Assert.StartsWith(prefix, Gm($"gm.ExportRoleByName \"{from.Name}\""));
             Assert.Equal($"Success import role({target.Guid}) data from {file}", Gm($"gm.ImportRole \"{target.Guid}\" \"{file}\""));
             Assert.Equal(9, TestEnv.Run(PlayerComponent.Instance.GetOrLoad(target.Id)).Role.Figure.Level);
+            // A theme comes back as its own class.
+            Assert.IsType<ThemeHeroDraw>(TestEnv.Run(PlayerComponent.Instance.GetOrLoad(target.Id)).Role.Themes[805]);
 
             from.Figure.Level = 11;
             string login = TestEnv.Login("gmcos");

@@ -54,6 +54,7 @@ namespace Tests
             Assert.True(TestEnv.Cmd(s, "THEME_TOHNOTOWER_WIPE", Args("id", 813, "no", 2)).IsSuccess());
             Assert.Equal(2, role.GetItemNum(3031));
             Assert.Equal(1, role.GetTheme(834).ProgValue);
+            Assert.Equal(CodeDef.NotEnough_Diamond, Err(TestEnv.Cmd(s, "THEME_TOHNOTOWER_WIPE", Args("id", 813, "no", 1))));
             role.AddItem(1002, 50, "test");
             Assert.True(TestEnv.Cmd(s, "THEME_TOHNOTOWER_WIPE", Args("id", 813, "no", 1)).IsSuccess());
             Assert.Equal(0, role.GetItemNum(1002));
@@ -117,11 +118,17 @@ namespace Tests
         {
             var (s, role) = Login();
             Assert.Equal("Theme_Gift_NoSelected", Err(TestEnv.Cmd(s, "CUSTOMGIFT_SET", Args("id", 817, "no", 1, "list", new[] { 1, 131 }))));
+            Assert.Equal("Theme_Gift_NoSelected", Err(TestEnv.Cmd(s, "THEME_SHOP", Args("id", 817, "no", 1, "num", 1))));
             Assert.True(TestEnv.Cmd(s, "CHAIN_GROUP_SELECT", Args("id", 817, "g", 1)).IsSuccess());
             Assert.Equal(1, role.GetTheme<ThemeChainGift>(817).SelectGroup);
             Assert.Equal("Theme_Gift_GroupSelected", Err(TestEnv.Cmd(s, "CHAIN_GROUP_SELECT", Args("id", 817, "g", 2))));
 
+            role.AddItem(1002, 120, "test");
+            Assert.Equal("Theme_Gift_NoSelected", Err(TestEnv.Cmd(s, "THEME_SHOP", Args("id", 818, "no", 1, "num", 1))));
+            Assert.Equal(CodeDef.Data_Error, Err(TestEnv.Cmd(s, "THEME_SHOP", Args("id", 817, "no", 2, "num", 1))));
             Assert.True(TestEnv.Cmd(s, "HERO_BOOST_SELECT", Args("id", 818, "unit", 132)).IsSuccess());
+            Assert.True(TestEnv.Cmd(s, "THEME_SHOP", Args("id", 818, "no", 1, "num", 1)).IsSuccess());
+            Assert.Equal(30, role.GetItemNum(11132));
             Assert.Equal(132, role.GetTheme<ThemeHeroBoostGift>(818).SelectUnit);
             Assert.Equal(CodeDef.Data_Error, Err(TestEnv.Cmd(s, "HERO_BOOST_SELECT", Args("id", 818, "unit", 999))));
 
@@ -130,8 +137,8 @@ namespace Tests
             Assert.Equal(CodeDef.Data_Error, Err(TestEnv.Cmd(s, "CUSTOMGIFT_SET", Args("id", 820, "no", 1, "list", new[] { 1, 999 }))));
             Assert.Equal(CodeDef.Data_Error, Err(TestEnv.Cmd(s, "CUSTOMGIFT_SET", Args("id", 820, "no", 1))));
             Assert.Equal("GiftPack_NotCustom", Err(TestEnv.Cmd(s, "CUSTOMGIFT_SET", Args("id", 820, "no", 2, "list", new[] { 1, 131 }))));
-            role.AddItem(1002, 60, "test");
             TestEnv.Cmd(s, "THEME_SHOP", Args("id", 820, "no", 1, "num", 1));
+            Assert.Equal((1, 1), (role.GetItemNum(3052), role.UnitContainer.Values.Count(u => u.UnitId == 132)));
             Assert.Equal(CodeDef.Activity_Purchased, Err(TestEnv.Cmd(s, "CUSTOMGIFT_SET", Args("id", 820, "no", 1, "list", new[] { 1, 131 }))));
         }
 
@@ -206,8 +213,11 @@ namespace Tests
             long seed = TestEnv.Cmd(s, "THEME_BOSS_RELAY_START", Args("id", 824)).QueryLong("seed");
             Assert.Equal(CodeDef.Battle_NotMatch, Err(TestEnv.Cmd(s, "THEME_BOSS_RELAY_JUMP", Args("theme", 824, "seed", seed + 1))));
             DData jump = TestEnv.Cmd(s, "THEME_BOSS_RELAY_JUMP", Args("theme", 824, "seed", seed));
-            // Both teams fought the boss in turn: their damage adds up.
+            // Both teams fought the boss in turn: their damage adds up, is ranked, and the battle counts.
             Assert.True(jump.QueryLong("checkDamage") > jump.QueryData("logDb").QueryLong("damage"));
+            var rank = new ThemeRankHandler(ThemesConfigCategory.Instance.Get(824));
+            Assert.Equal(jump.QueryLong("checkDamage"), Api.Rank.Service.Around(6, 824, rank.RankDate, role.Guid, 0, 0).Single().Score);
+            Assert.Equal(1, role.GetTheme(824).ProgValue);
             DData late = TestEnv.Cmd(s, "THEME_BOSS_RELAY_JUMP", Args("theme", 0, "seed", seed));
             Assert.Equal(CodeDef.Data_Error, Err(late));
             Assert.Null(role.Player.GetBattle(BattleType.BossRelay));
@@ -217,6 +227,9 @@ namespace Tests
         public void JumpMapAutoPlay()
         {
             var (s, role) = Login();
+            TestEnv.Peak();
+            TestEnv.Pump();
+            Assert.Equal(CodeDef.Activity_Over, Err(TestEnv.Cmd(s, "JUMPMAPGAME_AUTO", Args("id", 999))));
             for (int i = 0; i < CommonConfig.MiniGameDailyTimes; i++)
             {
                 DData reply = TestEnv.Cmd(s, "JUMPMAPGAME_AUTO", Args("id", 825));
@@ -226,6 +239,10 @@ namespace Tests
             Assert.Equal(CodeDef.Activity_NoTimes, Err(TestEnv.Cmd(s, "JUMPMAPGAME_AUTO", Args("id", 825))));
             var theme = role.GetTheme<ThemeJumpMapGame>(825);
             Assert.Equal(theme.MaxScore1, Api.Rank.Service.Around(7, 825, theme.StartTime, role.Guid, 0, 0).Single().Score);
+            // The plays of the day start afresh the next day.
+            TestEnv.MoveTo("2026-12-11 12:00:00");
+            Assert.Equal((0, 0), (theme.JoinTimes, theme.DailyScore1));
+            Assert.True(TestEnv.Cmd(s, "JUMPMAPGAME_AUTO", Args("id", 825)).IsSuccess());
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace ETModel
         /// A part keeps the class of a value held under a base type (a theme is one of its
         /// subclasses).
         /// </summary>
-        private static readonly JsonSerializerSettings PartSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+        public static readonly JsonSerializerSettings PartSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
 
         public int Count => this.players.Count;
 

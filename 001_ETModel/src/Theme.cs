@@ -27,6 +27,27 @@ namespace ETModel
         /// </summary>
         public Dictionary<int, int> ShopTimes { get; set; } = new Dictionary<int, int>();
 
+        /// <summary>
+        /// The day (its start on the game clock) that the theme's counts of the day count.
+        /// </summary>
+        public int Day { get; set; }
+
+        /// <summary>
+        /// Starts the counts of the day afresh when day is another day than they count.
+        /// </summary>
+        public void ResetDaily(int day)
+        {
+            if (this.Day != day)
+            {
+                this.Day = day;
+                this.ClearDaily();
+            }
+        }
+
+        protected virtual void ClearDaily()
+        {
+        }
+
         public bool IsExpired()
         {
             return this.EndTime > 0 && DateMgr.Game.Now >= this.EndTime;

@@ -10,5 +10,10 @@ namespace ETModel
         public int DailyDrawTimes { get; set; }
         public int LeftDrawTimes { get; set; }
         public int VipDrawTimes { get; set; }
+
+        protected override void ClearDaily()
+        {
+            this.DailyDrawTimes = 0;
+        }
     }
 }

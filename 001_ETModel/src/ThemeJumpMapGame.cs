@@ -18,5 +18,11 @@ namespace ETModel
         public int MaxScore1 { get; set; }
         public int MaxScore2 { get; set; }
         public int MaxScore3 { get; set; }
+
+        protected override void ClearDaily()
+        {
+            this.JoinTimes = 0;
+            this.DailyScore1 = this.DailyScore2 = this.DailyScore3 = 0;
+        }
     }
 }

@@ -13,5 +13,11 @@ namespace ETModel
         public int RunBuoyancyPropTimes { get; set; }
         public int RunShakePropBuyTimes { get; set; }
         public int RunBuoyancyPropBuyTimes { get; set; }
+
+        protected override void ClearDaily()
+        {
+            base.ClearDaily();
+            this.BuyTimes = 0;
+        }
     }
 }

@@ -5,5 +5,9 @@ namespace ETModel
     /// </summary>
     public class ThemeTohnoTower : Theme
     {
+        protected override void ClearDaily()
+        {
+            this.ProgValue2 = 0;
+        }
     }
 }

@@ -14,6 +14,11 @@ namespace ETModel
         public int LeftDrawTimes { get; set; }
         public int VipDrawTimes { get; set; }
 
+        protected override void ClearDaily()
+        {
+            this.DailyDrawTimes = 0;
+        }
+
         /// <summary>
         /// The pity count at which the hero last came, and the shortened pity after a guaranteed
         /// one (0: none).

@@ -5,7 +5,8 @@ namespace ETHotfix
     /// <summary>
     /// The gate's requests. POST /login {"account", "password"} logs in (registering a new
     /// account) and answers {"session", "guid", "name"}; POST /cmd {"session", "cmd", "args"} runs
-    /// the command for the session's role, answers the handler's reply, and saves the role; POST
+    /// the command for the session's role, answers the handler's reply (with "extra", the changes
+    /// the client is to refresh since the last reply: {"type", "id"} each), and saves the role; POST
     /// /push {"session"} answers {"push"}, the messages pushed to the client since it last asked.
     /// A kicked-out session is answered {"err": Session_Kicked, "prompt"} once.
     /// </summary>
@@ -61,6 +62,11 @@ namespace ETHotfix
             }
             Role role = session.Player.Role;
             DData reply = await RoleCommandSystem.Run(role, request.QueryString("cmd"), request.QueryData("args"));
+            if (role.ExtraMessages.Count > 0)
+            {
+                reply.Set("extra", role.ExtraMessages.ConvertAll(m => new DData("type", m.Type, "id", m.Id)).ToArray());
+                role.ExtraMessages.Clear();
+            }
             await SingleComponent<PlayerComponent>.Instance.Save(role);
             return reply;
         }

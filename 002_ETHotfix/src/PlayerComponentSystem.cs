@@ -25,7 +25,7 @@ namespace ETHotfix
                 return "Can't find player of " + guid;
             }
             string file = App.Options.GetRoleFile($"{guid}_{DateMgr.Game.NowFormat}");
-            await File.WriteAllTextAsync(file, JsonConvert.SerializeObject(player.Role, Formatting.Indented));
+            await File.WriteAllTextAsync(file, JsonConvert.SerializeObject(player.Role, Formatting.Indented, PlayerComponent.PartSettings));
             player.RecycleIfInactive(false);
             return $"Success export role({guid}) data to {file}";
         }
@@ -37,7 +37,7 @@ namespace ETHotfix
             {
                 return "Can't find player of " + guid;
             }
-            Cos.Put(CosKey(guid), Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(player.Role)));
+            Cos.Put(CosKey(guid), Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(player.Role, PlayerComponent.PartSettings)));
             player.RecycleIfInactive(false);
             return $"Success export role({guid}) data to cos {CosKey(guid)}";
         }
@@ -71,7 +71,7 @@ namespace ETHotfix
 
         private static async ETTask<string> Import(PlayerComponent self, string guid, string json, string prompt, string from)
         {
-            Role source = JsonConvert.DeserializeObject<Role>(json);
+            Role source = JsonConvert.DeserializeObject<Role>(json, PlayerComponent.PartSettings);
             Player online = self.Get(guid.UID());
             if (online != null && online.IsConnected)
             {

@@ -110,7 +110,7 @@ namespace ETHotfix
             {
                 throw new ArgumentException($"no role {dstGuid}");
             }
-            Role copy = JsonConvert.DeserializeObject<Role>(JsonConvert.SerializeObject(src.Role));
+            Role copy = JsonConvert.DeserializeObject<Role>(JsonConvert.SerializeObject(src.Role, PlayerComponent.PartSettings), PlayerComponent.PartSettings);
             await dst.ExecuteAction(role =>
             {
                 foreach (FieldInfo part in Role.Parts)
@@ -404,6 +404,10 @@ namespace ETHotfix
             role.Task.ResetDaily(today);
             role.CastlePeakInfo.ResetDaily(today);
             role.ZoneDanInfo.ResetDaily(today);
+            foreach (Theme theme in role.Themes.Values)
+            {
+                theme.ResetDaily(today);
+            }
         }
 
         public static bool IsFriend(this Role role, string guid)

@@ -156,6 +156,8 @@ namespace ETHotfix
             }
 
             var cost = CommonConfig.ThemeTohnoTowerCost[theme.ProgValue];
+            if (!role.CheckDiamond(cost))
+                return ResponseUtil.CommonError("NotEnough_Diamond");
             role.UseDiamond(cost, "远野之战");
             role.GiveBonus(config.GetBonusInfos(), theme.GetConfig().Name, 0);
             theme.ProgValue++;
@@ -640,6 +642,14 @@ namespace ETHotfix
             var rspMsg = await BattleHelper.StartJumpBattle(battleType, role.Player, args, response);
             if (rspMsg != null)
                 return rspMsg;
+            var theme = role.GetTheme<BossRelayBattle>(args.QueryInt("theme", 0));
+            theme.ProgValue++;
+            int damage = (int)response.QueryLong("checkDamage");
+            if (damage > theme.ProgValue2)
+            {
+                theme.ProgValue2 = damage;
+                await TryInsertRankAsync(self, role, theme, damage, self.GetRankHandler(theme.ID).RankDate);
+            }
             return response;
         }
         #endregion

@@ -12,9 +12,9 @@ namespace ETHotfix
             // Step picks the level: steps 0 and 1 give level 1, steps 2 and 3 give level 2, and 4
             // or more gives level 3.
             var level = 1;
-            if (theme.Step >= 2)
+            if (theme?.Step >= 2)
                 level = 2;
-            if (theme.Step >= 4)
+            if (theme?.Step >= 4)
                 level = 3;
             string err = self.CheckJumpMapGameStart(role, theme, level);
             if (err != null)

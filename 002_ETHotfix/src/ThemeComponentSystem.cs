@@ -1065,6 +1065,23 @@ namespace ETHotfix
             {
                 return CodeDef.Activity_Shopout;
             }
+            // A gift that gives the role's choice is sold once the choice is made; a chain gift
+            // of groups that exclude each other sells the chosen group's rows.
+            if (theme is ThemeChainGift chain && chain.IsGroupMutex())
+            {
+                if (chain.SelectGroup <= 0)
+                {
+                    return "Theme_Gift_NoSelected";
+                }
+                if (config.Group > 0 && config.Group != chain.SelectGroup)
+                {
+                    return CodeDef.Data_Error;
+                }
+            }
+            if (theme is ThemeHeroBoostGift boost && boost.SelectUnit <= 0)
+            {
+                return "Theme_Gift_NoSelected";
+            }
             return role.CheckCostX(config.Price[0], config.Price[1] * num);
         }
 

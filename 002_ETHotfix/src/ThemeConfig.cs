@@ -28,6 +28,11 @@ namespace ETHotfix
         public int Weight { get; protected set; }
         public int Score { get; protected set; }
 
+        /// <summary>
+        /// The chips of the chosen hero that a hero boost gift gives.
+        /// </summary>
+        public int Piece { get; protected set; }
+
         public int No => this.Id;
     }
 

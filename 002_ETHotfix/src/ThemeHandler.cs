@@ -31,6 +31,19 @@ namespace ETHotfix
             for (int i = 0; i < num; i++)
             {
                 role.GiveBonus(config.GetBonusInfos(), src);
+                // A custom gift gives the items picked for its slots, a hero boost gift the chosen
+                // hero's chips.
+                if (theme is ThemeCustomGift custom && custom.Custom.TryGetValue(no, out Dictionary<int, int> picks))
+                {
+                    foreach (int item in picks.Values)
+                    {
+                        role.GiveBonus(item, 1, src);
+                    }
+                }
+                if (theme is ThemeHeroBoostGift boost)
+                {
+                    role.GiveBonus(ItemConfigCategory.Instance.GetPiece(boost.SelectUnit), config.Piece, src);
+                }
             }
             return null;
         }
