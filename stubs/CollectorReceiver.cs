@@ -38,7 +38,6 @@ namespace Stubs
         private Task acceptLoop;
         private volatile bool running;
         private volatile int failWithStatus;
-        private volatile Func<int> daReply;
 
         public CollectorReceiver(int port)
         {
@@ -52,13 +51,6 @@ namespace Stubs
         }
 
         public int Port { get; }
-
-        // When set, the DataAcquisition endpoint answers {"code":<value>} without checking or recording anything.
-        public Func<int> DAReply
-        {
-            get { return this.daReply; }
-            set { this.daReply = value; }
-        }
 
         // When non-zero, both endpoints answer with this HTTP status and an empty body.
         public int FailWithStatus
@@ -212,13 +204,6 @@ namespace Stubs
             if (status != 0)
             {
                 Reply(context, status, null);
-                return;
-            }
-
-            Func<int> reply = this.daReply;
-            if (reply != null)
-            {
-                Reply(context, 200, "{\"code\":" + reply() + "}");
                 return;
             }
 

@@ -10,9 +10,6 @@ namespace FirebaseAdmin
     {
         InvalidArgument,
         NotFound,
-        Internal,
-        Unavailable,
-        Unknown,
     }
 
     public class FirebaseException : Exception
@@ -28,8 +25,6 @@ namespace FirebaseAdmin
     public sealed class AppOptions
     {
         public GoogleCredential Credential { get; set; }
-
-        public string ProjectId { get; set; }
     }
 
     public sealed class FirebaseApp
@@ -74,22 +69,16 @@ namespace FirebaseAdmin
                     throw new InvalidOperationException("The default FirebaseApp already exists.");
                 }
 
-                AppOptions copy = new AppOptions { Credential = options.Credential, ProjectId = options.ProjectId };
+                AppOptions copy = new AppOptions { Credential = options.Credential };
                 defaultInstance = new FirebaseApp(copy);
                 return defaultInstance;
             }
         }
 
-        // The project id as the real SDK finds it: from a service-account credential first, then from the options.
+        // The project id of a service-account credential.
         internal string GetProjectId()
         {
-            string fromCredential = (this.Options.Credential?.UnderlyingCredential as ServiceAccountCredential)?.ProjectId;
-            if (!string.IsNullOrEmpty(fromCredential))
-            {
-                return fromCredential;
-            }
-
-            return this.Options.ProjectId;
+            return (this.Options.Credential?.UnderlyingCredential as ServiceAccountCredential)?.ProjectId;
         }
     }
 }
@@ -137,11 +126,6 @@ namespace FirebaseAdmin.Messaging
     {
         InvalidArgument,
         Unregistered,
-        SenderIdMismatch,
-        QuotaExceeded,
-        Unavailable,
-        Internal,
-        ThirdPartyAuthError,
     }
 
     public sealed class FirebaseMessagingException : FirebaseException
@@ -156,19 +140,12 @@ namespace FirebaseAdmin.Messaging
 
     public sealed class SendResponse
     {
-        internal SendResponse(string messageId)
-        {
-            this.MessageId = messageId;
-        }
-
         internal SendResponse(FirebaseMessagingException exception)
         {
             this.Exception = exception;
         }
 
         public bool IsSuccess => this.Exception == null;
-
-        public string MessageId { get; }
 
         public FirebaseMessagingException Exception { get; }
     }
@@ -303,7 +280,8 @@ namespace FirebaseAdmin.Messaging
                 }
                 else
                 {
-                    responses.Add(new SendResponse(this.Accept(token, message.Notification, message.Apns)));
+                    this.Accept(token, message.Notification, message.Apns);
+                    responses.Add(new SendResponse(null));
                 }
             }
 

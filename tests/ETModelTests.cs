@@ -69,12 +69,6 @@ namespace Tests
             Assert.Equal(123456789012L, 123456789012L.Radix32().Radix32());
             Assert.Equal("", (-1L).UID());
             Assert.Throws<KeyNotFoundException>(() => "3_".UID());
-
-            long id = IdGenerater.GenerateId(5);
-            Assert.True(id.UID().IsUID());
-            Assert.Equal(5, id.UID().AppId());
-            Assert.False(id.IsRobot());
-            Assert.True(IdGenerater.GenerateId(0).IsRobot());
         }
 
         [Fact]

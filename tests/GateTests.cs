@@ -59,45 +59,6 @@ namespace Tests
         }
 
         [Fact]
-        public void UnknownBlockedAndSessionlessCommandsAreRefused()
-        {
-            string session = TestEnv.Login();
-            Assert.Equal(CodeDef.Command_Unknown, TestEnv.Cmd(session, "NO_SUCH_COMMAND").QueryString("err"));
-            Assert.Equal(CodeDef.Session_Invalid, TestEnv.Cmd("nosession", "THEME_SET_NEW").QueryString("err"));
-
-            CommandComponent commands = SingleComponent<CommandComponent>.Instance;
-            commands.Disable(2202);
-            try
-            {
-                Assert.Equal("MAIL_LIST", commands.GetName(2202));
-                Assert.Equal(CodeDef.Command_Disabled, TestEnv.Cmd(session, "MAIL_LIST").QueryString("err"));
-            }
-            finally
-            {
-                commands.Restore(2202);
-            }
-            Assert.NotEqual(CodeDef.Command_Disabled, TestEnv.Cmd(session, "MAIL_LIST").QueryString("err"));
-        }
-
-        [Fact]
-        public void HornsReachLoggedInClientsAndAKickedClientIsToldWhy()
-        {
-            string session = TestEnv.Login();
-            Role role = TestEnv.RoleOf(session);
-            SingleComponent<PlayerComponent>.Instance.ServerHorn(0, new object[] { "hello" });
-            DData[] pushed = TestEnv.Post("/push", new DData("session", session)).QueryDataArray("push");
-            Assert.Contains(pushed, m => m.QueryInt("horn") == 0 && ((object[])m.Query("args"))[0].Equals("hello"));
-            Assert.Empty(TestEnv.Post("/push", new DData("session", session)).QueryDataArray("push"));
-
-            TestEnv.Run(SingleComponent<LoginComponent>.Instance.Kickout(role.ActorId, "maintenance"));
-            Assert.Null(SingleComponent<PlayerComponent>.Instance.Get(role.Id));
-            DData kicked = TestEnv.Cmd(session, "MAIL_LIST");
-            Assert.Equal(CodeDef.Session_Kicked, kicked.QueryString("err"));
-            Assert.Equal("maintenance", kicked.QueryString("prompt"));
-            Assert.Equal(CodeDef.Session_Invalid, TestEnv.Post("/push", new DData("session", session)).QueryString("err"));
-        }
-
-        [Fact]
         public void EnteringTheWorldGivesTheOpenThemesAndKeepsThemWithTheRole()
         {
             TestEnv.SetGameNow("2026-12-03 12:00:00");

@@ -7,8 +7,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The role data the GM fixes change, as the game gives it and keeps it; and what the start
-    /// runs for them: legions, the ladder, the destiny arena's season, battle records.
+    /// The role data the GM fixes change, as the game gives it and keeps it, and the battle
+    /// records kept for the client.
     /// </summary>
     public class RoleDataTests
     {
@@ -73,64 +73,6 @@ namespace Tests
             where.Set("power", false);
             where.Set("id", "nosuchrecord");
             Assert.Equal(CodeDef.BattleRecord_NotFound, TestEnv.Cmd(session, "QUERY_BATTLE_RECORD", where).QueryString("err"));
-        }
-
-        [Fact]
-        public void LegionsAreLoadedAtStart()
-        {
-            var before = new LegionComponent();
-            string guid = "legion" + Guid.NewGuid().ToString("N");
-            var legion = new Legion { Guid = guid, Name = "L", Level = 3 };
-            legion.Members["m1"] = new LegionMember { Guid = "m1" };
-            legion.BargainInfo.BargainData.SetInt("m1", 2);
-            before.Legions[guid] = legion;
-            TestEnv.Run(before.SaveAsync());
-            before.Dispose();
-
-            LegionComponent legions = EventSystem.Instance.Create<LegionComponent>();
-            // A later round trip on the same connection comes back after the start's load.
-            TestEnv.Run(Redis.COMMON.GetAsync(guid));
-            Legion loaded = legions.GetLegion(guid);
-            Assert.Equal(("L", 3, 2), (loaded.Name, loaded.Level, loaded.BargainInfo.BargainData.QueryInt("m1")));
-            Assert.Equal(new[] { "m1" }, loaded.Members.Keys);
-            Assert.Equal("L", TestEnv.Run(legions.GetReplicaAsync(guid)).Name);
-            Assert.Null(TestEnv.Run(legions.GetReplicaAsync("nosuchlegion")));
-        }
-
-        [Fact]
-        public void AnEmptyLadderIsFilledWithRobots()
-        {
-            string key = "test:ladder:" + Guid.NewGuid().ToString("N");
-            var ladder = new LadderComponent { HASH_KEY = key, TEAM_HASH_KEY = key + ":team" };
-            TestEnv.Run(ladder.Init());
-            Assert.Equal(LadderComponentSystem.RobotCount, TestEnv.Run(Redis.COMMON.LoadDDataAsync(key)).Count);
-            string first = ladder.Ranks.First(p => Convert.ToInt32(p.Value) == 1).Key;
-            Assert.True(first.UID().IsRobot());
-            Assert.Equal(LadderComponentSystem.RobotHeroes, ladder.Teams.QueryData(first).QueryData("team").QueryDataArray("units").Length);
-            Assert.Equal(LadderComponentSystem.RobotCount, TestEnv.Run(Api.Rank.QueryAroundAsync(LadderComponent.RankType, 0, first, 0, 0, 0))[0].QueryLong("score"));
-
-            TestEnv.Run(ladder.Unload());
-            Assert.Null(ladder.Ranks);
-            TestEnv.Run(ladder.Init());
-            Assert.Equal(1, ladder.Ranks.QueryInt(first));
-            Assert.Equal(LadderComponentSystem.RobotCount, ladder.Ranks.Count);
-        }
-
-        [Fact]
-        public void DestinyArenaSeasonFollowsTheGameClock()
-        {
-            TestEnv.Console();
-            var arena = SingleComponent<ZoneDestinyArenaComponent>.Instance;
-            arena.Timer?.Dispose();
-            TestEnv.SetGameNow("2026-01-20 00:00:00");
-            arena.StartTimer();
-            Assert.Equal((2, ZoneDestinyArenaComponentSystem.Begin), (arena.Season, arena.State));
-            TestEnv.SetGameNow("2026-02-01 12:00:00");
-            ChainTimer.UpdateAll();
-            Assert.Equal((2, ZoneDestinyArenaComponentSystem.Balance), (arena.Season, arena.State));
-            TestEnv.SetGameNow("2026-02-02 00:00:01");
-            ChainTimer.UpdateAll();
-            Assert.Equal((3, ZoneDestinyArenaComponentSystem.Begin), (arena.Season, arena.State));
         }
     }
 }

@@ -71,8 +71,12 @@ namespace ETHotfix
             long actionId = battleField.IDGenerater.Get();
             battleField.MsgManager.Publish("AddBattleUpdateAction", actionId, updateAction);
 
-            // DoTask returning early on cancel still reaches the removal and pool release below.
+            // DoTask returning early on cancel still reaches the removal and pool release below,
+            // and the bar, selectability and AI come back.
             await DoTask(target, releaseID);
+            target.ReleaseCanSelect();
+            target.RefreshCustomeAI(false);
+            target.BarComponent?.ShowBar(true);
 
             battleField.MsgManager.Publish("RemoveBattleUpdateAction", actionId);
 
@@ -96,86 +100,76 @@ namespace ETHotfix
             target.SpineBone?.Play("Move4");
             target.SetUnitState(UnitState.Run);
 
-            // Whether the route ends or is cut short, the bar, selectability and AI come back.
-            try
+            if (Data.DelayTime > 0)
             {
-                if (Data.DelayTime > 0)
+                bool wait = await target.BattleField.FrameTimer.WaitAsync(FixHelper.MicroSec(Data.DelayTime));
+                if (!wait) return;
+                if (UnAvailable)
                 {
-                    bool wait = await target.BattleField.FrameTimer.WaitAsync(FixHelper.MicroSec(Data.DelayTime));
-                    if (!wait) return;
-                    if (UnAvailable)
-                    {
-                        return;
-                    }
+                    return;
                 }
-
-                Fix64 speed = (Fix64)Data.Speed;
-                int campType = (int)target.BattleType;
-
-                // 各位置
-                Fix64 left = Fix64.New(-10);
-                Fix64 right = target.RightLimit;
-                Fix64 center = ETModel.SingleComponent<MapComponent>.Instance.GetLoadY(4, true, target.BattleField);
-                var enemyCastle = target.EnemyCastle;
-                // Without an enemy castle the top and bottom lanes collapse to the center, and the
-                // lane jump below is skipped.
-                Fix64 up = enemyCastle != null ? ETModel.SingleComponent<MapComponent>.Instance.GetLoadY(9, true, target.BattleField) : center;
-                Fix64 down = enemyCastle != null ? ETModel.SingleComponent<MapComponent>.Instance.GetLoadY(0, true, target.BattleField) : center;
-                // 回城时的Z轴坐标
-                Fix64 castleZ = ETModel.SingleComponent<MapComponent>.Instance.GetWorldZ((Fix64)(5f + ETModel.SingleComponent<MapComponent>.Instance.GetBattleHeight(campType)), campType);
-
-                Fix64 startZ = target.Position.z;
-                // One frame of wait lets the Run state and animation apply before movement starts.
-                await target.BattleField.FrameTimer.WaitAsync(1);
-
-                if (enemyCastle != null)
-                {
-                    // Stops one unit in front of the castle, facing side, so the unit does not overlap
-                    // it.
-                    bool succ = await Move(target, Fix3.New(enemyCastle.Position.x + Fix64.one * enemyCastle.Forward, up, castleZ), speed, releaseID, true, startZ);
-                    if (!succ) return;
-                    // Later legs interpolate Z from the castle height, because the unit already
-                    // arrived there.
-                    startZ = castleZ;
-                }
-
-                bool succ1 = await Move(target, Fix3.New(left, up, castleZ), speed, releaseID, true, startZ);
-                if (!succ1) return;
-
-                // 飞行动画
-                target.SpineBone?.Play("Move2");
-                // Teleports between lanes at the left edge, where it is off the visible field.
-                if (up != down)
-                {
-                    target.Position = Fix3.New(left, down);
-                    target.RefreshPos();
-                }
-
-                if (enemyCastle != null)
-                {
-                    bool succ2 = await Move(target, Fix3.New(enemyCastle.Position.x, down), speed, releaseID);
-                    if (!succ2) return;
-                }
-
-                bool succ3 = await Move(target, Fix3.New(right, center), speed, releaseID);
-                if (!succ3) return;
-
-                target.SetFlipX(true);
-                // A 200 ms pause after facing back before control returns to the AI.
-                bool wait2 = await target.BattleField.FrameTimer.WaitAsync(200);
-                if (!wait2) return;
-                if (!string.IsNullOrEmpty(Data.AnimName))
-                {
-                    target.BattleData.SetOther("Motion_Move", string.Empty);
-                }
-                target.SetUnitState(UnitState.Idle, null, true);
             }
-            finally
+
+            Fix64 speed = (Fix64)Data.Speed;
+            int campType = (int)target.BattleType;
+
+            // 各位置
+            Fix64 left = Fix64.New(-10);
+            Fix64 right = target.RightLimit;
+            Fix64 center = ETModel.SingleComponent<MapComponent>.Instance.GetLoadY(4, true, target.BattleField);
+            var enemyCastle = target.EnemyCastle;
+            // Without an enemy castle the top and bottom lanes collapse to the center, and the
+            // lane jump below is skipped.
+            Fix64 up = enemyCastle != null ? ETModel.SingleComponent<MapComponent>.Instance.GetLoadY(9, true, target.BattleField) : center;
+            Fix64 down = enemyCastle != null ? ETModel.SingleComponent<MapComponent>.Instance.GetLoadY(0, true, target.BattleField) : center;
+            // 回城时的Z轴坐标
+            Fix64 castleZ = ETModel.SingleComponent<MapComponent>.Instance.GetWorldZ((Fix64)(5f + ETModel.SingleComponent<MapComponent>.Instance.GetBattleHeight(campType)), campType);
+
+            Fix64 startZ = target.Position.z;
+            // One frame of wait lets the Run state and animation apply before movement starts.
+            await target.BattleField.FrameTimer.WaitAsync(1);
+
+            if (enemyCastle != null)
             {
-                target.ReleaseCanSelect();
-                target.RefreshCustomeAI(false);
-                target.BarComponent?.ShowBar(true);
+                // Stops one unit in front of the castle, facing side, so the unit does not overlap
+                // it.
+                bool succ = await Move(target, Fix3.New(enemyCastle.Position.x + Fix64.one * enemyCastle.Forward, up, castleZ), speed, releaseID, true, startZ);
+                if (!succ) return;
+                // Later legs interpolate Z from the castle height, because the unit already
+                // arrived there.
+                startZ = castleZ;
             }
+
+            bool succ1 = await Move(target, Fix3.New(left, up, castleZ), speed, releaseID, true, startZ);
+            if (!succ1) return;
+
+            // 飞行动画
+            target.SpineBone?.Play("Move2");
+            // Teleports between lanes at the left edge, where it is off the visible field.
+            if (up != down)
+            {
+                target.Position = Fix3.New(left, down);
+                target.RefreshPos();
+            }
+
+            if (enemyCastle != null)
+            {
+                bool succ2 = await Move(target, Fix3.New(enemyCastle.Position.x, down), speed, releaseID);
+                if (!succ2) return;
+            }
+
+            bool succ3 = await Move(target, Fix3.New(right, center), speed, releaseID);
+            if (!succ3) return;
+
+            target.SetFlipX(true);
+            // A 200 ms pause after facing back before control returns to the AI.
+            bool wait2 = await target.BattleField.FrameTimer.WaitAsync(200);
+            if (!wait2) return;
+            if (!string.IsNullOrEmpty(Data.AnimName))
+            {
+                target.BattleData.SetOther("Motion_Move", string.Empty);
+            }
+            target.SetUnitState(UnitState.Idle, null, true);
         }
 
         /// <summary>
