@@ -127,6 +127,8 @@ namespace Tests
         public void RolesVoteOnARoundAndSeeTheVotes()
         {
             var (sa, a, _, _) = StartCup("2026-05-19 10:30:00");
+            // The list, once seen, shows new votes after its 3 s cooldown.
+            Assert.Equal(0, TestEnv.Cmd(sa, "ZONECUP_VOTE_LIST", new DData("version", Cup.Version)).QueryDataArray("datas").Single().QueryInt("votes1"));
             DData vote = new DData("num", 15, "round", 1, "target", 1);
             Assert.False(TestEnv.Cmd(sa, "ZONECUP_VOTE", vote).IsSuccess());
             vote.Set("num", 30);
@@ -135,6 +137,7 @@ namespace Tests
             vote.Set("num", 10);
             Assert.Equal("ZoneCup_Voted", TestEnv.Cmd(sa, "ZONECUP_VOTE", vote).QueryString("err"));
 
+            TestEnv.MoveTo("2026-05-19 10:30:10");
             DData list = TestEnv.Cmd(sa, "ZONECUP_VOTE_LIST", new DData("version", Cup.Version));
             Assert.Equal(30, list.QueryDataArray("datas").Single().QueryInt("votes1"));
             Assert.Equal("Data_Expired", TestEnv.Cmd(sa, "ZONECUP_VOTE_LIST", new DData("version", 1)).QueryString("err"));

@@ -374,7 +374,7 @@ namespace ETHotfix
         private static async ETTask UpdateVoteList(this CupMatchComponent self)
         {
             // 3s 冷却 & 首次必拉 & 二次拉取
-            if (DateMgr.Game.Now - self.VoteCookie <= 3000 &&
+            if (DateMgr.Game.Now - self.VoteCookie <= 3 &&
                 (self.VoteList.Length > 6 || !self.Timer.IsGreaterOrEqual(4112)))
             {
                 return;
