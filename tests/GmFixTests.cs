@@ -105,7 +105,9 @@ namespace Tests
             Assert.StartsWith("铁域争锋计时器已重建：赛季2 状态1", Gm("GMDestinyArenaTimerRepair"));
             Assert.Equal((2, ZoneDestinyArenaComponentSystem.Begin), (arena.Season, arena.State));
 
-            Assert.Equal($"服务器ID:1，神陨链接大区ID:51，跨服ID:101，神陨赛季开始时间:20260115000000/{DateMgr.Game.GetTime("2026-01-15 00:00:00")}，首服ID:1，神陨开始时尾服开启天数:15", Gm("GMLogGodFallService"));
+            // The days at the season start are of the zone's newest server, S2 (opened 2026-02-01).
+            TestEnv.SetGameNow("2026-12-16 00:00:00");
+            Assert.Equal($"服务器ID:1，神陨链接大区ID:51，跨服ID:101，神陨赛季开始时间:20261215000000/{DateMgr.Game.GetTime("2026-12-15 00:00:00")}，首服ID:1，神陨开始时尾服开启天数:318", Gm("GMLogGodFallService"));
             DateMgr.Game.Offset = 0;
             Assert.Equal("InvalidOperationException: GameServer", As(AppType.Zone, "GMLogGodFallService"));
             AreaGodFallServiceProxy.Remote.AddMember(52, role.Guid);

@@ -17,7 +17,6 @@ namespace ETHotfix
             self.CrossServerId = cross.Id;
             self.Dists = dists.Select(d => d.DistId).ToList();
             self.MergeTime = DateMgr.Game.Now;
-            GameWorld.I.Zone.LastOpenTime = dists.Max(d => d.GetOpenTime());
             Log.Info($"zone of cross server {cross.Id} merged: dists {string.Join(",", self.Dists)}, newest opened {DateMgr.Game.GetTimeDesc(GameWorld.I.Zone.LastOpenTime)}");
             await ETTask.CompletedTask;
         }
