@@ -90,6 +90,8 @@ namespace ETServer
             EventSystem.Instance.Create<ETHotfix.LogRecordComponent>();
             EventSystem.Instance.Create<ETHotfix.BulletChatComponent>();
             EventSystem.Instance.Create<ETHotfix.CupMatchComponent>();
+            // The zone's stand-in settles the cup's rounds and ends its cups on the game clock.
+            ETHotfix.Api.Zone.StartCupTimer();
             // The ladder's data is loaded before its timers start (Init, then Ready).
             var castlePeak = EventSystem.Instance.Create<ETHotfix.CastlePeakComponent>();
             Wait(ETHotfix.CastlePeakSystem.Init(castlePeak));

@@ -498,6 +498,7 @@ namespace Stubs
         /// <summary>
         /// The zone settles a round's match: the side whose team has more power wins (the first
         /// side on a tie), and each vote for it is paid twice its stake on the voter's server.
+        /// The start's timer of the zone (Api.Zone.StartCupTimer) does it at the round's result.
         /// </summary>
         public int SettleCupRound(long key, int round)
         {
@@ -522,7 +523,7 @@ namespace Stubs
         }
 
         /// <summary>
-        /// The zone drops a cup and tells its servers to reset.
+        /// The zone drops a cup and tells its servers to reset, when the cup finishes.
         /// </summary>
         public void ResetCup(long key)
         {

@@ -35,12 +35,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// The cup at the game time, after two new roles joined this week's dan; the roles.
+        /// The cup, and the zone's moves on it, at the game time, after two new roles joined this
+        /// week's dan; the roles.
         /// </summary>
         private static (string, Role, string, Role) StartCup(string now)
         {
             TestEnv.SetGameNow(now);
             Cup.Reset();
+            Api.Zone.StartCupTimer();
             var (sa, a) = Login();
             var (sb, b) = Login();
             Assert.True(TestEnv.Cmd(sa, "ZONEDAN_JOIN").IsSuccess());
@@ -230,13 +232,18 @@ namespace Tests
             // Only the zone pays: a client cannot send the zone's message.
             Assert.Equal(CodeDef.Command_Unknown, TestEnv.Cmd(sv, "CS2G_ZONECUP_VOTE", new DData("num", 1000)).QueryString("err"));
 
-            // With no teams sent the first side wins; its votes are paid twice their stake.
-            Assert.Equal(1, Api.Zone.Service.SettleCupRound(Cup.Version, 1));
+            // At the round's result the zone settles it: with no teams sent the first side wins;
+            // its votes are paid twice their stake.
+            TestEnv.MoveTo("2026-06-09 11:30:01");
             TestEnv.Pump(200);
             Assert.Equal(100, resident.ZoneCup.VoteCoin);
             Assert.Equal(0, loser.ZoneCup.VoteCoin);
             Assert.Equal(70, SingleComponent<PlayerComponent>.Instance.Get(away.Id).Role.ZoneCup.VoteCoin);
             Assert.Equal(70, Serializer.JsonText.Deserialize<DData>(TestEnv.Run(Redis.USER.GetAsync(RedisConst.GenerateKey(away.Guid, "ZoneCup")))).QueryInt("VoteCoin"));
+
+            // When the cup finishes the zone resets it: its roles start afresh.
+            TestEnv.MoveTo("2026-06-13 00:00:01");
+            Assert.Equal(0, resident.ZoneCup.GetVote(1));
         }
 
         [Fact]

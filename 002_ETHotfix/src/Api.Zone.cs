@@ -21,6 +21,30 @@ namespace ETHotfix
                 return service;
             }
 
+            private static ChainTimer s_CupTimer;
+
+            /// <summary>
+            /// The zone's own moves on the cup's nodes, on the game clock (the start starts it):
+            /// each round is settled once its result time has passed, and the cup is dropped, its
+            /// servers told to reset, when it finishes.
+            /// </summary>
+            public static void StartCupTimer()
+            {
+                s_CupTimer?.Dispose();
+                s_CupTimer = CupMatchSystem.CupTimer("Zone.ZoneCup").SetHandler(timer =>
+                {
+                    if ((timer.State & 0xF0) == ZoneCupState.Result)
+                    {
+                        Service.SettleCupRound(timer.StartTime, ZoneCupState.GetStateRound(timer.State));
+                    }
+                    else if (ZoneCupState.IsOver(timer.State))
+                    {
+                        Service.ResetCup(timer.StartTime);
+                    }
+                });
+                s_CupTimer.Start();
+            }
+
             public static ETTask<DData> SendZone(long key, ushort msg, DData args)
             {
                 return Send(key, msg, App.DistId, args);

@@ -989,7 +989,19 @@ namespace ETHotfix
         public static void CreateTimer(this CupMatchComponent self)
         {
             self.Timer?.Dispose();
-            ChainTimer timer = ChainTimer.Create("ZoneCup").SetTime(DateMgr.Game.GetWeekStartTime(App.OpenTime));
+            self.Timer = CupTimer("ZoneCup")
+                .ConfigSkipNode()
+                .SetHandler(t => self.OnCupTimer(t));
+            self.Timer.Start();
+        }
+
+        /// <summary>
+        /// The cup's weekly timer with its nodes and no handler; the zone's stand-in follows the
+        /// same nodes (Api.Zone.StartCupTimer).
+        /// </summary>
+        public static ChainTimer CupTimer(string name)
+        {
+            ChainTimer timer = ChainTimer.Create(name).SetTime(DateMgr.Game.GetWeekStartTime(App.OpenTime));
             timer.AddNode(0, ZoneCupState.Start);
             timer.AddNode(Day, ZoneCupState.Group);
             AddRounds(timer, Day, 1);
@@ -997,11 +1009,7 @@ namespace ETHotfix
             timer.AddNode(4 * Day, ZoneCupState.Final);
             AddRounds(timer, 4 * Day, ZoneCupState.GroupRounds + 1);
             timer.AddNode(5 * Day, ZoneCupState.Finish);
-            self.Timer = timer.SetInterval(1, TimeUnitType.Week)
-                .ConfigSkipLoop()
-                .ConfigSkipNode()
-                .SetHandler(t => self.OnCupTimer(t));
-            self.Timer.Start();
+            return timer.SetInterval(1, TimeUnitType.Week).ConfigSkipLoop();
         }
 
         private static void AddRounds(ChainTimer timer, int day, int first)

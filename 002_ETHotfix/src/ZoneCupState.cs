@@ -44,7 +44,7 @@ namespace ETHotfix
         /// <summary>
         /// The round a round state is of; 0 for a phase.
         /// </summary>
-        private static int GetStateRound(int state)
+        public static int GetStateRound(int state)
         {
             int group = (state >> 8) & 0xF;
             int final = (state >> 12) & 0xF;
