@@ -89,6 +89,23 @@ namespace Tests
         }
 
         [Fact]
+        public void SettledThemeRankMembersAreMailedTheirRankRewardAtTheBonusTime()
+        {
+            TestEnv.SetGameNow("2026-12-09 12:00:00");
+            TestEnv.Console();
+            string session = TestEnv.Login("gmf");
+            Role role = TestEnv.RoleOf(session);
+            Assert.True(TestEnv.Cmd(session, "THEME_WISH_DRAW_SET", new DData("id", 705, "wish", 133)).IsSuccess());
+            Assert.True(TestEnv.Cmd(session, "THEME_SHAPE_DRAW", new DData("id", 705, "num", 1)).IsSuccess());
+
+            TestEnv.Gm("gm.RankBalanceTheme 705 \"20261209000000\" \"20261210000000\" 1");
+            string title = Mail.Localize("Mail_ThemeRankTitle");
+            Assert.Empty(Mails(role.Guid, title, 0));
+            TestEnv.MoveTo("2026-12-10 00:00:01");
+            Assert.Equal(new[] { 1002, 300 }, Attach(Mails(role.Guid, title).Single()));
+        }
+
+        [Fact]
         public void CrossServerPlaysAreKeptUp()
         {
             Role role = NewRole();

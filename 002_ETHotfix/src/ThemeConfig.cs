@@ -9,7 +9,7 @@ namespace ETHotfix
     /// limit (Cond2). The other columns serve the theme kinds that read them: a shop row's Price
     /// (item, count) and Limit, a custom gift's choices per slot (Custom) and its Group, a stage's
     /// Enemy units at Level and the day it opens (Cond), an assignment seat's Output an hour, a
-    /// draw row's Weight and Score. Its reward is Bonus.
+    /// draw row's Weight and Score, a rank reward row's last rank (Cond). Its reward is Bonus.
     /// </summary>
     public class ThemeConfig : IConfig
     {
