@@ -89,6 +89,23 @@ namespace Tests
         }
 
         [Fact]
+        public void SettledThemeRankMembersAreMailedTheirRankRewardAtTheBonusTime()
+        {
+            TestEnv.SetGameNow("2026-12-09 12:00:00");
+            TestEnv.Console();
+            string session = TestEnv.Login("gmf");
+            Role role = TestEnv.RoleOf(session);
+            Assert.True(TestEnv.Cmd(session, "THEME_WISH_DRAW_SET", new DData("id", 705, "wish", 133)).IsSuccess());
+            Assert.True(TestEnv.Cmd(session, "THEME_SHAPE_DRAW", new DData("id", 705, "num", 1)).IsSuccess());
+
+            TestEnv.Gm("gm.RankBalanceTheme 705 \"20261209000000\" \"20261210000000\" 1");
+            string title = Mail.Localize("Mail_ThemeRankTitle");
+            Assert.Empty(Mails(role.Guid, title, 0));
+            TestEnv.MoveTo("2026-12-10 00:00:01");
+            Assert.Equal(new[] { 1002, 300 }, Attach(Mails(role.Guid, title).Single()));
+        }
+
+        [Fact]
         public void CrossServerPlaysAreKeptUp()
         {
             Role role = NewRole();
@@ -105,7 +122,9 @@ namespace Tests
             Assert.StartsWith("铁域争锋计时器已重建：赛季2 状态1", Gm("GMDestinyArenaTimerRepair"));
             Assert.Equal((2, ZoneDestinyArenaComponentSystem.Begin), (arena.Season, arena.State));
 
-            Assert.Equal($"服务器ID:1，神陨链接大区ID:51，跨服ID:101，神陨赛季开始时间:20260115000000/{DateMgr.Game.GetTime("2026-01-15 00:00:00")}，首服ID:1，神陨开始时尾服开启天数:15", Gm("GMLogGodFallService"));
+            // The days at the season start are of the zone's newest server, S2 (opened 2026-02-01).
+            TestEnv.SetGameNow("2026-12-16 00:00:00");
+            Assert.Equal($"服务器ID:1，神陨链接大区ID:51，跨服ID:101，神陨赛季开始时间:20261215000000/{DateMgr.Game.GetTime("2026-12-15 00:00:00")}，首服ID:1，神陨开始时尾服开启天数:318", Gm("GMLogGodFallService"));
             DateMgr.Game.Offset = 0;
             Assert.Equal("InvalidOperationException: GameServer", As(AppType.Zone, "GMLogGodFallService"));
             AreaGodFallServiceProxy.Remote.AddMember(52, role.Guid);
