@@ -33,7 +33,7 @@ namespace ETHotfix
                 s_CupTimer?.Dispose();
                 s_CupTimer = CupMatchSystem.CupTimer("Zone.ZoneCup").SetHandler(timer =>
                 {
-                    if ((timer.State & 0xF0) == ZoneCupState.Result)
+                    if (ZoneCupState.IsResult(timer.State))
                     {
                         Service.SettleCupRound(timer.StartTime, ZoneCupState.GetStateRound(timer.State));
                     }

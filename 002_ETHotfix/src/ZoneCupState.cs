@@ -56,6 +56,11 @@ namespace ETHotfix
             return (state & 0xF0) == Vote && GetStateRound(state) > 0;
         }
 
+        public static bool IsResult(int state)
+        {
+            return (state & 0xF0) == Result && GetStateRound(state) > 0;
+        }
+
         public static bool IsOver(int state)
         {
             return state == Finish;
