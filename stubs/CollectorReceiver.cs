@@ -244,11 +244,13 @@ namespace Stubs
                 return;
             }
 
-            string text = Encoding.UTF8.GetString(raw);
+            bool gzipped = string.Equals(context.Request.Headers["compress"], "gzip", StringComparison.OrdinalIgnoreCase);
+            string text = null;
             string appId = null;
             int count = -1;
             try
             {
+                text = Encoding.UTF8.GetString(gzipped ? Gunzip(raw) : raw);
                 using (JsonDocument doc = JsonDocument.Parse(text))
                 {
                     JsonElement root = doc.RootElement;
@@ -263,14 +265,14 @@ namespace Stubs
                     }
                 }
             }
-            catch (JsonException)
+            catch (Exception e) when (e is JsonException || e is InvalidDataException)
             {
                 count = -1;
             }
 
             if (count < 0 || string.IsNullOrEmpty(appId))
             {
-                Reply(context, 200, "{\"message\":\"invalid data format\"}");
+                Reply(context, 200, "{\"success\":false,\"message\":\"invalid data format\"}");
                 return;
             }
 

@@ -36,6 +36,10 @@ namespace Tests
             // Above 64 items the weights go through a pooled list: the index must still be the item's.
             var large = Enumerable.Range(0, 70).ToList();
             Assert.All(Enumerable.Range(0, 200), _ => Assert.Equal(1, r.Select(large, i => i == 0 ? -1 : i == 1 ? 1 : 0)));
+            // The indexed weight getter takes the same two roads.
+            var indexed = Enumerable.Range(0, 400).Select(_ => r.Select(small, (s, i) => i == 0 ? -1 : 1)).ToList();
+            Assert.Equal(new[] { "b", "c" }, indexed.Distinct().OrderBy(s => s));
+            Assert.All(Enumerable.Range(0, 200), _ => Assert.Equal(1, r.Select(large, (v, i) => i == 0 ? -1 : i == 1 ? 1 : 0)));
             Assert.Equal(-1, r.Select(new[] { 0, -5 }));
         }
 
@@ -134,14 +138,35 @@ namespace Tests
             using var receiver = new CollectorReceiver(TestEnv.FreePort());
             receiver.Start();
             var hive = new HiveBatchConsumer("hive-app", $"http://127.0.0.1:{receiver.Port}");
-            hive.Track("chat", new Dictionary<string, object> { ["text"] = "hi" });
-            hive.Track("login", new Dictionary<string, object> { ["role"] = "r2" });
+            var properties = new Dictionary<string, object> { ["text"] = "hi" };
+            hive.Track("chat", properties);
+            hive.Track("login", properties);
             hive.Flush();
             Assert.True(receiver.WaitFor(r => r.HiveBatches.Count == 1, 10000));
             Assert.Equal("hive-app", receiver.HiveBatches[0].AppId);
             Assert.Equal(2, receiver.HiveBatches[0].Count);
             Assert.Contains("\"category\":\"chat\"", receiver.HiveBatches[0].Json);
+            Assert.Contains("\"category\":\"login\"", receiver.HiveBatches[0].Json);
             hive.Close();
+
+            // The six-argument form compresses by default: its batches arrive gzipped.
+            var zipped = new HiveBatchConsumer("hive-zip", $"http://127.0.0.1:{receiver.Port}", 20, 30, false);
+            zipped.Track("chat", properties);
+            zipped.Close();
+            Assert.True(receiver.WaitFor(r => r.HiveBatches.Count == 2, 10000));
+            Assert.Equal("hive-zip", receiver.HiveBatches[1].AppId);
+        }
+
+        [Fact]
+        public void RefusedHiveBatchGoesToTheAnalyticsLog()
+        {
+            using var receiver = new CollectorReceiver(TestEnv.FreePort());
+            receiver.Start();
+            var hive = new HiveBatchConsumer("", $"http://127.0.0.1:{receiver.Port}");
+            hive.Track("pay", new Dictionary<string, object> { ["order"] = "order-8842" });
+            hive.Close();
+            Assert.True(TestEnv.WaitFor(() => TestEnv.ReadLog("Analytics").Contains("order-8842")));
+            Assert.Empty(receiver.HiveBatches);
         }
     }
 

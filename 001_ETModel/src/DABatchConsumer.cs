@@ -118,6 +118,7 @@ namespace ETModel
                         throw new DAException("Failed to serialize data.", ex);
                     }
 
+                    Log.Error(ex);
                     continue;
                 }
 

@@ -100,6 +100,7 @@ namespace ETModel
                         throw new TDException("Failed to serialize data.", ex);
                     }
 
+                    Log.Error(ex);
                     continue;
                 }
 
@@ -141,6 +142,7 @@ namespace ETModel
             throw new ArgumentException("The event name must be provided.");
         }
         
+        properties = new Dictionary<string, object>(properties);
         properties.Add("category", event_name); 
         Send(properties); 
     }
@@ -154,7 +156,10 @@ namespace ETModel
         {
             try
             {
-                using var response = await _httpClient.PostAsync(_url, new StringContent(dataStr, Encoding.UTF8, "application/json"));
+                var byteContent = new ByteArrayContent(GetBytes(dataStr));
+                byteContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+
+                using var response = await _httpClient.PostAsync(_url, byteContent);
 
                 var rspStream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
                 var resultJson = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(rspStream);
@@ -165,7 +170,7 @@ namespace ETModel
                     TDLog.Log("Send data with result: {0}", debugRsp);
                 }
 
-                if (!resultJson.ContainsKey("success"))
+                if (!resultJson.TryGetValue("success", out var success) || success.ValueKind != JsonValueKind.True)
                 {
                     throw new TDException($"error msg: {(resultJson.ContainsKey("message") ? (object)resultJson["message"] : "invalid data format")}");
                 }
