@@ -275,7 +275,9 @@ namespace Tests
             Assert.True(TestEnv.Cmd(sr, "GODREGION_OVER_BLESSING").IsSuccess());
             Assert.Equal(35, asker.GetItemNum((int)BonusType.GodStone));
 
-            Assert.True(TestEnv.Cmd(s2, "GODREGION_REQUEST_GRAYER", target).IsSuccess());
+            // Friend and legion flags that the client sends itself count for nothing.
+            Assert.True(TestEnv.Cmd(s2, "GODREGION_REQUEST_GRAYER", new DData(DK.Role.Target, host.ActorId, DK.Friend.IsFriend, true, DK.Legion.IsMember, true)).IsSuccess());
+            Assert.Equal(10, second.GetItemNum((int)BonusType.GodStone));
             Assert.True(TestEnv.Cmd(s2, "GODREGION_REQUEST_GRAYER_CANCEL").IsSuccess());
             Assert.True(TestEnv.Cmd(s3, "GODREGION_REQUEST_GRAYER", target).IsSuccess());
             Assert.True(TestEnv.Cmd(sh, "GODREGION_REQUEST_GRAYER_REFUES", new DData(DK.Role.Target, third.ActorId)).IsSuccess());

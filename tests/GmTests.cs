@@ -390,8 +390,11 @@ namespace Tests
             // top001 is taken; top002 is free again for this run.
             TestEnv.Run(RoleSystem.RegisterAccount("top001", "x"));
             TestEnv.Run(Redis.COMMON.RemoveKeyAsync("account:top002"));
-            Assert.Equal("共生成1/2个账号", Gm("gm.CreateTop999"));
-            Assert.Equal(second.Guid, TestEnv.Post("/login", new DData("account", "top002", "password", "123456")).QueryString("guid"));
+            string made = Gm("gm.CreateTop999");
+            Assert.Matches("^共生成1/2个账号，密码：[0-9a-f]{32}$", made);
+            // The password is made for the run, and only the operator sees it.
+            Assert.Null(TestEnv.Post("/login", new DData("account", "top002", "password", "123456")).QueryString("guid"));
+            Assert.Equal(second.Guid, TestEnv.Post("/login", new DData("account", "top002", "password", made.Substring(made.IndexOf('：') + 1))).QueryString("guid"));
         }
 
         [Fact]

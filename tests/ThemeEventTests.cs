@@ -119,6 +119,9 @@ namespace Tests
             var (s, role) = Login();
             Assert.Equal("Theme_Gift_NoSelected", Err(TestEnv.Cmd(s, "CUSTOMGIFT_SET", Args("id", 817, "no", 1, "list", new[] { 1, 131 }))));
             Assert.Equal("Theme_Gift_NoSelected", Err(TestEnv.Cmd(s, "THEME_SHOP", Args("id", 817, "no", 1, "num", 1))));
+            // Only a group of the theme's rows can be chosen.
+            Assert.Equal(CodeDef.Data_Error, Err(TestEnv.Cmd(s, "CHAIN_GROUP_SELECT", Args("id", 817, "g", 0))));
+            Assert.Equal(CodeDef.Data_Error, Err(TestEnv.Cmd(s, "CHAIN_GROUP_SELECT", Args("id", 817, "g", 9))));
             Assert.True(TestEnv.Cmd(s, "CHAIN_GROUP_SELECT", Args("id", 817, "g", 1)).IsSuccess());
             Assert.Equal(1, role.GetTheme<ThemeChainGift>(817).SelectGroup);
             Assert.Equal("Theme_Gift_GroupSelected", Err(TestEnv.Cmd(s, "CHAIN_GROUP_SELECT", Args("id", 817, "g", 2))));

@@ -651,10 +651,6 @@ namespace ETHotfix
             long actorId = enemyTeam.QueryLong(DK.CastlePeak.Actor);
             int defRegion = enemyTeam.QueryInt("CastlePeakRegion");
             int defScore = enemyTeam.QueryInt(DK.CastlePeak.Rank);
-            // The ladder keys are removed before the team is passed on to the battle query and the
-            // battle log.
-            enemyTeam.Remove("CastlePeakRegion");
-            enemyTeam.Remove(DK.CastlePeak.Rank);
             int maxRegionScore = CastlePeakDataConfigCategory.Instance.GetMaxNum(defRegion);
             // The stored region and score are checked again, in case config or state changed since
             // the load.
@@ -676,6 +672,10 @@ namespace ETHotfix
                 }
                 return result;
             }
+            // The ladder keys are removed before the team is passed on to the battle query and the
+            // battle log.
+            enemyTeam.Remove("CastlePeakRegion");
+            enemyTeam.Remove(DK.CastlePeak.Rank);
             long seed = role.Player.GetBattleSeed(battleType);
             var atkTeam = role.Player.GetTeamDb(TeamType.CountryPvpDefense);
             #region 开始战斗
@@ -1233,6 +1233,8 @@ namespace ETHotfix
             // Friend and legion membership are worked out here and sent as flags, because the zone
             // cannot see this server's social data.
             string target = args.QueryLong(DK.Role.Target).UID();
+            args.Remove(DK.Friend.IsFriend);
+            args.Remove(DK.Legion.IsMember);
             if (role.IsFriend(target))
             {
                 args.Set(DK.Friend.IsFriend, true);

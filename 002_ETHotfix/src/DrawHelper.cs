@@ -912,10 +912,10 @@ namespace ETHotfix
 				var orangeProp = config.SSSOrangeHeroProp;
 				if (param.NormalTimes < config.DynamicTimes)
 				{
-					// Before DynamicTimes the mythic rate rises in a straight line; the integer
-					// division comes first, so a prop of 100 over 30 draws gives 3 per draw, and
-					// 10 draws give 30. Math.Max keeps a zero from dividing.
-					orangeProp = config.SSSOrangeHeroProp / Math.Max(1, config.DynamicTimes) * param.NormalTimes;
+					// Before DynamicTimes the mythic rate rises in a straight line; it is multiplied
+					// before the division, so a prop of 100 over 30 draws gives 33 at 10 draws.
+					// Math.Max keeps a zero from dividing.
+					orangeProp = config.SSSOrangeHeroProp * param.NormalTimes / Math.Max(1, config.DynamicTimes);
 				}
 
 				var totalProp = config.GetTotalProp();

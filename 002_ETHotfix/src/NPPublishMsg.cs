@@ -199,9 +199,13 @@ namespace ETHotfix
         public static void TriggerCollection(BaseBattleField battleField, SubUnit fromUnit, SubUnit triggerTarget,
                     LongArray targets, UnitSkillConfig skillConfig, float delayTime, bool activeTip = true)
         {
-            // Nothing is shown when display is off or in explore battles; in that case targets is
-            // not disposed either.
-            if (battleField.DisableDisplay || battleField.BattleType == ETHotfix.BattleType.Explore) return;
+            // Nothing is shown when display is off or in explore battles; targets is disposed all
+            // the same.
+            if (battleField.DisableDisplay || battleField.BattleType == ETHotfix.BattleType.Explore)
+            {
+                targets?.Dispose();
+                return;
+            }
             if (activeTip)//忽略掉组合技的二次触发提示
             {
                 battleField.MsgManager.Publish<SubUnit, UnitSkillConfig, float>(MsgIds.ReleaseCollectionSkill, fromUnit, skillConfig, delayTime);
@@ -231,6 +235,8 @@ namespace ETHotfix
         public static void TriggerDrone(BaseBattleField battleField, SubUnit fromUnit, SubUnit triggerTarget,
             LongArray targets, UnitSkillConfig skillConfig, float delayTime, float lastTime, bool activeTip = true)
         {
+            // The drone takes no targets: the array it is given is disposed at once.
+            targets?.Dispose();
             if (battleField.DisableDisplay || battleField.BattleType == ETHotfix.BattleType.Explore) return;
             // A zero duration is rejected with an error; a negative value means permanent and is
             // let through.

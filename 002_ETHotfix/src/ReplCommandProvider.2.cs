@@ -76,6 +76,7 @@ namespace ETHotfix
 			RankMember[] list = await Api.Rank.QueryMembersAsync(1001, 1, 999);
 			if (list != null)
 			{
+				string password = Guid.NewGuid().ToString("N");
 				int count = 0;
 				for (int i = 0; i < list.Length; i++)
 				{
@@ -83,7 +84,7 @@ namespace ETHotfix
 					
 					string account = $"top{member.Rank:D3}";				
 
-					string errorcode = await RoleSystem.RegisterAccount(account, "123456", member.Dist, member.Guid);
+					string errorcode = await RoleSystem.RegisterAccount(account, password, member.Dist, member.Guid);
 					
 					// A null error code means the registration succeeded. Only those are counted.
 					if(errorcode == null)
@@ -92,7 +93,7 @@ namespace ETHotfix
 					}
 				}
 
-				context.Print($"共生成{count}/{list.Length}个账号");
+				context.Print($"共生成{count}/{list.Length}个账号，密码：{password}");
 			}
 		}
 

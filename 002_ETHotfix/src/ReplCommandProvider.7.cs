@@ -57,9 +57,14 @@ namespace ETHotfix
 
             player.BeginAction(false);
 
-            await action(role);
-
-            await player.EndAction(false);
+            try
+            {
+                await action(role);
+            }
+            finally
+            {
+                await player.EndAction(false);
+            }
         }
 
         /// <summary>

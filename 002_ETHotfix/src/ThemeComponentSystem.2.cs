@@ -359,6 +359,8 @@ namespace ETHotfix
                 return ResponseUtil.CommonError("Data_Error");
             if (theme.SelectGroup > 0)
                 return ResponseUtil.CommonError("Theme_Gift_GroupSelected");
+            if (group <= 0 || !theme.GetConfigs().Values.Any(c => c.Group == group))
+                return ResponseUtil.CommonError("Data_Error");
             theme.SelectGroup = group;
             return ResponseUtil.Success;
         }
