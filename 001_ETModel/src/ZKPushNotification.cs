@@ -13,7 +13,7 @@ namespace ETModel
     public class ZKPushNotification : IPushNotification
     {
         private const string FBJSONPATH = "../Config/Cluster/firebase-adminsdk-placeholder.json";
-        private const int MAXONCEPUSHCOOUT = 500;
+        private const int MAXONCEPUSHCOUNT = 500;
         
         public List<Message> m_Messages = new List<Message>();
 
@@ -95,12 +95,12 @@ namespace ETModel
                 return;
             }
 
-            int batchCount = tokenSum / MAXONCEPUSHCOOUT + (tokenSum % MAXONCEPUSHCOOUT > 0 ? 1 : 0);
+            int batchCount = tokenSum / MAXONCEPUSHCOUNT + (tokenSum % MAXONCEPUSHCOUNT > 0 ? 1 : 0);
 
             for (int i = 0; i < batchCount; i++)
             {
-                int tokenCount = (i + 1) * MAXONCEPUSHCOOUT >= tokenSum ? tokenSum - i * MAXONCEPUSHCOOUT : MAXONCEPUSHCOOUT;
-                List<string> batchTargets = validTargets.GetRange(i * MAXONCEPUSHCOOUT, tokenCount);
+                int tokenCount = (i + 1) * MAXONCEPUSHCOUNT >= tokenSum ? tokenSum - i * MAXONCEPUSHCOUNT : MAXONCEPUSHCOUNT;
+                List<string> batchTargets = validTargets.GetRange(i * MAXONCEPUSHCOUNT, tokenCount);
                 MulticastMessage message = GetMulticastMessage(batchTargets, title, content);
                 try
                 {
