@@ -29,7 +29,7 @@ namespace Tests
             TestEnv.Run(players.Save(role));
 
             Role loaded = TestEnv.Run(players.GetOrLoad(role.Id)).Role;
-            Assert.Equal(2, loaded.UnitContainer.GetHerosCount());
+            Assert.Equal(2, loaded.UnitContainer.GetHeroCount());
             Assert.Equal(role.GetUnitList(131), loaded.GetUnitList(131));
             Assert.All(loaded.UnitContainer.Values, u => Assert.Equal((3, 1), (u.Quality, u.Level)));
             Assert.Equal(3, loaded.Equips.Get(5101).Amount);

@@ -37,7 +37,7 @@ namespace ETHotfix
         {
             foreach (GodFallServiceConfig config in GodFallServiceConfigCategory.Instance.Values)
             {
-                self.Proxys[config.Id] = new AreaGodFallServiceProxy(config.Id);
+                self.Proxies[config.Id] = new AreaGodFallServiceProxy(config.Id);
             }
         }
     }

@@ -115,7 +115,7 @@ namespace ETHotfix
 
         private static void SyncVote(this CupMatchComponent self, Role role, long version, int round)
         {
-            if (!role.IsUnlock(103) || !role.Player.IsLogined)
+            if (!role.IsUnlock(103) || !role.Player.IsLoggedIn)
             {
                 return;
             }

@@ -195,7 +195,7 @@ namespace ETHotfix
             }
 
             // 如果招募人员超过限制
-            var heroCount = role.UnitContainer.GetHerosCount();
+            var heroCount = role.UnitContainer.GetHeroCount();
             if (heroCount >= role.GetHeroBagLimit())
             {
                 return "Unit_HeroBagFull";

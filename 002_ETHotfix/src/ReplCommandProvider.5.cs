@@ -110,7 +110,7 @@ namespace ETHotfix
             }
 
             // Asks every god-fall proxy to remove the member. Only non-empty results are printed.
-            foreach (IPlayServiceProxy proxy in SingleComponent<AreaPlayServiceComponent>.Instance.Proxys.Values)
+            foreach (IPlayServiceProxy proxy in SingleComponent<AreaPlayServiceComponent>.Instance.Proxies.Values)
             {
                 var godFallProxy = proxy as AreaGodFallServiceProxy;
                 if (godFallProxy != null)
@@ -283,7 +283,7 @@ namespace ETHotfix
             // The finished state is read before it is set, so the log shows whether the tutorial
             // was already done.
             var tutorialFinished = role.Profile.GetTutorialFinish(tutorialKey);
-            role.Profile.SetTutorials(tutorialKey, true);
+            role.Profile.SetTutorialFinish(tutorialKey, true);
             context.Print($"{App.Name}-{role.Name}-{role.Guid} skip tutorial success: {tutorialId}({tutorialKey}), wasFinished:{tutorialFinished}");
         }
 

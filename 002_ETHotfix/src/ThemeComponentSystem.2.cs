@@ -612,7 +612,7 @@ namespace ETHotfix
             foreach(var teamConfig in teamConfigs)
             {
                 var cache = role.GetTeam(teamConfig.Id);
-                if (cache == null || cache.GetHerosCount() <= 0)
+                if (cache == null || cache.GetHeroCount() <= 0)
                     return ResponseUtil.CommonError("Team_Cant_Empty");
             }
 

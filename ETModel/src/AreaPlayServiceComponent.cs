@@ -7,6 +7,6 @@ namespace ETModel
     /// </summary>
     public class AreaPlayServiceComponent : SingleComponent<AreaPlayServiceComponent>
     {
-        public Dictionary<int, IPlayServiceProxy> Proxys = new Dictionary<int, IPlayServiceProxy>();
+        public Dictionary<int, IPlayServiceProxy> Proxies = new Dictionary<int, IPlayServiceProxy>();
     }
 }

@@ -151,8 +151,7 @@ namespace ETModel
         /// </summary>
         public int[] QueryIntArray(string key)
         {
-            List<int> list = this.QueryIntList(key);
-            return list?.ToArray();
+            return this.QueryIntList(key)?.ToArray();
         }
 
         public List<int> QueryIntList(string key)

@@ -40,7 +40,7 @@ namespace ETModel
         /// <summary>
         /// Whether a client is logged in as this player (it has a session).
         /// </summary>
-        public bool IsLogined => this.IsConnected;
+        public bool IsLoggedIn => this.IsConnected;
 
         /// <summary>
         /// An action on the player is running: it is not recycled meanwhile.

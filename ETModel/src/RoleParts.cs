@@ -12,6 +12,7 @@ namespace ETModel
         /// </summary>
         public string Ip;
         public string Address;
+        /// <summary>
         /// The diamonds the role holds (item Role.Diamond).
         /// </summary>
         public long Diamond;
@@ -36,7 +37,7 @@ namespace ETModel
             return this.Tutorials.Contains(key);
         }
 
-        public void SetTutorials(int key, bool finished)
+        public void SetTutorialFinish(int key, bool finished)
         {
             if (finished)
             {
@@ -125,7 +126,7 @@ namespace ETModel
         public List<UnitEns> Units = new List<UnitEns>();
         public int HeroBagLimit = 200;
 
-        public int GetHerosCount()
+        public int GetHeroCount()
         {
             return this.Heroes.Count;
         }

@@ -9,7 +9,7 @@ namespace ETModel
     {
         public List<int> Heroes = new List<int>();
 
-        public int GetHerosCount()
+        public int GetHeroCount()
         {
             return this.Heroes.FindAll(id => id != 0).Count;
         }
