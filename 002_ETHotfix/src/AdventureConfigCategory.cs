@@ -284,10 +284,10 @@ namespace ETHotfix
         /// </summary>
         public static ulong GetSortScore(VipAttrInfo data)
         {
-            ulong basics = 0;
-            basics.SetSortValueBits(0, 10, data.Index);
-            basics.SetSortValueBits(10, 3, data.State, true);
-            return basics;
+            ulong score = 0;
+            score.SetSortValueBits(0, 10, data.Index);
+            score.SetSortValueBits(10, 3, data.State, true);
+            return score;
         }
     }
 

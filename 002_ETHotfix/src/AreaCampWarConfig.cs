@@ -133,15 +133,15 @@ namespace ETHotfix
             if (endTime <= startTime) throw new ArgumentOutOfRangeException(nameof(endTime), "余烬纷争赛季结束时间必须晚于开始时间");
             // The cast to int assumes a season shorter than about 68 years of seconds.
             int duration = (int)(endTime - startTime);
-            int lotteryEndTime = duration - SettlementOffsetFromEnd;
+            int settlementOffset = duration - SettlementOffsetFromEnd;
             // 报名、竞选和投票共 4 天，结算前必须留出征战阶段。
-            if (lotteryEndTime <= RunningStartOffset)
+            if (settlementOffset <= RunningStartOffset)
             {
                 throw new ArgumentOutOfRangeException(nameof(endTime), "余烬纷争活动时长不足以覆盖报名、竞选、计票和征战阶段");
             }
             // 派系阶段 120 秒预热 + 1680 秒竞拍，其结果公示与公会阶段 120 秒预热重叠，
             // 公会阶段 1680 秒竞拍 + 120 秒结果公示，合计 3720 秒。
-            int initialAuctionStart = lotteryEndTime;
+            int initialAuctionStart = settlementOffset;
             int initialAuctionBiddingStart = initialAuctionStart + AuctionFactionPrepareDuration;
             int initialAuctionResultStart = initialAuctionBiddingStart + AuctionFactionBiddingDuration;
             // World prepare starts on the same tick as the faction result, so the two phases share
@@ -173,8 +173,8 @@ namespace ETHotfix
                 .AddNode(CandidacyEndOffset, CampWarState.Vote)
                 .AddNode(RunningStartOffset, CampWarState.Tally)
                 .AddNode(RunningStartOffset, CampWarState.Running)
-                .AddNode(lotteryEndTime, CampWarState.Settlement)
-                .AddNode(lotteryEndTime, CampWarState.Auction)
+                .AddNode(settlementOffset, CampWarState.Settlement)
+                .AddNode(settlementOffset, CampWarState.Auction)
                 .AddNode(initialAuctionStart, CampWarState.AuctionFactionPrepare)
                 .AddNode(initialAuctionBiddingStart, CampWarState.AuctionFactionBidding)
                 .AddNode(initialAuctionResultStart, CampWarState.AuctionFactionResult)

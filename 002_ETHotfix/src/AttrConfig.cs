@@ -247,9 +247,9 @@ namespace ETHotfix
 			return config != null && s_FixBattleAttrs.Contains(config.BindAttr);
 		}
 
-		public static string GetIcon(string arrt)
+		public static string GetIcon(string attr)
 		{
-			switch (arrt)
+			switch (attr)
 			{
 				case "ToAirDamage":
 					return "uattr_airdamage";
@@ -261,7 +261,7 @@ namespace ETHotfix
 			}
 			// Other names get an icon from their name key, lowercased; for example HpPercent gives
 			// uattr_hp.
-			return "uattr_" + GetNameKey(arrt).ToLower();
+			return "uattr_" + GetNameKey(attr).ToLower();
 		}
 
 		/// <summary>

@@ -126,8 +126,7 @@ namespace ETHotfix
 				return true;
 			}
 
-			var ret = !GetIsValue(key);
-			return ret;
+			return !GetIsValue(key);
 		}
 
 		public string GetAttrValue(string type, Fix64 value)

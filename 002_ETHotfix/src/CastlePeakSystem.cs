@@ -95,31 +95,29 @@ namespace ETHotfix
             var member = self.Data.GetMember(guid);
             // The default (1, 0) means "not on the ladder yet". Match and CheckMatchRole treat
             // such a player as the lowest possible challenger.
-            if (member == null) return (1, 0);
+            if (member == null) return (CastlePeakRegion.First, 0);
             return (member.Region, member.Score);
         }
         private static CastlePeakRole CreateRobot(int region, int score)
         {
             // A robot has no Guid. Its ActorId is built from region and score, and
             // CastlePeakConfig.IsRobot later recognises it by that id.
-            var role = new CastlePeakRole
+            return new CastlePeakRole
             {
                 Score = score,
                 Region = region,
                 ActorId = CastlePeakConfig.BuildScore(region, score)
             };
-            return role;
         }
         private static CastlePeakRole CreatePlayer(string guid, long actorId, int region, int score)
         {
-            var role = new CastlePeakRole
+            return new CastlePeakRole
             {
                 Guid = guid,
                 ActorId = actorId,
                 Region = region,
                 Score = score
             };
-            return role;
         }
         public static CastlePeakRole CreatePlayer(this CastlePeakMember member)
         {
@@ -277,16 +275,16 @@ namespace ETHotfix
                     matchList = RandomX.I.SelectItems(matchList, 5);
                     matchList.SortQ((lhs, rhs) => lhs - rhs);
                     results = new List<CastlePeakRole>(5);
-                    foreach (int matchScorea in matchList)
+                    foreach (int candidateScore in matchList)
                     {
-                        var member = members.GetMember(region, matchScorea);
+                        var member = members.GetMember(region, candidateScore);
                         if (member != null)
                         {
                             results.Add(member.CreatePlayer());
                         }
                         else
                         {
-                            results.Add(CreateRobot(region, matchScorea));
+                            results.Add(CreateRobot(region, candidateScore));
                         }
                     }
                 }
@@ -341,10 +339,10 @@ namespace ETHotfix
             }
             else
             {
-                var (attacRegion, attacScore) = self.GetPlayerData(role.Guid);
+                var (atkRegion, atkScore) = self.GetPlayerData(role.Guid);
                 // A player may only challenge a slot strictly above their own: a higher region, or
                 // the same region with a higher score.
-                if (attacRegion > region || (attacRegion == region && attacScore >= score))
+                if (atkRegion > region || (atkRegion == region && atkScore >= score))
                 {
                     forMatch = true;
                     error = ErrType.CastlePeak_Data_Error;
@@ -387,12 +385,11 @@ namespace ETHotfix
                 var (memberRegion, memberScore) = self.GetPlayerData(role.Guid);
                 if (memberRegion <= CastlePeakRegion.First && memberScore > 0)
                 {
-                    int myScore = memberScore;
                     for (int i = 5; i > 0; i--)
                     {
                         // Here the score is also a position in the 5-slot loop, so only
                         // first-region scores from 1 to 5 can match the caller.
-                        if (i == myScore) //自己
+                        if (i == memberScore) //自己
                         {
                             var me = members.GetMember(role.Guid);
                             if (me != null)
@@ -401,14 +398,14 @@ namespace ETHotfix
                                 continue;
                             }
                         }
-                        results.Add(CreateRobot(1, i));
+                        results.Add(CreateRobot(CastlePeakRegion.First, i));
                     }
                 }
                 else
                 {
                     for (int i = 5; i > 0; i--)
                     {
-                        results.Add(CreateRobot(1, i));
+                        results.Add(CreateRobot(CastlePeakRegion.First, i));
                     }
                 }
             }
@@ -459,7 +456,7 @@ namespace ETHotfix
             {
                 // The first region always shows its three top slots, at scores 5, 4 and 3, filled
                 // by robots unless the caller holds one of them.
-                var streaks = new RoleModelInfo[3];
+                var topRoles = new RoleModelInfo[3];
                 for (int i = 0; i < 3; i++)
                 {
                     int localScore = 5 - i;
@@ -470,7 +467,7 @@ namespace ETHotfix
                         {
                             // The caller's own entry is built from the live role, so it needs no
                             // figure lookup.
-                            streaks[i] = new RoleModelInfo
+                            topRoles[i] = new RoleModelInfo
                             {
                                 ActorId = role.ActorId,
                                 Model = role.Icon,
@@ -479,12 +476,12 @@ namespace ETHotfix
                             continue;
                         }
                     }
-                    streaks[i] = new RoleModelInfo
+                    topRoles[i] = new RoleModelInfo
                     {
                         ActorId = CastlePeakConfig.BuildScore(CastlePeakRegion.First, localScore)
                     };
                 }
-                result.Set(ParamKey.GetParam(CastlePeakRegion.First), streaks);
+                result.Set(ParamKey.GetParam(CastlePeakRegion.First), topRoles);
             }
             #endregion
             #region 设置实时分数段的前三名
@@ -493,7 +490,7 @@ namespace ETHotfix
             for (int region = CastlePeakRegion.Second;
                 region <= CastlePeakRegion.Last; region++)
             {
-                var streaks = new RoleModelInfo[3];
+                var topRoles = new RoleModelInfo[3];
                 int maxReachScore = CastlePeakDataConfigCategory.Instance.GetMaxNum(region);
                 for (int i = 0; i < 3; i++)
                 {
@@ -501,7 +498,7 @@ namespace ETHotfix
                     var member = members.GetMember(region, score);
                     if (member != null)
                     {
-                        streaks[i] = new RoleModelInfo
+                        topRoles[i] = new RoleModelInfo
                         {
                             ActorId = member.ActorId,
                             Guid = member.Guid
@@ -509,21 +506,21 @@ namespace ETHotfix
                     }
                     else
                     {
-                        streaks[i] = new RoleModelInfo
+                        topRoles[i] = new RoleModelInfo
                         {
                             ActorId = CastlePeakConfig.BuildScore(region, score)
                         };
                     }                    
                 }
-                await Api.Figure.ResolveAsync(streaks);
-                result.Set(ParamKey.GetParam(region), streaks);
+                await Api.Figure.ResolveAsync(topRoles);
+                result.Set(ParamKey.GetParam(region), topRoles);
             }
             #endregion
             // The god region list comes from the zone of the current god season, keyed by the god
             // timer's start time.
-            var request = await Api.Zone.SendZone(self.GetGodVersion(), (ushort)ZMI.GodRegionGetList
+            var response = await Api.Zone.SendZone(self.GetGodVersion(), (ushort)ZMI.GodRegionGetList
                 , DData.Empty);
-            result.Set(ParamKey.GetParam(CastlePeakRegion.GodRegion), request.Query(DK.CastlePeak.List));
+            result.Set(ParamKey.GetParam(CastlePeakRegion.GodRegion), response.Query(DK.CastlePeak.List));
             return result;
         }
 
@@ -683,7 +680,7 @@ namespace ETHotfix
             // are the pre-battle values, not the result.
             var member = self.GetPlayerData(role.Guid);
             int atkRegion = member.Region;
-            int atkRank = member.Score;
+            int atkScore = member.Score;
             long atkPower = atkTeam.QueryData(DK.CastlePeak.Team).QueryLong("Power");
             long defPower = enemyTeam.QueryData(DK.CastlePeak.Team).QueryLong("Power");
             CastlePeakBattle battle = new CastlePeakBattle
@@ -691,7 +688,7 @@ namespace ETHotfix
                 Id = IdGenerater.GenerateId(),
                 Attacker = role.ActorId,
                 AtkRegion = atkRegion,
-                AtkScore = atkRank,
+                AtkScore = atkScore,
                 AtkPower = atkPower,
                 AtkName = role.Name,
                 IsRobot = CastlePeakConfig.IsRobot(actorId),
@@ -740,47 +737,47 @@ namespace ETHotfix
             }
 
             #region 成功进入
-            // BalanceBattle applies the ladder change. Its return value is recorded as the time in
-            // both battle reports.
-            int time = self.BalanceBattle(role, battle);
+            // BalanceBattle applies the ladder change. Its return value, the attacker's rank after
+            // the battle, is recorded in both battle reports.
+            int rank = self.BalanceBattle(role, battle);
 
             // 战斗录像战报
             var block = BattleResult.GetCastlePeakBattleResult(battle);
             battleLog.Set("CastlePeak", block);
             // 加入战报记录
-            SendRecord(role.Guid, battle.DefName, time, DateMgr.Game.Now,
+            SendRecord(role.Guid, battle.DefName, rank, DateMgr.Game.Now,
                 isWin, battle.Defender.UID(), battleLog, battle.IsRobot, false);
             // Robots have no inbox, so only a real defender gets a mirrored report with the result
             // inverted.
             if (!battle.IsRobot)
             {
-                SendRecord(battle.Defender.UID(), battle.AtkName, time, DateMgr.Game.Now,
+                SendRecord(battle.Defender.UID(), battle.AtkName, rank, DateMgr.Game.Now,
                 // 进攻方反着放
                 !isWin, role.Guid, battleLog, false, true);
             }
             // Ranks are computed from the attacker's pre-battle position and the defender's slot.
-            int rankNow = CastlePeakDataConfigCategory.Instance.GetRankByScore(atkRegion, atkRank);
-            int rankBF = CastlePeakDataConfigCategory.Instance.GetRankByScore(defRegion, defScore);
+            int atkRank = CastlePeakDataConfigCategory.Instance.GetRankByScore(atkRegion, atkScore);
+            int defRank = CastlePeakDataConfigCategory.Instance.GetRankByScore(defRegion, defScore);
             // 日志
             var before = new DData
             {
                 { "lineup_power", defPower },
                 { DK.CastlePeak.AreaBF, defRegion.ToString() },
-                { DK.CastlePeak.RankBF, rankBF },
+                { DK.CastlePeak.RankBF, defRank },
                 { DK.CastlePeak.ScoreBF, defScore }
             };
             var previous = new DData
             {
                 { DK.CastlePeak.AreaNow, isWin? atkRegion.ToString() : defRegion.ToString() },
-                { DK.CastlePeak.RankNow, isWin ? rankNow : rankBF },
-                { DK.CastlePeak.ScoreNow, isWin ? atkRank : defScore }
+                { DK.CastlePeak.RankNow, isWin ? atkRank : defRank },
+                { DK.CastlePeak.ScoreNow, isWin ? atkScore : defScore }
             };
             // After a win, the attacker's new area, rank and score are taken to be the defender's
             // slot. After a loss, they stay at the attacker's own.
             DA.LogCastlePeakBattle(role.Player, (int)BattleLogType.Normal, (int)BattlePvpType.Local,
                 seed.UID(), actorId.UID(), atkPower, defPower, 
                 diamond, isWin, atkRegion.ToString(), isWin ? defRegion.ToString() : atkRegion.ToString(),
-                rankNow, isWin ? rankBF : rankNow, atkRank, isWin ? defScore : atkRank, freeTimes);
+                atkRank, isWin ? defRank : atkRank, atkScore, isWin ? defScore : atkScore, freeTimes);
             role.AddTaskRecord(TaskType.CastlePeakCount);
             #endregion
             // The returned region and rank are the attacker's values from before the battle.
@@ -790,7 +787,7 @@ namespace ETHotfix
                 {DK.Role.Bonus, role.ExportBonus() },
                 { DK.Role.ResultDb, resultDb },
                 { "CastlePeakRegion", atkRegion },
-                { DK.CastlePeak.Rank, atkRank }
+                { DK.CastlePeak.Rank, atkScore }
             };
         }
         #endregion
@@ -1109,12 +1106,11 @@ namespace ETHotfix
                 preAtkRank, isWin ? godRank : preAtkRank, ZoneGodConfig.GetRankScore(preAtkRank), ZoneGodConfig.GetRankScore(isWin ? godRank : preAtkRank), freeTimes);
             #endregion
             // 再返回
-            var dd = new DData(2)
+            return new DData(2)
             {
                 { DK.Role.ResultDb, resultDb },
                 { DK.Role.Result, response.Query(DK.Role.Result) }
             };
-            return dd;
             #endregion
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -1148,9 +1144,8 @@ namespace ETHotfix
             {
                 return CommonError(ErrType.GodRegion_No_Season);
             }
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionGetShowData
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionGetShowData
                 , new DData(DK.Plaza.ActorId, role.ActorId));
-            return result;
         }
         /// <summary>
         /// 区服主和他的帮手
@@ -1171,9 +1166,8 @@ namespace ETHotfix
             {
                 return Success;
             }
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionGetHostData
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionGetHostData
                 , new DData(DK.Plaza.ActorId, role.ActorId));
-            return result;
         }
         /// <summary>
         /// 区服主和他的帮手(合服)
@@ -1193,9 +1187,8 @@ namespace ETHotfix
             {
                 return Success;
             }
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionGetAllHostData
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionGetAllHostData
                 , new DData(DK.Plaza.ActorId, role.ActorId));
-            return result;
         }
         public static async ETTask<DData> CMD_GODREGION_TO_GUARD(this CastlePeakComponent self,
             Role role, DData args)
@@ -1212,9 +1205,8 @@ namespace ETHotfix
             // The role's VIP addition is sent along, since the zone has no access to local role
             // data.
             args.Set(DK.Skill.Add, role.CastlePeakInfo.GetVipAddition());
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionToGuard
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionToGuard
                 , args);
-            return result;
         }
         public static async ETTask<DData> CMD_GODREGION_REQUEST_GRAYER(this CastlePeakComponent self,
             Role role, DData args)
@@ -1277,9 +1269,8 @@ namespace ETHotfix
             {
                 return CommonError(ErrType.GodRegion_No_Host);
             }
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionHostRequestGrayer
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionHostRequestGrayer
                 , new DData(DK.Plaza.ActorId, role.ActorId));
-            return result;
         }
         public static async ETTask<DData> CMD_GODREGION_HOST_REQUEST_SETTING(this CastlePeakComponent self,
             Role role, DData args)
@@ -1293,9 +1284,8 @@ namespace ETHotfix
                 return CommonError(ErrType.GodRegion_No_Host);
             }
             args.Set(DK.Plaza.ActorId, role.ActorId);
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionHostRequestSetting
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionHostRequestSetting
                 , args);
-            return result;
         }
         public static async ETTask<DData> CMD_GODREGION_REQUEST_GRAYER_ARGEE(this CastlePeakComponent self,
            Role role, DData args)
@@ -1309,9 +1299,8 @@ namespace ETHotfix
                 return CommonError(ErrType.GodRegion_No_Host);
             }
             args.Set(DK.Plaza.ActorId, role.ActorId);
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionRequestGrayerArgee
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionRequestGrayerArgee
                 , args);
-            return result;
         }
         public static async ETTask<DData> CMD_GODREGION_REQUEST_GRAYER_REFUES(this CastlePeakComponent self,
           Role role, DData args)
@@ -1325,9 +1314,8 @@ namespace ETHotfix
                 return CommonError(ErrType.GodRegion_No_Host);
             }
             args.Set(DK.Plaza.ActorId, role.ActorId);
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionRequestGrayerRefuse
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionRequestGrayerRefuse
                 , args);
-            return result;
         }
         public static async ETTask<DData> CMD_GODREGION_REQUEST_GRAYER_ARGEE_REFUES_ALL(this CastlePeakComponent self,
           Role role, DData args)
@@ -1341,9 +1329,8 @@ namespace ETHotfix
                 return CommonError(ErrType.GodRegion_No_Host);
             }
             args.Set(DK.Plaza.ActorId, role.ActorId);
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionRequestGrayerAndRefuesAll
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionRequestGrayerAndRefuesAll
                 , args);
-            return result;
         }
         public static async ETTask<DData> CMD_GODREGION_REQUEST_GRAYER_CANCEL(this CastlePeakComponent self,
           Role role, DData args)
@@ -1357,9 +1344,8 @@ namespace ETHotfix
                 return CommonError(ErrType.GodRegion_No_Host);
             }
             args.Set(DK.Plaza.ActorId, role.ActorId);
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionRequestGrayerCancel
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionRequestGrayerCancel
                 , args);
-            return result;
         }
         public static async ETTask<DData> CMD_GODREGION_OVER_BLESSING(this CastlePeakComponent self,
             Role role, DData args)
@@ -1401,9 +1387,8 @@ namespace ETHotfix
             {
                 return CommonError(ErrType.GodRegion_No_Host);
             }
-            var result = await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionShowHostReward
+            return await Api.Zone.SendZone(self.GetGodHostVersion(), (ushort)ZMI.GodRegionShowHostReward
                 , new DData(DK.Plaza.ActorId, role.ActorId));
-            return result;
         }
         public static async ETTask<DData> CMD_GODREGION_GET_HOST_REWARD(this CastlePeakComponent self,
             Role role, DData args)

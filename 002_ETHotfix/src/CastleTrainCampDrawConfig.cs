@@ -36,26 +36,26 @@ namespace ETHotfix
         private List<CastleTrainCampDrawConfig> m_Low;
         private List<CastleTrainCampDrawConfig> m_High;
 
-        public int LowTotalWight { get; private set; }
-        public int HightTotalWight { get; private set; }
+        public int LowTotalWeight { get; private set; }
+        public int HighTotalWeight { get; private set; }
 
         protected override void OnInitialized()
         {
             base.OnInitialized();
             m_Low = new List<CastleTrainCampDrawConfig>();
             m_High = new List<CastleTrainCampDrawConfig>();
-            LowTotalWight = HightTotalWight = 0;
+            LowTotalWeight = HighTotalWeight = 0;
             foreach (CastleTrainCampDrawConfig config in dict.Values)
             {
                 if (config.IsLow)
                 {
                     m_Low.Add(config);
-                    LowTotalWight += config.Weight;
+                    LowTotalWeight += config.Weight;
                 }
                 else
                 {
                     m_High.Add(config);
-                    HightTotalWight += config.Weight;
+                    HighTotalWeight += config.Weight;
                 }
             }
         }

@@ -44,17 +44,17 @@ namespace ETHotfix
             }
 
             var state = timer.State;
-            // Vote states are checked first; any state that is not a vote state, 1 or 15 is
+            // Vote states are checked first; any state that is not a vote state, Start or Finish is
             // ignored.
             if (ZoneCupState.IsVote(state))
             {
                 self.OnVote(timer);
             }
-            else if (1 == state)
+            else if (ZoneCupState.Start == state)
             {
                 self.OnStart(timer);
             }
-            else if (15 == state)
+            else if (ZoneCupState.Finish == state)
             {
                 self.OnFinish(timer);
             }
@@ -78,7 +78,7 @@ namespace ETHotfix
             self.Trace($"广播发放第{round}轮竞猜币");
 
             // broadcast
-            PlayerComponent.Instance.BroadcastAction(_ => { self.SyncVote(_, version, round); }, "SyncVote");
+            PlayerComponent.Instance.BroadcastAction(role => { self.SyncVote(role, version, round); }, "SyncVote");
 
             // 气泡
             BulletChatComponentSystem.Cleanup(BulletChatComponent.Instance, 1);
@@ -165,15 +165,15 @@ namespace ETHotfix
 
             // Team edits are forwarded only while the timer is in state range 1..2 or 10..11, end
             // excluded; elsewhere the call returns silently.
-            if (!self.Timer.IsInRangeNoEnd(1, 2) &&
-                !self.Timer.IsInRangeNoEnd(10, 11))
+            if (!self.Timer.IsInRangeNoEnd(ZoneCupState.Start, ZoneCupState.Group) &&
+                !self.Timer.IsInRangeNoEnd(ZoneCupState.FinalPrepare, ZoneCupState.Final))
             {
                 return;
             }
 
             var request = new DData(
-                $"guid", role.Guid,
-                $"team", role.Player.GetTeamDb(TeamType.ZoneCup));
+                "guid", role.Guid,
+                "team", role.Player.GetTeamDb(TeamType.ZoneCup));
 
             await Api.Zone.SendZone(self.GetCupVersion(), (ushort)RpcMessages.ZONECUP_UPDATE_TEAM, request);
         }
@@ -375,7 +375,7 @@ namespace ETHotfix
         {
             // 3s 冷却 & 首次必拉 & 二次拉取
             if (DateMgr.Game.Now - self.VoteCookie <= 3 &&
-                (self.VoteList.Length > 6 || !self.Timer.IsGreaterOrEqual(4112)))
+                (self.VoteList.Length > ZoneCupState.GroupRounds || !self.Timer.IsGreaterOrEqual(4112)))
             {
                 return;
             }
@@ -404,7 +404,7 @@ namespace ETHotfix
             int round = args.QueryInt("round");
 
             // Rounds are numbered 1 to 12 and also index VoteStates.
-            if (round <= 0 || round > 12)
+            if (round <= 0 || round > ZoneCupState.Rounds)
             {
                 return ResponseUtil.CommonError(string.Empty);
             }
@@ -451,7 +451,7 @@ namespace ETHotfix
             }
 
             return await Api.Zone.SendZone(self.GetCupVersion(), (ushort)RpcMessages.ZONECUP_MY_MATCH, new DData(
-                $"guid", role.Guid));
+                "guid", role.Guid));
         }
 
         /// <summary>
@@ -465,15 +465,15 @@ namespace ETHotfix
                 return ResponseUtil.CommonError(ZoneCupInfo.Unavailable);
             }
 
-            if (!self.Timer.IsInRangeNoEnd(1, 2) &&
-                !self.Timer.IsInRangeNoEnd(10, 11))
+            if (!self.Timer.IsInRangeNoEnd(ZoneCupState.Start, ZoneCupState.Group) &&
+                !self.Timer.IsInRangeNoEnd(ZoneCupState.FinalPrepare, ZoneCupState.Final))
             {
                 return ResponseUtil.CommonError(ZoneCupInfo.Unavailable);
             }
 
             var request = new DData(
-                $"guid", role.Guid,
-                $"team", role.Player.GetTeamDb(TeamType.ZoneCup));
+                "guid", role.Guid,
+                "team", role.Player.GetTeamDb(TeamType.ZoneCup));
 
             return await Api.Zone.SendZone(self.GetCupVersion(), (ushort)RpcMessages.ZONECUP_UPDATE_TEAM, request);
         }
@@ -512,10 +512,9 @@ namespace ETHotfix
         public static async ETTask<DData> CMD_ZONECUP_DAN_RANK(
             this CupMatchComponent self, Role role, DData args)
         {
-            var result = await Api.Zone.SendZone(self.GetCupVersion(),
+            return await Api.Zone.SendZone(self.GetCupVersion(),
                 (ushort)RpcMessages.ZONECUP_DAN_RANK, new DData(
-                    $"role", role.ActorId));
-            return result;
+                    "role", role.ActorId));
         }
 
         /// <summary>
@@ -556,7 +555,7 @@ namespace ETHotfix
             self.LastNumber = args.QueryInt("last");
 
             // broadcast
-            PlayerComponent.Instance.BroadcastAction(_ => { self.Sync(_, updated: true); }, "SyncRemote");
+            PlayerComponent.Instance.BroadcastAction(role => { self.Sync(role, updated: true); }, "SyncRemote");
 
             // done
             await ETTask.CompletedTask;
@@ -856,17 +855,17 @@ namespace ETHotfix
             }
 
             // 碎片
-            role.GiveBonus((int)BonusType.ZoneDanWorship, num, "跨服段位赛");
+            role.GiveBonus(BonusType.ZoneDanWorship, num, "跨服段位赛");
 
             return new DData(
-                $"num", num);
+                "num", num);
         }
 
         public static async ETTask<DData> CMD_ZONEDAN_DAILY_REWARD(this CupMatchComponent self, Role role, DData args)
         {
             var info = role.ZoneDanInfo;
-            var battle = info.BattleCount;
-            var win = info.WinCount;
+            var battleCount = info.BattleCount;
+            var winCount = info.WinCount;
             foreach (var config in ZoneDanDailyTaskConfigCategory.Instance.Values)
             {
                 if (info.IsDailyReward(config.Id))
@@ -878,7 +877,7 @@ namespace ETHotfix
                 {
                     case DailyTaskType.ZONEDAN_BATTLE_TIME:
                     {
-                        if (battle < config.NeedValue)
+                        if (battleCount < config.NeedValue)
                         {
                             // A battle-count goal that is not yet reached moves straight on to the
                             // next config.
@@ -892,7 +891,7 @@ namespace ETHotfix
                     }
                     case DailyTaskType.ZONEDAN_WIN_TIME:
                     {
-                        if (win >= config.NeedValue)
+                        if (winCount >= config.NeedValue)
                         {
                             role.GiveBonus(config.GetBonusInfos(), "跨服段位赛");
                             info.SetDailyReward(config.Id);

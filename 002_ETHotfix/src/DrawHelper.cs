@@ -112,7 +112,7 @@ namespace ETHotfix
 			// The forced ten-draw guard only applies to box 4.
 			bool enableMythicTenGuard = box == 4;
 			// 红色产出分布，key=该玩家开到的红英魂个数
-			Dictionary<int, int> perQuality = new Dictionary<int, int>();
+			Dictionary<int, int> playersByRedCount = new Dictionary<int, int>();
 
 			int totalRedUnits = 0;
 			int maxTimesPerPlayer = 0;
@@ -126,22 +126,22 @@ namespace ETHotfix
 				HeroSpiritBoxState playerState = default;
 				// For box 4 the forced guard fires on a random draw between the 1st and 5th; -1
 				// turns it off.
-				int mythicTenGuardViewerRemaining = enableMythicTenGuard ? rng.Next(5) + 1 : -1;
+				int mythicTenGuardRemaining = enableMythicTenGuard ? rng.Next(5) + 1 : -1;
 				int redUnitsThisPlayer = 0;
 
 				for (int time = 0; time < times; time++)
 				{
 					bool mythicTenGuard = false;
-					if (mythicTenGuardViewerRemaining > 0)
+					if (mythicTenGuardRemaining > 0)
 					{
-						mythicTenGuardViewerRemaining--;
+						mythicTenGuardRemaining--;
 					}
 					// When the countdown reaches zero this draw is forced, and the counter is set
 					// to -1 so the guard fires at most once per player.
-					if (enableMythicTenGuard && mythicTenGuardViewerRemaining == 0)
+					if (enableMythicTenGuard && mythicTenGuardRemaining == 0)
 					{
 						mythicTenGuard = true;
-						mythicTenGuardViewerRemaining = -1;
+						mythicTenGuardRemaining = -1;
 					}
 
 					int quality = HeroSpiritBoxGuard.ResolveQuality(box, weights, guardWeights, rng, ref playerState, mythicTenGuard, out HeroSpiritBoxDrawLog log);
@@ -159,7 +159,7 @@ namespace ETHotfix
 
 				// The histogram key is the number of reds a player got, and the value is how many
 				// players got that number.
-				perQuality.AddValue(redUnitsThisPlayer, 1);
+				playersByRedCount.AddValue(redUnitsThisPlayer, 1);
 				totalRedUnits += redUnitsThisPlayer;
 				if (redUnitsThisPlayer < minRedUnitsPerPlayer) minRedUnitsPerPlayer = redUnitsThisPlayer;
 				if (redUnitsThisPlayer > maxRedUnitsPerPlayer) maxRedUnitsPerPlayer = redUnitsThisPlayer;
@@ -174,12 +174,12 @@ namespace ETHotfix
 			if (players > 1)
 			{
 				str += "红色英魂个数\t玩家数\t占比\n";
-				List<int> keys = new List<int>(perQuality.Keys);
+				List<int> keys = new List<int>(playersByRedCount.Keys);
 				keys.Sort();
 				for (int i = 0; i < keys.Count; i++)
 				{
 					int k = keys[i];
-					int playerCount = perQuality[k];
+					int playerCount = playersByRedCount[k];
 					str += $"{k}\t{playerCount}\t{100f * playerCount / players:F2}%\n";
 				}
 			}
@@ -247,7 +247,7 @@ namespace ETHotfix
 				}
 				else
 				{
-					var tipLog = $"{GetQalityTip((Quality)kv.Key)}共{kv.Value}次，几率为：{100f * kv.Value / total}%";
+					var tipLog = $"{GetQualityTip((Quality)kv.Key)}共{kv.Value}次，几率为：{100f * kv.Value / total}%";
 
 					if (kv.Key < 66 && kv.Key.IsQualityGreaterOrEqual(Quality.Orange))
 					{
@@ -280,39 +280,39 @@ namespace ETHotfix
 		public void Debug_DrawThemeWish(int times, int groupId, int hero, int channel, bool isAccu = true)
 		{
 			Dictionary<int, int> results = new Dictionary<int, int>();
-			int heroAccu = 0;       // 每次抽奖英雄间隔数
+			int totalDraws = 0;       // 每次抽奖英雄间隔数
 			// Key 0 is the hero pity counter, and -1 turns hero pity off for the whole run. Other
 			// keys are counters for single pool entries.
 			Dictionary<int, int> heroAccuGroup = new Dictionary<int, int>(); // 记录各个组别的独立保底次数 key为0 value为计数 若为-1则关闭当前卡池保底（1抽用）
 			heroAccuGroup.Add(0, isAccu ? 0 : -1);
 			string logMsg = string.Empty;
 
-			int totalHeroCount = 0;
-			int droughtHero = 0;
+			int lastDrawTimes = 0;
+			int nextGuardTimes = 0;
 
 			for (int i = 0; i < times; i++)
 			{
 				// Each call simulates one ten-draw, so the total number of draws is times*10.
-				TryDebugThemeWish(results, groupId, hero, channel, ref heroAccu, ref heroAccuGroup, ref totalHeroCount, ref droughtHero);
+				TryDebugThemeWish(results, groupId, hero, channel, ref totalDraws, ref heroAccuGroup, ref lastDrawTimes, ref nextGuardTimes);
 			}
 
 			int total = times * 10;
 			
 			// 确定渠道 展示
-			string chaName=string.Empty;
+			string channelName=string.Empty;
 			switch (channel)
 			{
 				case 0:
-					chaName="国服";
+					channelName="国服";
 					break;
 				case 1:
-					chaName="韩服";
+					channelName="韩服";
 					break;
 				case 2:
-					chaName="港服";
+					channelName="港服";
 					break;
 			}
-			Log.Warning($"{times * 10}次主题招募[{groupId}-{hero}]结果:     渠道:{chaName}");
+			Log.Warning($"{times * 10}次主题招募[{groupId}-{hero}]结果:     渠道:{channelName}");
 			
 			List<int> keyList = new List<int>(results.Keys);
 			
@@ -322,8 +322,8 @@ namespace ETHotfix
 			for (int i = 0; i < drawProps.Count; i++)
 			{
 				// 用id和数量组合作为keyvalue 用于匹配之前统计抽奖记录的字典
-				int kk = drawProps[i].Index == 0 ? 0 : Math.Max(drawProps[i].Num, 1) * 100000 + drawProps[i].ItemId;
-				poolDict[kk] = drawProps[i];
+				int poolKey = drawProps[i].Index == 0 ? 0 : Math.Max(drawProps[i].Num, 1) * 100000 + drawProps[i].ItemId;
+				poolDict[poolKey] = drawProps[i];
 			}
 			
 			SortHelper.SortQ(keyList, a => {
@@ -363,14 +363,14 @@ namespace ETHotfix
 
 
 		/// <summary>
-		/// The parameter names do not match what callers pass: total is the running draw count,
+		/// Parameters: total is the running draw count,
 		/// heroAccu holds the pity counters, lastDrawTimes is the draw gap of the previous hero,
 		/// and nextGuardTimes is the shortened pity for the next cycle.
 		/// </summary>
 		private void TryDebugThemeWish(Dictionary<int, int> dict, int groupId, int hero, int channel, ref int total, ref Dictionary<int, int> heroAccu, ref int lastDrawTimes, ref int nextGuardTimes)
 		{
 			var config = WishDrawPropConfigCategory.Instance.GetPool(groupId, hero, 0);
-			int num = 10;
+			int drawCount = 10;
 			var drawTimes = new Dictionary<int, int>();
 			for (int j = 0, count = config.Count; j < count; j++)
 			{
@@ -392,17 +392,17 @@ namespace ETHotfix
 			}
 
 			var wishDrawHeroConfig = WishDrawHeroConfigCategory.Instance.GetConfig(groupId, hero);
-			int[] cardIndex = new int[num];
+			int[] cardIndex = new int[drawCount];
 
 			// The local times counter is the hero pity. It is read from key 0 and written back at
 			// the end; it is -1 when pity is off.
 			int times = heroAccu[0];
-			int guardTiems = wishDrawHeroConfig.GuradTimes;
+			int guardTimes = wishDrawHeroConfig.GuradTimes;
 
-			string log =$"保底{guardTiems}";
+			string log =$"保底{guardTimes}";
 
 		
-			for (int t = 0; t < num; t++)
+			for (int t = 0; t < drawCount; t++)
 			{
 				bool isGuarantee = false;
 				WishDrawPropConfig prop = null;
@@ -412,7 +412,7 @@ namespace ETHotfix
 					times = times + 1;
 					// After a guaranteed hero, the next cycle may use a shorter pity
 					// nextGuardTimes, but never one longer than the configured GuradTimes.
-					var needHero = nextGuardTimes > 0 ? Math.Min(nextGuardTimes, guardTiems):guardTiems;
+					var needHero = nextGuardTimes > 0 ? Math.Min(nextGuardTimes, guardTimes):guardTimes;
 					if (times >=  needHero ) // 保底抽到
 					{
 						prop = config[0];
@@ -435,11 +435,9 @@ namespace ETHotfix
 					{
 						// Other channels use guard/2-15 as the cutoff instead, so with a guard of
 						// 120 the cutoff is 45.
-						lucky = (lastDrawTimes == 0 || lastDrawTimes >= guardTiems/2-15) ? 0 : 1; // 80抽里面英雄数量其实已经确定了5个 时间均匀一下开  45抽到概率降低首抽 75%和50%
+						lucky = (lastDrawTimes == 0 || lastDrawTimes >= guardTimes/2-15) ? 0 : 1; // 80抽里面英雄数量其实已经确定了5个 时间均匀一下开  45抽到概率降低首抽 75%和50%
 					}
 
-					string slt = lastDrawTimes.ToString();
-					int total2 = total;
 					prop = RandomX.I.Select(config, (p, i) =>
 					{
 						if (channel == 1) // 如果是韩服直接返回权重
@@ -462,7 +460,7 @@ namespace ETHotfix
 									var val = p.Weight - (int)(p.Weight * 0.50f) * lucky;
 									return val;
 								}
-								else if (drawTimes[i] >= guardTiems - 20) // 100-120 概率3倍
+								else if (drawTimes[i] >= guardTimes - 20) // 100-120 概率3倍
 								{
 									var val = p.Weight * 3;
 									return val;
@@ -488,25 +486,25 @@ namespace ETHotfix
 						{
 							if (p.Index == 0)
 							{
-								// temp2 is the upper end of the 25% band, picked for known guard
+								// reducedBandEnd is the upper end of the 25% band, picked for known guard
 								// counts; any other guard gives guard/4+10, so a guard of 100
 								// gives 35.
-								int temp2 = 45;
-								if (guardTiems == 80)
+								int reducedBandEnd = 45;
+								if (guardTimes == 80)
 								{
-									temp2 = 30;
+									reducedBandEnd = 30;
 								}
-								else if (guardTiems == 120)
+								else if (guardTimes == 120)
 								{
-									temp2 = 40;
+									reducedBandEnd = 40;
 								}
-								else if (guardTiems == 140)
+								else if (guardTimes == 140)
 								{
-									temp2 = 45;
+									reducedBandEnd = 45;
 								}
 								else
 								{
-									temp2 = guardTiems / 4 + 10;
+									reducedBandEnd = guardTimes / 4 + 10;
 								}
 
 
@@ -517,19 +515,19 @@ namespace ETHotfix
 									var val = (int)(p.Weight * 0.25f);
 									return val;
 								}
-								else if (drawTimes[i] < temp2) //20-45 降低25%
+								else if (drawTimes[i] < reducedBandEnd) //20-45 降低25%
 								{
 									// In the middle band the weight is 75%, and with lucky it
 									// becomes 50%: 100 gives 75, or 50 with lucky.
 									var val = (int)(p.Weight * 0.75f) - (int)(p.Weight * 0.25f) * lucky;
 									return val;
 								}
-								else if(drawTimes[i] < temp2 + 20) //45-65 降低50%
+								else if(drawTimes[i] < reducedBandEnd + 20) //45-65 降低50%
 								{
 									var val = p.Weight - (int)(p.Weight * 0.50f) * lucky;
 									return val;
 								}
-								else if (drawTimes[i] >= guardTiems - 20) // 100-120 概率3倍
+								else if (drawTimes[i] >= guardTimes - 20) // 100-120 概率3倍
 								{
 									var val = p.Weight * 3;
 									return val;
@@ -623,21 +621,21 @@ namespace ETHotfix
 		{
 			// The per-draw-type value is handed to DrawParam's second argument; Friend uses 0 and
 			// any other type keeps 0.
-			var prop = 0;
+			var normalGuard = 0;
 			switch (drawType)
 			{
 				case DrawType.None:
-					prop = 20;
+					normalGuard = 20;
 					break;
 				case DrawType.Race:
-					prop = 30;
+					normalGuard = 30;
 					break;
 				case DrawType.Friend:
-					prop = 0;
+					normalGuard = 0;
 					break;
 			}
 
-			var param = new DrawParam(0, prop);
+			var param = new DrawParam(0, normalGuard);
 			var nums = new int[10];
 			var exDrawTypes = new ExDrawType[10];
 			// Only DrawType.None turns on the purple floor, where the last card of a ten-draw with
@@ -726,7 +724,7 @@ namespace ETHotfix
 			Log.Warning($"{times * 10}次 {GetDrawTypeTip(drawType)}{(isAccu ? "" : "不带保底")} 结果:");
 			foreach (var kv in dict)
 			{
-				var tipLog = $"{GetQalityTip((Quality)kv.Key)}共{kv.Value}次，几率为：{100f * kv.Value / total}%";
+				var tipLog = $"{GetQualityTip((Quality)kv.Key)}共{kv.Value}次，几率为：{100f * kv.Value / total}%";
 
 				if (kv.Key < 66 && kv.Key.IsQualityGreaterOrEqual(Quality.Orange))
 				{
@@ -881,7 +879,7 @@ namespace ETHotfix
 			ExDrawType exDrawType;
 			var random = RandomX.I;
 			Dictionary<int, List<int>> drawPool = PlayerExtension.GetDimmingDrawPool(true);
-			var weights = DrawUnitPropConfigCategory.Instance.GetDrawWeights(total, 3, drawType);
+			var weights = DrawUnitPropConfigCategory.Instance.GetDrawWeights(total, (int)Quality.Orange, drawType);
 			DrawRacePropConfig config;
 			Dictionary<int, List<int>> drawPool2;
 			if (race == UnitRace.Demigod || race == UnitRace.Darkin)
@@ -896,12 +894,12 @@ namespace ETHotfix
 			}
 
 			int dimmingProp = config.DimmingProp;
-			Dictionary<int, int> ssMtp = null;
+			Dictionary<int, int> drawnCardCounts = null;
 			for (int j = 0; j < times; j++)
 			{
 				// Both counters rise before the draw, so a guard of N triggers on the Nth draw
 				// since the last reset.
-				int num1 = param.NormalTimes++;
+				param.NormalTimes++;
 				param.SpecialTimes++;
 				int drawCard = 0;
 				int eqCount = 0;
@@ -919,14 +917,13 @@ namespace ETHotfix
 				}
 
 				var totalProp = config.GetTotalProp();
-				var num2 = random.Next(totalProp);
-				int prop1 = config.DimmingProp;
+				var roll = random.Next(totalProp);
+				int bandEnd = config.DimmingProp;
 				// exDrawType was just set to None, so only the roll against DimmingProp can send a
 				// draw down this branch.
-				if ((config.DimmingProp != 0 && num2 < prop1) || exDrawType == ExDrawType.Dimming)
+				if ((config.DimmingProp != 0 && roll < bandEnd) || exDrawType == ExDrawType.Dimming)
 				{
-					var num3 = 3;
-					drawCard = Instance.Debug_Select(drawPool[num3], ssMtp, weights, ExDrawType.Dimming, random);
+					drawCard = Instance.Debug_Select(drawPool[(int)Quality.Orange], drawnCardCounts, weights, ExDrawType.Dimming, random);
 					param.NormalTimes = 0;
 					dict.AddValue(0, 1);
 				}
@@ -940,9 +937,8 @@ namespace ETHotfix
 						if ((random.Select(config.GuardProp, -1) == 0) | mat)
 						{
 							dict.AddValue(1, 1);
-							var drawQuality2 = 3;
 							exDrawType = ExDrawType.Dimming;
-							drawCard = Instance.Debug_Select(drawPool2[drawQuality2], ssMtp, weights, exDrawType, random);
+							drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, exDrawType, random);
 							param.NormalTimes = 0;
 							mat = false;
 						}
@@ -958,24 +954,22 @@ namespace ETHotfix
 					else
 					{
 						dict.AddValue(1, 1);
-						var drawQuality2 = 3;
 						exDrawType = ExDrawType.SSS;
-						drawCard = Instance.Debug_Select(drawPool2[drawQuality2], ssMtp, weights, exDrawType, random);
+						drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, exDrawType, random);
 						param.NormalTimes = 0;
 					}
 				}
 				else
 				{
-					// Each branch adds its prop to prop1, so num2 falls into cumulative bands in
+					// Each branch adds its prop to bandEnd, so roll falls into cumulative bands in
 					// this fixed order; changing the order changes which outcome each roll maps
 					// to.
-					prop1 += orangeProp;
-					if (orangeProp != 0 && num2 < prop1)
+					bandEnd += orangeProp;
+					if (orangeProp != 0 && roll < bandEnd)
 					{
 						dict.AddValue(3, 1);
-						var num3 = 3;
 						exDrawType = config.Id == 2 ? ExDrawType.Dimming : ExDrawType.SSS;
-						drawCard = Instance.Debug_Select(drawPool2[num3], ssMtp, weights, exDrawType, random);
+						drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, exDrawType, random);
 						param.NormalTimes = 0;
 						if (config.Id == 2)
 						{
@@ -985,26 +979,24 @@ namespace ETHotfix
 					}
 					else
 					{
-						prop1 += config.SSOrangeHeroProp;
-						if ((config.SSOrangeHeroProp != 0 && num2 < prop1))
+						bandEnd += config.SSOrangeHeroProp;
+						if ((config.SSOrangeHeroProp != 0 && roll < bandEnd))
 						{
 							dict.AddValue(4, 1);
-							var num3 = 3;
-							drawCard = Instance.Debug_Select(drawPool2[num3], ssMtp, weights, ExDrawType.SS, random);
+							drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, ExDrawType.SS, random);
 						}
 						else
 						{
-							prop1 += config.OrangeHeroProp;
-							if (config.OrangeHeroProp != 0 && num2 < prop1)
+							bandEnd += config.OrangeHeroProp;
+							if (config.OrangeHeroProp != 0 && roll < bandEnd)
 							{
 								dict.AddValue(5, 1);
-								var num3 = 3;
-								drawCard = Instance.Debug_Select(drawPool2[num3], ssMtp, weights, ExDrawType.None, random);
+								drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, ExDrawType.None, random);
 							}
 							else
 							{
-								prop1 += config.QualityItemProp;
-								if (config.QualityItemProp != 0 && num2 < prop1)
+								bandEnd += config.QualityItemProp;
+								if (config.QualityItemProp != 0 && roll < bandEnd)
 								{
 									dict.AddValue(6, 1);
 									eqCount = 1;
@@ -1020,14 +1012,14 @@ namespace ETHotfix
 								}
 								else
 								{
-									prop1 += config.OrangeChipProp;
+									bandEnd += config.OrangeChipProp;
 									// The special guard steps in here, giving a chip when the roll
 									// falls past the chip band once SpecialTimes reaches
 									// SpecialGuard.
-									if ((config.OrangeChipProp != 0 && num2 < prop1) ||
+									if ((config.OrangeChipProp != 0 && roll < bandEnd) ||
 										(param.SpecialGuard != 0 && param.SpecialTimes >= param.SpecialGuard))
 									{
-										if (config.OrangeChipProp != 0 && num2 < prop1)
+										if (config.OrangeChipProp != 0 && roll < bandEnd)
 										{
 											dict.AddValue(7, 1);
 										}
@@ -1049,20 +1041,20 @@ namespace ETHotfix
 									}
 									else
 									{
-										prop1 += config.PurpleHeroProp;
-										if (config.PurpleHeroProp != 0 && num2 < prop1)
+										bandEnd += config.PurpleHeroProp;
+										if (config.PurpleHeroProp != 0 && roll < bandEnd)
 										{
 											dict.AddValue(8, 1);
-											drawQuality = 2;
-											drawCard = Instance.Debug_Select(drawPool2[drawQuality], ssMtp, null, ExDrawType.None, random);
+											drawQuality = (int)Quality.Purple;
+											drawCard = Instance.Debug_Select(drawPool2[drawQuality], drawnCardCounts, null, ExDrawType.None, random);
 										}
 										else
 										{
-											prop1 += config.PurpleChipProp;
-											// The last band tests num2 against totalProp, which
+											bandEnd += config.PurpleChipProp;
+											// The last band tests roll against totalProp, which
 											// always holds, so any roll left over becomes a purple
 											// chip when PurpleChipProp is nonzero.
-											if (config.PurpleChipProp != 0 && num2 <= totalProp)
+											if (config.PurpleChipProp != 0 && roll <= totalProp)
 											{
 												dict.AddValue(9, 1);
 												eqCount = config.PurpleChipCount;
@@ -1080,17 +1072,17 @@ namespace ETHotfix
 				// the weight of repeats within the block.
 				if (times > 1)
 				{
-					if (ssMtp == null)
+					if (drawnCardCounts == null)
 					{
-						ssMtp = Pools.GetDict<int, int>();
+						drawnCardCounts = Pools.GetDict<int, int>();
 					}
 
-					ssMtp.AddValue(drawCard, 1);
+					drawnCardCounts.AddValue(drawCard, 1);
 				}
 			}
 
-			// ssMtp stays null for single draws, so Release receives null then.
-			Pools.Release(ssMtp);
+			// drawnCardCounts stays null for single draws, so Release receives null then.
+			Pools.Release(drawnCardCounts);
 		}
 
 		/// <summary>
@@ -1212,7 +1204,7 @@ namespace ETHotfix
 			var random = RandomX.I;
 
 			Dictionary<int, List<int>> drawPool = PlayerExtension.GetDimmingDrawPool(true);
-			var weights = DrawUnitPropConfigCategory.Instance.GetDrawWeights(total, 3, drawType);
+			var weights = DrawUnitPropConfigCategory.Instance.GetDrawWeights(total, (int)Quality.Orange, drawType);
 			DrawRacePropConfig config;
 			Dictionary<int, List<int>> drawPool2;
 			if (race == UnitRace.Demigod || race == UnitRace.Darkin)
@@ -1227,10 +1219,10 @@ namespace ETHotfix
 			}
 
 			int dimmingProp = config.DimmingProp;
-			Dictionary<int, int> ssMtp = null;
+			Dictionary<int, int> drawnCardCounts = null;
 			for (int j = 0; j < times; j++)
 			{
-				int num1 = param.NormalTimes++;
+				param.NormalTimes++;
 				param.SpecialTimes++;
 				int drawCard = 0;
 				int eqCount = 0;
@@ -1242,12 +1234,11 @@ namespace ETHotfix
 				var orangeProp = config.SSSOrangeHeroProp;
 
 				var totalProp = config.GetTotalProp();
-				var num2 = random.Next(totalProp);
-				int prop1 = config.DimmingProp;
-				if ((config.DimmingProp != 0 && num2 < prop1) || exDrawType == ExDrawType.Dimming)
+				var roll = random.Next(totalProp);
+				int bandEnd = config.DimmingProp;
+				if ((config.DimmingProp != 0 && roll < bandEnd) || exDrawType == ExDrawType.Dimming)
 				{
-					var num3 = 3;
-					drawCard = Instance.Debug_Select(drawPool[num3], ssMtp, weights, ExDrawType.Dimming, random);
+					drawCard = Instance.Debug_Select(drawPool[(int)Quality.Orange], drawnCardCounts, weights, ExDrawType.Dimming, random);
 					param.NormalTimes = 0;
 					dict.AddValue(0, 1);
 				}
@@ -1259,9 +1250,8 @@ namespace ETHotfix
 						if ((random.Select(config.GuardProp, -1) == 0))
 						{
 							dict.AddValue(1, 1);
-							var drawQuality2 = 3;
 							exDrawType = ExDrawType.Dimming;
-							drawCard = Instance.Debug_Select(drawPool2[drawQuality2], ssMtp, weights, exDrawType, random);
+							drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, exDrawType, random);
 							param.NormalTimes = 0;
 						}
 						else
@@ -1275,21 +1265,19 @@ namespace ETHotfix
 					else
 					{
 						dict.AddValue(1, 1);
-						var drawQuality2 = 3;
 						exDrawType = ExDrawType.SSS;
-						drawCard = Instance.Debug_Select(drawPool2[drawQuality2], ssMtp, weights, exDrawType, random);
+						drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, exDrawType, random);
 						param.NormalTimes = 0;
 					}
 				}
 				else
 				{
-					prop1 += orangeProp;
-					if (orangeProp != 0 && num2 < prop1)
+					bandEnd += orangeProp;
+					if (orangeProp != 0 && roll < bandEnd)
 					{
 						dict.AddValue(3, 1);
-						var num3 = 3;
 						exDrawType = config.Id == 2 ? ExDrawType.Dimming : ExDrawType.SSS;
-						drawCard = Instance.Debug_Select(drawPool2[num3], ssMtp, weights, exDrawType, random);
+						drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, exDrawType, random);
 						param.NormalTimes = 0;
 						if (config.Id == 2)
 						{
@@ -1298,26 +1286,24 @@ namespace ETHotfix
 					}
 					else
 					{
-						prop1 += config.SSOrangeHeroProp;
-						if ((config.SSOrangeHeroProp != 0 && num2 < prop1))
+						bandEnd += config.SSOrangeHeroProp;
+						if ((config.SSOrangeHeroProp != 0 && roll < bandEnd))
 						{
 							dict.AddValue(4, 1);
-							var num3 = 3;
-							drawCard = Instance.Debug_Select(drawPool2[num3], ssMtp, weights, ExDrawType.SS, random);
+							drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, ExDrawType.SS, random);
 						}
 						else
 						{
-							prop1 += config.OrangeHeroProp;
-							if (config.OrangeHeroProp != 0 && num2 < prop1)
+							bandEnd += config.OrangeHeroProp;
+							if (config.OrangeHeroProp != 0 && roll < bandEnd)
 							{
 								dict.AddValue(5, 1);
-								var num3 = 3;
-								drawCard = Instance.Debug_Select(drawPool2[num3], ssMtp, weights, ExDrawType.None, random);
+								drawCard = Instance.Debug_Select(drawPool2[(int)Quality.Orange], drawnCardCounts, weights, ExDrawType.None, random);
 							}
 							else
 							{
-								prop1 += config.QualityItemProp;
-								if (config.QualityItemProp != 0 && num2 < prop1)
+								bandEnd += config.QualityItemProp;
+								if (config.QualityItemProp != 0 && roll < bandEnd)
 								{
 									dict.AddValue(6, 1);
 									eqCount = 1;
@@ -1333,11 +1319,11 @@ namespace ETHotfix
 								}
 								else
 								{
-									prop1 += config.OrangeChipProp;
-									if ((config.OrangeChipProp != 0 && num2 < prop1) ||
+									bandEnd += config.OrangeChipProp;
+									if ((config.OrangeChipProp != 0 && roll < bandEnd) ||
 										(param.SpecialGuard != 0 && param.SpecialTimes >= param.SpecialGuard))
 									{
-										if (config.OrangeChipProp != 0 && num2 < prop1)
+										if (config.OrangeChipProp != 0 && roll < bandEnd)
 										{
 											dict.AddValue(7, 1);
 										}
@@ -1359,17 +1345,17 @@ namespace ETHotfix
 									}
 									else
 									{
-										prop1 += config.PurpleHeroProp;
-										if (config.PurpleHeroProp != 0 && num2 < prop1)
+										bandEnd += config.PurpleHeroProp;
+										if (config.PurpleHeroProp != 0 && roll < bandEnd)
 										{
 											dict.AddValue(8, 1);
-											drawQuality = 2;
-											drawCard = Instance.Debug_Select(drawPool2[drawQuality], ssMtp, null, ExDrawType.None, random);
+											drawQuality = (int)Quality.Purple;
+											drawCard = Instance.Debug_Select(drawPool2[drawQuality], drawnCardCounts, null, ExDrawType.None, random);
 										}
 										else
 										{
-											prop1 += config.PurpleChipProp;
-											if (config.PurpleChipProp != 0 && num2 <= totalProp)
+											bandEnd += config.PurpleChipProp;
+											if (config.PurpleChipProp != 0 && roll <= totalProp)
 											{
 												dict.AddValue(9, 1);
 												eqCount = config.PurpleChipCount;
@@ -1385,17 +1371,17 @@ namespace ETHotfix
 
 				if (times > 1)
 				{
-					if (ssMtp == null)
+					if (drawnCardCounts == null)
 					{
-						ssMtp = Pools.GetDict<int, int>();
+						drawnCardCounts = Pools.GetDict<int, int>();
 					}
 
-					ssMtp.AddValue(drawCard, 1);
+					drawnCardCounts.AddValue(drawCard, 1);
 				}
 
 			}
 
-			Pools.Release(ssMtp);
+			Pools.Release(drawnCardCounts);
 		}
 		#endregion
 		
@@ -1432,7 +1418,7 @@ namespace ETHotfix
 			Log.Warning($"{times * 10}次友情招募结果:");
 			foreach (var kv in dict)
 			{
-				var tipLog = $"{GetQalityTip((Quality)kv.Key)}共{kv.Value}次，几率为：{100f * kv.Value / total}%";
+				var tipLog = $"{GetQualityTip((Quality)kv.Key)}共{kv.Value}次，几率为：{100f * kv.Value / total}%";
 
 				if (kv.Key < 66 && kv.Key.IsQualityGreaterOrEqual(Quality.Orange))
 				{
@@ -1475,8 +1461,8 @@ namespace ETHotfix
 			// Only item 1810 follows the light/dark drought rule below.
 			bool isN = itemConfig.Id == 1810;
 			int dimmingIndex = -1;          // 是否使用光暗伙伴的标志位
-			int equipNotGotTimes = 0;       // 几次没出光暗了
-			List<List<int>> weights = new List<List<int>>();    // 其中一个池子的几率
+			int dimmingMissTimes = 0;       // 几次没出光暗了
+			List<List<int>> pools = new List<List<int>>();    // 其中一个池子的几率
 			List<int> proportion = new List<int>();             // 第一个池子占几率
 			List<int> pool;                                     // 获取池子
 			// The pools share 10000 points; each configured prop takes its share, and the
@@ -1491,7 +1477,7 @@ namespace ETHotfix
 				{
 					maxProp -= blueProp;
 					proportion.Add(blueProp);
-					weights.Add(pool);
+					pools.Add(pool);
 				}
 			}
 
@@ -1503,7 +1489,7 @@ namespace ETHotfix
 				{
 					maxProp -= prop;
 					proportion.Add(prop);
-					weights.Add(pool);
+					pools.Add(pool);
 				}
 			}
 
@@ -1515,7 +1501,7 @@ namespace ETHotfix
 				{
 					maxProp -= prop;
 					proportion.Add(prop);
-					weights.Add(pool);
+					pools.Add(pool);
 				}
 			}
 
@@ -1530,17 +1516,17 @@ namespace ETHotfix
 					dimmingIndex = proportion.Count;
 					maxProp -= prop;
 					proportion.Add(prop);
-					weights.Add(pool);
+					pools.Add(pool);
 				}
 			}
 
 			if (maxProp > 0)
 			{
-				pool = PlayerExtension.GetSoulStonePool(true, (int)quality, itemConfig.ChildType);
+				pool = PlayerExtension.GetSoulStonePool(true, quality, itemConfig.ChildType);
 				if (pool != null && pool.Count > 0)
 				{
 					proportion.Add(maxProp);
-					weights.Add(pool);
+					pools.Add(pool);
 				}
 			}
 
@@ -1561,7 +1547,7 @@ namespace ETHotfix
 				{
 					// For item 1810 the light/dark pool has weight 0 until more than 10 draws in a
 					// row have given no light/dark race, and then it gets its configured share.
-					if (equipNotGotTimes > 10)
+					if (dimmingMissTimes > 10)
 					{
 						proportion[dimmingIndex] = itemConfig.Other.QueryInt("DimmingProp");
 					}
@@ -1571,28 +1557,28 @@ namespace ETHotfix
 					}
 				}
 
-				var random = weights[RandomX.I.Select(proportion)];
-				var num4 = Instance.Debug_Select(random, null, weightsDict, ExDrawType.All);
-				var ucfg = UnitConfigCategory.Instance.Get(num4);
-				var ucfgQuality = ucfg.Quality;
-				dict.AddValue(ucfgQuality, 1);
-				if (ucfgQuality.IsQualityGreaterOrEqual(Quality.Orange))
+				var selectedPool = pools[RandomX.I.Select(proportion)];
+				var cardId = Instance.Debug_Select(selectedPool, null, weightsDict, ExDrawType.All);
+				var unitConfig = UnitConfigCategory.Instance.Get(cardId);
+				var unitQuality = unitConfig.Quality;
+				dict.AddValue(unitQuality, 1);
+				if (unitQuality.IsQualityGreaterOrEqual(Quality.Orange))
 				{
-					var unitEx = ucfg.GetUnitExDrawType();
-					logFrom += $"\n[第{i + 1}抽]获得 {GetExtDrawTypeTip(unitEx)} 卡牌[{UnitHelper.Instance.GetUnitTopName(num4)}] {(unitEx == ExDrawType.Dimming ? "***************" : "")}";
-					dictEx.AddValue(ucfg.GetUnitExDrawType(), 1);
+					var unitEx = unitConfig.GetUnitExDrawType();
+					logFrom += $"\n[第{i + 1}抽]获得 {GetExtDrawTypeTip(unitEx)} 卡牌[{UnitHelper.Instance.GetUnitTopName(cardId)}] {(unitEx == ExDrawType.Dimming ? "***************" : "")}";
+					dictEx.AddValue(unitConfig.GetUnitExDrawType(), 1);
 				}
 
 				if (isN)
 				{
-					var eqRace = UnitConfigCategory.Instance.GetUnitRace(num4);
-					if (eqRace == UnitRace.Demigod || eqRace == UnitRace.Darkin)
+					var unitRace = UnitConfigCategory.Instance.GetUnitRace(cardId);
+					if (unitRace == UnitRace.Demigod || unitRace == UnitRace.Darkin)
 					{
-						equipNotGotTimes = 0;
+						dimmingMissTimes = 0;
 					}
 					else
 					{
-						equipNotGotTimes += 1;
+						dimmingMissTimes += 1;
 					}
 				}
 			}
@@ -1601,7 +1587,7 @@ namespace ETHotfix
 			Log.Warning($"{total}次 [{itemId}] 招募结果:");
 			foreach (var kv in dict)
 			{
-				var tipLog = $"{GetQalityTip((Quality)kv.Key)}共{kv.Value}次，几率为：{100f * kv.Value / total}%";
+				var tipLog = $"{GetQualityTip((Quality)kv.Key)}共{kv.Value}次，几率为：{100f * kv.Value / total}%";
 
 				if (kv.Key < 66 && kv.Key.IsQualityGreaterOrEqual(Quality.Orange))
 				{
@@ -1631,14 +1617,14 @@ namespace ETHotfix
 			for (int i = 0; i < times; i++)
 			{
 				// 模拟抽卡 
-				var isD = CollectionUtil.Instance.IsDimmingRace(race);
+				var isDimmingRace = CollectionUtil.Instance.IsDimmingRace(race);
 				// For light/dark races 70% of draws give item 1520 directly; other races always
 				// draw a card.
-				var is70 = isD && random.Next(100) < 70;
+				var givesDimmingItem = isDimmingRace && random.Next(100) < 70;
 				int id = 0;
 
 				// 70%概率出光暗道具
-				if (is70)
+				if (givesDimmingItem)
 				{
 					id = 1520;    
 				}
@@ -1719,11 +1705,10 @@ namespace ETHotfix
 		{
 			int[] props = DrawPropConfigCategory.Instance.GetCommonProps((int)drawType);
 			// random has no null check and the default is null, so callers must pass a generator.
-			ExDrawType exDrawType = (ExDrawType)random.Select(props, -1);
-			return exDrawType;
+			return (ExDrawType)random.Select(props, -1);
 		}
 
-		public string GetQalityTip(Quality quality)
+		public string GetQualityTip(Quality quality)
 		{
 			string tip = string.Empty;
 			switch (quality)
@@ -1811,8 +1796,8 @@ namespace ETHotfix
 			// exDrawTypes; the loop below only turns qualities into card ids.
 			Instance.PreDraw(ref param, cards, exDrawTypes, drawType, random);
 			var drawPool = PlayerExtension.GetDrawPool(true, race);
-			var weights = DrawUnitPropConfigCategory.Instance.GetDrawWeights(totalTimes, 3, drawType);
-			Dictionary<int, int> ssMtp = null;
+			var weights = DrawUnitPropConfigCategory.Instance.GetDrawWeights(totalTimes, (int)Quality.Orange, drawType);
+			Dictionary<int, int> drawnCardCounts = null;
 			for (int i = 0; i < count; i++)
 			{
 				int index = i + 1;
@@ -1828,29 +1813,29 @@ namespace ETHotfix
 					drawQuality = cards[i];
 					if (drawQuality.IsQualityGreaterOrEqual(Quality.Orange))
 					{
-						drawCard = Instance.Debug_Select(drawPool[drawQuality], ssMtp, weights, exDrawType, random);
+						drawCard = Instance.Debug_Select(drawPool[drawQuality], drawnCardCounts, weights, exDrawType, random);
 						// When an orange sub-pool is empty Select returns 0, so the draw falls
 						// back to purple and draws again.
 						if (drawCard == 0)
 						{
-							Log.Error($"***{drawType}没有{GetQalityTip((Quality)drawQuality)}-{GetExtDrawTypeTip(exDrawType)}卡池***");
+							Log.Error($"***{drawType}没有{GetQualityTip((Quality)drawQuality)}-{GetExtDrawTypeTip(exDrawType)}卡池***");
 							drawQuality = (int)Quality.Purple;
 						}
 					}
 
 					if (drawCard == 0)
 					{
-						drawCard = Instance.Debug_Select(drawPool[drawQuality], ssMtp, weights, exDrawType, random);
+						drawCard = Instance.Debug_Select(drawPool[drawQuality], drawnCardCounts, weights, exDrawType, random);
 					}
 
 					if (count > 1)
 					{
-						if (ssMtp == null)
+						if (drawnCardCounts == null)
 						{
-							ssMtp = Pools.GetDict<int, int>();
+							drawnCardCounts = Pools.GetDict<int, int>();
 						}
 
-						ssMtp.AddValue(drawCard, 1);
+						drawnCardCounts.AddValue(drawCard, 1);
 					}
 				}
 
@@ -1865,7 +1850,7 @@ namespace ETHotfix
 				}
 			}
 
-			Pools.Release(ssMtp);
+			Pools.Release(drawnCardCounts);
 			return log;
 		}
 
@@ -1878,7 +1863,7 @@ namespace ETHotfix
 			int total = 0;
 			int prizeNum = 0;
 			int turnDraw = 0;
-			int totalWeight = isLow ? CastleTrainCampDrawConfigCategory.Instance.LowTotalWight : CastleTrainCampDrawConfigCategory.Instance.HightTotalWight;
+			int totalWeight = isLow ? CastleTrainCampDrawConfigCategory.Instance.LowTotalWeight : CastleTrainCampDrawConfigCategory.Instance.HighTotalWeight;
 			Dictionary<int, int> dict = new Dictionary<int, int>();
 			int grandPrizeIndex = 0;
 			List<int> weights = new List<int>(configs.Count);
@@ -2019,7 +2004,6 @@ namespace ETHotfix
 				foreach (var kv in indexCount)
 				{
 					var cfg = boxConfigs[kv.Key];
-					var r = cfg.ClassId;
 					dict.AddValue(cfg.Id, kv.Value);
 					if (cfg.RandomLimit != 0)
 					{
@@ -2076,8 +2060,8 @@ namespace ETHotfix
 		{
 			var result = new DrawResult();
 
-			var num1 = 0;
-			var num2 = 0;
+			var purpleCount = 0;
+			var orangeCount = 0;
 
 			if (random == null)
 			{
@@ -2088,10 +2072,10 @@ namespace ETHotfix
 			// 任务
 			if (param.TaskSpecialTenDraw)
 			{
-				// A task ten-draw starts num2 at 4, past the cap of 3 used below, so the regular
+				// A task ten-draw starts orangeCount at 4, past the cap of 3 used below, so the regular
 				// guards are skipped and random oranges are turned into purple; four slots stay
 				// fixed orange.
-				num2 += 4;
+				orangeCount += 4;
 			}
 
 			// 靠前十抽保底处理
@@ -2101,7 +2085,7 @@ namespace ETHotfix
 				// reserved for it ahead of time.
 				if ((param.SpecialTimes + length) >= param.SpecialGuard)
 				{
-					num2++;
+					orangeCount++;
 				}
 			}
 
@@ -2149,14 +2133,14 @@ namespace ETHotfix
 
 					// At most three guaranteed-tier results per ten-draw; after that the guards
 					// below are skipped.
-					if (num2 < 3)
+					if (orangeCount < 3)
 					{
 						if (param.MaxQuality.IsQualityGreaterOrEqual(Quality.Orange))
 						{
 							//抽奖保底
 							if (param.NormalGuard > 0 && param.NormalTimes >= param.NormalGuard)
 							{
-								num2++;
+								orangeCount++;
 								exDrawTypes[i] = GetMaxExDrawType(type, random);
 								result.GuardNormal = i + 1;
 								cards[i] = param.MaxQuality;
@@ -2168,7 +2152,7 @@ namespace ETHotfix
 							//光暗保底
 							if (param.DimmingGuard > 0 && param.DimmingTimes >= param.DimmingGuard)
 							{
-								num2++;
+								orangeCount++;
 								exDrawTypes[i] = ExDrawType.Dimming;
 								result.Dimming = i + 1;
 								cards[i] = param.MaxQuality;
@@ -2180,7 +2164,7 @@ namespace ETHotfix
 							//橙神
 							if (param.OrangeSSSGuard > 0 && param.OrangeSSSTimes >= param.OrangeSSSGuard)
 							{
-								num2++;
+								orangeCount++;
 								exDrawTypes[i] = ExDrawType.SSS;
 								result.OrangeSSS = i + 1;
 								cards[i] = param.MaxQuality;
@@ -2191,7 +2175,7 @@ namespace ETHotfix
 
 							if (param.OrangeSSSProps > 0 && random.Next(100) < param.OrangeSSSProps)
 							{
-								num2++;
+								orangeCount++;
 								exDrawTypes[i] = ExDrawType.SSS;
 								result.OrangeSSS = i + 1;
 								cards[i] = param.MaxQuality;
@@ -2203,7 +2187,7 @@ namespace ETHotfix
 							//橙卡
 							if (param.OrangeSSGuard > 0 && param.OrangeSSTimes >= param.OrangeSSGuard)
 							{
-								num2++;
+								orangeCount++;
 								exDrawTypes[i] = ExDrawType.SS;
 								result.OrangeSS = i + 1;
 								cards[i] = param.MaxQuality;
@@ -2225,16 +2209,16 @@ namespace ETHotfix
 				{
 					// Once 3 high results are out, a rolled special card is turned into purple,
 					// except in Score draws.
-					if (num2 >= 3 && type != DrawType.Score)
+					if (orangeCount >= 3 && type != DrawType.Score)
 					{
 						drawQuality = (int)Quality.Purple;
 						drawEx = ExDrawType.None;
-						num1++;
+						purpleCount++;
 						AfterPreDrawType(ref param, drawQuality, drawEx);
 					}
 					else
 					{
-						num2++;
+						orangeCount++;
 						param.SpecialTimes = 0;
 
 						var unitConfig = UnitConfigCategory.Instance.Get(param.SpecialCard);
@@ -2253,31 +2237,31 @@ namespace ETHotfix
 
 					if (drawQuality.IsQualityGreaterOrEqual(Quality.Orange))
 					{
-						if (num2 >= 3 && type != DrawType.Score)
+						if (orangeCount >= 3 && type != DrawType.Score)
 						{
 							drawQuality = (int)Quality.Purple;
 							drawEx = ExDrawType.None;
 						}
 						else
 						{
-							num2++;
+							orangeCount++;
 						}
 					}
 
 					if (drawQuality == (int)Quality.Purple)
 					{
-						num1++;
+						purpleCount++;
 					}
 
 					// Purple floor: if the last slot arrives with no purple and nothing higher, it
 					// is forced to purple.
 					if (param.AccuPurple && i == length - 1)
 					{
-						if (num2 == 0 && num1 == 0 && param.MaxQuality.IsQualityGreaterOrEqual(Quality.Purple))
+						if (orangeCount == 0 && purpleCount == 0 && param.MaxQuality.IsQualityGreaterOrEqual(Quality.Purple))
 						{
 							drawQuality = (int)Quality.Purple;
 							drawEx = ExDrawType.None;
-							num1++;
+							purpleCount++;
 						}
 					}
 
@@ -2294,7 +2278,7 @@ namespace ETHotfix
 		private void AfterPreDrawType(ref DrawParam param, int quality, ExDrawType exDrawType)
 		{
 			// Qualities below 3 leave every pity counter as it is.
-			if (quality.IsQualitySmaller(3))
+			if (quality.IsQualitySmaller(Quality.Orange))
 			{
 				return;
 			}
@@ -2449,17 +2433,17 @@ namespace ETHotfix
 				// 之前抽过的权重降低
 				foreach (var kv in cards)
 				{
-					if (dict.TryGetValue(kv.Key, out var key))
+					if (dict.TryGetValue(kv.Key, out var weight))
 					{
 						// Each earlier hit removes 20% of the weight, up to 80%, so a card drawn
 						// twice keeps 60%.
-						int mtp = 20 * kv.Value;
-						if (mtp > 80)
+						int reducePercent = 20 * kv.Value;
+						if (reducePercent > 80)
 						{
-							mtp = 80;
+							reducePercent = 80;
 						}
 
-						dict[kv.Key] = key - (key * mtp / 100);
+						dict[kv.Key] = weight - (weight * reducePercent / 100);
 					}
 				}
 			}
@@ -2482,7 +2466,6 @@ namespace ETHotfix
 		{
 			var props = DrawHelper.Instance.GetRaceDrawAccuProp(race);
 			int choice = random.Select(props, -1);
-			int id = 0;
 			// Prop index 1 is an item that is not configured, so it is logged and -1 is returned.
 			if (choice == 1)
 			{
@@ -2499,9 +2482,8 @@ namespace ETHotfix
 				return -1;
 			}
 			var weightsDict = DrawUnitPropConfigCategory.Instance.GetDrawWeights(DrawUnitPropConfigCategory.Instance.MaxDrawCount, quality);
-			id = DrawHelper.Instance.Select(player, drawPool[quality],
+			return DrawHelper.Instance.Select(player, drawPool[quality],
 				null, weightsDict, exDrawType, random);
-			return id;
 		}
 		#endregion
 		#endregion
@@ -2625,9 +2607,9 @@ namespace ETHotfix
 			int bigRewardTimes = 0;
 			int guaranteeTimes = 0;
 			bool lastBigRewardLucky = false;
-			Dictionary<int, int> bigRewardCounts = new Dictionary<int, int>();
-			Dictionary<int, int> poolDraws = new Dictionary<int, int>();
-			Dictionary<int, int> totalCounts = new Dictionary<int, int>();
+			Dictionary<int, int> rewardCounts = new Dictionary<int, int>();
+			Dictionary<int, int> guaranteeCounts = new Dictionary<int, int>();
+			Dictionary<int, int> drawsByPool = new Dictionary<int, int>();
 			Dictionary<int, int> poolRandomDraws = new Dictionary<int, int>();
 			Log.Warning($"**开始轮盘主题活动({drawTheme.Name}/{themeId})抽奖测试：总次数({times})，大奖({selectedReward.Id}/{selectedReward.ClassId})，保底次数({guardTimes})");
 
@@ -2645,13 +2627,13 @@ namespace ETHotfix
 					return;
 				}
 
-				totalCounts.AddValue(drawPool, 1);
+				drawsByPool.AddValue(drawPool, 1);
 				if (wasRandomDraw)
 				{
 					poolRandomDraws.AddValue(drawPool, 1);
 				}
 
-				bigRewardCounts.AddValue(drawResult.Id, 1);
+				rewardCounts.AddValue(drawResult.Id, 1);
 				// Only the chosen prize's Index counts as a big-prize hit; other big rewards in
 				// the group do not.
 				if (drawResult.IsBigReward && drawResult.Index == selectedReward.Index)
@@ -2663,7 +2645,7 @@ namespace ETHotfix
 				if (wasGuarantee)
 				{
 					guaranteeTimes++;
-					poolDraws.AddValue(drawResult.Id, 1);
+					guaranteeCounts.AddValue(drawResult.Id, 1);
 				}
 			}
 			
@@ -2672,12 +2654,12 @@ namespace ETHotfix
 				.ToList();
 			rewards.Sort((a, b) =>
 			{
-				int cfg = a.Pool.CompareTo(b.Pool);
-				if (cfg == 0)
+				int byPool = a.Pool.CompareTo(b.Pool);
+				if (byPool == 0)
 				{
 					return a.Index.CompareTo(b.Index);
 				}
-				return cfg;
+				return byPool;
 			});
 
 			// The summary covers all Index-1 entries across pools, each weighted by the draws made
@@ -2695,10 +2677,10 @@ namespace ETHotfix
 				float summaryRandomPropRate = 0;
 				foreach (ThemeWheelDrawConfig config in finalRounds)
 				{
-					int configPoolDraws = totalCounts.GetValue<int, int>(config.Pool);
+					int configPoolDraws = drawsByPool.GetValue<int, int>(config.Pool);
 					int configRandomDraws = poolRandomDraws.GetValue<int, int>(config.Pool);
-					summaryTimes += bigRewardCounts.GetValue<int, int>(config.Id);
-					summaryGuardTimes += poolDraws.GetValue<int, int>(config.Id);
+					summaryTimes += rewardCounts.GetValue<int, int>(config.Id);
+					summaryGuardTimes += guaranteeCounts.GetValue<int, int>(config.Id);
 					summaryPoolDraws += configPoolDraws;
 					summaryRandomDraws += configRandomDraws;
 					summaryPropRate += config.Prop * configPoolDraws;
@@ -2724,9 +2706,9 @@ namespace ETHotfix
 
 			foreach (ThemeWheelDrawConfig config in rewards)
 			{
-				int drawTimes = bigRewardCounts.GetValue<int, int>(config.Id);
-				int guardAmount = poolDraws.GetValue<int, int>(config.Id);
-				int configPoolDraws = totalCounts.GetValue<int, int>(config.Pool);
+				int drawTimes = rewardCounts.GetValue<int, int>(config.Id);
+				int guardAmount = guaranteeCounts.GetValue<int, int>(config.Id);
+				int configPoolDraws = drawsByPool.GetValue<int, int>(config.Pool);
 				int configRandomDraws = poolRandomDraws.GetValue<int, int>(config.Pool);
 				float drawRate = configPoolDraws > 0 ? 100f * drawTimes / configPoolDraws : 0f;
 				// The random rate leaves out guaranteed hits in both the numerator and the
@@ -2807,11 +2789,11 @@ namespace ETHotfix
 			bool lastWasGuarantee = false;
 			Log.Warning($"**开始主题活动({themesConfig.Name}/{themeId})抽奖：总次数({times})，心愿物品({wishDrawHeroConfig.Hero})，保底次数({guardTimes})");
 			int bigPrizeCount = 0; // 大奖次数
-			Dictionary<int, int> bigPrizeTipDic = new Dictionary<int, int>();// 大奖统计字典    key位置  value次数
+			Dictionary<int, int> tenGuardHitCounts = new Dictionary<int, int>();// 大奖统计字典    key位置  value次数
 			Dictionary<int, int> normalCountDic = new Dictionary<int, int>();// 正常统计字典    key位置  value次数
-			int heroTimesMax = 0; // 最长连续保底次数
-			int heroTimesTemp = 0;// 连续保底的临时统计
-			int maxHeroGuardTimes = 0;// 连续保底(上次保底→本次保底)的总次数
+			int longestGuardStreak = 0; // 最长连续保底次数
+			int guardStreak = 0;// 连续保底的临时统计
+			int guardAfterGuardCount = 0;// 连续保底(上次保底→本次保底)的总次数
 			bool lastIsGuarantee = false;// 上次是否保底
 			for (int i = 0; i < times; i++)
 			{
@@ -2829,7 +2811,7 @@ namespace ETHotfix
 				// guaranteed too.
 				if (prop.IsTenGuard && totalTimes % 10 == 0)
 				{
-					bigPrizeTipDic.AddValue(prop.Index, 1);
+					tenGuardHitCounts.AddValue(prop.Index, 1);
 				}
 
 				// 计算连续保底
@@ -2839,17 +2821,17 @@ namespace ETHotfix
 					// lucky hit breaks the run.
 					if (lastIsGuarantee && isGuarantee)
 					{ // 只记录 保底到保底
-						heroTimesTemp++;
-						maxHeroGuardTimes++;
+						guardStreak++;
+						guardAfterGuardCount++;
 					}
 					else
 					{
-						if (heroTimesTemp > heroTimesMax)
+						if (guardStreak > longestGuardStreak)
 						{
-							heroTimesMax = heroTimesTemp;
+							longestGuardStreak = guardStreak;
 						}
 
-						heroTimesTemp = isGuarantee ? 1 : 0;
+						guardStreak = isGuarantee ? 1 : 0;
 					}
 
 					lastIsGuarantee = isGuarantee;
@@ -2875,9 +2857,9 @@ namespace ETHotfix
 				}
 			}
 
-			if (heroTimesTemp > heroTimesMax)
+			if (guardStreak > longestGuardStreak)
 			{
-				heroTimesMax=heroTimesTemp;
+				longestGuardStreak=guardStreak;
 			}
 
 			int heroTotal = normalCountDic.GetValue<int, int>(0);
@@ -2891,7 +2873,7 @@ namespace ETHotfix
 				}
 				else if (p.IsTenGuard)
 				{
-					int tipCount = bigPrizeTipDic.GetValue<int, int>(p.Index);
+					int tipCount = tenGuardHitCounts.GetValue<int, int>(p.Index);
 					Log.Warning($"第{i}个整十保底物品[{p.ItemId}]x{p.Num}抽中 {currTimes} 次(保底{tipCount}次)，权重为：{p.Prop * 100f}%，统计概率为：{100f * currTimes / times}%，扣除保底统计概率为：{100f * (currTimes - tipCount) / times}%");
 				}
 				else
@@ -2902,9 +2884,9 @@ namespace ETHotfix
 
 			// Hero total minus one is the number of consecutive hero pairs, the denominator for
 			// guard-after-guard.
-			float desPercent = heroTotal > 1 ? (100f * maxHeroGuardTimes / (heroTotal - 1)) : 0;
+			float guardAfterGuardPercent = heroTotal > 1 ? (100f * guardAfterGuardCount / (heroTotal - 1)) : 0;
 			Log.Warning($"**连续保底统计：心愿物品共{heroTotal}次，其中保底{bigPrizeCount}次({100f * bigPrizeCount / heroTotal}%)" +
-				$"，连续保底(上次保底→本次保底)共{maxHeroGuardTimes}次，概率{desPercent}%，最长连续保底{heroTimesMax}次");
+				$"，连续保底(上次保底→本次保底)共{guardAfterGuardCount}次，概率{guardAfterGuardPercent}%，最长连续保底{longestGuardStreak}次");
 		}
 		#endregion
 
@@ -3081,8 +3063,8 @@ namespace ETHotfix
 
 					if (config == null)
 					{
-						int temp = totalTimes;
-						int temp2 = heroTimes;
+						int totalTimesNow = totalTimes;
+						int heroTimesNow = heroTimes;
 						config = random.Select(cfg, (p, j) =>
 						{
 							if (p.Index == 0)
@@ -3091,7 +3073,7 @@ namespace ETHotfix
 								// The wish item is blocked while its counter is below
 								// HeroThreshold, but only after more than HeroThreshold draws in
 								// total, so the first stretch is not blocked.
-								if (p.HeroThreshold > 0 && drawTimes[j] < p.HeroThreshold && temp>p.HeroThreshold )
+								if (p.HeroThreshold > 0 && drawTimes[j] < p.HeroThreshold && totalTimesNow>p.HeroThreshold )
 								{
 									return 0;
 								}
@@ -3100,7 +3082,7 @@ namespace ETHotfix
 								// Right after a guaranteed hit, and past guard-30 draws, the wish
 								// weight is set to 420 so the next cycle is less likely to end in
 								// pity too.
-								if (lastGuarantee && temp2>(guardTimes-30)&& p.Prop>0f)
+								if (lastGuarantee && heroTimesNow>(guardTimes-30)&& p.Prop>0f)
 								{
 									weight = 420;
 								}
@@ -3164,11 +3146,11 @@ namespace ETHotfix
 			// Both weights are scaled by 10, which keeps more of the integer division below.
 			totalWeight = totalWeight * 10;
 			weight = weight * 10;
-			// ssss is the expected number of draws per grand prize: a total weight of 1000 with a
+			// expectedDraws is the expected number of draws per grand prize: a total weight of 1000 with a
 			// weight of 10 gives 100, so the hard cap is 150 and the low mark 50.
-			int ssss = totalWeight / weight;
-			float maxdraw = ssss * 1.5f;
-			float mindraw = ssss * 0.5f;
+			int expectedDraws = totalWeight / weight;
+			float maxdraw = expectedDraws * 1.5f;
+			float mindraw = expectedDraws * 0.5f;
 			int prop;
 			// From 1.5 times the expected gap onward, -1 makes the caller hand out the grand prize
 			// directly.
@@ -3184,15 +3166,15 @@ namespace ETHotfix
 			{
 				// Early in a turn the weight drops to 30% of the base scaled by the long-run
 				// draws-per-prize ratio. Past the expected gap it is 4 times that.
-				prop = (int)(weight * (total * 1f / prizeNum) / ssss * 0.3f);
+				prop = (int)(weight * (total * 1f / prizeNum) / expectedDraws * 0.3f);
 			}
-			else if (turnDraw > ssss)
+			else if (turnDraw > expectedDraws)
 			{
-				prop = (int)(weight * ((total * 1f / prizeNum) / ssss) * 4f);
+				prop = (int)(weight * ((total * 1f / prizeNum) / expectedDraws) * 4f);
 			}
 			else
 			{
-				prop = (int)(weight * ((total * 1f / prizeNum) / ssss));
+				prop = (int)(weight * ((total * 1f / prizeNum) / expectedDraws));
 			}
 
 			return prop;
@@ -3238,8 +3220,7 @@ namespace ETHotfix
 				int normalTimes = normal;
 				RandomX random = RandomX.I;
 				int total = times;
-				int num4 = 0;
-				String logFrom = string.Empty;
+				int hitCount = 0;
 				for (int j = 1; j <= total; j++)
 				{
 					normalTimes++;
@@ -3254,39 +3235,39 @@ namespace ETHotfix
 					int lucky = normal == 0 || normal >= 50 ? 0 :1;
 					
 					// 此概率应该根据扭蛋次数进行调整
-					int temp = 0;
+					int hitWeight = 0;
 					if (normalTimes <= 30)// 如果少于30次
 					{
-						temp = 110 - 82 * lucky;     
+						hitWeight = 110 - 82 * lucky;     
 					}
 					else if (normalTimes > 30 && normalTimes < 80)// 30-80次
 					{
-						temp = 110 - 55 * lucky;
+						hitWeight = 110 - 55 * lucky;
 					}
 					else if (normalTimes > 100)
 					{
-						temp =  330;
+						hitWeight =  330;
 					}
 					else// 80-100次
 					{
-						temp = 110;
+						hitWeight = 110;
 					}
 					
-					if (temp < 0)
+					if (hitWeight < 0)
 					{
-						temp = 0;
+						hitWeight = 0;
 					}
 
 					// 随机数代替
-					int temp2 = random.Next(10000 + temp - 110);
+					int roll = random.Next(10000 + hitWeight - 110);
 					if (!isGuarantee)
 					{
-						isGuarantee = temp2 < temp;
+						isGuarantee = roll < hitWeight;
 					}
 
 					if (isGuarantee)
 					{
-						num4++;
+						hitCount++;
 						// normal is set to the gap of this hit, which feeds the next cycle's lucky
 						// check.
 						normal = normalTimes;
@@ -3297,7 +3278,7 @@ namespace ETHotfix
 						normal++;
 					}
 				}
-				Log.Warning($"测试抽卡统计：总次数:{times} 命中:{num4} 次，命中率:{num4 * 100f / times}% 当前保底进度:{normalTimes}");
+				Log.Warning($"测试抽卡统计：总次数:{times} 命中:{hitCount} 次，命中率:{hitCount * 100f / times}% 当前保底进度:{normalTimes}");
 			}
 		}
 		#endregion

@@ -87,51 +87,51 @@ namespace ETHotfix
                 }
                 
                 int race = (int)config.UnitRace;
-                int qua = config.Quality;
+                int quality = config.Quality;
                 
                 // Add here is a list-valued dictionary extension that appends the id under its
                 // quality.
-                Configs.Add(qua, config.Id);
+                Configs.Add(quality, config.Id);
 
-                Dictionary<int, List<int>> cat2 = null;
-                if (!RaceConfigs.TryGetValue(race, out cat2))
+                Dictionary<int, List<int>> racePool = null;
+                if (!RaceConfigs.TryGetValue(race, out racePool))
                 {
-                    cat2 = new Dictionary<int, List<int>>();
-                    RaceConfigs[race] = cat2;
+                    racePool = new Dictionary<int, List<int>>();
+                    RaceConfigs[race] = racePool;
                 }
-                cat2.Add(qua, config.Id);
+                racePool.Add(quality, config.Id);
                         
                 // 光暗
                 if (config.UnitRace == UnitRace.Darkin || config.UnitRace == UnitRace.Demigod)
                 {
-                    DimmingConfigs.Add(qua, config.Id);
+                    DimmingConfigs.Add(quality, config.Id);
                 }
                 else if (config.UnitRace != UnitRace.OtherWorld)
                 {
-                    CommonConfigs.Add(qua, config.Id);
+                    CommonConfigs.Add(quality, config.Id);
                 }
 
                 // 守卫才有效
                 if(config.UnitType == UnitType.Guard)
                 {
-                    GuardConfigs.Add(qua, config.Id);
+                    GuardConfigs.Add(quality, config.Id);
                     
-                    Dictionary<int, List<int>> cat3 = null;
-                    if (!RaceGuardConfigs.TryGetValue(race, out cat3))
+                    Dictionary<int, List<int>> raceGuardPool = null;
+                    if (!RaceGuardConfigs.TryGetValue(race, out raceGuardPool))
                     {
-                        cat3 = new Dictionary<int, List<int>>();
-                        RaceGuardConfigs[race] = cat3;
+                        raceGuardPool = new Dictionary<int, List<int>>();
+                        RaceGuardConfigs[race] = raceGuardPool;
                     }
-                    cat3.Add(qua, config.Id);
+                    raceGuardPool.Add(quality, config.Id);
                     
                     // 光暗
                     if (config.UnitRace == UnitRace.Darkin || config.UnitRace == UnitRace.Demigod)
                     {
-                        GuardDimmingConfigs.Add(qua, config.Id);
+                        GuardDimmingConfigs.Add(quality, config.Id);
                     }
                     else if (config.UnitRace != UnitRace.OtherWorld)
                     {
-                        GuardCommonConfigs.Add(qua, config.Id);
+                        GuardCommonConfigs.Add(quality, config.Id);
                     }
                 }
             }

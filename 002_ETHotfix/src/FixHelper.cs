@@ -5,12 +5,12 @@ namespace ETHotfix
         /// <summary>
         /// Seconds to the milliseconds that FrameTimer waits.
         /// </summary>
-        public static long MicroSec(this float seconds)
+        public static long MilliSec(this float seconds)
         {
-            return MicroSec((Fix64)seconds);
+            return MilliSec((Fix64)seconds);
         }
 
-        public static long MicroSec(Fix64 seconds)
+        public static long MilliSec(Fix64 seconds)
         {
             return (seconds * 1000).int_value;
         }

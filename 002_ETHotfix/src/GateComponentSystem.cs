@@ -23,7 +23,7 @@ namespace ETHotfix
             DData request;
             try
             {
-                request = Serializer.JsonText.Deserialize<DData>(body) as DData ?? new DData();
+                request = Serializer.JsonText.Deserialize<DData>(body) ?? new DData();
             }
             catch (Newtonsoft.Json.JsonException)
             {

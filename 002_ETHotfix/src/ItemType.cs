@@ -6,7 +6,7 @@ namespace ETHotfix
         SoulStone = 1,
         UnitQualityItem = 2,
         /// <summary>
-        /// A chip: ComposeNum of them make its ComposeItem; its ChildType is a PeiceType.
+        /// A chip: ComposeNum of them make its ComposeItem; its ChildType is a PieceType.
         /// </summary>
         Piece = 3,
         /// <summary>

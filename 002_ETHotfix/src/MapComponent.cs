@@ -12,7 +12,7 @@ namespace ETHotfix
         public static readonly Fix64 LaneHeight = Fix64.New(0.3f);
         public static readonly Fix64 RowHeight = Fix64.New(0.6f);
 
-        public Fix64 GetLoadY(int lane, bool isLand, BaseBattleField battleField)
+        public Fix64 GetLaneY(int lane, bool isLand, BaseBattleField battleField)
         {
             return battleField.BattleInfo.MapStartY + LaneHeight * lane;
         }
@@ -37,7 +37,7 @@ namespace ETHotfix
         /// </summary>
         public Fix64 GetRowY(UnitSite site, int row, BaseBattleField battleField)
         {
-            Fix64 start = site == UnitSite.Air ? this.GetLoadY(9, false, battleField) : battleField.BattleInfo.MapStartY;
+            Fix64 start = site == UnitSite.Air ? this.GetLaneY(9, false, battleField) : battleField.BattleInfo.MapStartY;
             return start + RowHeight * row;
         }
     }

@@ -56,7 +56,7 @@ namespace ETHotfix
             {
                 return true;
             }
-            ETRuntimeTree runtimeTree = this.OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree runtimeTree = this.RuntimeTree;
 
             // Both keys start at the target position so the first update sees a zero-length
             // segment instead of a stale one.
@@ -75,7 +75,7 @@ namespace ETHotfix
             // and the bar, selectability and AI come back.
             await DoTask(target, releaseID);
             target.ReleaseCanSelect();
-            target.RefreshCustomeAI(false);
+            target.RefreshCustomAI(false);
             target.BarComponent?.ShowBar(true);
 
             battleField.MsgManager.Publish("RemoveBattleUpdateAction", actionId);
@@ -96,13 +96,13 @@ namespace ETHotfix
         {
             target.BarComponent?.ShowBar(false);
             target.AddCanSelect();
-            target.RefreshCustomeAI(true);
+            target.RefreshCustomAI(true);
             target.SpineBone?.Play("Move4");
             target.SetUnitState(UnitState.Run);
 
             if (Data.DelayTime > 0)
             {
-                bool wait = await target.BattleField.FrameTimer.WaitAsync(FixHelper.MicroSec(Data.DelayTime));
+                bool wait = await target.BattleField.FrameTimer.WaitAsync(FixHelper.MilliSec(Data.DelayTime));
                 if (!wait) return;
                 if (UnAvailable)
                 {
@@ -110,20 +110,20 @@ namespace ETHotfix
                 }
             }
 
-            Fix64 speed = (Fix64)Data.Speed;
+            Fix64 speed = Data.Speed;
             int campType = (int)target.BattleType;
 
             // 各位置
             Fix64 left = Fix64.New(-10);
             Fix64 right = target.RightLimit;
-            Fix64 center = ETModel.SingleComponent<MapComponent>.Instance.GetLoadY(4, true, target.BattleField);
+            Fix64 center = ETModel.SingleComponent<MapComponent>.Instance.GetLaneY(4, true, target.BattleField);
             var enemyCastle = target.EnemyCastle;
             // Without an enemy castle the top and bottom lanes collapse to the center, and the
             // lane jump below is skipped.
-            Fix64 up = enemyCastle != null ? ETModel.SingleComponent<MapComponent>.Instance.GetLoadY(9, true, target.BattleField) : center;
-            Fix64 down = enemyCastle != null ? ETModel.SingleComponent<MapComponent>.Instance.GetLoadY(0, true, target.BattleField) : center;
+            Fix64 up = enemyCastle != null ? ETModel.SingleComponent<MapComponent>.Instance.GetLaneY(9, true, target.BattleField) : center;
+            Fix64 down = enemyCastle != null ? ETModel.SingleComponent<MapComponent>.Instance.GetLaneY(0, true, target.BattleField) : center;
             // 回城时的Z轴坐标
-            Fix64 castleZ = ETModel.SingleComponent<MapComponent>.Instance.GetWorldZ((Fix64)(5f + ETModel.SingleComponent<MapComponent>.Instance.GetBattleHeight(campType)), campType);
+            Fix64 castleZ = ETModel.SingleComponent<MapComponent>.Instance.GetWorldZ(5f + ETModel.SingleComponent<MapComponent>.Instance.GetBattleHeight(campType), campType);
 
             Fix64 startZ = target.Position.z;
             // One frame of wait lets the Run state and animation apply before movement starts.
@@ -199,10 +199,10 @@ namespace ETHotfix
             {
                 if (UnAvailable) return false;
                 passTime += 0.2f;
-                Fix64 per = passTime / totalTime;
+                Fix64 progress = passTime / totalTime;
                 // Clamped so the last step lands exactly on endPos.
-                if (per > Fix64.one) per = Fix64.one;
-                var cur = startPos + chgPos * per;
+                if (progress > Fix64.one) progress = Fix64.one;
+                var cur = startPos + chgPos * progress;
                 // The previous and current positions are stored each frame so per-frame updates
                 // can check the swept segment.
                 runtimeTree.DData.Set("Charge_LastMovePos", movePos);
@@ -212,9 +212,9 @@ namespace ETHotfix
                 target.RefreshBefore(cur);
                 if (isBackCastle)
                 {
-                    target.MoveComponent?.LockZ(startZ + chgZ * per);
+                    target.MoveComponent?.LockZ(startZ + chgZ * progress);
                 }
-                if (per >= Fix64.one) break;
+                if (progress >= Fix64.one) break;
 
                 bool succ = await target.BattleField.FrameTimer.WaitAsync(1);
                 if (!succ) return false;

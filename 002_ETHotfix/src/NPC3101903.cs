@@ -44,7 +44,7 @@ namespace ETHotfix
             // on leaving.
             if (IsExist)
             {
-                return await OnExist(battleField, releaseID, target);
+                return await OnExit(battleField, releaseID, target);
             }
             else
             {
@@ -60,11 +60,11 @@ namespace ETHotfix
         {
             var dData = battleField.SkillRelease.Get(releaseID);
             SkillData skillData = dData.Query<SkillData>("SkillData");
-            skillData.Unit.RefreshCustomeAI(true);
+            skillData.Unit.RefreshCustomAI(true);
             skillData.Unit.AddCanSelect();
             skillData.Unit.SetUnitState(UnitState.Run, null, true);
             Fix3 cur = skillData.Position;
-            Fix64 speed = (Fix64)2f;
+            Fix64 speed = 2f;
             Fix64 startX = cur.x;
             Fix64 endX = startX + Dist;
             Fix64 rightLimit = battleField.BattleInfo.RightLimit - 2;
@@ -87,7 +87,7 @@ namespace ETHotfix
                 {
                     // Cut short: the caster gets its selectability and AI back.
                     skillData.Unit.ReleaseCanSelect();
-                    skillData.Unit.RefreshCustomeAI(false);
+                    skillData.Unit.RefreshCustomAI(false);
                     return false;
                 }
 
@@ -107,30 +107,30 @@ namespace ETHotfix
         /// Heals the caster once per second by CurePercent of max HP while any summon lives. The
         /// loop stops when all summons are gone, the skill is cancelled, or HP is full.
         /// </summary>
-        private async ETModel.ETTask<bool> OnExist(BaseBattleField battleField, long releaseID, SubUnit target)
+        private async ETModel.ETTask<bool> OnExit(BaseBattleField battleField, long releaseID, SubUnit target)
         {
             var dData = battleField.SkillRelease.Get(releaseID);
             SkillData skillData = dData.Query<SkillData>("SkillData");
             // Copies the summon IDs so that later changes to SummonUnit do not alter the set being
             // watched.
-            var list = ETModel.LongArray.Create(skillData.SummonUnit.Length, true);
-            list.AddRange(skillData.SummonUnit, true);
-            bool succ = false;
+            var summonIds = ETModel.LongArray.Create(skillData.SummonUnit.Length, true);
+            summonIds.AddRange(skillData.SummonUnit, true);
+            bool allSummonsGone = false;
             // Computed once from max HP. For example, max HP 5000 at 10 percent heals 500 per
             // tick.
             int cureHp = (skillData.Unit.MaxHp * (CurePercent / Fix64.hundred)).int_value;
             while (true)
             {
-                succ = true;
-                for (int i = 0; i < list.Length; i++)
+                allSummonsGone = true;
+                for (int i = 0; i < summonIds.Length; i++)
                 {
-                    var unit = battleField.GetUnit(list[i]);
+                    var unit = battleField.GetUnit(summonIds[i]);
                     if (unit != null && !unit.IsDie)
                     {
-                        succ = false;
+                        allSummonsGone = false;
                     }
                 }
-                if (succ)
+                if (allSummonsGone)
                 {
                     break;
                 }
@@ -145,9 +145,9 @@ namespace ETHotfix
 
             // Selectability and AI come back whether the heal ran out or was cut short.
             skillData.Unit.ReleaseCanSelect();
-            skillData.Unit.RefreshCustomeAI(false);
+            skillData.Unit.RefreshCustomAI(false);
 
-            list.Dispose();
+            summonIds.Dispose();
             return true;
         }
     }

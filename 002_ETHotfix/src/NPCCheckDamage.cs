@@ -53,7 +53,7 @@ namespace ETHotfix
             if (IsRecord)
             {
                 // Recorded after capping, so the stored value is the amount actually removed.
-                this.RuntimeTree.DData.SetFix64("ReduceValue", (Fix64)reduceValue);
+                this.RuntimeTree.DData.SetFix64("ReduceValue", reduceValue);
             }
             damage -= reduceValue;
             target.BattleData.SetOther("RealDamage", damage);

@@ -40,7 +40,7 @@ namespace ETHotfix
             }
             // On cancel during the wait the force and motion overrides are undone all the same, and
             // the node fails.
-            await skillData.BattleField.FrameTimer.WaitAsync(FixHelper.MicroSec((Fix64)this.time));
+            await skillData.BattleField.FrameTimer.WaitAsync(FixHelper.MilliSec((Fix64)this.time));
 
             bool available = !battleField.UnAvailableSkill(releaseID);
 
@@ -48,9 +48,9 @@ namespace ETHotfix
 
             skillData.Unit.UnitData.BattleData.SetOther("Motion_Idle", string.Empty);
             skillData.Unit.UnitData.BattleData.SetOther("Motion_Move", string.Empty);
-            // Only low-numbered states are refreshed, so states above 2 keep their current
+            // Only states up to Attack are refreshed, so states after Attack keep their current
             // animation until they change.
-            if ((int)skillData.Unit.UnitState <= 2)
+            if (skillData.Unit.UnitState <= UnitState.Attack)
             {
                 skillData.Unit.SetUnitState(skillData.Unit.UnitState, null, true);
             }
@@ -89,18 +89,18 @@ namespace ETHotfix
             var fd = battleField.FightComponent.GetFightDistance(skillData.UnitIID);
             if (fd != null)
             {
-                var guards = fd.GetAllAttackedList();
+                var attackerIds = fd.GetAllAttackedList();
                 // Iterates backward because releasing a force may remove the entry from the
                 // attacked list.
-                for (int i = guards.Count - 1; i >= 0; i--)
+                for (int i = attackerIds.Count - 1; i >= 0; i--)
                 {
-                    var guard = battleField.GetUnit(guards[i]);
-                    if (guard == null || guard.IsDie || battleField.FightComponent.GetUnitForceTarget(guard) != skillData.UnitIID)
+                    var attacker = battleField.GetUnit(attackerIds[i]);
+                    if (attacker == null || attacker.IsDie || battleField.FightComponent.GetUnitForceTarget(attacker) != skillData.UnitIID)
                     {
                         continue;
                     }
 
-                    battleField.FightComponent.ForceUpdateUnitEnemy(guard, 0L, false);
+                    battleField.FightComponent.ForceUpdateUnitEnemy(attacker, 0L, false);
                 }
             }
         }

@@ -111,8 +111,8 @@ namespace ETHotfix
                         {
                             // GetUnit may give null. Execute treats a null target as success here
                             // because Target is 23, not 31.
-                            bool r = await this.DoTarget(battleField, releaseID, battleField.GetUnit(cacheArray[i], false));
-                            if (!r)
+                            bool success = await this.DoTarget(battleField, releaseID, battleField.GetUnit(cacheArray[i], false));
+                            if (!success)
                             {
                                 return false;
                             }
@@ -148,12 +148,12 @@ namespace ETHotfix
             {
                 return true;
             }
-            float r = this.Time;
+            float waitTime = this.Time;
             // Waits only when IsWait is set and Time is positive. Otherwise the node finishes at
             // once.
-            if (r > 0f && this.IsWait)
+            if (waitTime > 0f && this.IsWait)
             {
-                await battleField.FrameTimer.WaitAsync(FixHelper.MicroSec(r), null);
+                await battleField.FrameTimer.WaitAsync(FixHelper.MilliSec(waitTime), null);
                 // The node can become unavailable during the wait, so it is checked again before
                 // reporting success.
                 if (this.UnAvailable)
@@ -180,16 +180,16 @@ namespace ETHotfix
             {
                 return false;
             }
-            DData d = battleField.SkillRelease.Get(releaseID);
-            int wave = d.QueryInt("Wave", 0);
-            int atkIndex = d.QueryInt("AtkIndex", 0);
-            int invoIndex = d.QueryInt("InvokeIndex", 0);
-            if (wave > 1 || atkIndex > 1 || invoIndex > 1)
+            DData releaseData = battleField.SkillRelease.Get(releaseID);
+            int wave = releaseData.QueryInt("Wave", 0);
+            int atkIndex = releaseData.QueryInt("AtkIndex", 0);
+            int invokeIndex = releaseData.QueryInt("InvokeIndex", 0);
+            if (wave > 1 || atkIndex > 1 || invokeIndex > 1)
             {
                 return true;
             }
-            invoIndex = this.RuntimeTree.DData.QueryInt("InvokeIndex", 0);
-            if (invoIndex > 1)
+            invokeIndex = this.RuntimeTree.DData.QueryInt("InvokeIndex", 0);
+            if (invokeIndex > 1)
             {
                 return true;
             }
@@ -207,37 +207,37 @@ namespace ETHotfix
         /// </summary>
         public override List<string> GetAllModels()
         {
-            List<string> r = new List<string>();
+            List<string> models = new List<string>();
             if (!string.IsNullOrEmpty(this.Name))
             {
                 if (this.EffectCount > 0)
                 {
                     for (int i = 1; i <= this.EffectCount; i++)
                     {
-                        r.Add($"{this.Name}{i}");
+                        models.Add($"{this.Name}{i}");
                         if (this.Skins != null && this.Skins.Count > 0)
                         {
                             for (int j = 0; j < this.Skins.Count; j++)
                             {
-                                r.Add($"{this.Skins[j]}{this.Name}{i}");
+                                models.Add($"{this.Skins[j]}{this.Name}{i}");
                             }
                         }
                     }
                 }
                 else
                 {
-                    r.Add(this.Name);
+                    models.Add(this.Name);
                     if (this.Skins != null && this.Skins.Count > 0)
                     {
                         for (int i = 0; i < this.Skins.Count; i++)
                         {
-                            r.Add($"{this.Skins[i]}{this.Name}");
+                            models.Add($"{this.Skins[i]}{this.Name}");
                         }
                     }
                 }
             }
-            r.Add(this.EndEffectName);
-            return r;
+            models.Add(this.EndEffectName);
+            return models;
         }
 
         public override List<string> GetSkins()

@@ -61,7 +61,7 @@ namespace ETHotfix
             {
                 // A false result from the frame timer ends the node with failure and nothing is
                 // published.
-                bool result = await battleField.FrameTimer.WaitAsync(FixHelper.MicroSec(Delay));
+                bool result = await battleField.FrameTimer.WaitAsync(FixHelper.MilliSec(Delay));
                 if (!result) return false;
             }
             // A non-empty CustomKey always wins over the key picked from the popup.
@@ -77,24 +77,24 @@ namespace ETHotfix
             {
                 // Only zero to four args map to a Publish overload; with five or more nothing is
                 // published.
-                int num = Args.Count;
-                if (num == 0)
+                int argCount = Args.Count;
+                if (argCount == 0)
                 {
                     battleField.MsgManager.Publish(key);
                 }
-                else if (num == 1)
+                else if (argCount == 1)
                 {
                     battleField.MsgManager.Publish<float>(key, Args.List[0]);
                 }
-                else if (num == 2)
+                else if (argCount == 2)
                 {
                     battleField.MsgManager.Publish<float, float>(key, Args.List[0], Args.List[1]);
                 }
-                else if (num == 3)
+                else if (argCount == 3)
                 {
                     battleField.MsgManager.Publish<float, float, float>(key, Args.List[0], Args.List[1], Args.List[2]);
                 }
-                else if (num == 4)
+                else if (argCount == 4)
                 {
                     battleField.MsgManager.Publish<float, float, float, float>(key, Args.List[0], Args.List[1], Args.List[2], Args.List[3]);
                 }
@@ -139,7 +139,7 @@ namespace ETHotfix
                     }
                     break;
                 case "Heros":
-                    publishTargets = RuntimeTree.SubUnit.TeamData.GetBattleHeros(false);
+                    publishTargets = RuntimeTree.SubUnit.TeamData.GetBattleHeroes(false);
                     break;
                 default:
                     // Default falls back to the unit recorded as the trigger of this release, if
@@ -227,7 +227,7 @@ namespace ETHotfix
             targets?.Dispose();
         }
 
-        public static void TriggerThrone(BaseBattleField battleField, SubUnit fromUnit, SubUnit triggetTarget,
+        public static void TriggerThrone(BaseBattleField battleField, SubUnit fromUnit, SubUnit triggerTarget,
             float delayTime, long damageType, bool activeTip)
         {
         }

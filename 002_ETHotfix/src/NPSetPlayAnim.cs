@@ -55,7 +55,7 @@ namespace ETHotfix
                 return true;
             }
 
-            ETRuntimeTree runtimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree runtimeTree = RuntimeTree;
 
             // A non-empty custom name always wins over the preset popup choice.
             string anim = CustomAnim;
@@ -98,7 +98,7 @@ namespace ETHotfix
             // node returns at once.
             if (!NoWait && animTime > 0)
             {
-                await runtimeTree.BattleField.FrameTimer.WaitAsync(animTime.MicroSec());
+                await runtimeTree.BattleField.FrameTimer.WaitAsync(animTime.MilliSec());
             }
 
             return true;
@@ -283,7 +283,7 @@ namespace ETHotfix
             // IsSlow is passed as it is, so the same node can also turn the slowdown off. The wait
             // below holds the tree for Time seconds in either case.
             battleField.SlowTimeScale(IsSlow);
-            await battleField.FrameTimer.WaitAsync(Time.MicroSec());
+            await battleField.FrameTimer.WaitAsync(Time.MilliSec());
 
             await ETTask.CompletedTask;
             return true;

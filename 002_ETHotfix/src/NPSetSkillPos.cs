@@ -47,7 +47,7 @@ namespace ETHotfix
         {
             ResetOnNewTree();
 
-            ETRuntimeTree runtimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree runtimeTree = RuntimeTree;
             if (PosArray == null || PosArray.List.Count == 0)
             {
                 Log.Error("设置了空的位置组");
@@ -101,7 +101,7 @@ namespace ETHotfix
             // Only x is mirrored by the unit's facing. For example, offset x = 2 with Forward = -1
             // gives -2. Zero x is left unchanged.
             Fix3 offset = PosArray[index].Value;
-            if (offset.x != (Fix64)0.0f)
+            if (offset.x != Fix64.zero)
             {
                 offset.x *= runtimeTree.SubUnit.Forward;
             }
@@ -152,7 +152,7 @@ namespace ETHotfix
 
         public override async ETTask<bool> DoArray(BaseBattleField battleField, long releaseID, LongArray targetIds)
         {
-            ETRuntimeTree runtimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree runtimeTree = RuntimeTree;
             // When not target-bound, the position comes from the caster's own unit, not from the
             // list.
             if (!GetIsTarget)
@@ -185,7 +185,7 @@ namespace ETHotfix
                 return false;
             }
 
-            ETRuntimeTree runtimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree runtimeTree = RuntimeTree;
             Fix3 pos;
             if (target == null)
             {
@@ -240,14 +240,12 @@ namespace ETHotfix
                                 if (skillData.Forward >= 0)
                                 {
                                     Fix64 B = Fix64.New(2) * target.Position.x + target.Position.y;
-                                    Fix64 x = (battleField.BattleInfo.LandCenterY - B) / Fix64.New(-2);
-                                    pos.x = x;
+                                    pos.x = (battleField.BattleInfo.LandCenterY - B) / Fix64.New(-2);
                                 }
                                 else
                                 {
                                     Fix64 B = Fix64.New(-2) * target.Position.x + target.Position.y;
-                                    Fix64 x = (battleField.BattleInfo.LandCenterY - B) / Fix64.New(2);
-                                    pos.x = x;
+                                    pos.x = (battleField.BattleInfo.LandCenterY - B) / Fix64.New(2);
                                 }
 
                                 pos.y = battleField.BattleInfo.LandCenterY;
@@ -286,8 +284,8 @@ namespace ETHotfix
                             else
                             {
                                 bool isEnemy2 = (runtimeTree.SkillConfig.IsEnemy == !runtimeTree.SubUnit.IsEnemyNow);
-                                int floor2 = battleField.BattleInfo.GetFloorNum(isEnemy2, floor + 1);
-                                if (floor2 > 0)
+                                int unitsAbove = battleField.BattleInfo.GetFloorNum(isEnemy2, floor + 1);
+                                if (unitsAbove > 0)
                                 {
                                     pos.y += yUnit;
                                     floor++;

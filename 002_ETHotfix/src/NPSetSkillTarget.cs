@@ -174,23 +174,22 @@ namespace ETHotfix
 
             // The targets are copied first, because clearing the target group below can reuse or
             // release the passed array. The loop stops if the copy's storage is gone.
-            LongArray temp = targets.Copy();
+            LongArray targetsCopy = targets.Copy();
             SetTargets(this.CacheTargets, null);
             LongArray units = null;
-            for (int i = 0, len = temp.Length; i < len; i++)
+            for (int i = 0, len = targetsCopy.Length; i < len; i++)
             {
-                if (temp.Array == null)
+                if (targetsCopy.Array == null)
                 {
                     break;
                 }
 
-                SubUnit unit = battleField.GetUnit(temp[i]);
-                LongArray temp2 = GetRelativeUnits(battleField, unit);
+                SubUnit unit = battleField.GetUnit(targetsCopy[i]);
                 // Results from every original target are merged into one list without duplicates.
-                MergeTargets(ref units, temp2);
+                MergeTargets(ref units, GetRelativeUnits(battleField, unit));
             }
 
-            temp.Dispose();
+            targetsCopy.Dispose();
             if (units != null && units.Count > 0)
             {
                 SetTargets(this.CacheTargets, units);
@@ -251,8 +250,8 @@ namespace ETHotfix
                 long unitId = target.BattleData?.QueryLong("DieSourceId") ?? 0;
                 if (unitId != 0)
                 {
-                    SubUnit bindUnit = target.BattleField.GetUnit(unitId, true);
-                    if (bindUnit != null && (!bindUnit.IsDie || ContainDie))
+                    SubUnit killer = target.BattleField.GetUnit(unitId, true);
+                    if (killer != null && (!killer.IsDie || ContainDie))
                     {
                         units = LongArray.Create(1);
                         units.Add(unitId);
@@ -280,24 +279,24 @@ namespace ETHotfix
             else if (Type == "AtkTarget")
             {
                 // If there is no enemy set, the search is run once, and then read again.
-                SubUnit temp = battleField.FightComponent.GetEnemyUnit(target.Id, true);
-                if (temp == null)
+                SubUnit enemy = battleField.FightComponent.GetEnemyUnit(target.Id, true);
+                if (enemy == null)
                 {
                     battleField.FightComponent.FindEnemy(target);
-                    temp = battleField.FightComponent.GetEnemyUnit(target.Id);
+                    enemy = battleField.FightComponent.GetEnemyUnit(target.Id);
                 }
 
-                if (temp != null && (!temp.IsDie || ContainDie))
+                if (enemy != null && (!enemy.IsDie || ContainDie))
                 {
                     units = LongArray.Create(1);
-                    units.Add(temp.Id);
+                    units.Add(enemy.Id);
                 }
             }
             else if (Type == "FloorUnit")
             {
                 // Maps the unit's floor onto the SkillSite floor values, counting on them being
                 // consecutive from FloorOne. For example, floor 2 becomes FloorOne+1.
-                units = battleField.BattleUnit.GetUnitBySkillSite(target.BattleCamp, (SkillSite) (int) SkillSite.FloorOne + (target.UnitData.Floor - 1), target, ContainDie);
+                units = battleField.BattleUnit.GetUnitBySkillSite(target.BattleCamp, SkillSite.FloorOne + (target.UnitData.Floor - 1), target, ContainDie);
             }
             else if (Type == "Floor" && target.IsCharger)
             {
@@ -347,8 +346,7 @@ namespace ETHotfix
                     TeamData team = teams[i];
                     if (team != null)
                     {
-                        LongArray temp = team.GetBattleRelativeUnit(target, Type, ContainDie);
-                        MergeTargets(ref units, temp);
+                        MergeTargets(ref units, team.GetBattleRelativeUnit(target, Type, ContainDie));
                     }
                 }
             }
@@ -416,7 +414,7 @@ namespace ETHotfix
                 return true;
             }
 
-            ETRuntimeTree runtimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree runtimeTree = RuntimeTree;
             SkillScope scope = (SkillScope) Scope;
             if (scope == SkillScope.Self || scope == SkillScope.Target)
             {
@@ -434,14 +432,14 @@ namespace ETHotfix
                 int count = this.Count > 0 ? this.Count : targets.Length;
                 for (int i = 0; i < targets.Length; i++)
                 {
-                    SubUnit u = battleField.GetUnit(targets[i], true);
-                    if (count <= 0 || u == null || (u.IsDie && !ContainDie))
+                    SubUnit unit = battleField.GetUnit(targets[i], true);
+                    if (count <= 0 || unit == null || (unit.IsDie && !ContainDie))
                     {
                         targets[i] = 0;
                     }
                     else
                     {
-                        bool isIn = SingleComponent<SkillHelper>.Instance.CheckInUnitArea(scope, (Fix64) Area, pos, u, runtimeTree.SubUnit.Forward, !NoCheckCastle);
+                        bool isIn = SingleComponent<SkillHelper>.Instance.CheckInUnitArea(scope, Area, pos, unit, runtimeTree.SubUnit.Forward, !NoCheckCastle);
                         if (!isIn)
                         {
                             targets[i] = 0;

@@ -30,7 +30,7 @@ namespace ETHotfix
                 return true;
             }
 
-            var runtimeTree = this.OwnerRuntimeTree as ETRuntimeTree;
+            var runtimeTree = this.RuntimeTree;
             runtimeTree.DData.SetFloat(Key, runtimeTree.DData.QueryFloat(Key) + addValue);
             if (runtimeTree.DData.QueryFloat(Key) >= overValue)
             {

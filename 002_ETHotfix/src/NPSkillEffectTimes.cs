@@ -28,21 +28,21 @@ namespace ETHotfix
             if (target == null) { return true; }
             // A Value of zero or below is treated as 1, so an unset field still allows one use per
             // battle.
-            int maxRefresh = Value > 0 ? Value : 1;
+            int maxTimes = Value > 0 ? Value : 1;
             if (RuntimeTree.SubUnit?.BattleData != null)
             {
                 // The count is kept per skill config id on the caster's battle data, so it lasts
                 // for the whole battle rather than one release.
-                var refresh = RuntimeTree.SubUnit.BattleData.UpdateSkillEffectTimes(RuntimeTree.SkillConfig.Id, maxRefresh, 1, false);
+                var overLimit = RuntimeTree.SubUnit.BattleData.UpdateSkillEffectTimes(RuntimeTree.SkillConfig.Id, maxTimes, 1, false);
                 // When the counter call returns true, the release's Disable flag is set. Because
                 // this sits inside that branch, an unavailable node returns false only in this
                 // case.
-                if (refresh)
+                if (overLimit)
                 {
                     if (UnAvailable) { return false; }
                     var releaseData = battleField.SkillRelease.Get(releaseID);
-                    var sd = releaseData.Query<SkillData>("SkillData");
-                    sd.GetReleaseData(false).SetBoolean("Disable",true);
+                    var skillData = releaseData.Query<SkillData>("SkillData");
+                    skillData.GetReleaseData(false).SetBoolean("Disable",true);
                 }
             }
             return true;

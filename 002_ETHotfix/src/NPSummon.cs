@@ -184,15 +184,15 @@ namespace ETHotfix
                 // tree see these values, and so does the Position lookup below.
                 data = RuntimeTree.DData;
 
-                data.SetFix64("SummonTime", (Fix64) SummonTime);
-                data.SetFix64("SummonDamage", (Fix64) DamagePercent);
-                data.SetFix64("SummonHpPercent", (Fix64) HpPercent);
-                data.SetFix64("SummonDefPercent", (Fix64) DefPercent);
-                data.SetFix64("SummonResPercent", (Fix64) ResPercent);
-                data.SetFix64("SummonCrit", (Fix64) CritPercent);
-                data.SetFix64("SummonAtkSpeed", (Fix64) AtkSpeedPercent);
-                data.SetFix64("SummonHit", (Fix64) HitPercent);
-                data.SetFix64("SummonDodge", (Fix64) DodgePercent);
+                data.SetFix64("SummonTime", SummonTime);
+                data.SetFix64("SummonDamage", DamagePercent);
+                data.SetFix64("SummonHpPercent", HpPercent);
+                data.SetFix64("SummonDefPercent", DefPercent);
+                data.SetFix64("SummonResPercent", ResPercent);
+                data.SetFix64("SummonCrit", CritPercent);
+                data.SetFix64("SummonAtkSpeed", AtkSpeedPercent);
+                data.SetFix64("SummonHit", HitPercent);
+                data.SetFix64("SummonDodge", DodgePercent);
             }
             // The flag is only ever set here, never cleared, so it stays on the chosen data once
             // set.
@@ -254,8 +254,8 @@ namespace ETHotfix
 
             // Checked once before the loop. Summons created in this call then trigger SummonSkill
             // only if it already existed at the start.
-            bool existSkill = skillData.SkillComponent.ExistTriggerSkill(RefTriggerType.SummonSkill, releaseID);
-            var array = LongArray.Create(summonNum);
+            bool hasSummonTrigger = skillData.SkillComponent.ExistTriggerSkill(RefTriggerType.SummonSkill, releaseID);
+            var summonedIds = LongArray.Create(summonNum);
             var summonLv = SkillHelper.Instance.GetSummonLv(skillData);
             for (int i = 0; i < summonNum; i++)
             {
@@ -294,11 +294,11 @@ namespace ETHotfix
                     else
                     {
                         // Summons are spread evenly over the rows. For example, maxRow 6 and
-                        // summonNum 3 give cd 2 and rows 1,3,5. If summonNum is greater than
-                        // maxRow, cd is 0 and row is -1, so the row-based placement below is
+                        // summonNum 3 give rowStep 2 and rows 1,3,5. If summonNum is greater than
+                        // maxRow, rowStep is 0 and row is -1, so the row-based placement below is
                         // skipped.
-                        int cd = maxRow / summonNum;
-                        row = ((i + 1) * cd - 1) % maxRow;
+                        int rowStep = maxRow / summonNum;
+                        row = ((i + 1) * rowStep - 1) % maxRow;
                     }
                 }
                 if (SummonPos == (int)SummonPosType.中间队列)
@@ -377,13 +377,13 @@ namespace ETHotfix
                 }
                 // In explore battles, summons are clamped to the field even when the flag is off.
                 // The only exception is unit id 19037.
-                bool boundary = BattleFieldLimit;
-                if (!boundary && battleField.BattleType == BattleType.Explore) 
+                bool clampToField = BattleFieldLimit;
+                if (!clampToField && battleField.BattleType == BattleType.Explore) 
                 {
-                    boundary = unitConfig.Id != 19037;//探索技能 召唤有位移，特殊处理
+                    clampToField = unitConfig.Id != 19037;//探索技能 召唤有位移，特殊处理
                 }
 
-                if (boundary)
+                if (clampToField)
                 {
                     position = battleField.CheckBattleFieldPos(position, unitConfig);
                 }
@@ -469,13 +469,13 @@ namespace ETHotfix
                 }
                 if (IsCustomAI)
                 {
-                    summonUnit.RefreshCustomeAI(true);
+                    summonUnit.RefreshCustomAI(true);
                 }
                 // The unit is added to the skill's tracked list so the cap counts it on later
                 // releases.
                 skillData.SummonUnit.Add(summonUnit.Id);
-                array.Add(summonUnit.Id);
-                if (existSkill)
+                summonedIds.Add(summonUnit.Id);
+                if (hasSummonTrigger)
                 {
                     skillData.SkillComponent.OnTriggerSkill(RefTriggerType.SummonSkill, releaseID, summonUnit);
                 }
@@ -500,7 +500,7 @@ namespace ETHotfix
 
             // Only units created here become targets. Skipped or failed ids leave fewer entries
             // than summonNum.
-            SetSkillTargets(array);
+            SetSkillTargets(summonedIds);
             return true;
         }
 

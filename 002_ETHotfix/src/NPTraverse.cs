@@ -85,7 +85,7 @@ namespace ETHotfix
         /// </summary>
         private void RefreshAtkNum(BaseBattleField battleField, long releaseID)
         {
-            ETRuntimeTree ownRuntimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree ownRuntimeTree = RuntimeTree;
             DData releaseData = battleField.SkillRelease.Get(releaseID);
             if (Count > 0)
             {
@@ -116,7 +116,7 @@ namespace ETHotfix
                 RefreshAtkNum(battleField, releaseID);
             }
             //目标重置参数
-            ETRuntimeTree ownRuntimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree ownRuntimeTree = RuntimeTree;
 
             //每次提前计算出 循环执行的 总次数 
             DData releaseData = battleField.SkillRelease.Get(releaseID);
@@ -129,8 +129,8 @@ namespace ETHotfix
                 m_ExistTarget = false;
                 if (CantRepeat)
                 {
-                    var existTree = ownRuntimeTree.DData.ContainsKey(ImpactDataKey.TraverseUnitRecord);
-                    if (!existTree) ownRuntimeTree.DData.Set(ImpactDataKey.TraverseUnitRecord, LongArray.Create(maxAtkNum));
+                    var hasUnitRecord = ownRuntimeTree.DData.ContainsKey(ImpactDataKey.TraverseUnitRecord);
+                    if (!hasUnitRecord) ownRuntimeTree.DData.Set(ImpactDataKey.TraverseUnitRecord, LongArray.Create(maxAtkNum));
                 }
             }
             LongArray existUnits = ownRuntimeTree.DData.Query<LongArray>(ImpactDataKey.TraverseUnitRecord);
@@ -241,23 +241,23 @@ namespace ETHotfix
         public async ETTask<bool> EndArray(BaseBattleField battleField, long releaseID, LongArray targets, bool isJump)
         {
             if (UnAvailable) return false;
-            ETRuntimeTree ownRuntimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree ownRuntimeTree = RuntimeTree;
             DData releaseData = battleField.SkillRelease.Get(releaseID);
             // Index 0 means no target has been taken from the array yet in this pass.
-            bool enterFirsh = m_Index == 0;
+            bool enterFirst = m_Index == 0;
 
             if (IsAsync && !isJump)
             {
                 long targetId = ownRuntimeTree.DData.QueryLong(ImpactDataKey.Target);
                 // The async task is started and not awaited, so the traversal goes on at once.
-                DoMultiTask(targetId, enterFirsh).Coroutine();
+                DoMultiTask(targetId, enterFirst).Coroutine();
             }
 
             RefreshAtkNum(battleField, releaseID);
             int atkNum = releaseData.QueryInt(SkillHelper.AtkIndex);
             int maxAtkNum = releaseData.QueryInt(SkillHelper.MaxAtkIndex);
 
-            if (!enterFirsh)
+            if (!enterFirst)
             {
                 ownRuntimeTree.DData.SetBoolean(ImpactDataKey.ImpactTarget, false);
             }
@@ -271,7 +271,7 @@ namespace ETHotfix
             }
             // The optional pause between two targets runs here before the attack index is counted
             // up.
-            if (Time > 0) await battleField.FrameTimer.WaitAsync(FixHelper.MicroSec(Time));
+            if (Time > 0) await battleField.FrameTimer.WaitAsync(FixHelper.MilliSec(Time));
             if (Count > 0 && !battleField.UnAvailableSkill(releaseID)) releaseData.AddInt(SkillHelper.AtkIndex);
 
             if (IsLoop) return true;

@@ -35,8 +35,7 @@ namespace ETHotfix
             {
                 return true;
             }
-            ETRuntimeTree ownRuntimeTree = OwnerRuntimeTree as ETRuntimeTree;
-            ownRuntimeTree.SubUnit.SkillComponent?.OnTriggerSkill((RefTriggerType)RefTriggerType, releaseID, target);
+            RuntimeTree.SubUnit.SkillComponent?.OnTriggerSkill((RefTriggerType)RefTriggerType, releaseID, target);
             return true;
         }
     }

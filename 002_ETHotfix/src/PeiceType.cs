@@ -3,7 +3,7 @@ namespace ETHotfix
     /// <summary>
     /// What a chip (ItemType.Piece) composes into: its ChildType.
     /// </summary>
-    public enum PeiceType
+    public enum PieceType
     {
         Unit = 1,
         Equip = 2,

@@ -28,8 +28,8 @@ namespace ETHotfix
 				foreach (string guid in guids)
 				{
 					string redisKey = RedisConst.GenerateKey(guid, key);
-					bool remove = await Redis.COMMON.RemoveKeyAsync(redisKey);
-					if (remove)
+					bool removed = await Redis.COMMON.RemoveKeyAsync(redisKey);
+					if (removed)
 					{
 						count++;
 					}
@@ -84,10 +84,10 @@ namespace ETHotfix
 					
 					string account = $"top{member.Rank:D3}";				
 
-					string errorcode = await RoleSystem.RegisterAccount(account, password, member.Dist, member.Guid);
+					string errorCode = await RoleSystem.RegisterAccount(account, password, member.Dist, member.Guid);
 					
 					// A null error code means the registration succeeded. Only those are counted.
-					if(errorcode == null)
+					if(errorCode == null)
 					{
 						++count;
 					}
@@ -306,10 +306,10 @@ namespace ETHotfix
 					$"日志搜索命中数量必须在1至{MaxLogSearchMatchCount}之间。");
 			}
 
-			if (contextLines < 0 || contextLines > 3)
+			if (contextLines < 0 || contextLines > MaxLogSearchContextLines)
 			{
 				throw new ArgumentOutOfRangeException(nameof(contextLines), contextLines,
-					$"日志搜索上下文行数必须在0至{3}之间。");
+					$"日志搜索上下文行数必须在0至{MaxLogSearchContextLines}之间。");
 			}
 		}
 
@@ -673,11 +673,11 @@ namespace ETHotfix
 			reason = null;
 			// Budgets are 16 MiB of bytes scanned or three seconds of wall time, whichever comes
 			// first.
-			if (page.BytesScanned >= 16777216L)
+			if (page.BytesScanned >= MaxLogSearchBytes)
 			{
 				reason = "bytes";
 			}
-			else if (watch.ElapsedMilliseconds >= 3000L)
+			else if (watch.ElapsedMilliseconds >= MaxLogSearchMilliseconds)
 			{
 				reason = "time";
 			}

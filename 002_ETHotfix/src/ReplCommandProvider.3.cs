@@ -59,11 +59,11 @@ namespace ETHotfix
 		}
 		public ETTask<string> OpenDist(int distId)
 		{
-			return SetDistState(distId, 1);
+			return SetDistState(distId, ServerState.Open);
 		}
 		public ETTask<string> ReadyDist(int distId)
 		{
-			return SetDistState(distId, 2);
+			return SetDistState(distId, ServerState.Ready);
 		}
 
 		public ETTask<string> EnableDist(int dist, bool enable=true)
@@ -374,39 +374,39 @@ namespace ETHotfix
 		public async ETTask<string> SendRoleMail(string title, string content, string sendTime, string json, int dist = 0)
 		{
 			AssertM();
-			DData[] list;
+			DData[] entries;
 			try
 			{
 				// Any parse failure is returned as error 4006 with the parser message rather than
 				// thrown. A null or empty array falls through to error 5002.
-				list = Serializer.JsonText.ToArray<DData>(json);
+				entries = Serializer.JsonText.ToArray<DData>(json);
 			}
 			catch (Exception ex)
 			{
-				return Serializer.JsonText.Serialize((AdminResult.Error(4006, ex.Message)));
+				return Serializer.JsonText.Serialize(AdminResult.Error(4006, ex.Message));
 			}
-			if (list == null || list.Length < 1)
+			if (entries == null || entries.Length < 1)
 			{
-				return Serializer.JsonText.Serialize((AdminResult.Error(5002)));
+				return Serializer.JsonText.Serialize(AdminResult.Error(5002));
 			}
 
 			// An empty send time gives 0, and 0 means no time key is written for any entry.
 			int sendTimestamp = string.IsNullOrEmpty(sendTime) ? 0 : DateMgr.Game.GetTime(sendTime);
 			var error = new DData();
-			var param = new System.Collections.Generic.List<DData>(list.Length);
+			var param = new System.Collections.Generic.List<DData>(entries.Length);
 			// Validates every entry before sending anything. Each bad entry records one error
 			// keyed by its index, for example "#2". Reward checking stops at the first bad reward
 			// of that entry.
-			for (int i = 0; i < list.Length; i++)
+			for (int i = 0; i < entries.Length; i++)
 			{
-				var obj = list[i];
-				string role = obj?.QueryString("guid");
+				var entry = entries[i];
+				string role = entry?.QueryString("guid");
 				if (string.IsNullOrWhiteSpace(role))
 				{
 					error.Set($"#{i}", AdminResult.Error(5001, "guid为空"));
 					continue;
 				}
-				var rewards = obj.QueryDataArray("rewards");
+				var rewards = entry.QueryDataArray("rewards");
 				if (rewards == null || rewards.Length < 1)
 				{
 					error.Set($"#{i}", AdminResult.Error(2105, role));
@@ -466,7 +466,7 @@ namespace ETHotfix
 
 			if (failure.Count > 0)
 			{
-				return Serializer.JsonText.Serialize(AdminResult.Error(1008, failure));
+				return Serializer.JsonText.Serialize(AdminResult.Error(AdminResult.Failed, failure));
 			}
 			return Serializer.JsonText.Serialize(AdminResult.Success());
 		}
@@ -656,7 +656,7 @@ namespace ETHotfix
 
 			if (failure.Count > 0)
 			{
-				return Serializer.JsonText.Serialize((failure));
+				return Serializer.JsonText.Serialize(failure);
 			}
 			return Serializer.JsonText.Serialize(AdminResult.Success());
 		}
@@ -667,7 +667,7 @@ namespace ETHotfix
 			var result = await InternalGetRoleFile(context, role, dist);
 			if (!AdminResult.IsSuccess(result))
 			{
-				return Serializer.JsonText.Serialize((result));
+				return Serializer.JsonText.Serialize(result);
 			}
 			return Serializer.JsonText.Serialize(AdminResult.Success());
 		}
@@ -703,7 +703,7 @@ namespace ETHotfix
 
 			if (failure.Count > 0)
 			{
-				return Serializer.JsonText.Serialize((failure));
+				return Serializer.JsonText.Serialize(failure);
 			}
 			return Serializer.JsonText.Serialize(AdminResult.Success());
 		}
@@ -714,7 +714,7 @@ namespace ETHotfix
 			var result = await InternalGetRoleFileByName(context, name, dist);
 			if (!AdminResult.IsSuccess(result))
 			{
-				return Serializer.JsonText.Serialize((result));
+				return Serializer.JsonText.Serialize(result);
 			}
 			return Serializer.JsonText.Serialize(AdminResult.Success());
 		}

@@ -144,31 +144,31 @@ namespace ETHotfix
 				// second round asks for 3. The loop stops early once the target is met.
 				for (int i = 0; i < 5; i++)
 				{
-					int x = num - accounts.Count;
-					if (x <= 0)
+					int shortfall = num - accounts.Count;
+					if (shortfall <= 0)
 					{
 						break;
 					}
 
-					await CreateSuperAccount(accounts, roles, x, prefix);
+					await CreateSuperAccount(accounts, roles, shortfall, prefix);
 				}
 
 				int count = accounts.Count;
 
 				if (count > 0)
 				{
-					int j = 0;
+					int nameIndex = 0;
 
 					// One generated name value is fetched per account. Each copied role takes the
 					// next one, giving names such as 指挥官 followed by that value.
-					List<int> list = NameComponentSystem.GetValues(SingleComponent<NameComponent>.Instance, count);
+					List<int> nameValues = NameComponentSystem.GetValues(SingleComponent<NameComponent>.Instance, count);
 
 					using (MultiTask task = MultiTask.Create())
 					{
-						foreach (var guidx in roles)
+						foreach (var roleGuid in roles)
 						{
-							string role = $"指挥官{list[j++]}";
-							task.Add(RoleSystem.CopyRole(player, guidx, role));
+							string roleName = $"指挥官{nameValues[nameIndex++]}";
+							task.Add(RoleSystem.CopyRole(player, roleGuid, roleName));
 						}
 
 						// All role copies run concurrently and are awaited together before the
@@ -195,10 +195,9 @@ namespace ETHotfix
 			int battleType, long group)
 		{
 			AssertG();
-			int type = battleType;
 			var args = new DData
 			{
-				["type"] = type,
+				["type"] = battleType,
 				["group"] = group,
 			};
 			var records = await BattleRecordSystem.CMD_LOAD_BATTLE_RECORD(SingleComponent<BattleRecordComponent>.Instance, args);
@@ -208,7 +207,7 @@ namespace ETHotfix
 			}
 
 			var newArgs = new DData();
-			newArgs.SetInt("type", type);
+			newArgs.SetInt("type", battleType);
 			newArgs.SetLong("group", group);
 			var db = new DData();
 			// The index is shared by the "p" and "t" lists, so keys run on across both. Three "p"
@@ -225,8 +224,7 @@ namespace ETHotfix
 					// Records from the "p" list are queried with power set to true, and those from
 					// "t" with false.
 					newArgs.SetBoolean("power", true);
-					var log = await BattleRecordSystem.CMD_QUERY_BATTLE_RECORD(SingleComponent<BattleRecordComponent>.Instance, null,newArgs);
-					var details = log;
+					var details = await BattleRecordSystem.CMD_QUERY_BATTLE_RECORD(SingleComponent<BattleRecordComponent>.Instance, null,newArgs);
 					if (details != null)
 					{
 						DData detail = null;
@@ -259,8 +257,7 @@ namespace ETHotfix
 					string id = data.QueryString("id");
 					newArgs.SetString("id", id);
 					newArgs.SetBoolean("power", false);
-					var log = await BattleRecordSystem.CMD_QUERY_BATTLE_RECORD(SingleComponent<BattleRecordComponent>.Instance, null, newArgs);
-					var details = log;
+					var details = await BattleRecordSystem.CMD_QUERY_BATTLE_RECORD(SingleComponent<BattleRecordComponent>.Instance, null, newArgs);
 					if (details != null)
 					{
 						DData detail = null;
@@ -298,7 +295,6 @@ namespace ETHotfix
 			int battleType, string logType, string guid)
 		{
 			AssertG();
-			int type = battleType;
 			DData roleData = await LogRecordComponentSystem.LoadRecordsByGuid(SingleComponent<LogRecordComponent>.Instance, guid, logType);
 			if (roleData == null || roleData.Count <= 0)
 			{
@@ -306,7 +302,7 @@ namespace ETHotfix
 			}
 
 			var newArgs = new DData();
-			newArgs.SetInt("type", type);
+			newArgs.SetInt("type", battleType);
 			// For a single role's records, the group is the UID derived from the role guid.
 			newArgs.SetLong("group", RadixHelper.UID(guid));
 			var db = new DData();
@@ -315,13 +311,12 @@ namespace ETHotfix
 			{
 				foreach (KeyValuePair<string, object> kv in data)
 				{
-					var tempDb = kv.Value as DData;
+					var logEntry = kv.Value as DData;
 					// The battle record id for each log entry is read from its "p5" field.
-					string id = tempDb.QueryString("p5");
+					string id = logEntry.QueryString("p5");
 					newArgs.SetString("id", id);
 					newArgs.SetBoolean("power", false);
-					var log = await BattleRecordSystem.CMD_QUERY_BATTLE_RECORD(SingleComponent<BattleRecordComponent>.Instance, null, newArgs);
-					var details = log;
+					var details = await BattleRecordSystem.CMD_QUERY_BATTLE_RECORD(SingleComponent<BattleRecordComponent>.Instance, null, newArgs);
 					if (details != null)
 					{
 						DData detail = null;
@@ -342,7 +337,7 @@ namespace ETHotfix
 						avatar?.Remove("LadderInfo");
 						// The original log entry is kept next to the detail as "baseLog". The
 						// output keeps the log's own keys.
-						detail?.SetData("baseLog", tempDb);
+						detail?.SetData("baseLog", logEntry);
 						db.SetData(kv.Key, detail);
 					}
 				}
@@ -579,12 +574,12 @@ namespace ETHotfix
 			}
 		}
 
-		public async ETTask FixMergeBigWatermelonRunState(AReplCommandProvider.ExecutionContext context, string guid, int themeId = 3206)
+		public async ETTask FixMergeBigWatermelonRunState(AReplCommandProvider.ExecutionContext context, string guid, int themeId = MergeBigWatermelonThemeConfigId)
 		{
 			await RUN(context, guid, r => DoFixThemeMergeBigWatermelon(context, r, themeId), "FixMergeBigWatermelonRunState");
 		}
 
-		public async ETTask FixMergeBigWatermelonFailedBalance(AReplCommandProvider.ExecutionContext context, string guid, int refundPropBuyTimes = -1, int themeId = 3206,
+		public async ETTask FixMergeBigWatermelonFailedBalance(AReplCommandProvider.ExecutionContext context, string guid, int refundPropBuyTimes = -1, int themeId = MergeBigWatermelonThemeConfigId,
 		bool restoreJoinTimes = true)
 		{
 			// The range is -1 to twice the purchase limit. For example, a limit of 3 accepts -1
@@ -605,7 +600,7 @@ namespace ETHotfix
             {
 				ClearChatType(context, 1, shareType);
             }
-			ClearChatType(context, 3, 13);
+			ClearChatType(context, 3, ChatType.LegionRecruit);
 		}
 
 		public void FixLegionBargain(AReplCommandProvider.ExecutionContext context)

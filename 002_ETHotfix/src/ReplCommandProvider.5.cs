@@ -132,7 +132,7 @@ namespace ETHotfix
         public async ETTask ResetLadder(ExecutionContext context)
         {
             await LadderComponentSystem.Unload(LadderComponent.Instance);
-            await Api.Rank.DropAsync(9, 0L);
+            await Api.Rank.DropAsync(LadderComponent.RankType, 0L);
             await Redis.COMMON.RemoveKeyAsync(LadderComponent.Instance.HASH_KEY);
             await Redis.COMMON.RemoveKeyAsync(LadderComponent.Instance.TEAM_HASH_KEY);
             await LadderComponentSystem.Init(LadderComponent.Instance);
@@ -163,7 +163,7 @@ namespace ETHotfix
             ItemConfig itemConfig = ItemConfigCategory.Instance.Get(chipId);
             // The chip must be a piece item whose child type is equipment. Its mapped item must
             // also be equipment.
-            if (itemConfig == null || itemConfig.ItemType != ItemType.Piece || itemConfig.ChildType != (int)PeiceType.Equip)
+            if (itemConfig == null || itemConfig.ItemType != ItemType.Piece || itemConfig.ChildType != (int)PieceType.Equip)
             {
                 context.Print($"道具{chipId}不是装备碎片");
                 return;
@@ -194,50 +194,43 @@ namespace ETHotfix
         public async ETTask<string> GetRoleAnalysisFiles(string[] roles, string requestId, int dist = 0, bool includeOrders = false, int workers = 2)
         {
             this.AssertM();
-            var result = await WebAdminApi.Invoke("StartRoleAnalysisExport", new DData("roles", roles, "requestId", requestId, "dist", dist, "includeOrders", includeOrders, "workers", workers));
-            return result;
+            return await WebAdminApi.Invoke("StartRoleAnalysisExport", new DData("roles", roles, "requestId", requestId, "dist", dist, "includeOrders", includeOrders, "workers", workers));
         }
 
         public async ETTask<string> GetRoleAnalysisExportStatus(string requestId)
         {
             this.AssertM();
-            var result = await WebAdminApi.Invoke("GetRoleAnalysisExportStatus", new DData("requestId", requestId));
-            return result;
+            return await WebAdminApi.Invoke("GetRoleAnalysisExportStatus", new DData("requestId", requestId));
         }
 
         public async ETTask<string> CancelRoleAnalysisExport(string requestId)
         {
             this.AssertM();
-            var result = await WebAdminApi.Invoke("CancelRoleAnalysisExport", new DData("requestId", requestId));
-            return result;
+            return await WebAdminApi.Invoke("CancelRoleAnalysisExport", new DData("requestId", requestId));
         }
 
         public async ETTask<string> ResumeRoleAnalysisExport(string requestId)
         {
             this.AssertM();
-            var result = await WebAdminApi.Invoke("ResumeRoleAnalysisExport", new DData("requestId", requestId));
-            return result;
+            return await WebAdminApi.Invoke("ResumeRoleAnalysisExport", new DData("requestId", requestId));
         }
 
         public async ETTask<string> GetRoleAnalysisCapabilities()
         {
             this.AssertM();
-            var result = await WebAdminApi.Invoke("GetRoleAnalysisCapabilities", new DData());
-            return result;
+            return await WebAdminApi.Invoke("GetRoleAnalysisCapabilities", new DData());
         }
 
         public async ETTask<string> GetRoleAnalysisOrderPage(string role, string beforeId = "", string upperId = "", int limit = 200, bool events = false)
         {
             this.AssertM();
-            var result = await WebAdminApi.Invoke("GetRoleAnalysisOrderPage", new DData("role", role, "beforeId", beforeId, "upperId", upperId, "limit", limit, "events", events));
-            return result;
+            return await WebAdminApi.Invoke("GetRoleAnalysisOrderPage", new DData("role", role, "beforeId", beforeId, "upperId", upperId, "limit", limit, "events", events));
         }
 
         public async ETTask<string> GetRoleAnalysisRankTop(int type, int dist, int subType = 0, int count = 200, long rankDate = 0)
         {
             this.AssertM();
-            var result = await WebAdminApi.Invoke("GetRoleAnalysisRankTop", new DData("type", type, "dist", dist, "subType", subType, "count", count, "rankDate", rankDate));
-            return result;
+            return await WebAdminApi.Invoke("GetRoleAnalysisRankTop", new DData("type", type, "dist", dist, "subType", subType, "count", count, "rankDate", rankDate));
         }
 
         internal ETTask Transfer(ExecutionContext context, Role role, string newAccount)
@@ -259,7 +252,7 @@ namespace ETHotfix
             // next-level requirement is refreshed.
             role.Castle.Exp = 0;
             role.Player.RefreshNextExp(-1);
-            role.AddExtraMessage(31, role.Castle.IID);
+            role.AddExtraMessage((int)ExtraMessageType.Castle, role.Castle.IID);
             context.Print($"[{App.Name}-{role.Name}-{role.Guid}] 登记修改 {oldLevel} -> {level}");
         }
 
@@ -310,13 +303,13 @@ namespace ETHotfix
                 {
                     role.CostItem(classId, amount, CurrencySource.GM.ToString());
                     context.Print($"{App.Name}-{role.Name}-{role.Guid}扣除{amount}个{classId}道具");
-                    int d = price * amount;
+                    int refund = price * amount;
                     // A zero price gives nothing back, and so does any product that is not
                     // positive.
-                    if (d > 0)
+                    if (refund > 0)
                     {
-                        role.GiveBonus(currency, d, CurrencySource.GM.ToString());
-                        context.Print($"{App.Name}-{role.Name}-{role.Guid}返还{d}个{currency}道具");
+                        role.GiveBonus(currency, refund, CurrencySource.GM.ToString());
+                        context.Print($"{App.Name}-{role.Name}-{role.Guid}返还{refund}个{currency}道具");
                     }
                 }
             }
@@ -339,10 +332,10 @@ namespace ETHotfix
             // CheckCostX is printed as the reason and nothing is cost.
             if (checkNum)
             {
-                var ret = role.CheckCostX(classId, amount);
-                if (ret != null)
+                var error = role.CheckCostX(classId, amount);
+                if (error != null)
                 {
-                    context.Print($"{App.Name}-{role.Name}-{role.Guid}扣除{amount}个{classId}道具失败：{ret}");
+                    context.Print($"{App.Name}-{role.Name}-{role.Guid}扣除{amount}个{classId}道具失败：{error}");
                     return;
                 }
             }
@@ -358,10 +351,10 @@ namespace ETHotfix
         /// </summary>
         internal static void DoFixItems(Role role, int item, int amount)
         {
-            var numClass = role.GetItemNum(item);
-            if (numClass >= amount)
+            var owned = role.GetItemNum(item);
+            if (owned >= amount)
             {
-                role.CostItem(item, numClass - amount, CurrencySource.GM.ToString());
+                role.CostItem(item, owned - amount, CurrencySource.GM.ToString());
             }
         }
 
@@ -373,7 +366,7 @@ namespace ETHotfix
         internal static void DoSubItems(ExecutionContext context, Role role, int item, int amount)
         {
             // Item 1002 is taken from Profile.Diamond through UseDiamond rather than from the bag.
-            if (item == 1002)
+            if (item == Role.Diamond)
             {
                 if (role.Profile.Diamond < amount)
                 {
@@ -382,9 +375,9 @@ namespace ETHotfix
 
                 // Short balances are reported but not refused. The cost is clamped to what is
                 // held, so the balance never goes below zero.
-                int diff2 = Math.Min(amount, (int)role.Profile.Diamond);
-                role.UseDiamond(diff2, CurrencySource.GM.ToString());
-                context.Print($"{App.Name}-{role.Name}-{role.Guid}扣除钻石完成，实际扣除{diff2}，当前拥有 {role.Profile.Diamond}");
+                int diamondCost = Math.Min(amount, (int)role.Profile.Diamond);
+                role.UseDiamond(diamondCost, CurrencySource.GM.ToString());
+                context.Print($"{App.Name}-{role.Name}-{role.Guid}扣除钻石完成，实际扣除{diamondCost}，当前拥有 {role.Profile.Diamond}");
             }
             else
             {
@@ -394,27 +387,27 @@ namespace ETHotfix
                     context.Print($"{App.Name}-{role.Name}-{role.Guid}扣除道具{item}不足，当前拥有 {currNum} ！！！");
                 }
 
-                int diff = Math.Min(amount, currNum);
-                role.CostItem(item, diff, CurrencySource.GM.ToString());
-                context.Print($"{App.Name}-{role.Name}-{role.Guid}扣除道具{item}完成，实际扣除{diff}，当前拥有 {role.GetItemNum(item)}");
+                int cost = Math.Min(amount, currNum);
+                role.CostItem(item, cost, CurrencySource.GM.ToString());
+                context.Print($"{App.Name}-{role.Name}-{role.Guid}扣除道具{item}完成，实际扣除{cost}，当前拥有 {role.GetItemNum(item)}");
             }
         }
 
         internal static void DoRemoveEmblem(Role role, string uid)
         {
-            var eEns = role.Emblems.Get(uid);
-            if (eEns != null)
+            var emblem = role.Emblems.Get(uid);
+            if (emblem != null)
             {
-                if (eEns.Equipers != null && eEns.Equipers.Count > 0)
+                if (emblem.Equipers != null && emblem.Equipers.Count > 0)
                 {
                     // The emblem is taken off every unit that wears it before it leaves the
                     // collection. An unknown uid does nothing.
-                    foreach (long iid in eEns.Equipers)
+                    foreach (long iid in emblem.Equipers)
                     {
-                        role.Player.TakeOffEmblem(eEns.IID, iid);
+                        role.Player.TakeOffEmblem(emblem.IID, iid);
                     }
                 }
-                role.Emblems.Remove(eEns.Index);
+                role.Emblems.Remove(emblem.Index);
             }
         }
 
@@ -516,9 +509,9 @@ namespace ETHotfix
                 return;
             }
 
-            var q1 = ens.GetQuality();
+            var quality = ens.GetQuality();
             // Only Gold quality and above can be decomposed here.
-            if (q1.IsQualitySmaller(Quality.Gold))
+            if (quality.IsQualitySmaller(Quality.Gold))
             {
                 context.Print($"装备不是神装：{ens.GetQuality()}---{eqUid}");
                 return;
@@ -543,7 +536,7 @@ namespace ETHotfix
 
                 if (unitEns != null)
                 {
-                    role.Player.AddExtraMessage(23, unitEns.IID);
+                    role.Player.AddExtraMessage((int)ExtraMessageType.TakeOffEquip, unitEns.IID);
                 }
             }
             role.Player.HeroEquips.Remove(ens.Index);
@@ -625,7 +618,7 @@ namespace ETHotfix
             foreach (long iid in unitList)
             {
                 UnitEns item = role.GetUnit(iid);
-                if (item.Quality == 3 && item.Level == 1)
+                if (item.Quality == (int)Quality.Orange && item.Level == 1)
                 {
                     unit = item;
                     break;
@@ -660,13 +653,13 @@ namespace ETHotfix
             // The hero is refunded only through an entry of activity 40 whose BonusId1 is this
             // hero's piece id. That entry's CostItem is given at amount Price. With no match the
             // hero is kept and failure is printed.
-            int iden = SingleComponent<ItemHelper>.Instance.GetUnitPieceID(classId);
+            int pieceId = SingleComponent<ItemHelper>.Instance.GetUnitPieceID(classId);
             var activityDailyChargeShop = role.GetActivity<ActivityShop>(40);
             var activityConfigs = activityDailyChargeShop.GetConfigs();
             foreach (var item in activityConfigs)
             {
                 var info = item.Value as ActivityDailyChargeShopConfig;
-                if (info.BonusId1 == iden)
+                if (info.BonusId1 == pieceId)
                 {
                     role.Player.RemoveUnit(unit.IID, CurrencySource.GM.ToString(), true);
                     role.GiveBonus(info.CostItem, info.Price, CurrencySource.GM.ToString());
@@ -693,10 +686,10 @@ namespace ETHotfix
                 return;
             }
 
-            (int, int) l1 = ens.GetSkillInfo(0);
-            (int, int) l2 = ens.GetSkillInfo(1);
-            ens.AddSkill(0, lSkill, l1.Item2);
-            ens.AddSkill(1, rSkill, l2.Item2);
+            (int, int) leftSkill = ens.GetSkillInfo(0);
+            (int, int) rightSkill = ens.GetSkillInfo(1);
+            ens.AddSkill(0, lSkill, leftSkill.Item2);
+            ens.AddSkill(1, rSkill, rightSkill.Item2);
 
             context.Print($"替换成功：{ens.ClassId}");
         }

@@ -9,7 +9,7 @@ namespace ETHotfix
         /// <summary>
         /// Strips a throne back to pieces. It unequips units, clears inject links both ways,
         /// refunds star chips and rebirth costs, resets the fetter and removes the throne. Then it
-        /// either mails the pieces (to &lt;= 0) or converts every fPiece the player holds into
+        /// either mails the pieces (to &lt;= 0) or converts every fromPieceId the player holds into
         /// target pieces or item `to`. An unactivated throne adds no pieces.
         /// </summary>
         internal static void ConvertThrone(AReplCommandProvider.ExecutionContext context, Role role, int from, int to)
@@ -17,9 +17,9 @@ namespace ETHotfix
             context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] 开始转换契物：{from} -> {to}");
 
             List<int> decompose = new List<int>();
-            int piece = 0;
+            int refundPieces = 0;
             Player player = role.Player;
-            int fPiece = ItemHelper.GetPieceId(from);
+            int fromPieceId = ItemHelper.GetPieceId(from);
             ThroneConfig fConfig = ThroneConfigCategory.Instance.Get(from);
 
             if (fConfig == null)
@@ -63,10 +63,10 @@ namespace ETHotfix
                 if (fromThrone.Inject > 0)
                 {
                     int injectId = fromThrone.Inject;
-                    ThroneEns inject = player.Thrones.Get(injectId);
-                    if (inject != null)
+                    ThroneEns injectTarget = player.Thrones.Get(injectId);
+                    if (injectTarget != null)
                     {
-                        inject.Injected = false;
+                        injectTarget.Injected = false;
                     }
                     fromThrone.Inject = 0;
                     context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] * 卸下注能：{injectId}");
@@ -75,36 +75,34 @@ namespace ETHotfix
                 // attributes.
                 if (fromThrone.Injected)
                 {
-                    ThroneEns injected = player.Thrones.GetInjectThrone(from);
-                    if (injected != null)
+                    ThroneEns injector = player.Thrones.GetInjectThrone(from);
+                    if (injector != null)
                     {
-                        injected.Inject = 0;
+                        injector.Inject = 0;
                         fromThrone.Injected = false;
-                        injected.RefreshThroneAttr();
+                        injector.RefreshThroneAttr();
 
-                        context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] * 卸下被注能：{injected.ClassId}");
+                        context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] * 卸下被注能：{injector.ClassId}");
                     }
                 }
                 int oldStar = fromThrone.Star;
                 if (fromThrone.Star > 0)
                 {
                     int star = fromThrone.Star;
-                    int num = 0;
+                    int starChips = 0;
                     int quality = fromThrone.Config().Quality;
                     // Sums the chip cost of every star reached. Star 3 adds the costs of stars 1,
                     // 2 and 3.
                     for (int i = 1; i <= star; i++)
                     {
-                        int pieceNum = ThroneStarConfigCategory.Instance.GetStarChipNum(quality, i);
-                        num += pieceNum;
+                        starChips += ThroneStarConfigCategory.Instance.GetStarChipNum(quality, i);
                     }
-                    piece += num;
+                    refundPieces += starChips;
                     fromThrone.Star = 0;
                     context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] * 重置星级：{star}星");
                 }
                 if (fromThrone.Level > 1)
                 {
-                    int star = oldStar;
                     int level = fromThrone.Level;
                     long totalGold = 0;
                     long totalStone = 0;
@@ -119,8 +117,8 @@ namespace ETHotfix
                     }
                     // The refund is the total scaled by ThroneRebirthPec, then converted to int
                     // through Fix64. A total of 10000 at 0.5 gives 5000.
-                    int money = ((Fix64)((float)totalGold * CommonConfig.ThroneRebirthPec)).int_value;
-                    int fateStone = ((Fix64)((float)totalStone * CommonConfig.ThroneRebirthPec)).int_value;
+                    int money = ((Fix64)(totalGold * CommonConfig.ThroneRebirthPec)).int_value;
+                    int fateStone = ((Fix64)(totalStone * CommonConfig.ThroneRebirthPec)).int_value;
                     // decompose is a flat list of item id then amount, paired up by
                     // BonusInfo.Export.
                     decompose.Add(1001);
@@ -129,25 +127,25 @@ namespace ETHotfix
                     decompose.Add(fateStone);
 
                     fromThrone.Level = 1;
-                    DA.LogThroneRebirth(fromThrone, level, star);
+                    DA.LogThroneRebirth(fromThrone, level, oldStar);
                     context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] * 重生：{level}级  金币|{money}  契约之石|{fateStone}");
                 }
 
-                // The first fetter whose group contains from is used. If none matches, lv stays 0.
-                int lv = 0;
+                // The first fetter whose group contains from is used. If none matches, fetterId stays 0.
+                int fetterId = 0;
                 foreach (IConfig entity in ThroneFetterConfigCategory.Instance.GetAll())
                 {
                     ThroneFetterConfig fetter = entity as ThroneFetterConfig;
                     if (fetter.Group.Contains(from))
                     {
-                        lv = fetter.Id;
+                        fetterId = fetter.Id;
                         break;
                     }
                 }
-                int fetterLv = player.Profile.GetThroneFetterLevel(lv);
+                int fetterLv = player.Profile.GetThroneFetterLevel(fetterId);
                 if (fetterLv > 0)
                 {
-                    player.Profile.SetThroneFetterLevel(lv, 0);
+                    player.Profile.SetThroneFetterLevel(fetterId, 0);
                     player.Role.CultivateData.RefreshThroneFetter();
                     player.AddExtraMessage((int)ExtraMessageType.Cultivate, 39L);
                     context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] * 重置羁绊：{fetterLv}级");
@@ -155,7 +153,7 @@ namespace ETHotfix
 
                 ThroneConfig fromConfig = ThroneConfigCategory.Instance.Get(from);
                 int pieceCount = ThroneStarConfigCategory.Instance.GetComposeNum(fromConfig.Quality);
-                piece += pieceCount;
+                refundPieces += pieceCount;
 
                 // Removal comes after every read of fromThrone's star, level and config.
                 player.Thrones.Remove(fromThrone.Index);
@@ -165,11 +163,11 @@ namespace ETHotfix
             }
 
             // to <= 0 mails the from pieces instead of converting them. An unactivated throne
-            // mails fPiece with a count of zero.
+            // mails fromPieceId with a count of zero.
             if (to <= 0)
             {
-                decompose.Add(fPiece);
-                decompose.Add(piece);
+                decompose.Add(fromPieceId);
+                decompose.Add(refundPieces);
                 MailComponentSystem.Post(Mail.Personal.Create("异常问题补偿", "您的补偿奖励已发放，敬请查收。", null)
                             .SetAttach(BonusInfo.Export(decompose.ToArray()), "管理员", false).SetImportant(), role.Guid);
                 context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] 转换契物碎片完成");
@@ -178,25 +176,25 @@ namespace ETHotfix
 
             // Refunded pieces go to the bag first, so total counts them together with pieces
             // already owned. Owning 10 and refunding 50 costs all 60 and mails 60 of the target.
-            player.GiveBonus(fPiece, piece, "GM");
-            int total = (int)player.GetItemNum(fPiece);
+            player.GiveBonus(fromPieceId, refundPieces, "GM");
+            int total = (int)player.GetItemNum(fromPieceId);
             // Returning here also skips the mail, so anything queued in decompose is not sent on
             // this path.
             if (total <= 0)
             {
-                context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] 不存在契物碎片：{fPiece}  数量|{total}");
+                context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] 不存在契物碎片：{fromPieceId}  数量|{total}");
                 return;
             }
 
-            context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] 扣除契物碎片：{fPiece}  数量：{total}");
-            player.CostItem(fPiece, total, "GM", true);
+            context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] 扣除契物碎片：{fromPieceId}  数量：{total}");
+            player.CostItem(fromPieceId, total, "GM", true);
             ThroneConfig toConfig = ThroneConfigCategory.Instance.Get(to);
             // If to has no throne config, to is used directly as an item id.
             if (toConfig != null)
             {
-                int to2Piece = ItemHelper.GetPieceId(to);
-                context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] 添加契物碎片：{to2Piece}  数量：{total}");
-                decompose.Add(to2Piece);
+                int toPieceId = ItemHelper.GetPieceId(to);
+                context.Print($"[{role.DistId}-{role.Guid}-{role.Name}] 添加契物碎片：{toPieceId}  数量：{total}");
+                decompose.Add(toPieceId);
                 decompose.Add(total);
             }
             else
@@ -270,7 +268,7 @@ namespace ETHotfix
         /// </summary>
         internal static void FixDuplicateEmblems(AReplCommandProvider.ExecutionContext context, Role role)
         {
-            Dictionary<long, List<(long unit, long power, int slot)>> list = new Dictionary<long, List<(long, long, int)>>();
+            Dictionary<long, List<(long unit, long power, int slot)>> wearersByEmblem = new Dictionary<long, List<(long, long, int)>>();
 
             foreach (UnitEns unit in role.UnitContainer.Values)
             {
@@ -286,26 +284,26 @@ namespace ETHotfix
                         }
                         else
                         {
-                            if (!list.ContainsKey(emblemIid))
+                            if (!wearersByEmblem.ContainsKey(emblemIid))
                             {
-                                list.Add(emblemIid, new List<(long unit, long power, int slot)>());
+                                wearersByEmblem.Add(emblemIid, new List<(long unit, long power, int slot)>());
                             }
-                            list[emblemIid].Add((unit.IID, unit.Power, i));
+                            wearersByEmblem[emblemIid].Add((unit.IID, unit.Power, i));
                         }
                     }
                 }
             }
 
-            if (list.Count <= 0)
+            if (wearersByEmblem.Count <= 0)
             {
                 context.Print("没有需要处理的重复纹章");
                 return;
             }
 
-            List<long> keys = new List<long>(list.Keys);
+            List<long> keys = new List<long>(wearersByEmblem.Keys);
             foreach (long key in keys)
             {
-                List<(long unit, long power, int slot)> equips = list[key];
+                List<(long unit, long power, int slot)> equips = wearersByEmblem[key];
                 if (equips.Count > 1)
                 {
                     // Sorted by power, highest first, and index 0 is kept. List.Sort is unstable,
@@ -725,13 +723,13 @@ namespace ETHotfix
 
         private static async ETTask RegisterTestAccount(HashSet<string> accounts, HashSet<string> roles, string account)
         {
-            // A null role name means registration failed, and the account is left out of both
+            // A null role guid means registration failed, and the account is left out of both
             // sets.
-            string roleName = await RoleSystem.RegisterAccount(account, "123456");
-            if (roleName != null)
+            string roleGuid = await RoleSystem.RegisterAccount(account, "123456");
+            if (roleGuid != null)
             {
                 accounts.Add(account);
-                roles.Add(roleName);
+                roles.Add(roleGuid);
             }
         }
 

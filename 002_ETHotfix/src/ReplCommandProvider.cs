@@ -49,8 +49,7 @@ namespace ETHotfix
         /// </summary>
         public ETModel.ETTask Reload()
         {
-            var instance = ETModel.SingleComponent<ETModel.ServerStateComponent>.Instance;
-            return ETHotfix.ServerStateComponentSystem.Reload(instance);
+            return ETHotfix.ServerStateComponentSystem.Reload(ETModel.SingleComponent<ETModel.ServerStateComponent>.Instance);
         }
 
         /// <summary>
@@ -58,8 +57,7 @@ namespace ETHotfix
         /// </summary>
         public ETModel.ETTask Shutdown()
         {
-            var instance = ETModel.SingleComponent<ETModel.ServerStateComponent>.Instance;
-            return ETHotfix.ServerStateComponentSystem.Shutdown(instance);
+            return ETHotfix.ServerStateComponentSystem.Shutdown(ETModel.SingleComponent<ETModel.ServerStateComponent>.Instance);
         }
 
         public async ETModel.ETTask SetState(ExecutionContext context, int state)
@@ -96,7 +94,7 @@ namespace ETHotfix
 
         public ETModel.ETTask Ready(ExecutionContext context)
         {
-            return SetState(context, 2);
+            return SetState(context, ETModel.ServerState.Ready);
         }
 
         public void SetWhitelist()
@@ -200,8 +198,7 @@ namespace ETHotfix
 
         protected int GetTop(ETModel.CoroutineLockType type)
         {
-            var lockList = ETModel.SingleEntity<ETModel.CoroutineLockComponent>.Instance.Get(type);
-            return lockList.Total;
+            return ETModel.SingleEntity<ETModel.CoroutineLockComponent>.Instance.Get(type).Total;
         }
 
         public void PeekPlayerLock(ExecutionContext context, string guid)
@@ -230,8 +227,7 @@ namespace ETHotfix
             context.Print("玩家(" + guid + ")操作队列为：");
             // The queue is copied to an array first, so printing iterates a snapshot rather than
             // the live queue.
-            var infos = lockQueue.ToArray();
-            foreach (var info in infos)
+            foreach (var info in lockQueue.ToArray())
             {
                 context.Print($"{info}");
             }
@@ -274,8 +270,7 @@ namespace ETHotfix
                 return;
             }
             context.Print("玩家(" + account + ")登录队列为：");
-            var infos = lockQueue.ToArray();
-            foreach (var info in infos)
+            foreach (var info in lockQueue.ToArray())
             {
                 context.Print($"{info}");
             }
@@ -341,7 +336,7 @@ namespace ETHotfix
                 state = ETModel.SingleComponent<ETModel.ServerStateComponent>.Instance.GetState();
                 if (ETModel.ServerState.IsNormal(state))
                 {
-                    await SetState(context, 1);
+                    await SetState(context, ETModel.ServerState.Open);
                     break;
                 }
                 if (++times > 8)
@@ -369,10 +364,10 @@ namespace ETHotfix
         {
             // Total runs the Game check first, so Detail also throws on other app types.
             Total(context);
-            var acts = ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.GetAll();
-            foreach (var act in acts)
+            var players = ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.GetAll();
+            foreach (var player in players)
             {
-                context.Print($"[{act.Guid}-{act.Name}-{act.Role.Profile.Ip}-{act.Role.Profile.Address}-active:{act.IsConnected}]");
+                context.Print($"[{player.Guid}-{player.Name}-{player.Role.Profile.Ip}-{player.Role.Profile.Address}-active:{player.IsConnected}]");
             }
         }
 
@@ -427,10 +422,10 @@ namespace ETHotfix
             AssertG();
             // Kicks every session by its player's ActorId, with each kick started without waiting
             // for the previous one.
-            var acts = ETModel.SingleComponent<ETModel.PlayerSessionComponent>.Instance.GetAll();
-            foreach (var act in acts)
+            var sessions = ETModel.SingleComponent<ETModel.PlayerSessionComponent>.Instance.GetAll();
+            foreach (var session in sessions)
             {
-                ETHotfix.LoginComponentSystem.Kickout(ETModel.SingleComponent<ETModel.LoginComponent>.Instance, act.Player.ActorId, prompt).Coroutine();
+                ETHotfix.LoginComponentSystem.Kickout(ETModel.SingleComponent<ETModel.LoginComponent>.Instance, session.Player.ActorId, prompt).Coroutine();
             }
         }
 
@@ -441,10 +436,10 @@ namespace ETHotfix
             // straight away.
             if (!string.IsNullOrEmpty(name))
             {
-                var v = await GetNameByGuid(guid);
-                if (v != name)
+                var currentName = await GetNameByGuid(guid);
+                if (currentName != name)
                 {
-                    context.Print($"The name of {guid}/{v} not match the target {name}");
+                    context.Print($"The name of {guid}/{currentName} not match the target {name}");
                     return;
                 }
             }
@@ -512,25 +507,25 @@ namespace ETHotfix
         protected async ETModel.ETTask RUN(ExecutionContext context, string guid, Action<ETModel.Role> action, string actionName = "RUN")
         {
             AssertG();
-            var act = await ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.GetOrLoad(guid.UID());
-            if (act == null)
+            var player = await ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.GetOrLoad(guid.UID());
+            if (player == null)
             {
                 context.Print("Can't find player of " + guid);
                 return;
             }
-            await ETHotfix.PlayerSystem.Run(act, action, actionName);
+            await ETHotfix.PlayerSystem.Run(player, action, actionName);
         }
 
         protected async ETModel.ETTask RUN(ExecutionContext context, string guid, Func<ETModel.Role, ETModel.ETTask> action, string actionName = "RUN")
         {
             AssertG();
-            var act = await ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.GetOrLoad(guid.UID());
-            if (act == null)
+            var player = await ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.GetOrLoad(guid.UID());
+            if (player == null)
             {
                 context.Print("Can't find player of " + guid);
                 return;
             }
-            await ETHotfix.PlayerSystem.Run(act, action, actionName);
+            await ETHotfix.PlayerSystem.Run(player, action, actionName);
         }
 
         protected ETModel.ETTask RUN2(ExecutionContext context, string guid, Action<ETModel.Role> action, string actionName = "RUN2")
@@ -543,8 +538,8 @@ namespace ETHotfix
         protected async ETModel.ETTask RUN2(ExecutionContext context, string guid, Func<ETModel.Role, ETModel.ETTask> action, string actionName = "RUN2")
         {
             AssertG();
-            var act = await ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.GetOrLoad(guid.UID());
-            if (act == null)
+            var player = await ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.GetOrLoad(guid.UID());
+            if (player == null)
             {
                 context.Print("Can't find player of " + guid);
                 return;
@@ -552,13 +547,13 @@ namespace ETHotfix
             try
             {
                 // 10000 is passed to Dispatch as its limit value for this action.
-                await ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.Dispatch(act, action, actionName, 10000);
+                await ETModel.SingleComponent<ETModel.PlayerComponent>.Instance.Dispatch(player, action, actionName, 10000);
             }
             finally
             {
                 // Runs even when the action throws, so a player loaded only for this command is
                 // passed to RecycleIfInactive on every path.
-                act.RecycleIfInactive(true);
+                player.RecycleIfInactive(true);
             }
         }
 
@@ -676,7 +671,7 @@ namespace ETHotfix
         /// </summary>
         public ETModel.ETTask ReadSystemMail(ExecutionContext context, long fromVersion = 0)
         {
-            return ReadMail(context, "sysrole", fromVersion);
+            return ReadMail(context, ETModel.MailComponent.SystemRole, fromVersion);
         }
 
         public async ETModel.ETTask ReadMail(ExecutionContext context, string role, long fromVersion = 0)
@@ -700,7 +695,7 @@ namespace ETHotfix
 
         public ETModel.ETTask DeleteSystemMail(ExecutionContext context, string index)
         {
-            return DeleteMail(context, "sysrole", index);
+            return DeleteMail(context, ETModel.MailComponent.SystemRole, index);
         }
 
         public async ETModel.ETTask DeleteMail(ExecutionContext context, string role, string index)
@@ -711,7 +706,7 @@ namespace ETHotfix
 
         public ETModel.ETTask DeleteSystemMail(ExecutionContext context, string[] mails)
         {
-            return DeleteMail(context, "sysrole", mails);
+            return DeleteMail(context, ETModel.MailComponent.SystemRole, mails);
         }
 
         public async ETModel.ETTask DeleteMail(ExecutionContext context, string role, string[] mails)
@@ -724,7 +719,7 @@ namespace ETHotfix
 
         public ETModel.ETTask DeleteSystemMailByTitle(ExecutionContext context, string title)
         {
-            return DeleteMailByTitle(context, "sysrole", title);
+            return DeleteMailByTitle(context, ETModel.MailComponent.SystemRole, title);
         }
 
         public async ETModel.ETTask DeleteMailByTitle(ExecutionContext context, string role, string title)
@@ -736,7 +731,7 @@ namespace ETHotfix
 
         public ETModel.ETTask ClearSystemMail(ExecutionContext context)
         {
-            return ClearMail(context, "sysrole");
+            return ClearMail(context, ETModel.MailComponent.SystemRole);
         }
 
         public async ETModel.ETTask ClearMail(ExecutionContext context, string role)
@@ -789,10 +784,10 @@ namespace ETHotfix
                 foreach (var guid in guids)
                 {
                     var redisKey = ETModel.RedisConst.GenerateKey(guid, key);
-                    var ret = await ETModel.Redis.USER.RemoveKeyAsync(redisKey);
+                    var removed = await ETModel.Redis.USER.RemoveKeyAsync(redisKey);
                     // Only successful removals are counted, so count/total shows how many players
                     // actually had the key.
-                    if (ret) count++;
+                    if (removed) count++;
                 }
             }
             context.Print($"[{ETModel.App.Name}-{ETModel.App.DistId}] 完成删除所有玩家的 {{guid}}:{key} 数据({count}/{total})");
@@ -803,8 +798,8 @@ namespace ETHotfix
             // The key is built the same way as in RemoveAllRoleKey, so one player's result matches
             // what the bulk command would do for that player.
             var redisKey = ETModel.RedisConst.GenerateKey(guid, key);
-            var ret = await ETModel.Redis.USER.RemoveKeyAsync(redisKey);
-            if (ret) context.Print($"[{ETModel.App.Name}-{ETModel.App.DistId}] 删除玩家数据 {redisKey} 成功");
+            var removed = await ETModel.Redis.USER.RemoveKeyAsync(redisKey);
+            if (removed) context.Print($"[{ETModel.App.Name}-{ETModel.App.DistId}] 删除玩家数据 {redisKey} 成功");
             else context.Print($"[{ETModel.App.Name}-{ETModel.App.DistId}] 删除玩家数据 {redisKey} 失败");
         }
 

@@ -139,7 +139,7 @@ namespace ETHotfix
             }
         }
 
-        public void RefreshCustomeAI(bool isCustom)
+        public void RefreshCustomAI(bool isCustom)
         {
             this.CustomAI = isCustom;
         }

@@ -25,7 +25,7 @@ namespace ETHotfix
         /// <summary>
         /// The team's own heroes (no summons, no castle).
         /// </summary>
-        public LongArray GetBattleHeros(bool containDie)
+        public LongArray GetBattleHeroes(bool containDie)
         {
             LongArray ids = LongArray.Create(this.Units.Count);
             foreach (UnitData data in this.Units)

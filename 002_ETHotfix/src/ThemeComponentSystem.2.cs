@@ -26,17 +26,16 @@ namespace ETHotfix
             {
                 return ResponseUtil.CommonError(error);
             }
-            int donateCount = theme.GetDrawCount() + 1;
+            int drawNo = theme.GetDrawCount() + 1;
             // 抽取礼包
             var gameConfig = theme.GetConfig().GetCategory3<ThemeConfigCategory>();
-            IThemePresentDrawConfig drawConfig = gameConfig.Get(donateCount) as IThemePresentDrawConfig;
+            IThemePresentDrawConfig drawConfig = gameConfig.Get(drawNo) as IThemePresentDrawConfig;
             if (!role.CheckCost(drawConfig.DrawItem, drawConfig.DrawNum))
                 return ResponseUtil.CommonError("NotEnough_Item");
             List<IThemePresentConfig> reward = new List<IThemePresentConfig>();
-            Dictionary<int, ThemeConfig> dic = theme.GetConfigs();
-            foreach (IThemePresentConfig presentConfig in dic.Values)
+            foreach (IThemePresentConfig presentConfig in theme.GetConfigs().Values)
             {
-                if (!theme.IsBonused(presentConfig.No) && donateCount >= presentConfig.MinDraw)
+                if (!theme.IsBonused(presentConfig.No) && drawNo >= presentConfig.MinDraw)
                 {
                     reward.Add(presentConfig);
                 }
@@ -94,8 +93,7 @@ namespace ETHotfix
 
             theme.ProgValue2++;
             var seed = IdGenerater.GenerateId();
-            const BattleType type = BattleType.TohnoTower;
-            role.Player.AddBattle(type, seed, TeamType.Normal, true);
+            role.Player.AddBattle(BattleType.TohnoTower, seed, TeamType.Normal, true);
             return new DData("seed", seed);
         }
 
@@ -196,7 +194,7 @@ namespace ETHotfix
             role.Daily.RedPacketDailyHistory = role.Daily.RedPacketDailyHistory;
 
             DData data = new DData();
-            if (role.Daily.RedPacketDailyTimes < 10)
+            if (role.Daily.RedPacketDailyTimes < RedPacketComponentSystem.DailyGrabTimes)
             {
                 data = await RedPacketComponentSystem.TryRewardRedPacket(SingleComponent<RedPacketComponent>.Instance, role, unique, share == 4 || share == 5 || share == 3, false);
             }
@@ -216,8 +214,7 @@ namespace ETHotfix
             if (error != null)
                 return ResponseUtil.CommonError(error);
 
-            DData data = await RedPacketComponentSystem.TryRewardRedPacket(SingleComponent<RedPacketComponent>.Instance, role, unique, open, true);
-            return data;
+            return await RedPacketComponentSystem.TryRewardRedPacket(SingleComponent<RedPacketComponent>.Instance, role, unique, open, true);
         }
 
         #endregion
@@ -391,8 +388,8 @@ namespace ETHotfix
                 return ResponseUtil.CommonError("Activity_Over");
             if(theme.ProgValue >= 1)
                 return ResponseUtil.CommonError("Activity_Over");
-            int tid = args.QueryInt("t", 0);
-            var pool = RedPacketRainConfigCategory.Instance.GetConfigs(tid);
+            int type = args.QueryInt("t", 0);
+            var pool = RedPacketRainConfigCategory.Instance.GetConfigs(type);
             if(pool == null || pool.Count == 0)
                 return ResponseUtil.CommonError("Data_Error");
             theme.ProgValue+=1;
@@ -404,7 +401,7 @@ namespace ETHotfix
             int[] result = new int[num];
             for(int i=0; i < num; i++)
             {
-                int ind = RandomX.I.Select(RedPacketRainConfigCategory.Instance.GetWeight(tid));
+                int ind = RandomX.I.Select(RedPacketRainConfigCategory.Instance.GetWeight(type));
                 RedPacketRainConfig config = pool[ind];
                 if(config != null)
                 {
@@ -512,7 +509,7 @@ namespace ETHotfix
                 return ResponseUtil.CommonError("Item_NoExist");
             if (role.Player.GetItemNum(itemId) > 0)
                 return ResponseUtil.CommonError("Activity_Shopout");
-            if (!role.CheckCost(1002, 500))
+            if (!role.CheckCost(Role.Diamond, 500))
                 return ResponseUtil.CommonError("NotEnough_Diamond");
             role.UseDiamond(500, theme.GetConfig().Name);
             role.GiveBonus(itemId, 1, theme.GetConfig().Name, 0);
@@ -580,8 +577,7 @@ namespace ETHotfix
             if (error != null)
                 return ResponseUtil.CommonError(error);
             var config = theme.GetConfig();
-            var cost = num * 200;
-            role.UseDiamond(cost, config.Name);
+            role.UseDiamond(num * 200, config.Name);
             theme.BuyTimes += num;
             return ResponseUtil.Success;
         }

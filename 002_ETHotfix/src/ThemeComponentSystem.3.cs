@@ -25,7 +25,7 @@ namespace ETHotfix
             // Next's upper bound is exclusive, so +1 makes the configured maximum reachable.
             // Indexes follow the same [min, max] per-level pairs.
             int score = RandomX.I.Next(CommonConfig.JumpMapGameAutoScore[index], CommonConfig.JumpMapGameAutoScore[index + 1] + 1);
-            int score1 = 0;
+            int bestScore = 0;
             switch (level)
             {
                 case 1:
@@ -38,7 +38,7 @@ namespace ETHotfix
                         // when a best score improves.
                         TryInsertRank(self, role, theme, theme.MaxScore1 + theme.MaxScore2 + theme.MaxScore3);
                     }
-                    score1 = theme.MaxScore1;
+                    bestScore = theme.MaxScore1;
                     break;
                 case 2:
                     theme.DailyScore2 += score;
@@ -48,7 +48,7 @@ namespace ETHotfix
                         theme.MaxScore2 = score;
                         TryInsertRank(self, role, theme, theme.MaxScore1 + theme.MaxScore2 + theme.MaxScore3);
                     }
-                    score1 = theme.MaxScore2;
+                    bestScore = theme.MaxScore2;
                     break;
                 case 3:
                     theme.DailyScore3 += score;
@@ -58,11 +58,11 @@ namespace ETHotfix
                         theme.MaxScore3 = score;
                         TryInsertRank(self, role, theme, theme.MaxScore1 + theme.MaxScore2 + theme.MaxScore3);
                     }
-                    score1 = theme.MaxScore3;
+                    bestScore = theme.MaxScore3;
                     break;
             }
             // s is this play's score; s1 is the best score for the level after this play.
-            return new DData("s", score, "s1", score1);
+            return new DData("s", score, "s1", bestScore);
         }
 
         private static void ClearMergeBigWatermelonRunState(ThemeMergeBigWatermelon theme)
@@ -197,13 +197,13 @@ namespace ETHotfix
                 role.LogError($"{role.ActorId}:MergeBigWatermelon balance estimate failed score:{score} real:{realTime}/{realStartTime} reason:{plausibilityFailReason}");
                 return BuildMergeBigWatermelonBalanceResponse(theme, level);
             }
-            int score1 = AddMergeBigWatermelonScore(self, role, theme, level, score);
-            if (score1 < 0)
+            int bestScore = AddMergeBigWatermelonScore(self, role, theme, level, score);
+            if (bestScore < 0)
             {
                 role.LogError($"{role.ActorId}:MergeBigWatermelon balance invalid level:{level} score:{score}");
                 return BuildMergeBigWatermelonBalanceResponse(theme, level);
             }
-            return new DData("s", score, "s1", score1, "accepted", true);
+            return new DData("s", score, "s1", bestScore, "accepted", true);
         }
 
         public static async ETTask<DData> CMD_MERGEBIGWATERMELON_BUY(this ThemeComponent self, Role role, DData args)
@@ -215,8 +215,7 @@ namespace ETHotfix
                 return ResponseUtil.CommonError(err);
             var config = theme.GetConfig();
             // Each extra attempt costs 50 diamonds; for example, num 3 costs 150.
-            int diamond = num * 50;
-            role.UseDiamond(diamond, config.Name);
+            role.UseDiamond(num * 50, config.Name);
             theme.BuyTimes += num;
             return ResponseUtil.Success;
         }
@@ -245,8 +244,7 @@ namespace ETHotfix
                 return ResponseUtil.CommonError(err);
             // The fee is charged before the purchase and prop counters rise. Both go up by exactly
             // one per call.
-            int costDiamond = GetMergeBigWatermelonPropCost();
-            role.UseDiamond(costDiamond, theme.GetConfig().Name);
+            role.UseDiamond(GetMergeBigWatermelonPropCost(), theme.GetConfig().Name);
             int buyTimes = GetMergeBigWatermelonPropBuyTimes(theme, type);
             int propTimes = GetMergeBigWatermelonPropTimes(theme, type);
             SetMergeBigWatermelonPropBuyTimes(theme, type, buyTimes + 1);
@@ -268,8 +266,8 @@ namespace ETHotfix
                 MergeBigWatermelonLevelConfig cfg = cfgList[i];
                 // Claims every star reward for this level that is currently claimable. Each is
                 // marked so it is paid once.
-                bool isGot = theme.CheckCanBonus(cfg.Id);
-                if (isGot)
+                bool canClaim = theme.CheckCanBonus(cfg.Id);
+                if (canClaim)
                 {
                     role.GiveBonus(cfg.GetBonusInfos(), $"周年庆英雄叠叠乐");
 
@@ -307,9 +305,9 @@ namespace ETHotfix
             theme.JoinTimesAll++;
             int index = (level - 1) * 2;
             int score = RandomX.I.Next(CommonConfig.MergeBigWatermelonAutoScore[index], CommonConfig.MergeBigWatermelonAutoScore[index + 1] + 1);
-            int score1 = AddMergeBigWatermelonScore(self, role, theme, level, score);
+            int bestScore = AddMergeBigWatermelonScore(self, role, theme, level, score);
             role.AddThemeProg((int)EThemeType.MergeBigWatermelon, 1);
-            return new DData("s", score, "s1", score1);
+            return new DData("s", score, "s1", bestScore);
         }
 
         private static int AddMergeBigWatermelonScore(ThemeComponent self, Role role, ThemeMergeBigWatermelon theme, int level, int score)
@@ -429,16 +427,16 @@ namespace ETHotfix
 
         public static async ETTask<DData> CMD_NEWSPRINGSIGN_DAILY(this ThemeComponent self, Role role, DData args)
         {
-            var d = args.QueryInt("d");
+            var day = args.QueryInt("d");
             int id = args.QueryInt("id");
-            bool isr = args.QueryBoolean("isr");
+            bool isRetroactive = args.QueryBoolean("isr");
             ThemeNewSpringSign theme = role.GetTheme<ThemeNewSpringSign>(id);
             if (theme == null || theme.IsExpired())
                 return ResponseUtil.CommonError(CodeDef.Activity_Over);
-            if (d < 0)
+            if (day < 0)
                 return ResponseUtil.CommonError(CodeDef.Data_Error);
-            // Day d is zero-based, while config numbers start at 1, so day 0 maps to config 1.
-            ThemeConfig cfg = theme.GetCategory().Get(d + 1);
+            // The day is zero-based, while config numbers start at 1, so day 0 maps to config 1.
+            ThemeConfig cfg = theme.GetCategory().Get(day + 1);
             if (cfg == null)
                 return ResponseUtil.CommonError(CodeDef.Data_Error);
             bool isBonused = theme.IsBonused(cfg.No);
@@ -446,8 +444,8 @@ namespace ETHotfix
                 return ResponseUtil.CommonError(CodeDef.Activity_Bonused);
             // Retroactive signing is only for days that cannot be claimed normally, and it uses
             // one retroactive charge.
-            bool canReward = theme.CheckDailyReward(d);
-            if (isr)
+            bool canReward = theme.CheckDailyReward(day);
+            if (isRetroactive)
             {
                 if (theme.Retroactive <= 0)
                     return ResponseUtil.CommonError(CodeDef.Data_Error);
@@ -458,7 +456,7 @@ namespace ETHotfix
                 // Counts whole days since the start day. For example, if the theme started 3 days
                 // ago, dayCount is 3 and days 0–2 can be signed retroactively.
                 int dayCount = (todayTime - startDayTime) / 86400;
-                bool canRetroactive = d < dayCount;
+                bool canRetroactive = day < dayCount;
                 if (!canRetroactive)
                     return ResponseUtil.CommonError(CodeDef.Data_Error);
                 theme.Retroactive = theme.Retroactive - 1;
@@ -491,24 +489,24 @@ namespace ETHotfix
 
         public static async ETTask<DData> CMD_NEWSPRINGSIGN_STEP(this ThemeComponent self, Role role, DData args)
         {
-            var d = args.QueryInt("d");
+            var step = args.QueryInt("d");
             int id = args.QueryInt("id");
             ThemeNewSpringSign theme = role.GetTheme<ThemeNewSpringSign>(id);
             if (theme == null || theme.IsExpired())
                 return ResponseUtil.CommonError(CodeDef.Activity_Over);
-            // The step flag is keyed by the requested value d itself.
-            bool isGot = ThemeNewSpringSign.StepValue.Check(theme, d);
+            // The step flag is keyed by the requested step itself.
+            bool isGot = ThemeNewSpringSign.StepValue.Check(theme, step);
             if (isGot)
                 return ResponseUtil.CommonError(CodeDef.Activity_Bonused);
-            var canReward = theme.CheckStepReward(d);
+            var canReward = theme.CheckStepReward(step);
             if (!canReward)
                 return ResponseUtil.CommonError(CodeDef.Data_Error);
             ThemesConfig themesConfig = ThemesConfigCategory.Instance.Get(theme.ID);
             if (themesConfig == null)
                 return ResponseUtil.CommonError(CodeDef.Data_Error);
-            // The config lookup uses d / 5; for example, d 10 reads config 2. It only confirms
+            // The config lookup uses step / 5; for example, step 10 reads config 2. It only confirms
             // that a config exists, because payment iterates all configs.
-            ThemeConfig cfg = themesConfig.GetCategory2<ThemeConfigCategory>().Get(d / 5);
+            ThemeConfig cfg = themesConfig.GetCategory2<ThemeConfigCategory>().Get(step / 5);
             if (cfg == null)
                 return ResponseUtil.CommonError(CodeDef.Data_Error);
             ICollection<ThemeConfig> cfgList = themesConfig.GetCategory2<ThemeConfigCategory>().Values;
@@ -543,8 +541,8 @@ namespace ETHotfix
             int useTimes = theme.BattleUse;
             // Remaining battles are the daily maximum minus battles used. Zero or fewer blocks the
             // battle.
-            int alltimes = maxTimes - useTimes;
-            if (alltimes <= 0 )
+            int leftTimes = maxTimes - useTimes;
+            if (leftTimes <= 0 )
                 return CodeDef.Daily_Boss_Challenged;
             if (isSweep)
             {
@@ -747,8 +745,7 @@ namespace ETHotfix
             // 150 diamonds.
             if(theme.BuyTimes + times > 10)
                 return string.Empty;
-            int diamond = times * 50;
-            if (!role.CheckDiamond(diamond))
+            if (!role.CheckDiamond(times * 50))
                 return CodeDef.NotEnough_Diamond;
             return null;
         }

@@ -223,16 +223,16 @@ namespace ETHotfix
                 }
                 else
                 {
-                    cost = 1002;
+                    cost = Role.Diamond;
                     // For example, num = 10 gives costNum = 2700 diamonds.
-                    costNum = num * 270;
+                    costNum = num * DrawDiamond;
                     role.UseDiamond(costNum, themes.Name);
                     // Diamond-paid draws use up allowances in order: the daily cap of 20 first,
                     // then LeftDrawTimes, then VipDrawTimes. For example, with DailyDrawTimes =
                     // 15, LeftDrawTimes = 3 and num = 10, the daily counter goes to 20,
                     // LeftDrawTimes goes to 0 and VipDrawTimes drops by 2.
                     int residue = num;
-                    int dailyLeft = 20 - theme.DailyDrawTimes;
+                    int dailyLeft = DailyDiamondDraws - theme.DailyDrawTimes;
                     if (dailyLeft > 0)
                     {
                         int dailyUse = Math.Min(num, dailyLeft);
@@ -301,7 +301,7 @@ namespace ETHotfix
             // 30 diamonds.
             theme.ProgValue++;
             var themes = theme.GetConfig();
-            role.GiveBonus(1002, 30, themes.Name);
+            role.GiveBonus(Role.Diamond, 30, themes.Name);
 
             return ResponseUtil.Success;
         }
@@ -351,11 +351,11 @@ namespace ETHotfix
                 }
                 else
                 {
-                    cost = 1002;
-                    costNum = times * 270;
+                    cost = Role.Diamond;
+                    costNum = times * DrawDiamond;
                     role.UseDiamond(costNum, config.Name);
                     int residue = times;
-                    int dailyLeft = 20 - theme.DailyDrawTimes;
+                    int dailyLeft = DailyDiamondDraws - theme.DailyDrawTimes;
                     if (dailyLeft > 0)
                     {
                         int dailyUse = Math.Min(times, dailyLeft);
@@ -447,25 +447,24 @@ namespace ETHotfix
                     }
             }
             int[] chargeNums = null;
-            int countT = num;
-            int[] results = new int[countT];
-            int[] rewards = new int[countT];
+            int[] results = new int[num];
+            int[] rewards = new int[num];
             int normalTimes = theme.ProgValue2;
             int totalTimes = theme.ProgValue3;
-            int guardTiems = heroConfig.GuradTimes;
-            for (int i = 0; i < countT; i++)
+            int guardTimes = heroConfig.GuradTimes;
+            for (int i = 0; i < num; i++)
             {
                 int playerOldGuardTimes = normalTimes;
                 int heroOldGuardTimes = theme.LastHeroGuardTimes;
                 bool isHero = false;
                 normalTimes++;
-                WishDrawPropConfig gachaProp1 = null;
+                WishDrawPropConfig drawnProp = null;
                 // Hard pity. The hero is forced once normalTimes reaches the pending
                 // NextGuardTimes when one is set, and otherwise reaches the config's GuradTimes,
                 // taking the lower of the two.
-                if (normalTimes >= (theme.NextGuardTimes > 0 ? Math.Min(theme.NextGuardTimes, guardTiems) : guardTiems))
+                if (normalTimes >= (theme.NextGuardTimes > 0 ? Math.Min(theme.NextGuardTimes, guardTimes) : guardTimes))
                 {
-                    gachaProp1 = gachaProp[0];
+                    drawnProp = gachaProp[0];
                     isHero = true;
                 }
                 else
@@ -477,14 +476,14 @@ namespace ETHotfix
                     {
                         for (int j = 0; j < gachaProp.Count; j++)
                         {
-                            if (gachaProp[j].ItemId == 1002 && gachaProp[j].Num == 20000)
+                            if (gachaProp[j].ItemId == Role.Diamond && gachaProp[j].Num == 20000)
                             {
-                                gachaProp1 = gachaProp[j];
+                                drawnProp = gachaProp[j];
                                 break;
                             }
                         }
                     }
-                    if (gachaProp1 == null && firstGuardTimes != null)
+                    if (drawnProp == null && firstGuardTimes != null)
                     {
                         foreach (var kv in firstGuardTimes)
                         {
@@ -493,19 +492,19 @@ namespace ETHotfix
                             // second pull of this batch.
                             if (totalTimes + i + 1 >= kv.Value && !theme.CheckFirstItemGuard(kv.Key))
                             {
-                                gachaProp1 = gachaProp[kv.Key];
+                                drawnProp = gachaProp[kv.Key];
                                 break;
                             }
                         }
                     }
-                    if (gachaProp1 == null)
+                    if (drawnProp == null)
                     {
                         // The luck penalty applies only when the last hero came early (before draw
                         // 50) and there has been at least one hero. It then cuts the hero weight
                         // by 75% under 30 dry draws and by 50% under 80; near hard pity (20 or
                         // fewer draws away) the weight is tripled.
                         int luckyFactor = heroOldGuardTimes == 0 || heroOldGuardTimes >= 50 ? 0 : 1;
-                        gachaProp1 = RandomX.I.Select(gachaProp, (p, j) =>
+                        drawnProp = RandomX.I.Select(gachaProp, (p, j) =>
                         {
                             if (p.Index == 0)
                             {
@@ -517,7 +516,7 @@ namespace ETHotfix
                                 {
                                     return p.Weight - (int)(p.Weight * 0.5f) * luckyFactor;
                                 }
-                                else if (drawTimes[j] >= guardTiems - 20)
+                                else if (drawTimes[j] >= guardTimes - 20)
                                 {
                                     return p.Weight * 3;
                                 }
@@ -547,11 +546,11 @@ namespace ETHotfix
                 {
                     drawTimes[key] += 1;
                 }
-                if (drawTimes.ContainsKey(gachaProp1.Index))
+                if (drawTimes.ContainsKey(drawnProp.Index))
                 {
-                    drawTimes[gachaProp1.Index] = 0;
+                    drawTimes[drawnProp.Index] = 0;
                 }
-                if (gachaProp1.Index == 0)
+                if (drawnProp.Index == 0)
                 {
                     // Stores the pity count at which this hero landed. It feeds the luck factor on
                     // the next pulls.
@@ -570,7 +569,7 @@ namespace ETHotfix
                     #endregion
                 }
                 #region 钻石特殊保底
-                if (gachaProp1.ItemId == 1002 && gachaProp1.Num == 20000)
+                if (drawnProp.ItemId == Role.Diamond && drawnProp.Num == 20000)
                 {
                     role.DrawInfo.ResetDiamondGuardTimes();
                 }
@@ -578,16 +577,16 @@ namespace ETHotfix
                 #region 首次抽取保底
                 // Marks the first-time guarantee as granted even when the entry was won by random
                 // selection, so the guarantee never fires again for it.
-                if (gachaProp1.ItemFirstGuardTimes > 0 && !theme.CheckFirstItemGuard(gachaProp1.Index))
+                if (drawnProp.ItemFirstGuardTimes > 0 && !theme.CheckFirstItemGuard(drawnProp.Index))
                 {
-                    theme.SetFirstItemGuard(gachaProp1.Index);
+                    theme.SetFirstItemGuard(drawnProp.Index);
                 }
                 #endregion
-                results[i] = gachaProp1.Index;
-                int itemId = gachaProp1.Index == 0 ? heroConfig.Hero : gachaProp1.ItemId;
-                int itemNum = gachaProp1.Num > 0 ? gachaProp1.Num : 1;
+                results[i] = drawnProp.Index;
+                int itemId = drawnProp.Index == 0 ? heroConfig.Hero : drawnProp.ItemId;
+                int itemNum = drawnProp.Num > 0 ? drawnProp.Num : 1;
                 #region 发放奖励
-                if (gachaProp1.IsRandom)
+                if (drawnProp.IsRandom)
                 {
                     // Random boxes are opened at once. The reward reported is the single item
                     // inside; if the box yields anything else, only an error is logged and the box
@@ -617,16 +616,16 @@ namespace ETHotfix
                 {
                     if (chargeNums == null)
                     {
-                        chargeNums = new int[countT];
+                        chargeNums = new int[num];
                     }
                     chargeNums[i] = itemNum;
                 }
                 #endregion
                 #region 广播
-                if (gachaProp1.IsBroadcast)
+                if (drawnProp.IsBroadcast)
                 {
                     // Broadcast type 106 is used for a hero and 102 for any other item.
-                    var horn = (HornType)(gachaProp1.Index == 0 ? 106 : 102);
+                    var horn = drawnProp.Index == 0 ? HornType.WishDrawHero : HornType.WishDraw;
                     // The charge type decides whether the broadcast goes to the zone or the
                     // distribution; themes not listed in the switch keep an empty charge type.
                     if (LogRecordType.IsZoneServerRecord(chargeType))
@@ -640,16 +639,16 @@ namespace ETHotfix
                     Api.LogRecord.SendServer(chargeType, config.Id, role.Name, itemId, itemNum);
                 }
                 #endregion
-                DA.LogDraw(role.Player, logUID, 99, countT, logHeros, i + 1, itemId, isHero, playerOldGuardTimes, normalTimes, isFree);
+                DA.LogDraw(role.Player, logUID, 99, num, logHeros, i + 1, itemId, isHero, playerOldGuardTimes, normalTimes, isFree);
             }
             var specialItems = config.GetItems();
             var ret = new DData();
             if (specialItems.Length >= 2 && specialItems[1] > 0)
             {
                 // A bonus item of 10 per draw, given only when the config lists a second item.
-                role.GiveBonus(specialItems[1], countT * 10, config.Name, 1);
+                role.GiveBonus(specialItems[1], num * 10, config.Name, 1);
                 ret.SetInt("item", specialItems[1]);
-                ret.SetInt("num", countT * 10);
+                ret.SetInt("num", num * 10);
             }
             // Counters are written back only after the whole batch, so pity state inside the batch
             // lives in the local variables.
@@ -660,7 +659,7 @@ namespace ETHotfix
             }
             #region 计数与排行榜
             // Lifetime draw total, also used as the ranking score.
-            theme.ProgValue3 += countT;
+            theme.ProgValue3 += num;
             TryInsertRank(self, role, theme, theme.ProgValue3, 0);
             #endregion
             #endregion
@@ -771,7 +770,7 @@ namespace ETHotfix
                 }
                 #endregion
                 #region 钻石特殊保底
-                if (prop.ItemId == 1002 && prop.Num == 20000)
+                if (prop.ItemId == Role.Diamond && prop.Num == 20000)
                 {
                     role.DrawInfo.ResetDiamondGuardTimes();
                 }
@@ -934,7 +933,7 @@ namespace ETHotfix
             theme.BalanceValue = 0;
             var themes = theme.GetConfig();
             role.GiveBonus(themes.GetItem(), value, themes.Name);
-            role.AddThemeProg(53, 1);
+            role.AddThemeProg(CountKind.ThemeAssignGet, 1);
             return ResponseUtil.Success;
         }
         #endregion
@@ -990,8 +989,7 @@ namespace ETHotfix
                 return ResponseUtil.CommonError("Data_Error");
             }
             theme.SetDrawBonus(no, group);
-            var result = await ResponseUtil.SuccessTask();
-            return result;
+            return await ResponseUtil.SuccessTask();
         }
         #endregion
 
