@@ -9,8 +9,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The gm. commands of ReplCommandProvider.4-.7 typed at the console: what they print and
-    /// what they change.
+    /// The gm. commands of ReplCommandProvider.Fixes, .RoleFixes, .RoleWorkers and .Internal typed
+    /// at the console: what they print and what they change.
     /// </summary>
     public class GmFixTests
     {

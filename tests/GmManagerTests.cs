@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The Manager's GM commands (ReplCommandProvider.3.cs) typed at the console, by job: the
+    /// The Manager's GM commands (ReplCommandProvider.Manager.cs) typed at the console, by job: the
     /// dists this process manages, and the web admin backend (its stand-in).
     /// </summary>
     public class GmManagerTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The GM commands of ReplCommandProvider.cs and .2.cs typed at the console, by job.
+    /// The GM commands of ReplCommandProvider.cs and .FixesAndLogs.cs typed at the console, by job.
     /// </summary>
     public class GmTests
     {

@@ -8,8 +8,8 @@ using static Tests.ThemeTests;
 namespace Tests
 {
     /// <summary>
-    /// The theme commands of ThemeComponentSystem.2.cs and .3.cs, and .3's validators, for a
-    /// logged-in role.
+    /// The theme commands of ThemeComponentSystem.Events.cs and .MiniGames.cs, and the latter's
+    /// validators, for a logged-in role.
     /// </summary>
     public class ThemeEventTests
     {
