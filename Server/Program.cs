@@ -8,7 +8,7 @@ namespace ETServer
 {
     /// <summary>
     /// The start: reads the settings, creates the components they name, then runs the main loop
-    /// and the console. Run it from a folder one level below the root (003_Server), so ../Config
+    /// and the console. Run it from a folder one level below the root (Server), so ../Config
     /// is the settings folder.
     /// </summary>
     public static class Program
