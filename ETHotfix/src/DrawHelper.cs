@@ -363,9 +363,9 @@ namespace ETHotfix
 
 
 		/// <summary>
-		/// Parameters: total is the running draw count,
-		/// heroAccu holds the pity counters, lastDrawTimes is the draw gap of the previous hero,
-		/// and nextGuardTimes is the shortened pity for the next cycle.
+		/// Parameters: total is the running draw count, heroAccu holds the pity counters,
+		/// lastDrawTimes is the draw gap of the previous hero, and nextGuardTimes is the shortened
+		/// pity for the next cycle.
 		/// </summary>
 		private void TryDebugThemeWish(Dictionary<int, int> dict, int groupId, int hero, int channel, ref int total, ref Dictionary<int, int> heroAccu, ref int lastDrawTimes, ref int nextGuardTimes)
 		{
